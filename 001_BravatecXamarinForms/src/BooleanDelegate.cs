@@ -1,0 +1,4 @@
+namespace Bravatec.Xamarin.Forms
+{
+    public delegate bool BooleanDelegate();
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+namespace Bravatec.Xamarin.Forms
+{
+    public class BooleanStatus
+    {
+       [JsonProperty("d")]
+        public bool Value { get; set; }
+    }
+    
+
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms.Classes.Interfaces
+{
+    public interface IClearCookies
+    {
+        void Clear();
+    }
+}

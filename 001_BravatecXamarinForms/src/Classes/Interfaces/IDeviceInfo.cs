@@ -1,0 +1,8 @@
+namespace Bravatec.Xamarin.Forms.Classes.Interfaces
+{
+    public interface IDeviceInfo
+    {
+        string GetCurrentVersion();
+        string GetBundleIdentifier();
+    }
+}

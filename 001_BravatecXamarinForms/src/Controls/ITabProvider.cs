@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms.Controls
+{
+    public interface ITabProvider
+    {
+        string ImageSource { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+    public interface GetMapsColor
+    {
+        void SetColor();
+    }
+}

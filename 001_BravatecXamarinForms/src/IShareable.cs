@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+    public interface IShareable
+    {
+        void OpenShareIntent(string textToShare);
+    }
+}

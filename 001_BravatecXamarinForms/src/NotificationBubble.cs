@@ -1,0 +1,10 @@
+namespace Bravatec.Xamarin.Forms
+{
+    public class NotificationBubble
+    {
+        public string Description;
+        public int Counted;
+    }
+
+
+}

@@ -1,0 +1,11 @@
+namespace Bravatec.Xamarin.Forms
+{
+    public enum RequestMethod
+    {
+        GET,
+        POST,
+        PUT,
+        PATCH,
+        DELETE
+    }
+}

@@ -1,0 +1,20 @@
+namespace Bravatec.Xamarin.Forms
+{
+    public enum TextType
+    {
+        /// <summary>
+        /// Uses the default text type
+        /// </summary>
+        Normal,
+
+        /// <summary>
+        /// Uses uppercased text
+        /// </summary>
+        UpperCase,
+
+        /// <summary>
+        /// Uses lowercased text
+        /// </summary>
+        LowerCase
+    }
+}

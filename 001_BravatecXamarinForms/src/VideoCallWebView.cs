@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Bravatec.Xamarin.Forms
+{
+    public class VideoCallWebView : WebView
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Shell.Classes.Interfaces
+{
+    public interface IFileStorage
+    {
+        byte[] ReadAllBytes(string filePath);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Shell.Classes.Interfaces
+{
+    public interface IImageManipulator
+    {
+        byte[] RotateFromBytes(byte[] image, float degrees);
+    }
+}

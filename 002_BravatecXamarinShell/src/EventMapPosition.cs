@@ -1,0 +1,8 @@
+namespace Bravatec.Xamarin.Shell
+{
+    public enum EventMapPosition
+    {
+        Top = 0,
+        Bottom = 1
+    }
+}

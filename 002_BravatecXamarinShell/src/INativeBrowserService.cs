@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Shell
+{
+    public interface INativeBrowserService
+    {
+        void LaunchNativeEmbeddedBrowser(string url);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bravatec.Xamarin.Shell
+{
+    public class JSONActions
+    {
+        public int Id;
+        public int Type_Id;
+    }
+}

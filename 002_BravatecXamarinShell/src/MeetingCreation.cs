@@ -1,0 +1,8 @@
+namespace Bravatec.Xamarin.Shell
+{
+	public class MeetingCreation
+	{
+		public int ReturnValue { get; set; }
+		public int? Id { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Shell
+{
+    internal  class TrainignRecordResult
+    {
+        public string  Column1 { get; set; }
+    }
+}

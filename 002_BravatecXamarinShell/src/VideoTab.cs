@@ -1,0 +1,8 @@
+namespace Bravatec.Xamarin.Shell
+{
+    public enum VideoTab
+    {
+        Videos = 0,
+        Playlists = 1
+    }
+}
