@@ -15,6 +15,11 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>
         /// Uses lowercased text
         /// </summary>
-        LowerCase
+        LowerCase,
+
+        /// <summary>
+        /// Uses italic text, keeping its case
+        /// </summary>
+        Italic
     }
 }

@@ -1,4 +1,3 @@
-using Bravatec.DAL.Enums;
 using Bravatec.Xamarin.Essentials;
 using System;
 using System.Collections.Generic;

@@ -43,9 +43,9 @@ namespace Bravatec.Xamarin.Forms.Menu
                         VerticalOptions = LayoutOptions.Center,
                         FontSize = 13
                     }.Bind(Label.TextProperty, "Title")
-                    .Bind(Label.TextColorProperty, nameof(MenuNavigationListViewModel.TextColor))
-                    .Bind(Label.FontSizeProperty, nameof(MenuNavigationListViewModel.FontSize))
-                    .Bind(Label.FontFamilyProperty, nameof(MenuNavigationListViewModel.TextFontFamily))
+                    .Bind(Label.TextColorProperty, nameof(MenuSidebarItem.TextColor))
+                    .Bind(Label.FontSizeProperty, nameof(MenuSidebarItem.FontSize))
+                    .Bind(Label.FontFamilyProperty, nameof(MenuSidebarItem.TextFontFamily))
                     .Bind(Grid.BackgroundColorProperty, "BackgroundColor"),
                     new Frame
                     {

@@ -10,7 +10,7 @@ namespace Bravatec.Xamarin.Forms.Menu
         public event EventHandler<SidebarEventArgs> RenderComplete;
 
         private ListView menuListView;
-        private MenuContainerPage menu;
+        private SlideOverKit.MenuContainerPage menu;
         private Grid menuNavigation;
         private Grid menuNavigationContainer;
 
@@ -23,7 +23,7 @@ namespace Bravatec.Xamarin.Forms.Menu
             Options = Menu.DataManager.Options
         };
 
-        public MenuSidebar(MenuContainerPage menu)
+        public MenuSidebar(SlideOverKit.MenuContainerPage menu)
         {
             this.menu = menu;
             sidebarData = Menu.DataManager.Options.MenuData.SidebarData;

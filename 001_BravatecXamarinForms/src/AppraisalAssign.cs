@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+	public class AppraisalAssign
+	{
+		public int AppraisalAssignId { get; set; }
+	}
+}

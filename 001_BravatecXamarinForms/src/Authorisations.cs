@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+	public class Authorisations
+	{
+		public int AuthorisationId { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+	public class CreateEventBookingResult
+	{
+		public int EventBookingId { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+	public class CreateEventCoursesNamesResult
+	{
+		public int EventCourseNamesId { get; set; }
+	}
+}

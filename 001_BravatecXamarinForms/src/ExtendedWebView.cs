@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Bravatec.Xamarin.Forms
+{
+	public class ExtendedWebView : WebView
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+	public class GenericNote
+	{
+		public string Note { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Bravatec.Xamarin.Forms
+{
+	public class InsertUpdateIncidentResult
+	{
+		public int IncidentId { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Bravatec.Core.Models.Api.CoffeeChat
+{
+	public enum CoffeeChatStatus
+	{
+		Waiting,
+		Accepted,
+		Completed
+	}
+}
