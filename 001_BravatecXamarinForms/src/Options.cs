@@ -34,7 +34,7 @@ namespace Bravatec.Xamarin.Forms
 
         public static bool UseTestWebservice { get { return _customWebserivceUrl == _testWebserivceUrl; } set { _customWebserivceUrl = value ? _testWebserivceUrl : null; } }
 
-        public static System.Uri BravatecApiBaseUrl { get; } = new Uri("https://api.example");
+        public static System.Uri BravatecApiBaseUrl { get; set; } = new Uri("https://api.example");
 
         public static string ApplicationKey { get; set; }
         public static string ApplicationSecret { get; set; }

@@ -35,12 +35,16 @@ namespace Bravatec.Xamarin.Forms
 		/// The parameter direction. Not used by our PCL DataAccess but is serialised.
 		/// </summary>
 		private string s_Direction = "Input";
+		public Param()
+		{
+		}
+
 		/// <summary>
 		/// Constructor for using the WebService
 		/// </summary>
 		/// <param name="Name">Parameter name</param>
 		/// <param name="Value">Value to pass to the webservice</param>
-		public Param(string Name, object Value)
+		public Param(string Name, object Value = null)
 		{
 			s_Name = Name;
 			o_Value = Value;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Bravatec.Xamarin.Forms.Menu;
-using Bravatec.Xamarin.Forms.Service;
 using System.Linq;
 
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Bravatec.Xamarin.Elearning;
 using Plugin.SimpleAudioPlayer;
 using System.Linq;
 using FFImageLoading.Forms;

@@ -12,7 +12,6 @@ using Bravatec.Core.Encoders;
 using Bravatec.Core;
 using Bravatec.Core.Logging.ExceptionLogging;
 using Bravatec.Core.Logging.UsageLogging;
-using Bravatec.Xamarin.LocalStorage;
 
 
 namespace Bravatec.Xamarin.Shell

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Classes;
-using Bravatec.Xamarin.Forms.Classes.Enums;
 using Bravatec.Xamarin.Forms.Classes.Interfaces;
 using Bravatec.Xamarin.Forms.Menu;
 using Xamarin.Forms;
-using Bravatec.Xamarin.Forms.Classes.StoredProcParams;
 
 namespace Bravatec.Xamarin.Shell
 {

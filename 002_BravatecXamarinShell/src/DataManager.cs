@@ -142,7 +142,7 @@ namespace Bravatec.Xamarin.Shell
             return manager;
         }
 
-        public void Logout(MenuData data)
+        public void Logout(Bravatec.Xamarin.Forms.Menu.MenuData data)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -316,7 +316,7 @@ namespace Bravatec.Xamarin.Shell
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess())));
+                                Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess())));
                             });
                         };
                     }

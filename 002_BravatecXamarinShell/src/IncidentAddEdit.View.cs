@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Bravatec.Xamarin.Forms.Vendor;
 
 namespace Bravatec.Xamarin.Shell
 {

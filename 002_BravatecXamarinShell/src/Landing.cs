@@ -8,7 +8,6 @@ using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Classes.Interfaces;
 using Bravatec.Xamarin.Forms.Controls;
 using Bravatec.Xamarin.Forms.Menu;
-using Bravatec.Xamarin.Forms.Menu.QuickLink;
 using FFImageLoading.Forms;
 using Plugin.DeviceInfo;
 using Xamarin.Forms;
@@ -934,7 +933,7 @@ namespace Bravatec.Xamarin.Shell
                   dm.l_CachedIndustryNews = l_IndustryNews.ToList();
                   dm.l_CachedIndustryResources = l_IndustryResources.ToList();
 
-                  Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(dm));
+                  Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
                });
             };
          });

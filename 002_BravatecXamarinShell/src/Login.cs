@@ -11,6 +11,7 @@ using static System.String;
 
 namespace Bravatec.Xamarin.Shell
 {
+    using Single = Bravatec.Xamarin.Forms.Single;
     public class Login : ContentPage
     {
         private const int APPLICATIONS_TABLE = 79;
@@ -230,7 +231,7 @@ namespace Bravatec.Xamarin.Shell
                 var deviceType = Device.RuntimePlatform;
 
                 var decryptedToken = SettingsManager.DecryptToken(SettingsManager.Load("ApiAuthToken"), deviceId);
-                var (success, result) = Task.Run(async () => await api.CallApiAsync<Bravatec.Core.Models.Sql.LookupResult>("/v1/account/user/sso?url=http%3A%2F%2F" + DependencyService.Get<Bravatec.Xamarin.Forms.Classes.Interfaces.IDeviceInfo>().GetBundleIdentifier())).Result;
+                var (success, result) = Task.Run(async () => await api.CallApiAsync<Bravatec.Core.Models.Sql.LookupResult>("/v1/account/user/sso?url=http%3A%2F%2F" + DependencyService.Get<Bravatec.Xamarin.Forms.Classes.Interfaces.IDeviceInfo>().GetBundleIdentifier(), RequestMethod.GET)).Result;
 
                 if (!success)
                 {
@@ -290,7 +291,7 @@ namespace Bravatec.Xamarin.Shell
                                                     var dm = new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess());
                                                     dm.l_ActivityEvents = l_ActivityLogin.ToList();
                                                     dm.av_SummaryCount = av_Summary;
-                                                    Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(dm));
+                                                    Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
                                                 });
                                             };
 
@@ -349,7 +350,7 @@ namespace Bravatec.Xamarin.Shell
                         var dm = new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess());
                         dm.l_ActivityEvents = l_ActivityLogin.ToList();
                         dm.av_SummaryCount = av_Summary;
-                        Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(dm));
+                        Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
                     });
                 };
             });
@@ -1025,7 +1026,7 @@ namespace Bravatec.Xamarin.Shell
                     d_Data.l_ActivityEvents = l_ActivityLogin.ToList();
                     d_Data.av_SummaryCount = av_Summary;
 
-                    Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(d_Data));
+                    Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(d_Data));
                 });
             });
 
@@ -1053,7 +1054,7 @@ namespace Bravatec.Xamarin.Shell
                         dm.av_SummaryCount = av_Summary;
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            generic_LoginPage.Navigation.PushModalAsync(new NavCtr(dm));
+                            generic_LoginPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
                         });
                     };
 

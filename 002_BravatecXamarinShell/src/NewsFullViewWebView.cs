@@ -13,7 +13,6 @@ using Bravatec.Core.Encoders;
 using Bravatec.Core.Sockets;
 using Microsoft.AppCenter.Crashes;
 using Plugin.SimpleAudioPlayer;
-using Bravatec.Xamarin.LocalStorage;
 using SkiaSharp.Views.Forms;
 using SkiaSharp;
 using Plugin.FilePicker;

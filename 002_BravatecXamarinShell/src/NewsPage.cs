@@ -4,8 +4,6 @@ using System.Linq;
 using Xamarin.Forms;
 
 using Bravatec.Xamarin.Forms.Menu;
-using Bravatec.Xamarin.Forms.Screens.Forms;
-using Bravatec.Xamarin.Forms.Screens.Screens;
 using Xamarin.Forms.Maps;
 
 using Bravatec.Core;

@@ -2,6 +2,7 @@ using Bravatec.Xamarin.Forms;
 using FFImageLoading.Svg.Forms;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using FFSvgImageSource = FFImageLoading.Svg.Forms.SvgImageSource;
@@ -1364,6 +1365,79 @@ namespace Bravatec.Xamarin.Shell
             {
                 this.s_BrandingName = value;
             }
+        }
+
+        private int i_BrandingId;
+        public int BrandingId
+        {
+            get
+            {
+                return this.i_BrandingId;
+            }
+            set
+            {
+                this.i_BrandingId = value;
+            }
+        }
+
+        private Color _campusAltPrimary;
+        public Color CampusAltPrimary
+        {
+            get
+            {
+                return this._campusAltPrimary;
+            }
+            set
+            {
+                this._campusAltPrimary = value;
+            }
+        }
+
+        private Color _campusAltSecondary;
+        public Color CampusAltSecondary
+        {
+            get
+            {
+                return this._campusAltSecondary;
+            }
+            set
+            {
+                this._campusAltSecondary = value;
+            }
+        }
+
+        private bool b_ShowCampusTileGradient;
+        public bool ShowCampusTileGradient
+        {
+            get
+            {
+                return this.b_ShowCampusTileGradient;
+            }
+            set
+            {
+                this.b_ShowCampusTileGradient = value;
+            }
+        }
+
+        /// <summary>
+        /// Footer icons by footer term: fills the selected and unselected footer icon lists
+        /// </summary>
+        public List<FooterIcons> l_FooterIcons
+        {
+            set
+            {
+                this.kvp_FooterIconsSelected = value.Select(s => new KeyValuePair<string, FFSvgImageSource>(s.FooterTerm, s.LocalSource)).ToList();
+                this.kvp_FooterIconsUnselected = value.Select(s => new KeyValuePair<string, FFSvgImageSource>(s.FooterTerm, s.UnselectedLocalSource)).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Picks the main menu the app shows after login
+        /// </summary>
+        /// <returns>The BaseMenuData type to build with (Options, bool sidebar)</returns>
+        public Type SelectMainMenu(Page currentPage, Options options, bool sidebar)
+        {
+            return typeof(Menu.MainMenuV3);
         }
 
 

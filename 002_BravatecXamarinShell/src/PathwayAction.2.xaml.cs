@@ -9,7 +9,6 @@ using FFImageLoading.Forms;
 using Bravatec.Xamarin.Forms.Menu;
 using Bravatec.Xamarin.Forms.Classes.Interfaces;
 using SkiaSharp.Views.Forms;
-using Bravatec.Xamarin.Forms.DataTemplates;
 
 namespace Bravatec.Xamarin.Shell
 {

@@ -7,6 +7,7 @@ using Bravatec.Xamarin.Forms;
 using Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell {
+    using ImageCircle = Bravatec.Xamarin.Forms.ImageCircle;
     public class QuizChoices : ContentPage {
         private List<SurveyDescriptions> activeQuizzes = new List<SurveyDescriptions>();
         private List<int> ActiveSurveyIds = new List<int>();

@@ -5,7 +5,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Bravatec.Xamarin.Forms;
-using Bravatec.Xamarin.ExtensionMethods;
 
 namespace Bravatec.Xamarin.Shell
 {

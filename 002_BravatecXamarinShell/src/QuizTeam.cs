@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Bravatec.Xamarin.Forms.Menu;
+using Bravatec.Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell
 {

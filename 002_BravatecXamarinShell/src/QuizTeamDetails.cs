@@ -11,6 +11,7 @@ using Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell
 {
+    using ImageCircle = Bravatec.Xamarin.Forms.ImageCircle;
     public class QuizTeamDetails : MenuContainerPage
     {
         private readonly DataManager dm;

@@ -2,10 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
-using FormsPages;
-using SettingsPages;
-using OptionPages;
-using GeneralPages;
 using Xamarin.Forms;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Menu;
@@ -18,7 +14,6 @@ using Plugin.DownloadManager.Abstractions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ComponentModel;
-using FormsPages.Widgets;
 
 namespace Bravatec.Xamarin.Shell
 {

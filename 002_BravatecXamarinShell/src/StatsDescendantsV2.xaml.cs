@@ -6,7 +6,6 @@ using Bravatec.Xamarin.Forms.Menu;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Bravatec.Xamarin.Forms.DataStore.Web;
 #endregion
 
 namespace Bravatec.Xamarin.Shell

@@ -622,12 +622,12 @@ namespace Bravatec.Xamarin.Shell
                 dm.DataAccess.CallProcedure(dm.SessionId, "Create_Meeting", new List<Param>
                 {
                     new Param {Name = "Title", Value = e_VideoCallName.Text},
-                    new Param {Name = "Start_Date", DBType = "datetime", Value = start, Direction = "Input"},
-                    new Param {Name = "End_Date", DBType = "datetime", Value = end, Direction = "Input"},
-                    new Param {Name = "User_List", DBType = "big_object_type_id_list", Value = loginNameIdStructures, Direction="Input"},
+                    new Param {Name = "Start_Date", Type = "datetime", Value = start, Direction = "Input"},
+                    new Param {Name = "End_Date", Type = "datetime", Value = end, Direction = "Input"},
+                    new Param {Name = "User_List", Type = "big_object_type_id_list", Value = loginNameIdStructures, Direction="Input"},
                     new Param {Name = "Amend_Id", Value = dm.MultiUser.MultiUserId},
-                    new Param {Name = "ReturnValue", DBType = "int", Value = "null", Direction="ReturnValue"},
-                    new Param {Name = "Id", DBType="BigInt", Value =Id, Direction="InputOutput"},
+                    new Param {Name = "ReturnValue", Type = "int", Value = "null", Direction="ReturnValue"},
+                    new Param {Name = "Id", Type="BigInt", Value =Id, Direction="InputOutput"},
                 },
                 res =>
                 {
@@ -676,7 +676,7 @@ namespace Bravatec.Xamarin.Shell
 
                                 dm.DataAccess.CallProcedure(dm.SessionId, "Get_Meeting", new List<Param>
                                         {
-                                            new Param {Name = "User_List", DBType = "Big_Object_Type_Id_List", Value = currentUserStructures, Direction="Input"},
+                                            new Param {Name = "User_List", Type = "Big_Object_Type_Id_List", Value = currentUserStructures, Direction="Input"},
                                         }, res_Updated =>
                                 {
                                     ev_Events.l_VideoCalls = dm.DataAccess.GetList<VideoCall>(res_Updated);
@@ -924,8 +924,8 @@ namespace Bravatec.Xamarin.Shell
 
                         dm.DataAccess.CallProcedure(dm.SessionId, "Get_Meeting", new List<Param>
                         {
-                            new Param {Name = "Id_List", DBType = "idlist", Value = callIds.Select(s => (object)s).ToArray(), Direction="Input"},
-                            new Param {Name = "User_List", DBType = "Big_Object_Type_Id_List", Value = loginNameIdStructures, Direction="Input"},
+                            new Param {Name = "Id_List", Type = "idlist", Value = callIds.Select(s => (object)s).ToArray(), Direction="Input"},
+                            new Param {Name = "User_List", Type = "Big_Object_Type_Id_List", Value = loginNameIdStructures, Direction="Input"},
                         }, res_Updated =>
                         {
                             var videoCalls = dm.DataAccess.GetList<VideoCall>(res_Updated);

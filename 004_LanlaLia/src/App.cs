@@ -54,8 +54,8 @@ namespace LanlaLia
 
 					if (modalPage is NavContainer)
 						menu = ((NavContainer)modalPage).m_Menu;
-					else if (modalPage is NavCtr)
-						menu = ((NavCtr)modalPage).m_Menu;
+					else if (modalPage is NavContainer)
+						menu = ((NavContainer)modalPage).m_Menu;
 				}
 
 				if (menu != null) {
@@ -74,7 +74,7 @@ namespace LanlaLia
 			// Login Successful, go to our app
 			login.LoginSuccessful += (sender, e) => {
 				Device.BeginInvokeOnMainThread(() => {
-					login.Navigation.PushModalAsync(new NavCtr(new Bravatec.Xamarin.Shell.DataManager(e.SessionId, e.options, e.MultiUserInfo, e.SingleUserInfo, e.User_Id, new Bravatec.Xamarin.Forms.DataAccess())));
+					login.Navigation.PushModalAsync(new NavContainer(new Bravatec.Xamarin.Shell.DataManager(e.SessionId, e.options, e.MultiUserInfo, e.SingleUserInfo, new Bravatec.Xamarin.Forms.DataAccess())));
 				});
 			};
 
@@ -92,15 +92,15 @@ namespace LanlaLia
             ((NavigationPage)MainPage).BarTextColor = options.NavBarText;
 
 			// Menu Data Actions by default
-			if (((Bravatec.Xamarin.Shell.Menu.MenuData)options.MenuData).Actions == null)
+			if (((Bravatec.Xamarin.Shell.Menu.BaseMenuData)options.MenuData).Actions == null)
 			{
-				((Bravatec.Xamarin.Shell.Menu.MenuData)options.MenuData).Actions = new Dictionary<string, Action>();
+				((Bravatec.Xamarin.Shell.Menu.BaseMenuData)options.MenuData).Actions = new Dictionary<string, Action>();
 			}
 
             // Add built in menu actions
-            if (!((Bravatec.Xamarin.Shell.Menu.MenuData)options.MenuData).Actions.ContainsKey("launch"))
+            if (!((Bravatec.Xamarin.Shell.Menu.BaseMenuData)options.MenuData).Actions.ContainsKey("launch"))
             {
-                ((Bravatec.Xamarin.Shell.Menu.MenuData)options.MenuData).Actions.Add("launch", () => Launch());
+                ((Bravatec.Xamarin.Shell.Menu.BaseMenuData)options.MenuData).Actions.Add("launch", () => Launch());
             }
 		}
 	}

@@ -58,6 +58,8 @@ namespace Bravatec.Xamarin.Forms.Menu
 
         private bool _hideNavigationTitles;
 
+        private Dictionary<string, Action> _actions;
+
         private bool _hasPageHeader;
 
         private RowDefinition _pageHeaderRow = new RowDefinition() { Height = new GridLength(0, GridUnitType.Absolute) };
@@ -224,6 +226,15 @@ namespace Bravatec.Xamarin.Forms.Menu
         {
             get => _hideNavigationTitles;
             set => _hideNavigationTitles = value;
+        }
+
+        /// <summary>
+        /// Named app actions the menus can run, e.g. "launch" to start the app again after logging out
+        /// </summary>
+        public Dictionary<string, Action> Actions
+        {
+            get => _actions;
+            set => _actions = value;
         }
 
         public bool HasPageHeader

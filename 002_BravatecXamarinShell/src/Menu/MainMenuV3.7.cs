@@ -67,7 +67,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                             case "Home":
                                 if (da_datamanager.b_ShowActivityBubble != ActivityBubbleShowing)
                                 {
-                                    await Application.Current.MainPage.Navigation.PushModalAsync(new NavCtr(da_datamanager));
+                                    await Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(da_datamanager));
                                 }
                                 break;
                             case "Courses":

@@ -12,7 +12,7 @@ namespace LanlaLia.Pages
 	/// </summary>
 	public class NavContainer : NavigationPage
 	{
-        internal Bravatec.Xamarin.Forms.Menu.Menu m_Menu;
+        public Bravatec.Xamarin.Forms.Menu.Menu m_Menu;
 
         public NavContainer(DataManager dataManager)
         {

@@ -1,0 +1,247 @@
+// Does the Android head's part on this machine: registers the platform services, points the app at the
+// server named by a setting, starts App, runs the main-thread queue, and shows the current page as text.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Bravatec.Xamarin.Forms;
+using Bravatec.Xamarin.Shell;
+using Xamarin.Forms;
+
+namespace LanlaLia.Host
+{
+	public static class Program
+	{
+		static TextReader input = Console.In;
+		static List<(string text, Action tap, Action<string> type)> actions = new List<(string, Action, Action<string>)>();
+		static WebView shownWebView;
+
+		public static int Main(string[] args)
+		{
+			var server = Setting(args, "--server", "LANLALIA_SERVER", "http://127.0.0.1:5080");
+			var data = Setting(args, "--data", "LANLALIA_DATA", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".lanlalia-host"));
+			Start(server, data);
+
+			Device.RunUntil(() => false, TimeSpan.FromSeconds(2));
+			while (true)
+			{
+				Console.WriteLine(Render());
+				Console.Write("> ");
+				var line = input.ReadLine();
+				if (line == null || line.Trim() == "quit")
+					return 0;
+				Device.BeginInvokeOnMainThread(() => Command(line.Trim()));
+				Device.RunUntil(() => false, TimeSpan.FromSeconds(1.5));
+			}
+		}
+
+		static string Setting(string[] args, string flag, string variable, string fallback)
+		{
+			int i = Array.IndexOf(args, flag);
+			if (i >= 0 && i + 1 < args.Length)
+				return args[i + 1];
+			return Environment.GetEnvironmentVariable(variable) ?? fallback;
+		}
+
+		/// <summary>
+		/// What the head does before and at App start: services, the server's address, the app itself
+		/// </summary>
+		public static LanlaLia.App Start(string server, string dataFolder)
+		{
+			Platform.Register(dataFolder);
+			Bravatec.Xamarin.Forms.Options.WebserviceUrl = server.TrimEnd('/') + "/MobileDataAccess/Service1.svc/";
+			Bravatec.Xamarin.Forms.Options.ForceCustomWebserviceInProduction = true;
+			Bravatec.Xamarin.Forms.Options.DebugWebserviceCalls = false;
+			Bravatec.Xamarin.Forms.Options.BravatecApiBaseUrl = new Uri(server);
+			Page.AlertHandler = (page, title, message, accept, cancel) =>
+			{
+				var answer = Ask("[" + title + "] " + message + (cancel == null ? " (" + accept + ")" : " (1 " + accept + ", 2 " + cancel + ")"));
+				return Task.FromResult(cancel == null || answer != "2");
+			};
+			Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
+			{
+				var choices = buttons.Concat(new[] { destruction, cancel }).Where(w => w != null).ToList();
+				var answer = Ask("[" + title + "] " + string.Join(", ", choices.Select((c, i) => (i + 1) + " " + c)));
+				return Task.FromResult(int.TryParse(answer, out int n) && n >= 1 && n <= choices.Count ? choices[n - 1] : cancel);
+			};
+			Device.OpenUriHandler = uri => Console.WriteLine("(browser opens " + uri + ")");
+
+			LanlaLia.App app = null;
+			Device.BeginInvokeOnMainThread(() =>
+			{
+				app = new LanlaLia.App();
+				app.SendStart();
+			});
+			Device.RunPending();
+			return app;
+		}
+
+		public static string Ask(string question)
+		{
+			Console.Write(question + " ? ");
+			return input.ReadLine()?.Trim() ?? "";
+		}
+
+		/// <summary>
+		/// The page the user sees: the top modal page or MainPage, through navigation pages to their current page
+		/// </summary>
+		public static Page CurrentPage
+		{
+			get
+			{
+				var page = Application.Current?.VisiblePage;
+				while (true)
+				{
+					if (page is NavigationPage nav && nav.CurrentPage != null)
+						page = nav.CurrentPage;
+					else if (page is MultiPage<Page> multi && multi.CurrentPage != null)
+						page = multi.CurrentPage;
+					else
+						return page;
+				}
+			}
+		}
+
+		public static string Render()
+		{
+			actions.Clear();
+			shownWebView = null;
+			var page = CurrentPage;
+			if (page == null)
+				return "(no page)";
+			var lines = new List<string> { "== " + (page.Title ?? page.GetType().Name) + " (" + page.GetType().Name + ") ==" };
+			var overlay = DependencyService.Get<ILoadingOverlayControl>() as LoadingOverlay;
+			if (overlay != null && overlay.IsOverlayVisible())
+				lines.Add("(busy: " + overlay.Text + ")");
+			foreach (var item in page.ToolbarItems)
+				Add(lines, "Toolbar " + item.Text, () => item.Activate(), null);
+			if (page is SlideOverKit.MenuContainerPage slide && slide.SlideMenu != null && slide.SlideMenu.IsShown)
+			{
+				lines.Add("-- menu --");
+				Walk(slide.SlideMenu, lines, 1);
+				lines.Add("-- page --");
+			}
+			Walk(page, lines, 0);
+			return string.Join(Environment.NewLine, lines);
+		}
+
+		static void Add(List<string> lines, string text, Action tap, Action<string> type)
+		{
+			actions.Add((text, tap, type));
+			lines.Add("[" + actions.Count + "] " + text);
+		}
+
+		static void Walk(Element element, List<string> lines, int depth)
+		{
+			if (element is VisualElement visual && !visual.IsVisible)
+				return;
+			var pad = new string(' ', Math.Min(depth, 8));
+			var tap = element is View view ? view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() : null;
+			if (tap != null)
+			{
+				var text = string.Join(" ", Texts(element).Take(4));
+				Add(lines, pad + "Tap: " + (text == "" ? element.GetType().Name : text), () => tap.SendTapped((View)element), null);
+				return;
+			}
+			switch (element)
+			{
+				case Label label:
+					var labelText = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+					if (!string.IsNullOrWhiteSpace(labelText))
+						lines.Add(pad + labelText.Trim());
+					return;
+				case Button button:
+					Add(lines, pad + "Button " + button.Text, () => button.SendClicked(), null);
+					return;
+				case Entry entry:
+					Add(lines, pad + "Entry " + entry.Placeholder + ": " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text), null, t => { entry.Text = t; entry.SendCompleted(); });
+					return;
+				case Editor editor:
+					Add(lines, pad + "Editor " + editor.Placeholder + ": " + editor.Text, null, t => editor.Text = t);
+					return;
+				case SearchBar search:
+					Add(lines, pad + "Search " + search.Placeholder + ": " + search.Text, null, t => search.Text = t);
+					return;
+				case Picker picker:
+					Add(lines, pad + "Picker " + picker.Title + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + " {" + string.Join(" | ", picker.Items) + "}", null,
+						t => picker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : picker.Items.IndexOf(t));
+					return;
+				case DatePicker date:
+					Add(lines, pad + "Date " + date.Date.ToString("yyyy-MM-dd"), null, t => date.Date = DateTime.Parse(t));
+					return;
+				case TimePicker time:
+					Add(lines, pad + "Time " + time.Time, null, t => time.Time = TimeSpan.Parse(t));
+					return;
+				case Switch toggle:
+					Add(lines, pad + "Switch " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = !toggle.IsToggled, null);
+					return;
+				case WebView web:
+					shownWebView = web;
+					Add(lines, pad + "Web page " + ((web.Source as UrlWebViewSource)?.Url ?? "(html)"), null, t => web.NavigateTo(t));
+					return;
+				case ListView list:
+					var cells = list.RealizeCells();
+					foreach (var cell in cells)
+					{
+						var item = cell.BindingContext;
+						var text = string.Join(" ", Texts(cell).Take(4));
+						Add(lines, pad + "Item " + (text == "" ? item?.ToString() : text), () => list.SendItemTapped(item), null);
+					}
+					return;
+			}
+			foreach (var child in element.LogicalChildren)
+				Walk(child, lines, depth + 1);
+		}
+
+		static IEnumerable<string> Texts(Element element)
+		{
+			if (element is VisualElement visual && !visual.IsVisible)
+				yield break;
+			if (element is Label label && !string.IsNullOrWhiteSpace(label.Text))
+				yield return label.Text.Trim();
+			if (element is Button button && !string.IsNullOrWhiteSpace(button.Text))
+				yield return button.Text.Trim();
+			foreach (var child in element.LogicalChildren)
+				foreach (var text in Texts(child))
+					yield return text;
+		}
+
+		/// <summary>
+		/// A number taps; a number and text types or picks; back; open URL; sleep; resume
+		/// </summary>
+		public static void Command(string line)
+		{
+			var parts = line.Split(' ', 2);
+			if (parts[0] == "back")
+			{
+				if (Application.Current.VisiblePage is Page top && !top.SendBackButtonPressed())
+					Console.WriteLine("(the app closes)");
+			}
+			else if (parts[0] == "open" && parts.Length == 2)
+			{
+				if (shownWebView != null)
+					shownWebView.NavigateTo(parts[1]);
+				else
+					Device.OpenUri(new Uri(parts[1]));
+			}
+			else if (parts[0] == "sleep")
+				Application.Current.SendSleep();
+			else if (parts[0] == "resume")
+				Application.Current.SendResume();
+			else if (int.TryParse(parts[0], out int n) && n >= 1 && n <= actions.Count)
+			{
+				var action = actions[n - 1];
+				if (parts.Length == 2 && action.type != null)
+					action.type(parts[1]);
+				else if (action.tap != null)
+					action.tap();
+				else if (action.type != null)
+					action.type("");
+			}
+			else
+				Console.WriteLine("(commands: a number taps, a number and text types or picks, back, open URL, sleep, resume, quit)");
+		}
+	}
+}
