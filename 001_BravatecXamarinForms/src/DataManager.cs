@@ -64,6 +64,11 @@ namespace Bravatec.Xamarin.Forms
 		public DataAccess DataAccess { get; set; }
 
 		/// <summary>
+		/// The configuration batch asked for with keyed generic configurations (Get_Keyed_Generic_Configurations)
+		/// </summary>
+		public string DefaultBatch { get; set; }
+
+		/// <summary>
 		/// Records what the user did in the app against the logged in user
 		/// </summary>
 		/// <param name="activityId">Activity type, e.g. EventHub.ButtonClickId</param>

@@ -29,6 +29,8 @@ namespace Bravatec.Xamarin.Forms
         public int? BrandingId; // BrandingId
         public string Version; // Version
         public string ThumbnailUrl; // ThumbnailUrl
+        public string Hosting_Type; // Hosting_Type ("Azure Storage" when the file is kept there)
+        public string Local_Url; // Local_Url
 
         public long Term_Match { get; set; } // Term_Match
         public long Last1Day { get; set; } // Last1Day

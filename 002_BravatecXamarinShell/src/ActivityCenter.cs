@@ -492,7 +492,7 @@ namespace Bravatec.Xamarin.Shell
 			else
 			{
 				pu = dm.l_ProductsUsed.FirstOrDefault(f => f.CustomCourseId == l.Id);
-				c.CheckConnectionBeforeLaunch(0, l.Id);
+				c.CheckConnectionBeforeLaunch(0, l.Id, "", pu != null && !String.IsNullOrWhiteSpace(pu.ScormLaunchUrl));
 			}
 		}
 	}

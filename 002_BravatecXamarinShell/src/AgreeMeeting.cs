@@ -63,13 +63,13 @@ namespace Bravatec.Xamarin.Shell
                             FontFamily = dm.Options.TextFamily,
                             Margin = new Thickness (10,20,0,0)
                         },
-                        dp_Date = new DatePickerExtended {
+                        (dp_Date = new DatePickerExtended {
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             HeightRequest = 45,
                             MinimumDate = DateTime.Now.Date,
                             Format = "dd/MM/yyyy",
                             Margin = new Thickness(10, 0)
-                        },
+                        }),
                         new Label
                         {
                             Text = "Time:",
@@ -80,7 +80,7 @@ namespace Bravatec.Xamarin.Shell
                             FontFamily = dm.Options.TextFamily,
                             Margin = new Thickness (10,20,0,0)
                         },
-                        tmp_Time = new Bravatec.Xamarin.Forms.TimePickerExtended
+                        (tmp_Time = new Bravatec.Xamarin.Forms.TimePickerExtended
                         {
                             Time = DateTime.Now.TimeOfDay,
                             BackgroundColor = dm.Options.InputBackgroundColor,
@@ -88,7 +88,7 @@ namespace Bravatec.Xamarin.Shell
                             PlaceholderTextColor = dm.Options.InputPlaceholderColor,
                             HeightRequest = 45,
                             Margin = new Thickness(10, 0)
-                        },
+                        }),
                         new Label
                         {
                             Text = "Location:",
@@ -99,14 +99,14 @@ namespace Bravatec.Xamarin.Shell
                             FontFamily = dm.Options.TextFamily,
                             Margin = new Thickness (10,20,0,0)
                         },
-                        e_Location = new Entry {
+                        (e_Location = new Entry {
                             Placeholder = "Meeting place",
                             BackgroundColor = Color.FromHex ("f2f2f2"),
                             TextColor = Color.FromRgb (64, 64, 64),
                             PlaceholderColor = Color.FromRgb (125, 125, 125),
                             Margin = new Thickness (10, 0),
                             HeightRequest = 45
-                        }
+                        })
                     }
                 }
             };

@@ -12,7 +12,7 @@ namespace Bravatec.Xamarin.Shell
 {
     public partial class AppraisalsContent : MenuContainerPage
     {
-        private void Build()
+        private void LoadAppraisalPage(Grid g_Main, DataManager dataManager, AppraisalAssignView aav)
         {
 
             g = new Grid { RowSpacing = 0 };
@@ -137,7 +137,7 @@ namespace Bravatec.Xamarin.Shell
                 }
             }
 
-            btn_Submit.Clicked += Btn_Submit_Clicked;
+            btn_Submit.Clicked += (sender, e) => Btn_Submit_Clicked(sender, e, dataManager, aav);
             btn_Complete.Clicked += Btn_Complete_Clicked;
             tap_DescriptionAndroid.Tapped += tap_DescriptionAndroid_Tapped;
         }

@@ -76,7 +76,7 @@ namespace Bravatec.Xamarin.Shell
             }
         }
 
-        void StarTapped(object sender, EventArgs e)
+        void StarTapped(AppraisalQuestions aq, string starPic1, string starPic2, AppraisalAnswers aa_Employee, AppraisalAnswers aa_Manager, object sender, EventArgs e)
         {
             if (b_ManagerEdit)
             {

@@ -113,7 +113,7 @@ namespace Bravatec.Xamarin.Shell
             AddToUpdateAppraisalAnswersList(c_State.aa_Manager);
         }
 
-        private async void AppraisalCompleteSwitch_Toggled(QuestionAnswerState c_State, string[] sa_Parameters, Switch sw, ToggledEventArgs e)
+        private async void AppraisalCompleteSwitch_Toggled(QuestionAnswerState c_State, string[] sa_Parameters, global::Xamarin.Forms.Switch sw, ToggledEventArgs e)
         {
             var answer = await this.DisplayActionSheet(sa_Parameters[1], null, null, "Yes", "No");
 
@@ -141,7 +141,7 @@ namespace Bravatec.Xamarin.Shell
             }
         }
 
-        private void cstarpicker_TapGestureRecognizer_Tapped(QuestionAnswerState c_State, string as_Star, int i_Section, Image img_Emp, Image img_Man, object x)
+        private void cstarpicker_TapGestureRecognizer_Tapped(QuestionAnswerState c_State, AppraisalSections as_Star, int i_Section, Image img_Emp, Image img_Man, object x)
         {
             string starPic1 = "Bravatec.Xamarin.Shell.Resources.star-1.png";
             string starPic2 = "Bravatec.Xamarin.Shell.Resources.star-2.png";

@@ -143,13 +143,13 @@ namespace Bravatec.Xamarin.Shell
 					aa_Existing_Employee = l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aqp.AppraisalQuestionId && c.MultiUserId == aav_Assign.EmployeeMultiUserId);
 					if (aa_Existing_Employee == null)
 					{
-						aa_Existing_Employee = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aqp.AppraisalQuestionId && c.AppraisalAnswerId == aav_Assign.EmployeeLatestAnswerId);
+						aa_Existing_Employee = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aqp.AppraisalQuestionId && c.MultiUserId == aav_Assign.EmployeeMultiUserId);
 					}
 
 					aa_Existing_Manager = l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aqp.AppraisalQuestionId && c.MultiUserId == aav_Assign.ManagerAnswerMuid);
 					if (aa_Existing_Manager == null)
 					{
-						aa_Existing_Manager = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aqp.AppraisalQuestionId && c.AppraisalAnswerId == aav_Assign.ManagerLatestAnswerId);
+						aa_Existing_Manager = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aqp.AppraisalQuestionId && c.MultiUserId == aav_Assign.ManagerAnswerMuid);
 					}
 
 					if (l_QuestionParams.Contains(aqp.AppraisalQuestionId.ToString()))
@@ -379,7 +379,7 @@ namespace Bravatec.Xamarin.Shell
 			AppraisalAnswers aa_ExistingOverridden_Employee = l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == aav_Assign.EmployeeMultiUserId);
 			if (aa_ExistingOverridden_Employee == null)
 			{
-				aa_ExistingOverridden_Employee = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.AppraisalAnswerId == aav_Assign.EmployeeLatestAnswerId);
+				aa_ExistingOverridden_Employee = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == aav_Assign.EmployeeMultiUserId);
 			}
 
 			if (aa_ExistingOverridden_Employee != null && aa_ExistingOverridden_Employee.AnswerOveridden.HasValue && aa_ExistingOverridden_Employee.AnswerOveridden.Value == 1)
@@ -395,7 +395,7 @@ namespace Bravatec.Xamarin.Shell
 			AppraisalAnswers aa_ExistingOverridden_Manager = l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == aav_Assign.ManagerAnswerMuid);
 			if (aa_ExistingOverridden_Manager == null)
 			{
-				aa_ExistingOverridden_Manager = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.AppraisalAnswerId == aav_Assign.ManagerLatestAnswerId);
+				aa_ExistingOverridden_Manager = l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == aav_Assign.ManagerAnswerMuid);
 			}
 
 			if (aa_ExistingOverridden_Manager != null && aa_ExistingOverridden_Manager.AnswerOveridden.HasValue && aa_ExistingOverridden_Manager.AnswerOveridden.Value == 1)

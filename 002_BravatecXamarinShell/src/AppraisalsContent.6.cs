@@ -9,16 +9,11 @@ using Plugin.Media;
 using FFImageLoading.Forms;
 using Xamarin.Essentials;
 using Bravatec.Xamarin.Forms.Controls;
-using PopupPage = Bravatec.Xamarin.Forms.PopupPage;
 using FFImageLoading.Transformations;
 using Plugin.Media.Abstractions;
 using System.Security.Cryptography;
 using Xamarin.Forms.Internals;
-using Bravatec.Xamarin.Shell.Forms;
-using Bravatec.Xamarin.Forms.StepProgressBar;
 using Newtonsoft.Json;
-using Bravatec.Xamarin.Forms.Platforms;
-using Bravatec.Xamarin.Shell.Forms.UserControl;
 using static Bravatec.Xamarin.Forms.AppraisalAssignView;
 using Xamarin.Forms.Shapes;
 

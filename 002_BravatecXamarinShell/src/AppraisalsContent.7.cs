@@ -4,12 +4,10 @@ namespace Bravatec.Xamarin.Shell
     using System.Linq;
     using global::Xamarin.Forms;
     using Bravatec.Xamarin.Forms;
-    using Bravatec.Xamarin.Forms.CustomOverrides;
     using Bravatec.Xamarin.Forms.Menu;
     using SkiaSharp;
     using SkiaSharp.Views.Forms;
     using FFImageLoading.Svg.Forms;
-    using Bravatec.Xamarin.Forms.Helpers;
     using FFImageLoading.Forms;
     using PCLStorage;
 

@@ -1344,7 +1344,7 @@ namespace Bravatec.Xamarin.Shell
 					return;
 				}
 
-				((Element)sw).IsEnabled = false;
+				((VisualElement)sw).IsEnabled = false;
 
 				string s_ClassId = ((Element)sw).ClassId.Replace("FinalSignOffNotMet", "").Replace("ViewResourceNotMet", "");
 				// Check if dependent on other sections completed before allowing to tick
@@ -1366,7 +1366,7 @@ namespace Bravatec.Xamarin.Shell
 						{
 							sw.OnCheckChanged -= SelfAuthToggled;
 							sw.IsChecked = false;
-							((Element)sw).IsEnabled = true;
+							((VisualElement)sw).IsEnabled = true;
 
 							Application.Current.MainPage.DisplayAlert("Locked", "This section is dependent on you completing the " + pi_Item.Description + " section", "OK");
 
@@ -1382,7 +1382,7 @@ namespace Bravatec.Xamarin.Shell
 					}
 				}
 
-				((Element)sw).IsEnabled = true;
+				((VisualElement)sw).IsEnabled = true;
 
 				if (sw_NAAuth != null && sw.IsChecked)
 				{

@@ -12,7 +12,6 @@ using SlideOverKit;
 using Plugin.DeviceInfo;
 using Plugin.FilePicker;
 using Microsoft.AppCenter.Crashes;
-using Bravatec.Xamarin.Forms.Annotations;
 using Plugin.Media.Abstractions;
 using FFImageLoading.Forms;
 using Bravatec.Xamarin.Forms.Controls;
@@ -21,7 +20,7 @@ using ImageCircle.Forms.Plugin.Abstractions;
 
 namespace Bravatec.Xamarin.Shell
 {
-	public class AuthsV2StaffList : MenuContainerPage
+	public class AuthsV2StaffList : Bravatec.Xamarin.Forms.Menu.MenuContainerPage
 	{
 		#region Properties
 
@@ -506,7 +505,7 @@ namespace Bravatec.Xamarin.Shell
 								{
 									if (l_Options.Count > 0)
 									{
-										string option = await App.Current.MainPage.DisplayActionSheet("Select Action", "Cancel", null, l_Options.ToArray());
+										string option = await Application.Current.MainPage.DisplayActionSheet("Select Action", "Cancel", null, l_Options.ToArray());
 										switch (option)
 										{
 											case "Open Resource":
@@ -857,7 +856,7 @@ namespace Bravatec.Xamarin.Shell
 
 			//Width of the device - i_Margin*2 - i_Arrow
 			List<AuthorisationGroups> l_Collection = new List<AuthorisationGroups>();
-			int w = (int)(App.Current.MainPage.Width - (i_Margin * 2) - i_Arrow);
+			int w = (int)(Application.Current.MainPage.Width - (i_Margin * 2) - i_Arrow);
 			if (w >= (i_BreadcrumbWidth * l_Breadcrumbs.Count))
 			{
 				//Show all breadcrumbs

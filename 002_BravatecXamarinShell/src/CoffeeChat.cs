@@ -110,7 +110,7 @@ namespace Bravatec.Xamarin.Shell
                         {
                             Task.Run(async () =>
                             {
-                                return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/archive", RequestMethod.Post, l_ChatIds);
+                                return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/archive", RequestMethod.POST, l_ChatIds);
                             });
 
                             this_CC.AllCoffeeChats.RemoveAll(r => r.Id == Id);
@@ -123,7 +123,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         Task.Run(async () =>
                         {
-                            return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/unarchive", RequestMethod.Put, l_ChatIds);
+                            return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/unarchive", RequestMethod.PUT, l_ChatIds);
                         });
 
                         this_CC.AllCoffeeChats.Add(this_CC.ArchivedCoffeeChats.First(f => f.Id == Id));
@@ -169,7 +169,7 @@ namespace Bravatec.Xamarin.Shell
 
                     Task.Run(async () =>
                     {
-                        return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/complete", RequestMethod.Put, l_ChatIds);
+                        return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/complete", RequestMethod.PUT, l_ChatIds);
                     });
 
                     this_CC.RefreshList();
@@ -462,6 +462,7 @@ namespace Bravatec.Xamarin.Shell
                 ToBeCompleted = summary.EndTime.TimeOfDay < now.TimeOfDay && summary.EndTime.Date.ToString("dd/MM/yyyy") == now.Date.ToString("dd/MM/yyyy") && summary.Status == CoffeeChatStatus.Waiting,
                 Archiveable = !summary.Archived,
                 Archived = summary.Archived,
+                IsYours = summary.IsYours,
                 ArchiveText = summary.Archived ? "Reactivate" : "Archive",
                 this_CC = this,
                 AcceptChat = () => AcceptCoffeeChat(summary.Id),
@@ -514,7 +515,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!rec_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/recipient?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/recipient?page={page}&pageSize={pageSize}", RequestMethod.GET);
 
                         if (!success)
                         {
@@ -552,7 +553,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!req_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/requester?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/requester?page={page}&pageSize={pageSize}", RequestMethod.GET);
 
                         if (!success)
                         {
@@ -592,7 +593,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!all_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat?page={page}&pageSize={pageSize}", RequestMethod.GET);
 
                         if (!success)
                         {
@@ -634,7 +635,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!arch_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/archived?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/archived?page={page}&pageSize={pageSize}", RequestMethod.GET);
 
                         if (!success)
                         {
@@ -826,7 +827,7 @@ namespace Bravatec.Xamarin.Shell
 
         private bool AcceptCoffeeChat(int coffeeChatId)
         {
-            Task.Run(async () => await Api.CallApiAsync<int>($"/v1/coffeechat/{coffeeChatId}/accept", RequestMethod.Put));
+            Task.Run(async () => await Api.CallApiAsync<int>($"/v1/coffeechat/{coffeeChatId}/accept", RequestMethod.PUT));
             RefreshList();
             return true;
         }

@@ -16,6 +16,7 @@ using Bravatec.Core.Logging.UsageLogging;
 
 namespace Bravatec.Xamarin.Shell
 {
+    using ImageCircle = Bravatec.Xamarin.Forms.ImageCircle;
     public class UserGroups
     {
         public int User_Group_Id;
@@ -116,19 +117,19 @@ namespace Bravatec.Xamarin.Shell
             switch (s.ClassId) 
             {
                 case "facebook":
-                    var fb = data.MultiUser.GenericConfigMultiLevel.FirstOrDefault(f => f.Generic_Configuration_Key_Id == (int)Bravatec.Xamarin.Forms.Settings.FACEBOOK_URL);
+                    var fb = data.MultiUser.GenericConfigMultiLevel.FirstOrDefault(f => f.Generic_Configuration_Key_Id == 406);
                     if (fb != null)
                         uri = fb.Value;
                 break;
 
                 case "twitter":
-                    var twitter = data.MultiUser.GenericConfigMultiLevel.FirstOrDefault(f => f.Generic_Configuration_Key_Id == (int)Bravatec.Xamarin.Forms.Settings.TWITTER_URL);
+                    var twitter = data.MultiUser.GenericConfigMultiLevel.FirstOrDefault(f => f.Generic_Configuration_Key_Id == 407);
                     if (twitter != null)
                         uri = twitter.Value;
                 break;
 
                 case "instagram":
-                    var instagram = data.MultiUser.GenericConfigMultiLevel.FirstOrDefault(f => f.Generic_Configuration_Key_Id == (int)Bravatec.Xamarin.Forms.Settings.INSTAGRAM_URL);
+                    var instagram = data.MultiUser.GenericConfigMultiLevel.FirstOrDefault(f => f.Generic_Configuration_Key_Id == 1432);
                     if (instagram != null)
                         uri = instagram.Value;
                 break;

@@ -484,9 +484,9 @@ namespace Bravatec.Xamarin.Shell
             {
                 var picTaken = await Controllers.MediaController.GetPhotoFromUserAction(DataManager);
 
-                if (picTaken.mediaFile != null)
+                if (picTaken.media != null)
                 {
-                    AttachImageSelection(picTaken.mediaFile);
+                    AttachImageSelection(picTaken.media);
                 }
             }
             catch (Exception e)

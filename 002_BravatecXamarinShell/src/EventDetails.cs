@@ -10,7 +10,8 @@ using Plugin.Calendars.Abstractions;
 using Plugin.Calendars;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using static Bravatec.Xamarin.Forms.CustomControls;
+using Location = Xamarin.Essentials.Location;
+using Position = Xamarin.Forms.Maps.Position;
 
 namespace Bravatec.Xamarin.Shell
 {

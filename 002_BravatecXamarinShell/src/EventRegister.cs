@@ -311,7 +311,7 @@ namespace Bravatec.Xamarin.Shell
         {
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetEventBookings", new List<Param> {
                 new Param("EventCourseId",eventsview.EventCourseId)
-                },callback: GetBookingsCompleted);
+                },CompletedEvent: GetBookingsCompleted);
         }
 
         private void GetBookingsCompleted(IAsyncResult result)
@@ -347,7 +347,7 @@ namespace Bravatec.Xamarin.Shell
                     new Param("Table_Id",107),
                     new Param("Key_Id",768)
                 },
-                callback: (ar) =>
+                CompletedEvent: (ar) =>
                 {
                     l_NotAttendingReasonsConfig = DataManager.DataAccess.GetList<Generic_Configuration>(ar);
 
@@ -369,7 +369,7 @@ namespace Bravatec.Xamarin.Shell
                         new Param("Active",1),
                         new Param("MultiUserIds","idlist",l_CurrentEventBooking.Select(s=>(object)s.MultiUserId).ToArray(),"Input")
                     },
-                    callback: (ar) =>
+                    CompletedEvent: (ar) =>
                     {
                         l_BookingNames = DataManager.DataAccess.GetList<MultiUserExtended>(ar);
 
@@ -399,7 +399,7 @@ namespace Bravatec.Xamarin.Shell
                         new Param("CurrentPage",1),
                         new Param("PageSize",100),
                         new Param("MultiUserIdList","idlist",l_BookingNames.Select(s=>(object)s.MultiUserId).ToArray(),"Input") },
-                    callback: (ar) =>
+                    CompletedEvent: (ar) =>
                     {
                         l_AttendeeSiteNames = DataManager.DataAccess.GetList<Site_View>(ar);
 
@@ -838,7 +838,7 @@ namespace Bravatec.Xamarin.Shell
                                 new Param("PageSize",10),
                                 new Param("ExcludeVirtualUsers",1)
                             },
-                        callback: (res) =>
+                        CompletedEvent: (res) =>
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
@@ -903,7 +903,7 @@ namespace Bravatec.Xamarin.Shell
                                 new Param("CertificateIssued",null),
                                 new Param("CancelledDate","datetime",null,"Input")
                             },
-                        callback: (res) =>
+                        CompletedEvent: (res) =>
                         {
                             #region Insert Active
                             var Result = DataManager.DataAccess.GetList<CreateEventBookingResult>(res);
@@ -1047,7 +1047,7 @@ namespace Bravatec.Xamarin.Shell
                         new Param("CertificateIssued",eb_Update.CertificateIssued),
                         new Param("CancelledDate","datetime",eb_Update.CancelledDate,"Input")
                     },
-                    callback: (ar) =>
+                    CompletedEvent: (ar) =>
                     {
                         var Result = DataManager.DataAccess.GetList<CreateEventBookingResult>(ar);
 
@@ -1060,7 +1060,7 @@ namespace Bravatec.Xamarin.Shell
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_TrainingRecord", new List<Param>{
                 new Param("TrainingRecordId", null),
                 new Param("MultiUserId",eventBooking.MultiUserId)},
-                callback: ar2 =>
+                CompletedEvent: ar2 =>
                 {
                     try
                     {
@@ -1084,7 +1084,7 @@ namespace Bravatec.Xamarin.Shell
                             new Param("CreateDate","datetime",training != null ? training.CreateDate.Value : DateTime.Now,"Input"),
                             new Param("AmendId","int",DataManager.MultiUser.MultiUserId,"Input"),
                             new Param("AmendDate","datetime",DateTime.Now,"Input"),
-                            new Param("TrainingRecordId",originalId)}, callback: ar =>
+                            new Param("TrainingRecordId",originalId)}, CompletedEvent: ar =>
                             {
                                 var result = DataManager.DataAccess.GetObject<StringResult>(ar);
                             });

@@ -1530,7 +1530,7 @@ namespace Bravatec.Xamarin.Shell
         void Lv_List_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             ((ListView)sender).SelectedItem = null;
-            var ev = e.Item as Events_View;
+            var ev = e.Item as EventsListItem;
             if (RegisterClicked) return;
 
             RegisterClicked = true;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Bravatec.HelperStuff;
 using FFImageLoading.Svg.Forms;
 using Plugin.Calendars;
 using Plugin.Calendars.Abstractions;

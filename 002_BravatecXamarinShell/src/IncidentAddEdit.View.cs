@@ -288,5 +288,105 @@ namespace Bravatec.Xamarin.Shell
             BuildOtherTab();
             #endregion
         }
+
+        /// <summary>
+        /// The Documents tab: the upload button, the uploading notice, the incident's images (sl_DocImages) and its other documents (lv_DocList), filled by DrawDocs
+        /// </summary>
+        private void BuildDocumentsTab()
+        {
+            btn_Upload = new Bravatec.Xamarin.Forms.BackgroundButton()
+            {
+                FontFamily = DataManager.Options.TextFamily,
+                FontSize = DataManager.Options.LargeTextSize,
+                Text = "Upload Image",
+                BackgroundColor = DataManager.Options.ButtonBackground,
+                TextColor = DataManager.Options.ButtonText,
+                FontAttributes = FontAttributes.Bold,
+                BorderRadius = DataManager.Options.MainButtonBorders
+            };
+            btn_Upload.Clicked += btn_Upload_Clicked;
+            sl_Documents.Children.Add(btn_Upload);
+
+            AddSpacer(sl_Documents);
+
+            ai_Uploading = new ActivityIndicator
+            {
+                Color = DataManager.Options.ActivityIndicatorColor,
+                IsVisible = false,
+                IsRunning = false,
+                HeightRequest = 30,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            f_Uploading = new Frame
+            {
+                IsVisible = false,
+                HasShadow = false,
+                Padding = 10,
+                BackgroundColor = Color.White,
+                Content = new StackLayout
+                {
+                    Children =
+                    {
+                        ai_Uploading,
+                        new FontLabel { FontFamily = DataManager.Options.TextFamily, Text = "Uploading...", FontSize = 14, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Center }
+                    }
+                }
+            };
+            sl_Documents.Children.Add(f_Uploading);
+
+            sl_DocImages = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                Spacing = 5
+            };
+            sl_Documents.Children.Add(sl_DocImages);
+
+            lv_DocList = new ListView
+            {
+                HasUnevenRows = true,
+                SeparatorColor = DataManager.Options.LightGrey,
+                ItemTemplate = new DataTemplate(() =>
+                {
+                    Label lbl_FileName = new Label { FontSize = 14, Margin = new Thickness(5, 10), VerticalOptions = LayoutOptions.Center };
+                    lbl_FileName.SetBinding(Label.TextProperty, "TitleText");
+                    lbl_FileName.SetBinding(Label.TextColorProperty, "TextColour");
+
+                    StackLayout sl_Row = new StackLayout { Children = { lbl_FileName } };
+                    sl_Row.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColour");
+
+                    return new ViewCell { View = sl_Row };
+                })
+            };
+            lv_DocList.ItemTapped += (sender, e) =>
+            {
+                ListViewItemDocument o_Doc = e.Item as ListViewItemDocument;
+                lv_DocList.SelectedItem = null;
+
+                if (o_Doc != null)
+                {
+                    DataManager.RecordActivity(34, "Incidents - Add Edit - Document Selected - DocumentId:" + o_Doc.DocumentId.ToString());
+                    Bravatec.Xamarin.Forms.HelperMethods.OpenLinkInNewPage(Bravatec.Xamarin.Forms.HelperMethods.GetUrl(o_Doc.AzureUrl));
+                }
+            };
+            sl_Documents.Children.Add(lv_DocList);
+        }
+
+        /// <summary>
+        /// The Other tab: any other information about the incident (Incidents.OtherComments)
+        /// </summary>
+        private void BuildOtherTab()
+        {
+            sl_Other.Children.Add(new FontLabel { FontFamily = DataManager.Options.TextFamily, Text = "Any other information:", FontSize = 14, TextColor = DataManager.Options.DarkText });
+            txt_OtherInformation = new Bravatec.Xamarin.Forms.EditorAutoHeight
+            {
+                Placeholder = "Type here...",
+                PlaceholderColor = c_PickerText,
+                FontSize = 16,
+                BackgroundColor = c_PickerBackground,
+                TextColor = c_PickerText,
+                Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeSentence)
+            };
+            sl_Other.Children.Add(txt_OtherInformation);
+        }
     }
 }

@@ -1347,7 +1347,7 @@ namespace Bravatec.Xamarin.Shell
                   if (news.Content != null)
                   {
                      rss_grid.Children.Add(
-                        new HtmlLabel
+                        new HtmlView
                         {
                            Text = news.Content.Replace("�", "'"),
                            HorizontalTextAlignment = TextAlignment.Start,

@@ -1,6 +1,7 @@
 namespace Bravatec.Xamarin.Shell
 {
     using global::Xamarin.Forms;
+    using EventApprovalObjectInfo = Bravatec.Xamarin.Forms.EventsListItem;
 
     public class ListViewEventsApproval : ViewCell
     {

@@ -72,7 +72,7 @@ namespace Bravatec.Xamarin.Shell
                                                         }
                                                         .BindingText(nameof(Marker.RowTopText))
                                                         .BindingTextColour(nameof(Marker.TextColour))
-                                                        .BindingContextChanged((sender, e) => {
+                                                        .WhenBindingContextChanged((sender, e) => {
                                                             Label lbl = (Label)sender;
                                                             if (string.IsNullOrEmpty(lbl.Text) || ((Label)sender).ClassId == "MODIFIED_TEXT")
                                                                 return;
@@ -92,7 +92,7 @@ namespace Bravatec.Xamarin.Shell
                                                             FontSize = 14,
                                                         }
                                                         .BindingText(nameof(Marker.RowBottomText))
-                                                        .BindingContextChanged((sender, e) => {
+                                                        .WhenBindingContextChanged((sender, e) => {
                                                             Label lbl = (Label) sender;
                                                             if (string.IsNullOrEmpty(lbl.Text) || ((Label)sender).ClassId == "MODIFIED_TEXT")
                                                                 return;

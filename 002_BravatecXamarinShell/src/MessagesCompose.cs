@@ -214,7 +214,7 @@ namespace Bravatec.Xamarin.Shell
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Children =
                             {
-                                e_Body = (_messageType != MessageType.New ? new ExpandableEditor
+                                (e_Body = (_messageType != MessageType.New ? new ExpandableEditor
                                 {
                                     TextColor = this.DataManager.Options.DarkText,
                                     BackgroundColor = Color.White,
@@ -228,7 +228,7 @@ namespace Bravatec.Xamarin.Shell
                                         Placeholder = "Your message",
                                         PlaceholderColor = Color.Gray,
                                         Margin = 5,
-                                })
+                                }))
                             }
             };
 

@@ -311,7 +311,7 @@ namespace Bravatec.Xamarin.Shell
                     case "Forward":
                         var txt = "FW: " + m_Message.MessageTitle.Replace("RE: ", "").Replace("FW: ", "");
                         DataManager.RecordActivity(34, "View Message - Reply Button");
-                        await Navigation.PushAsync(new MessagesCompose(DataManager, MessageInfo, MessageType.FORWARD, txt.DecodeEncodedNonAsciiCharacters(), null, m_ParentPage));
+                        await Navigation.PushAsync(new MessagesCompose(DataManager, MessageInfo, MessageType.Forward, txt.DecodeEncodedNonAsciiCharacters(), null, m_ParentPage));
                         break;
                     case "Reply":
                         var RecipList = new MultiUserSummary
@@ -322,7 +322,7 @@ namespace Bravatec.Xamarin.Shell
                         };
                         var txt2 = "RE: " + m_Message.MessageTitle.Replace("RE: ", "").Replace("FW: ", "");
                         DataManager.RecordActivity(34, "View Message - Reply Button");
-                        await Navigation.PushAsync(new MessagesCompose(DataManager, MessageInfo, MessageType.REPLY, txt2.DecodeEncodedNonAsciiCharacters(), new List<Recipient>{new Recipient
+                        await Navigation.PushAsync(new MessagesCompose(DataManager, MessageInfo, MessageType.Reply, txt2.DecodeEncodedNonAsciiCharacters(), new List<Recipient>{new Recipient
                         {
                             Id = RecipList.MultiUserId,
                             Type = "User",
@@ -373,7 +373,7 @@ namespace Bravatec.Xamarin.Shell
 
                     var str = "RE: " + m_Message.MessageTitle.Replace("RE: ", "").Replace("FW: ", "");
                     DataManager.RecordActivity(34, "View Message - Reply Button");
-                    Navigation.PushAsync(new MessagesCompose(DataManager, MessageInfo, MessageType.REPLY, str.DecodeEncodedNonAsciiCharacters(), new List<Recipient>{new  Recipient {
+                    Navigation.PushAsync(new MessagesCompose(DataManager, MessageInfo, MessageType.Reply, str.DecodeEncodedNonAsciiCharacters(), new List<Recipient>{new  Recipient {
                                 Id =RecipList.MultiUserId,
                                 Type ="User",
                                 Description=RecipList.Firstname + " " + RecipList.Surname
@@ -462,7 +462,7 @@ namespace Bravatec.Xamarin.Shell
                             }
                             var str = "RE: " + m_Message.MessageTitle.Replace("RE: ", "").Replace("FW: ", "");
                             DataManager.RecordActivity(34, "View Message - Reply All Button");
-                            Navigation.PushAsync(new MessagesCompose(DataManager, m_Message, MessageType.REPLY, str.DecodeEncodedNonAsciiCharacters(), repList, m_ParentPage));
+                            Navigation.PushAsync(new MessagesCompose(DataManager, m_Message, MessageType.Reply, str.DecodeEncodedNonAsciiCharacters(), repList, m_ParentPage));
                         };
                     });
                 }

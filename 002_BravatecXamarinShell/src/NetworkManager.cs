@@ -14,7 +14,7 @@ namespace Bravatec.Xamarin.Shell
         {
             get
             {
-                return Forms.Menu.Menu.MostRecentMenu?.Options as Options;
+                return Forms.Menu.Menu.DataManager?.Options as Options;
             }
         }
 

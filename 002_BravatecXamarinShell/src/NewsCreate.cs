@@ -75,7 +75,7 @@ namespace Bravatec.Xamarin.Shell
                         CreateItem = true;
 
                         //Record Activity
-                        DataManager.RecordActivity((int)RecordActivityItem.TapButton, $@"Add News - {kvp.Key} Button");
+                        DataManager.RecordActivity((int)Forms.EventHub.ButtonClickId, $@"Add News - {kvp.Key} Button");
 
                         await Navigation.PushAsync(new NewsCreateItem(DataManager, np_ParentNewsPage, this, kvp.Key));
                         await Task.Delay(500);

@@ -33,7 +33,7 @@ namespace Bravatec.Xamarin.Shell
 				}
 				else
 				{
-					this.DataManager.RecordActivity((int)HistoryId.ProductLaunch, "Courses - Attempted Launch ProductId:" + productUsed.ProductId);
+					this.DataManager.RecordActivity((int)ActivityType.Library, "Courses - Attempted Launch ProductId:" + productUsed.ProductId);
 
 					this._isNavigating = false;
 					base.DisplayAlert(string.IsNullOrWhiteSpace(productUsed.DisabledTitle) ? "This course is not available on this platform." : productUsed.DisabledTitle, string.IsNullOrWhiteSpace(productUsed.DisabledReason) ? "You need to take this course on a Silverlight enabled computer." : productUsed.DisabledReason, "OK");

@@ -19,7 +19,7 @@ using Xamarin.Forms.Maps;
 
 namespace Bravatec.Xamarin.Shell
 {
-    public partial class PathwayAction : MenuContainerPage
+    public partial class PathwayAction : Forms.Menu.MenuContainerPage
     {
         #region GetDatas
         private void GetMultiUsersValidCustomCoursesCompleted(IAsyncResult result)
@@ -308,82 +308,9 @@ namespace Bravatec.Xamarin.Shell
 
                     TapGestureRecognizer tap = new TapGestureRecognizer()
                     {
-                        Command = new Command(async o =>
+                        Command = new Command(o =>
                         {
-                            DataManager.Options.PushedState = new object();
-                            if (vp.ProductId == 0)
-                            {
-                                DataManager.Options.PushedState = vp.CustomCourseId;
-                            }
-                            else
-                            {
-                                DataManager.Options.PushedState = vp.ProductId;
-                            }
-                            DataModel.MobileConfigurationPathwayAction mcpa = DataManager.l_PathwayActions.FirstOrDefault(w => w.ItemId == pi.Id);
-
-                            if (pi.AlternativeAction.ToLower() == "sublist")
-                            {
-                                StackLayout stack = new StackLayout
-                                {
-                                    BackgroundColor = DataManager.Options.Background,
-                                    Padding = new Thickness(30, 20),
-                                    VerticalOptions = LayoutOptions.CenterAndExpand
-                                };
-                                if (DataManager.Options.LCTemplate == 3
-                                           || DataManager.Options.LCTemplate == 4)
-                                {
-                                    stack.BackgroundColor = Color.Transparent;
-                                }
-                                ListView l = new ListView
-                                {
-                                    HasUnevenRows = true,
-                                    SeparatorColor = Color.Transparent,
-                                    ItemsSource = DataManager.l_PathwayItemsSub.Where(s => s.ItemId == vp.ProductId).ToList(),
-                                    ItemTemplate = new DataTemplate(() =>
-                                    {
-                                        var v = new ViewCell();
-                                        var l2 = new Label
-                                        {
-                                            Margin = new Thickness(4, 8, 4, 4),
-                                            TextColor = DataManager.Options.DarkText,
-                                            FontSize = 11,
-                                            VerticalOptions = LayoutOptions.CenterAndExpand,
-                                            HorizontalOptions = LayoutOptions.FillAndExpand
-                                        };
-                                        l2.SetBinding(Label.TextProperty, "Description");
-                                        v.View = l2;
-                                        v.Tapped += (sender, e) =>
-                                        {
-                                            DataModel.PathwayItems pi2 = DataManager.l_PathwayItemsSub.FirstOrDefault(x => x.Id == (((PathwayItems)(((ViewCell)sender).BindingContext)).Id));
-                                            if (pi2 != null)
-                                            {
-                                                DataModel.MobileConfigurationPathwayAction mcpa_sub = DataManager.l_PathwayActions.FirstOrDefault(w => w.ItemId == pi2.Id);
-                                                PerformAction(pi2.AlternativeAction, pi2.Action_Data, pu, vp, mcpa, mcpa_sub);
-                                            }
-                                        };
-                                        return v;
-                                    })
-                                };
-                                stack.Children.Add(l);
-
-                                SlideMenuView modal = new SlideMenuView
-                                {
-                                    BackgroundColor = DataManager.Options.Background,
-                                };
-                                modal.Content = stack;
-                                modal.MenuOptions.SlidePosition = MenuSlidePosition.Top;
-                                modal.MenuOptions.SlideSize = 0.8;
-                                modal.MenuOptions.FullCloseEnable = true;
-                                SlideMenuService.Menu.OpenSlideMenu(modal);
-                                modal.OnCloseSelected += delegate (object sender, EventArgs e)
-                                {
-                                    SlideMenuService.Menu.CloseSlideMenu();
-                                };
-                            }
-                            else
-                            {
-                                PerformAction(pi.AlternativeAction, pi.Action_Data, pu, vp, mcpa);
-                            }
+                            LoopThroughDependencies(l_DependencyItems.Where(w => w.Object_Id == pi.Id).ToList(), "Course", vp, pu, pi, g);
                         })
                     };
                     g_Btn.GestureRecognizers.Add(tap);

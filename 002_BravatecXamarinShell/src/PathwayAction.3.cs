@@ -152,23 +152,23 @@ namespace  Bravatec.Xamarin.Shell
                                 }
                                 else
                                 {
-                                    DisplayAlert("", "You don't currently have access to this content");
+                                    DisplayAlert("", "You don't currently have access to this content", "OK");
                                 }
                                 sl_List.InputTransparent = false;
                             });
                         }
                         , (obj1) =>
                         {
-                            Device.BeginInvokeOnMainThread(() =>
+                            Device.BeginInvokeOnMainThread(async () =>
                             {
-                                DisplayAlert("", "There has been a problem loading this, check your internet connection", "Move", "Back", (b) =>
+                                bool b = await DisplayAlert("", "There has been a problem loading this, check your internet connection", "Move", "Back");
                                 {
                                     if (b)
                                     {
                                         OpenResourceItem(pi, g);
                                     }
                                     sl_List.InputTransparent = false;
-                                });
+                                }
                             }
                             );
                         }

@@ -187,7 +187,7 @@ namespace Bravatec.Xamarin.Shell
 					HorizontalOptions = LayoutOptions.Center,
 					VerticalOptions = LayoutOptions.Center
 				};
-				if (DataManager.l_ResourceIdsViewed.Where(c => c.ResourceId == pi.Action_Data).Count() == 1)
+				if (DataManager.l_ResourceIdsViewed.Where(c => c.ResourceId.ToString() == pi.Action_Data).Count() == 1)
 				{
 					DataManager.l_PathwayItems.First(w => w.Action_Data == pi.Action_Data).ItemComplete = true;
 					if (!DataManager.Options.BespokeCourseStatusIcons)
@@ -205,7 +205,7 @@ namespace Bravatec.Xamarin.Shell
 				{
 					Command = new Command((x) =>
 					{
-						r_ClickedResource = DataManager.l_AllResources.First(f => f.ResourceId == pi.Action_Data);
+						r_ClickedResource = DataManager.l_AllResources.First(f => f.ResourceId.ToString() == pi.Action_Data);
 						if (r_ClickedResource.Hosting_Type == "Azure Storage")
 						{
 							DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAzureStorageUrl", new List<Param>
@@ -215,7 +215,7 @@ namespace Bravatec.Xamarin.Shell
 						}
 						else
 						{
-							OpenBookshelfItem((int)pi.Action_Data, pi.Action_Data_2, pi.Description);
+							OpenBookshelfItem(int.Parse(pi.Action_Data), pi.Action_Data_2, pi.Description);
 						}
 					})
 				});

@@ -226,7 +226,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationGroupsByMultiId", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, ar =>
                         {
-                            DataManager.l_MultiAuthGroups = DataManager.DataAccess.GetList<Authorisation_Groups>(ar);
+                            DataManager.l_MultiAuthGroups = DataManager.DataAccess.GetList<AuthorisationGroups>(ar);
 
                             Device.BeginInvokeOnMainThread(() => {
                                 g_Main.Children.Add(ai_Loading, 0, 1);
@@ -275,7 +275,7 @@ namespace Bravatec.Xamarin.Shell
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 g_Main.Children.Add(ai_Loading, 0, 1);
-                                DrawAppraisals(l_Appraisals);
+                                DrawUserAppraisals(l_Appraisals);
                             });
                         }
                         catch (Exception ex)
@@ -396,12 +396,44 @@ namespace Bravatec.Xamarin.Shell
             }
         }
 
+        /// <summary>
+        /// Draws the pathway's resources, marking the ones the user has viewed (l_Viewed)
+        /// </summary>
+        private void DrawResources(string s_Action)
+        {
+            DataManager.l_ResourceIdsViewed = l_Viewed;
+
+            DrawBookshelf(s_Action.ToLower().Contains("category"));
+        }
+
+        /// <summary>
+        /// Gets the user's event bookings, then draws the pathway's events
+        /// </summary>
+        private void GetCurrentEventBookings()
+        {
+            DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetEventBookings", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId), new Param("IncludeDetails", 1) }, ar =>
+            {
+                try
+                {
+                    l_CurrentEventBooking = DataManager.DataAccess.GetList<EventBooking>(ar);
+
+                    Device.BeginInvokeOnMainThread(DrawEventList);
+                }
+                catch (Exception ex)
+                {
+                    Device.BeginInvokeOnMainThread(() => {
+                        Application.Current.MainPage.DisplayAlert("Error whilst appearing", ex.Message + "\nst: " + ex.StackTrace, "Close");
+                    });
+                }
+            });
+        }
+
         #region Products
         private void GetProductsUsedCompleted(IAsyncResult result)
         {
             try
             {
-                DataManager.l_ProductsUsed = DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.ProductsUsed>(result, processUserEval: true);
+                DataManager.l_ProductsUsed = DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.ProductsUsed>(result, true);
 
                 DataManager.l_ProductsUsed = DataManager.l_ProductsUsed.Where(w => w.Active).ToList();
 
@@ -430,7 +462,7 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
-                List<MultiUsersValidUsers_Employees_View> l_ValidProducts = DataManager.DataAccess.GetList<MultiUsersValidUsers_Employees_View>(result, processUserEval: true);
+                List<MultiUsersValidUsers_Employees_View> l_ValidProducts = DataManager.DataAccess.GetList<MultiUsersValidUsers_Employees_View>(result, true);
 
                 DataManager.l_PathwayValidProducts.Clear();
 

@@ -31,7 +31,7 @@ namespace Bravatec.Xamarin.Shell
         }
 
         public DataManager dm;
-        Menu _currentMenu;
+        Forms.Menu.Menu _currentMenu;
         GetPathwayResult gpr_Current;
         // List used to hold all used types in the pathway tile items
         public List<string> l_ActionTypes = new List<string>();
@@ -291,7 +291,7 @@ namespace Bravatec.Xamarin.Shell
                     Page main = Application.Current.MainPage;
                     foreach (Page p in main.Navigation.NavigationStack.Reverse())
                     {
-                        if (p is Menu)
+                        if (p is Forms.Menu.Menu)
                         {
                             break;
                         }
@@ -315,7 +315,7 @@ namespace Bravatec.Xamarin.Shell
                             await Application.Current.MainPage.Navigation.PushAsync(new Courses(da_datamanager));
                             break;
                         case "Bookshelf":
-                            await Application.Current.MainPage.Navigation.PushAsync(new Bookshelf(da_datamanager));
+                            await Application.Current.MainPage.Navigation.PushAsync(new Bookshelf(da_datamanager, 0));
                             break;
                         case "Stats":
                             await Application.Current.MainPage.Navigation.PushAsync(new Stats(da_datamanager));
@@ -826,7 +826,7 @@ namespace Bravatec.Xamarin.Shell
                         {
                             List<int> l_PCIds = l_CategoryItems.GroupBy(g => g.Category_Id).Select(s => s.First().Category_Id.Value).ToList();
                             List<PathwayCategory> l_Categories = dm.l_PathwayCategories.Where(w => l_PCIds.Contains(w.Id)).ToList();
-                            Application.Current.MainPage.Navigation.PushAsync(new Menu(new PathwayCategoryMenu(dm, l_Categories, tileName, pg_ClickedGroup), dm));
+                            Application.Current.MainPage.Navigation.PushAsync(new Forms.Menu.Menu(new PathwayCategoryMenu(dm, l_Categories, tileName, pg_ClickedGroup), dm));
                             return false;
                         }
 
@@ -844,7 +844,7 @@ namespace Bravatec.Xamarin.Shell
                 List<PathwayFolder> pathwayFolders = dm.l_PathwayFolders.Where(w => w.Parent_Id == tileName.Id && w.Description != ".").ToList();
 
                 //always need to pass a list of groups even if its only one group
-                Application.Current.MainPage.Navigation.PushAsync(new Menu(new PathwayGenericFolder(dm, gpr_Current, pathwayFolders, new List<PathwayGroup> { pg_ClickedGroup }, l_ActionTypes), dm));
+                Application.Current.MainPage.Navigation.PushAsync(new Forms.Menu.Menu(new PathwayGenericFolder(dm, gpr_Current, pathwayFolders, new List<PathwayGroup> { pg_ClickedGroup }, l_ActionTypes), dm));
                 dm.RecordActivity(EventHub.ButtonClickId, "Menu Button - Pathway Folder");
             });
         }

@@ -14,6 +14,7 @@ using Bravatec.Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Essentials;
 using Bravatec.Xamarin.Forms.Menu;
+using Position = Bravatec.Xamarin.Forms.Position;
 
 namespace Bravatec.Xamarin.Shell
 {

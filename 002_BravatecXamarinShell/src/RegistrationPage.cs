@@ -258,7 +258,7 @@ namespace Bravatec.Xamarin.Shell
 
         private async void EmployeeCheck()
         {
-            if (await App.Current.MainPage.DisplayAlert("Employee?", "Are you an employee of " + options.BrandingName + "?", "Yes", "No"))
+            if (await Application.Current.MainPage.DisplayAlert("Employee?", "Are you an employee of " + options.BrandingName + "?", "Yes", "No"))
             {
                 await DisplayAlert("Account Exists", "You already have an account if you don't know your login please speak to your manager.", "Ok");
                 await Navigation.PopAsync();

@@ -101,7 +101,7 @@ namespace Bravatec.Xamarin.Shell
             switch (this.HandlerType)
             {
                 case ResourceHandlerType.YouTube:
-                    _dataManager.PlayVideo(Resource.Description, this.Resource.FileName, ResourceId);
+                    _dataManager.PlayVideo(Resource.Description, this.Resource.FileName, ResourceId, 0);
                     OnResourceOpened(this, new EventArgs());
                     return;
                 case ResourceHandlerType.Video:
@@ -140,7 +140,7 @@ namespace Bravatec.Xamarin.Shell
 
                 if (this.HandlerType == ResourceHandlerType.Video)
                 {
-                    _dataManager.PlayVideo(Resource.Description, data.Value, ResourceId);
+                    _dataManager.PlayVideo(Resource.Description, data.Value, ResourceId, 0);
                     OnResourceOpened(this, new EventArgs());
                     return;
                 }
@@ -172,7 +172,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 if (this.Resource.FileName.ToLower().Contains("youtube.com/") || this.Resource.FileName.ToLower().Contains("youtu.be/"))
                 {
-                    _dataManager.PlayVideo(description, this.Resource.FileName, ResourceId);
+                    _dataManager.PlayVideo(description, this.Resource.FileName, ResourceId, 0);
                     OnResourceOpened(this, new EventArgs());
                     return;
                 }

@@ -5,6 +5,7 @@ using Bravatec.Xamarin.Forms;
 using System.Collections.Generic;
 using FFImageLoading.Forms;
 using Xamarin.Forms.Maps;
+using Position = Xamarin.Forms.Maps.Position;
 
 namespace Bravatec.Xamarin.Shell
 {

@@ -725,7 +725,7 @@ namespace Bravatec.Xamarin.Shell
             sv = new ScrollView { Content = sl, BackgroundColor = DataManager.Options.PageBackground, Padding = 0 };
             Content = sv;
 
-            if ((sl_ParentPage.SelectedTab) == SocialLearning.Tab.Social)
+            if ((sl_ParentPage.SelectedTab) == SocialLearning.Tab.Live)
             {
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "MarkUserUploadViewed", new List<Param>() { new Param("MultiUserId", DataManager.MultiUser.MultiUserId), new Param("UserUploadId", u_ItemInfo.Id) }, j =>
                 {

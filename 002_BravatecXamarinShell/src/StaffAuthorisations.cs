@@ -325,7 +325,7 @@ namespace Bravatec.Xamarin.Shell
                                                           switch (result)
                                                           {
                                                               case "Open Resource":
-                                                                  await Navigation.PushAsync(new AuthorisationsResources(dataManager, av, null));
+                                                                  await Navigation.PushAsync(new AuthorisationsResources(DataManager, av, null));
                                                                   break;
 
 

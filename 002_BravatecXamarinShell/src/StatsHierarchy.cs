@@ -119,7 +119,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     g_Back.Opacity = 0.5;
                     g_Back.FadeTo(1, 250);
-                    DataManager.RecordActivity((int)eActivityCodes.UsedStats, "Stats - Hierarchy - Back Up A Level");
+                    DataManager.RecordActivity(Forms.DataEnums.Activities.UI_Action, "Stats - Hierarchy - Back Up A Level");
                     GoBack();
                 })
             });
@@ -323,7 +323,7 @@ namespace Bravatec.Xamarin.Shell
                             int i_SelectedUserId = int.Parse(bv_HitArea.ClassId.Substring(0, bv_HitArea.ClassId.IndexOf("-", StringComparison.Ordinal)));
                             string s_SelectedName = bv_HitArea.ClassId.Substring(bv_HitArea.ClassId.IndexOf("-", StringComparison.Ordinal) + 1);
 
-                            DataManager.RecordActivity((int)eActivityCodes.UsedStats, "Stats - Hierarchy - Selected MultiUserId:" + i_SelectedUserId);
+                            DataManager.RecordActivity(Forms.DataEnums.Activities.UI_Action, "Stats - Hierarchy - Selected MultiUserId:" + i_SelectedUserId);
                             GetDescendants(i_SelectedUserId, s_SelectedName);
                         }
                         else
@@ -404,7 +404,7 @@ namespace Bravatec.Xamarin.Shell
                         s_ParentPage.p_TrainRec.LoadTrainingRecord(i_SelectedUserId, Name, Position);
                         s_ParentPage.p_TrainRec.ChangeMyStatsLabel(Name);
 
-                        DataManager.RecordActivity((int)eActivityCodes.UsedStats, "Stats - Hierarchy - Descendant Stats Button for MultiUserId:" + i_SelectedUserId);
+                        DataManager.RecordActivity(Forms.DataEnums.Activities.UI_Action, "Stats - Hierarchy - Descendant Stats Button for MultiUserId:" + i_SelectedUserId);
                         s_ParentPage.SwitchPage(StatsPage.DescStats);
 
                         if (((Grid)Content).Children[0] is StatsNavButtons)
@@ -433,7 +433,7 @@ namespace Bravatec.Xamarin.Shell
                         int i_SelectedUserId = int.Parse(img_NextStats.ClassId.Substring(0, img_NextStats.ClassId.IndexOf("-", StringComparison.Ordinal)));
                         string s_SelectedName = img_NextStats.ClassId.Substring(img_NextStats.ClassId.IndexOf("-", StringComparison.Ordinal) + 1);
 
-                        DataManager.RecordActivity((int)eActivityCodes.UsedStats, "Stats - Hierarchy - Descendant Stats Button for MultiUserId:" + i_SelectedUserId);
+                        DataManager.RecordActivity(Forms.DataEnums.Activities.UI_Action, "Stats - Hierarchy - Descendant Stats Button for MultiUserId:" + i_SelectedUserId);
                         GetDescendants(i_SelectedUserId, s_SelectedName);
                     })
                 });
@@ -467,7 +467,7 @@ namespace Bravatec.Xamarin.Shell
                 s_ParentPage.p_DescStatsV2.LoadDescLoggedInUserStats(i_MultiUserId);
             }
 
-            DataManager.RecordActivity((int)eActivityCodes.UsedStats, "Stats - Hierarchy - Training Record Button for MultiUserId:" + i_MultiUserId);
+            DataManager.RecordActivity(Forms.DataEnums.Activities.UI_Action, "Stats - Hierarchy - Training Record Button for MultiUserId:" + i_MultiUserId);
 
             s_ParentPage.SwitchPage(StatsPage.MyStats);
 

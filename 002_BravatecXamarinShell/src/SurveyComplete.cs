@@ -57,7 +57,7 @@ namespace Bravatec.Xamarin.Shell
             }
             else
             {
-                Application.Current.MainPage = new NavigationPage(Menu.Instance);
+                Application.Current.MainPage = new NavigationPage(Forms.Menu.Menu.Instance);
             }
         }
         protected override void OnAppearing()

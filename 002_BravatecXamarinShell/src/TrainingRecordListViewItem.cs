@@ -18,8 +18,8 @@ namespace Bravatec.Xamarin.Shell
         {
             get
             {
-                DateTime? StartDate = base.StartDate.GetMirivoDateTime();
-                DateTime? StopDate = base.EndDate.GetMirivoDateTime();
+                DateTime? StartDate = HelperMethods.GetMirivoDateTime(base.StartDate);
+                DateTime? StopDate = HelperMethods.GetMirivoDateTime(base.EndDate);
                 string s = "";
                 if (StartDate.HasValue)
                 {
@@ -86,9 +86,9 @@ namespace Bravatec.Xamarin.Shell
         {
             get
             {
-                if(base.StartDate.GetMirivoDateTime().HasValue)
+                if(HelperMethods.GetMirivoDateTime(base.StartDate).HasValue)
                 {
-                    return base.StartDate.GetMirivoDateTime().Value.ToString("yyyy");
+                    return HelperMethods.GetMirivoDateTime(base.StartDate).Value.ToString("yyyy");
                 }
                 return DateTime.Now.ToString("yyyy");
             }

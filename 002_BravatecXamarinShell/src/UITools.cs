@@ -303,7 +303,7 @@ namespace Bravatec.Xamarin.Shell
                     double targetY = yOffset - (originY * l_Image.Height) * (currentScale - startScale);
 
                     // Apply translation based on the change in origin.
-                    l_Image.TranslateTo(targetX.Clamp(-l_Image.Width * (currentScale - 1), 0), targetY.Clamp(-l_Image.Height * (currentScale - 1), 0), 0, Easing.Linear);
+                    l_Image.TranslateTo(Math.Clamp(targetX, -l_Image.Width * (currentScale - 1), 0), Math.Clamp(targetY, -l_Image.Height * (currentScale - 1), 0), 0, Easing.Linear);
 
                     // Apply scale factor
                     l_Image.Scale = currentScale;

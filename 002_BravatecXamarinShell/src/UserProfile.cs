@@ -12,6 +12,7 @@ using Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell
 {
+    using ImageCircle = Bravatec.Xamarin.Forms.ImageCircle;
     public class UserProfile : MenuContainerPage
     {
         private readonly ScrollView sv_info;

@@ -136,7 +136,7 @@ namespace Bravatec.Xamarin.Shell
                 BackgroundColor = Options.VideosPageBackground,
                 SeparatorVisibility = SeparatorVisibility.None
             };
-            lv_Playlists.ItemTemplate = new DataTemplate(typeof(Bravatec.Xamarin.Forms.ListViewBookshelfWithIcon));
+            lv_Playlists.ItemTemplate = new DataTemplate(typeof(Bravatec.Xamarin.Forms.ListViewRowWithIconNoDesc));
             lv_Playlists.ItemTapped += PlaylistItemClicked;
             Grid.SetColumnSpan(lv_Playlists, 2);
             Grid.SetRow(lv_Playlists, 1);

@@ -34,7 +34,7 @@ namespace Bravatec.Xamarin.Shell
             if (global::Xamarin.Forms.Device.RuntimePlatform == "Android")
                 lv_Playlists.RowHeight = 55;
 
-            lv_Playlists.ItemTemplate = new DataTemplate(typeof(Bravatec.Xamarin.Forms.ListViewBookshelfWithIcon));
+            lv_Playlists.ItemTemplate = new DataTemplate(typeof(Bravatec.Xamarin.Forms.ListViewRowWithIconNoDesc));
             lv_Playlists.ItemTapped += PlaylistItemClicked;
 
             this.Content = this.lv_Playlists;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Bravatec.Xamarin.Forms;
 using Xamarin.Forms;
+using Bravatec.Xamarin.Forms.Menu;
 using Bravatec.Xamarin.Shell.Menu;
 using Bravatec.Xamarin.Shell;
 

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Bravatec.Xamarin.Forms;
@@ -17,6 +19,7 @@ namespace LanlaLia.Host
 		static TextReader input = Console.In;
 		static List<(string text, Action tap, Action<string> type)> actions = new List<(string, Action, Action<string>)>();
 		static WebView shownWebView;
+		static string server;
 
 		public static int Main(string[] args)
 		{
@@ -50,6 +53,7 @@ namespace LanlaLia.Host
 		/// </summary>
 		public static LanlaLia.App Start(string server, string dataFolder)
 		{
+			Program.server = server;
 			Platform.Register(dataFolder);
 			Bravatec.Xamarin.Forms.Options.WebserviceUrl = server.TrimEnd('/') + "/MobileDataAccess/Service1.svc/";
 			Bravatec.Xamarin.Forms.Options.ForceCustomWebserviceInProduction = true;
@@ -57,8 +61,12 @@ namespace LanlaLia.Host
 			Bravatec.Xamarin.Forms.Options.BravatecApiBaseUrl = new Uri(server);
 			Page.AlertHandler = (page, title, message, accept, cancel) =>
 			{
-				var answer = Ask("[" + title + "] " + message + (cancel == null ? " (" + accept + ")" : " (1 " + accept + ", 2 " + cancel + ")"));
-				return Task.FromResult(cancel == null || answer != "2");
+				if (accept == null || cancel == null)
+				{
+					Ask("[" + title + "] " + message + " (" + (accept ?? cancel) + ")");
+					return Task.FromResult(accept != null);
+				}
+				return Task.FromResult(Ask("[" + title + "] " + message + " (1 " + accept + ", 2 " + cancel + ")") != "2");
 			};
 			Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
 			{
@@ -156,13 +164,10 @@ namespace LanlaLia.Host
 					Add(lines, pad + "Button " + button.Text, () => button.SendClicked(), null);
 					return;
 				case Entry entry:
-					Add(lines, pad + "Entry " + entry.Placeholder + ": " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text), null, t => { entry.Text = t; entry.SendCompleted(); });
+					Add(lines, pad + "Entry " + entry.Placeholder + ": " + entry.Text, null, t => { entry.Text = t; entry.SendCompleted(); });
 					return;
 				case Editor editor:
 					Add(lines, pad + "Editor " + editor.Placeholder + ": " + editor.Text, null, t => editor.Text = t);
-					return;
-				case SearchBar search:
-					Add(lines, pad + "Search " + search.Placeholder + ": " + search.Text, null, t => search.Text = t);
 					return;
 				case Picker picker:
 					Add(lines, pad + "Picker " + picker.Title + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + " {" + string.Join(" | ", picker.Items) + "}", null,
@@ -179,7 +184,11 @@ namespace LanlaLia.Host
 					return;
 				case WebView web:
 					shownWebView = web;
-					Add(lines, pad + "Web page " + ((web.Source as UrlWebViewSource)?.Url ?? "(html)"), null, t => web.NavigateTo(t));
+					var url = (web.Source as UrlWebViewSource)?.Url;
+					if (url != null && new Uri(url).Host.StartsWith("account"))
+						Add(lines, pad + "Account page " + url + " (type the form's fields, e.g. username password)", null, t => SubmitAccountPage(web, url, t));
+					else
+						Add(lines, pad + "Web page " + (url ?? "(html)"), null, t => web.NavigateTo(t));
 					return;
 				case ListView list:
 					var cells = list.RealizeCells();
@@ -193,6 +202,35 @@ namespace LanlaLia.Host
 			}
 			foreach (var child in element.LogicalChildren)
 				Walk(child, lines, depth + 1);
+		}
+
+		/// <summary>
+		/// The hosted account pages come from the server stand-in: fills the page's form with the typed
+		/// words in order and follows its answer, a redirect back to the app or the page again
+		/// </summary>
+		static void SubmitAccountPage(WebView web, string url, string typed)
+		{
+			var page = new Uri(new Uri(server), new Uri(url).PathAndQuery);
+			using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+			{
+				var html = http.GetStringAsync(page).Result;
+				var form = Regex.Match(html, "<form[^>]*action=\"([^\"]*)\"");
+				var words = new Queue<string>(typed.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+				var fields = new List<KeyValuePair<string, string>>();
+				foreach (Match input in Regex.Matches(html, "<input[^>]*>"))
+				{
+					string Attribute(string name) => Regex.Match(input.Value, name + "=\"([^\"]*)\"").Groups[1].Value;
+					var type = Attribute("type");
+					if (type == "submit" || Attribute("name") == "")
+						continue;
+					fields.Add(new KeyValuePair<string, string>(Attribute("name"), type == "hidden" ? System.Net.WebUtility.HtmlDecode(Attribute("value")) : (words.Count > 0 ? words.Dequeue() : "")));
+				}
+				var response = http.PostAsync(form.Success ? new Uri(page, System.Net.WebUtility.HtmlDecode(form.Groups[1].Value)) : page, new FormUrlEncodedContent(fields)).Result;
+				if (response.Headers.Location != null)
+					web.NavigateTo(response.Headers.Location.ToString());
+				else
+					Console.WriteLine("(the page says: " + Regex.Replace(response.Content.ReadAsStringAsync().Result, "<[^>]*>|\\s+", " ").Trim() + ")");
+			}
 		}
 
 		static IEnumerable<string> Texts(Element element)

@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin.Essentials package (not served on this machine's NuGet).
-// Only what the app calls: the theme the device asks for, and opening a URI, which is recorded for the host.
+// Only what the app calls: the theme the device asks for, opening a URI, which is recorded for the host, and a Location value.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -46,5 +46,13 @@ namespace Xamarin.Essentials
     // Only named by a using alias in the app (`using Permission = Xamarin.Essentials.Permissions;`), never called.
     public static class Permissions
     {
+    }
+
+    // A point on the earth; the app reads one from the server's GeocodePostcode reply (JSON) to place a map pin.
+    public class Location
+    {
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public double? Altitude { get; set; }
     }
 }

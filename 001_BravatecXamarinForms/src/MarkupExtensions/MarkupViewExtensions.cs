@@ -26,6 +26,15 @@ namespace Bravatec.Xamarin.Forms.MarkupExtensions
 			return element;
 		}
 
+		/// <summary>
+		/// Runs the handler whenever the BindingContext of the object changes (the event itself cannot be chained by its own name).
+		/// </summary>
+		public static T WhenBindingContextChanged<T>(this T bindable, System.EventHandler handler) where T : BindableObject
+		{
+			bindable.BindingContextChanged += handler;
+			return bindable;
+		}
+
 		public static ColumnDefinition BindingWidth(this ColumnDefinition column, string path)
 		{
 			column.SetBinding(ColumnDefinition.WidthProperty, path);

@@ -974,7 +974,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 			var nlvi = l_ItemsToDraw.FirstOrDefault(t => t.NewsId == i_Newsid);
 
 
-			this.DataManager.RecordActivity((int)Globals.Activity.OpeningNewsAreaNewsItem, $"News - Item Selected - NewsId:{nlvi.NewsId}");
+			this.DataManager.RecordActivity(EventHub.ButtonClickId, $"News - Item Selected - NewsId:{nlvi.NewsId}");
 
 			if (nlvi.NewsType == "Text")
 			{

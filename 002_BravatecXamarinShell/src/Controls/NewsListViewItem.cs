@@ -221,7 +221,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 
 				try
 				{
-					return NewsContent.HtmltoFormattedString();
+					return HelperMethods.HtmltoFormattedString(NewsContent);
 				}
 				catch(Exception)
 				{

@@ -171,7 +171,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                 sessions = DataManager.LoadStoredSessionsForUser();
                 dm.DataAccess.CallProcedure(dm.SessionId, NewSprocs.Unauthenticate_UserSession, new List<Param>()
                 {
-                    new Param(Param.Key.IdList, Sprocs.UniqueIdentifierList, sessions.Select(s => (object)s.Session).ToArray(), Param.Let.Input)
+                    new Param("IdList", Sprocs.UniqueIdentifierList, sessions.Select(s => (object)s.Session).ToArray(), "Input")
                 },
                 ar =>
                 {
@@ -290,10 +290,10 @@ namespace Bravatec.Xamarin.Shell.Menu
                                         page = new StatsSites(layout.DataManager);
                                         break;
                                     case "Training Record":
-                                        page = new StatsTimeline(layout.DataManager);
+                                        page = new StatsTimeline(layout.DataManager, null);
                                         break;
                                     case "Bookshelf":
-                                        page = new Bookshelf(layout.DataManager);
+                                        page = new Bookshelf(layout.DataManager, 0);
                                         break;
                                     case "Events":
                                         page = new Events(layout.DataManager);
@@ -317,7 +317,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                         page = new IncidentsSites(layout.DataManager);
                                         break;
                                     case "Certificates":
-                                        page = new StatsCertificates(layout.DataManager);
+                                        page = new StatsCertificates(layout.DataManager, null);
                                         break;
                                     case "Coffee Chats":
                                         if (CheckIsApiEnabled(layout.DataManager))
@@ -346,8 +346,8 @@ namespace Bravatec.Xamarin.Shell.Menu
                                             //Get multiple pathways
                                             layout.DataManager.DataAccess.CallProcedure(layout.DataManager.SessionId, NewSprocs.Get_Pathway, new List<Param>()
                                             {
-                                                new Param(Param.Key.Id, 0),
-                                                new Param(Param.Key.MultiId, layout.DataManager.MultiUser.MultiId)
+                                                new Param("Id", 0),
+                                                new Param("MultiId", layout.DataManager.MultiUser.MultiId)
                                             }, ar =>
                                             {
                                                 var l_Pathway = layout.DataManager.DataAccess.GetList<GetPathwayResult>(ar);
@@ -494,8 +494,8 @@ namespace Bravatec.Xamarin.Shell.Menu
             //Call all the procs we need
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_Pathway_Group, new List<Param>()
             {
-                new Param(Param.Key.Pathway_Id, Pathway.Id),
-                new Param(Param.Key.MultiUserId, ((MultiUser)DataManager.MultiUser).MultiUserId)
+                new Param("Pathway_Id", Pathway.Id),
+                new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId)
             }, res =>
             {
                 try
@@ -504,7 +504,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                     //Get Folders
                     DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_Pathway_Folder, new List<Param>()
                     {
-                        new Param(Param.Key.Pathway_Id, Pathway.Id)
+                        new Param("Pathway_Id", Pathway.Id)
                     }, res2 =>
                     {
                         try
@@ -514,7 +514,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                             //Get Icons that belong to the system
                             DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_Pathway_Icon, new List<Param>()
                             {
-                                new Param(Param.Key.Pathway_Id, Pathway.Id)
+                                new Param("Pathway_Id", Pathway.Id)
                             }, res3 =>
                             {
                                 try
@@ -530,7 +530,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                         {
                                             DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_Pathway_Item, new List<Param>()
                                              {
-                                                 new Param(Param.Key.Pathway_Id, Pathway.Id)
+                                                 new Param("Pathway_Id", Pathway.Id)
                                              }, res4 =>
                                              {
                                                  try
@@ -569,7 +569,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                      // Get catergory items
                                                      DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_Pathway_Category, new List<Param>()
                                                      {
-                                                         new Param(Param.Key.Pathway_Id, Pathway.Id)
+                                                         new Param("Pathway_Id", Pathway.Id)
                                                      }, res5 =>
                                                      {
                                                          try
@@ -607,7 +607,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                  case "Resource Category":
                                                                                      DataManager.DataAccess.CallProcedure(DataManager.SessionId, Bravatec.Xamarin.Forms.Sprocs.GetMultiUserResourcesViewed, new List<Param>()
                                                                                      {
-                                                                                         new Param(Param.Key.MultiUserId, DataManager.MultiUser.MultiUserId)
+                                                                                         new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
                                                                                      }, result1 =>
                                                                                      {
                                                                                          DataManager.l_ResourceIdsViewed = DataManager.DataAccess.GetList<GetMultiUserResourcesViewedResult>(result1);
@@ -621,8 +621,8 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                          b_GettingProds = true;
                                                                                          DataManager.DataAccess.CallProcedure(DataManager.SessionId, Bravatec.Xamarin.Forms.Sprocs.GetMultiUserValidProducts, new List<Param>()
                                                                                     {
-                                                                                        new Param(Param.Key.MultiUserId, DataManager.MultiUser.MultiUserId),
-                                                                                        new Param(Param.Key.TreatPreviousGenerationPassesAsCurrentGenerationPasses, true)
+                                                                                        new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+                                                                                        new Param("TreatPreviousGenerationPassesAsCurrentGenerationPasses", true)
                                                                                     }, result2 =>
                                                                                          {
                                                                                              var l_ValidProducts = DataManager.DataAccess.GetList<MultiUsersValidUsers_Employees_View>(result2);
@@ -643,7 +643,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
                                                                                              DataManager.DataAccess.CallProcedure(DataManager.SessionId, Sprocs.GetMultiUsersValidCustomCourses, new List<Param>()
                                                                                              {
-                                                                                                 new Param(Param.Key.MultiUserId, DataManager.MultiUser.MultiUserId)
+                                                                                                 new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
                                                                                              }, result3 =>
                                                                                             {
                                                                                                 b_GettingProds = false;
@@ -674,14 +674,14 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                  case "Event":
                                                                                      DataManager.DataAccess.CallProcedure(DataManager.SessionId, Bravatec.Xamarin.Forms.Sprocs.GetEventConfig, new List<Param>()
                                                                                      {
-                                                                                         new Param(Param.Key.MultiUserId, DataManager.MultiUser.MultiUserId)
+                                                                                         new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
                                                                                      }, result4 =>
                                                                                      {
                                                                                          DataManager.l_CurrentEventConfig = DataManager.DataAccess.GetList<EventConfig>(result4);
 
                                                                                          DataManager.DataAccess.CallProcedure(DataManager.SessionId, Bravatec.Xamarin.Forms.Sprocs.GetMultiUserEventsPassed, new List<Param>()
                                                                                          {
-                                                                                             new Param(Param.Key.MultiUserId, DataManager.MultiUser.MultiUserId)
+                                                                                             new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
                                                                                          }, result6 =>
                                                                                          {
                                                                                              DataManager.l_EventCourseNamesPassed = DataManager.DataAccess.GetList<CreateEventCoursesNamesResult>(result6);
@@ -692,7 +692,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                  case "Authorisations":
                                                                                      DataManager.DataAccess.CallProcedure(DataManager.SessionId, Bravatec.Xamarin.Forms.Sprocs.GetAuthorisationAssignViews, new List<Param>()
                                                                                      {
-                                                                                         new Param(Param.Key.MultiUserId, DataManager.MultiUser.MultiUserId)
+                                                                                         new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
                                                                                      }, result7 =>
                                                                                      {
                                                                                          DataManager.l_UserAssigns = DataManager.DataAccess.GetList<AuthorisationsAssign_View>(result7);
@@ -732,7 +732,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                         {
                                             DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_Pathway_Item, new List<Param>()
                                              {
-                                                 new Param(Param.Key.Pathway_Id, Pathway.Id)
+                                                 new Param("Pathway_Id", Pathway.Id)
                                              }, res4 =>
                                              {
                                                  DataManager.l_PathwayItems.Clear();
@@ -796,8 +796,8 @@ namespace Bravatec.Xamarin.Shell.Menu
                 List<PathwayGroup> l_Groups = new List<PathwayGroup>();
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_Pathway_Group, new List<Param>()
                 {
-                    new Param(Param.Key.Pathway_Id, l_Pathway[0].Id),
-                    new Param(Param.Key.MultiUserId, ((MultiUser)DataManager.MultiUser).MultiUserId)
+                    new Param("Pathway_Id", l_Pathway[0].Id),
+                    new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId)
                 }, res =>
                 {
                     l_Groups = DataManager.DataAccess.GetList<PathwayGroup>(res);
@@ -874,7 +874,7 @@ namespace Bravatec.Xamarin.Shell.Menu
         public void CheckAccountInfo(MenuEventArgs data)
         {
             data.DataManager.DataAccess.CallProcedure(data.DataManager.SessionId, NewSprocs.Get_MultiUsers_Notification_Email_Address, new List<Param>{
-                new Param(Param.Key.MultiUserId, ((MultiUser)data.DataManager.MultiUser).MultiUserId)
+                new Param("MultiUserId", ((MultiUser)data.DataManager.MultiUser).MultiUserId)
             }, ar =>
             {
                 try
@@ -927,8 +927,8 @@ namespace Bravatec.Xamarin.Shell.Menu
             }
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.GetDirectDescendants, new List<Param>()
             {
-                new Param(Param.Key.MultiId, ((MultiUser)DataManager.MultiUser).MultiId),
-                new Param(Param.Key.MultiUserId, ((MultiUser)DataManager.MultiUser).MultiUserId)
+                new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId),
+                new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId)
             }, GetDirectDescendantsCompleted);
         }
 
@@ -961,8 +961,8 @@ namespace Bravatec.Xamarin.Shell.Menu
                 //Get new notification bubbles
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, NewSprocs.Get_MultiUser_Notification_Bubble_Counts, new List<Param>()
                 {
-                    new Param(Param.Key.MultiUserId, ((MultiUser)DataManager.MultiUser).MultiUserId),
-                    new Param(Param.Key.Application_Id, DataManager.Options.ApplicationId)
+                    new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+                    new Param("Application_Id", DataManager.Options.ApplicationId)
                 }, callback ?? GetNotificationStatusCompleted);
             }
             catch (Exception ex)

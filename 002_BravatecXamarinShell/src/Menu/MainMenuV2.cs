@@ -1079,7 +1079,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                 await Application.Current.MainPage.Navigation.PushAsync(new Courses(da_datamanager));
                                 break;
                             case "Bookshelf":
-                                await Application.Current.MainPage.Navigation.PushAsync(new Bookshelf(da_datamanager));
+                                await Application.Current.MainPage.Navigation.PushAsync(new Bookshelf(da_datamanager, 0));
                                 break;
                             case "Stats":
                                 await Application.Current.MainPage.Navigation.PushAsync(new Stats(da_datamanager));

@@ -8,7 +8,6 @@ using HtmlAgilityPack;
 using Plugin.DeviceInfo;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using Stackoverflow;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
 using Label = Xamarin.Forms.Label;
@@ -17,18 +16,8 @@ using StackLayout = Xamarin.Forms.StackLayout;
 
 namespace Bravatec.Xamarin.Shell.Menu
 {
-    public class MainMenuV3 : BaseMenuData
+    public partial class MainMenuV3 : BaseMenuData
     {
-
-        private Bravatec.Xamarin.Forms.Controls.CarouselLayout cv_MainScroller;
-        private Options o_options;
-        private StackLayout sl_MainScroller;
-        private SiteInformation si_Site;
-        private Position po_Position;
-        private string ProfilePhotoUri;
-        private List<Status> l_currentSummaryStatus;
-        private bool b_TabletView;
-        private MIRIVONextGenStatsSummary mirivo_StatsSummary;
 
 
         private void DrawStatsFrame()

@@ -1,10 +1,6 @@
 using System;
-using Bravatec.Xamarin.API;
-using Bravatec.Xamarin.API.Service;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Controls;
-using Bravatec.Xamarin.Shell.Service;
-using Bravatec.Xamarin.Shell.UserControl;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using FFImageLoading.Transformations;

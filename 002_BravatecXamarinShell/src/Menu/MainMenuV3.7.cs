@@ -5,6 +5,7 @@ using Application = Xamarin.Forms.Application;
 using Grid = Xamarin.Forms.Grid;
 
 using Bravatec.Xamarin.Forms;
+using FFImageLoading.Svg.Forms;
 using Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell.Menu
@@ -15,6 +16,136 @@ namespace Bravatec.Xamarin.Shell.Menu
     public partial class MainMenuV3 : BaseMenuData
     {
         private bool b_StopSpam = false;
+
+        /// <summary>
+        /// A manager is a multi user with staff below them
+        /// </summary>
+        bool IsManager()
+        {
+            return IsMultiUser() && DataManager.MultiUser.HasDescendants == true;
+        }
+
+        /// <summary>
+        /// A trainer is a multi user that runs events (found at login)
+        /// </summary>
+        bool IsTrainer()
+        {
+            return IsMultiUser() && DataManager.MultiUser.ShowEventTrainerButton;
+        }
+
+        /// <summary>
+        /// Builds the page footer: one item per footer entry of the options, a tap opens its page
+        /// </summary>
+        View BuildPageFooter()
+        {
+            var grid = new Grid
+            {
+                RowSpacing = 0,
+                ColumnSpacing = 0,
+                Padding = 0,
+                Margin = new Thickness(20, 0),
+                BackgroundColor = o_options.MenuFooterColour,
+                HeightRequest = 70
+            };
+
+            var items = o_options.kvp_FooterItems.ToList();
+            if (DataManager.SingleUser != null)
+            {
+                items.RemoveAll(r => r.Key != "Home" && r.Key != "Courses" && r.Key != "Stats");
+            }
+
+            int i_Unseen = DataManager.l_ActivityEvents.Count(c => c.Id > 0 && c.Seen == 0);
+            for (int i = 0; i < items.Count; i++)
+            {
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+                bool selected = items[i].Value == o_options.FooterFocus;
+                var item = new Grid
+                {
+                    ClassId = items[i].Key,
+                    AutomationId = items[i].Value,
+                    BackgroundColor = o_options.MenuFooterColour,
+                    Margin = new Thickness(0, 5),
+                    VerticalOptions = LayoutOptions.Center
+                };
+                item.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30, GridUnitType.Absolute) });
+                item.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+
+                var icons = selected ? o_options.kvp_FooterIconsSelected : o_options.kvp_FooterIconsUnselected;
+                item.Children.Add(new SvgCachedImage
+                {
+                    VerticalOptions = LayoutOptions.Fill,
+                    Source = icons.FirstOrDefault(t => t.Key == items[i].Key).Value
+                }, 0, 0);
+                item.Children.Add(new FontLabel
+                {
+                    Text = items[i].Value,
+                    TextColor = selected ? o_options.PrimaryAppColour : o_options.FooterUnselectedColour,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    FontFamily = o_options.TextFamilyLight,
+                    FontSize = o_options.FooterTextFontSize,
+                    HorizontalOptions = LayoutOptions.Center
+                }, 0, 1);
+
+                if (!selected && items[i].Key == "Activity" && i_Unseen > 0)
+                {
+                    if (o_options.FooterFocus == "Home")
+                    {
+                        ActivityBubbleShowing = true;
+                    }
+                    item.Children.Add(new BoxView
+                    {
+                        BackgroundColor = Color.Red,
+                        HorizontalOptions = LayoutOptions.End,
+                        VerticalOptions = LayoutOptions.Start,
+                        Margin = new Thickness(0, 0, 10, 0),
+                        CornerRadius = 6,
+                        HeightRequest = 12,
+                        WidthRequest = 12
+                    });
+                }
+                else if (o_options.FooterFocus == "Home" && i_Unseen == 0)
+                {
+                    ActivityBubbleShowing = false;
+                }
+
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += OnItemTapped_initv3;
+                item.GestureRecognizers.Add(tap);
+                grid.Children.Add(item, i, 0);
+            }
+
+            return new Frame
+            {
+                BackgroundColor = Color.FromHex("9A9A9A"),
+                Padding = new Thickness(0, 1, 0, 0),
+                Content = grid
+            };
+        }
+
+        /// <summary>
+        /// Keeps the company news of the last year (read by the news frame and its taps)
+        /// </summary>
+        void GetNewsCompleted(IAsyncResult result)
+        {
+            try
+            {
+                var news = DataManager.DataAccess.GetList<NewsWithReadFlag>(result);
+                foreach (var n in news)
+                {
+                    if (!n.Live_Start_Date.HasValue)
+                    {
+                        n.Live_Start_Date = n.CreateDate;
+                    }
+                }
+                l_DrawNews = news;
+            }
+            catch (Exception ex)
+            {
+                ex.ToString();
+                l_DrawNews = new List<NewsWithReadFlag>();
+            }
+        }
 
         private async void OnItemTapped_initv3(object sender, EventArgs e)
         { 
@@ -59,7 +190,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                 Label l_check = (Label)fr_sender.Children.FirstOrDefault(f => f is Label);
                 if (l_check == null || l_check.TextColor != o_options.PrimaryAppColour)
                 {
-                    if (_settingsManager != null && _settingsManager.InternetConnectionStatus() != "no connection")
+                    if (SettingsManager != null && SettingsManager.InternetConnectionStatus() != "no connection")
                     { 
                         o_options.FooterFocus = fr_sender.AutomationId;
                         switch (fr_sender.ClassId)
@@ -71,25 +202,25 @@ namespace Bravatec.Xamarin.Shell.Menu
                                 }
                                 break;
                             case "Courses":
-                                await Application.Current.MainPage.Navigation.PushAsync(new Pages.Courses.Courses(da_datamanager));
+                                await Application.Current.MainPage.Navigation.PushAsync(new Courses(da_datamanager));
                                 break;
                             case "Bookshelf":
-                                await Application.Current.MainPage.Navigation.PushAsync(new Classes.Bookshelf(da_datamanager));
+                                await Application.Current.MainPage.Navigation.PushAsync(new Bookshelf(da_datamanager, 0));
                                 break;
                             case "Stats":
                                 await Application.Current.MainPage.Navigation.PushAsync(new Stats(da_datamanager));
                                 break;
                             case "Profile":
-                                await Application.Current.MainPage.Navigation.PushAsync(new Pages.UserProfile(da_datamanager, DataManager.MultiUser.MultiUserId));
+                                await Application.Current.MainPage.Navigation.PushAsync(new UserProfile(da_datamanager, DataManager.MultiUser.MultiUserId));
                                 break;
                             case "News":
-                                await Application.Current.MainPage.Navigation.PushAsync(new Bravatec.Xamarin.Shell.Pages.News.NewsPage(da_datamanager));
+                                await Application.Current.MainPage.Navigation.PushAsync(new NewsPage(da_datamanager));
                                 break;
                             case "Messages":
-                                await Application.Current.MainPage.Navigation.PushAsync(new Pages.MessagesPage(da_datamanager));
+                                await Application.Current.MainPage.Navigation.PushAsync(new MessagesPage(da_datamanager));
                                 break;
                             case "Activity":
-                                await Application.Current.MainPage.Navigation.PushAsync(new Pages.ActivityCenter(da_datamanager));
+                                await Application.Current.MainPage.Navigation.PushAsync(new ActivityCenter(da_datamanager));
                                 break;
                             default:
                                 o_options.FooterClick(fr_sender.ClassId);

@@ -5,8 +5,6 @@ using System.Linq;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Controls;
 using Bravatec.Xamarin.Forms.Menu;
-using Bravatec.Xamarin.Forms.Models.CareerPathway;
-using Bravatec.Xamarin.Shell.Integrations;
 using SlideOverKit;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -14,9 +12,7 @@ using Application = Xamarin.Forms.Application;
 using Color = Xamarin.Forms.Color;
 using Grid = Xamarin.Forms.Grid;
 using Image = Xamarin.Forms.Image;
-using KeyboardOverlap = Bravatec.Xamarin.Forms.KeyboardOverlap;
 using Label = Xamarin.Forms.Label;
-using PageView = Bravatec.Xamarin.Forms.PageView;
 using ScrollView = Xamarin.Forms.ScrollView;
 using StackLayout = Xamarin.Forms.StackLayout;
 using TextAlignment = Xamarin.Forms.TextAlignment;
@@ -50,6 +46,9 @@ namespace Bravatec.Xamarin.Shell.Menu
         TapGestureRecognizer tap_NewsItem = new TapGestureRecognizer();
         ScrollView sv_MainScroller;
         StackLayout sl_MainScroller;
+        StackLayout sl_SocialMedia;
+        Grid g_SocialMedia;
+        Label nameLabel;
         SiteInformation si_Site;
         Position po_Position;
         string ProfilePhotoUri = "";
@@ -152,7 +151,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                  IsMultiUser, true, options.SvgMenuQuiz, Options.QuizDescription),
 
                 AddToSideBarPanel(this, "Authorisations", Options.MenuTilesSvgAuthorisations,
-                    (int)Enums.MenuItems.Authorisations, b =>
+                    (int)Enums.MenuItems.Authorisations, () =>
                     {
                             // show only if user is a manager
                             return IsManager();
@@ -160,7 +159,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
                 //  certificates
                 AddToSideBarPanel(this, "Certificates", Options.MenuTilesSvgCerts,
-                    (int)Enums.MenuItems.Certs, b =>
+                    (int)Enums.MenuItems.Certs, () =>
                     {
                             // show only if user is a manager
                             return IsManager();
@@ -168,7 +167,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
                 // elfyappraisals
                 AddToSideBarPanel(this, "Appraisals", Options.MenuTilesSvgAppraisals,
-                    (int)Enums.MenuItems.Appraisals, b =>
+                    (int)Enums.MenuItems.Appraisals, () =>
                     {
                             // show only if user is a manager
                             return IsManager();
@@ -177,7 +176,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
                 // surveys
                 AddToSideBarPanel(this, "Surveys", Options.MenuTilesSvgSurvey,
-                    (int)Enums.MenuItems.Survey, b =>
+                    (int)Enums.MenuItems.Survey, () =>
                     {
                             // show only if user is a manager
                             return IsManager();
@@ -213,7 +212,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 
 
                 AddToSideBarPanel(this, "Trainer", Options.MenuTilesSvgEventTrainer,
-                    (int)Enums.MenuItems.Trainer, b =>
+                    (int)Enums.MenuItems.Trainer, () =>
                     {
                             // show only if user is a trainer
                         return IsTrainer();
@@ -341,7 +340,7 @@ namespace Bravatec.Xamarin.Shell.Menu
             }, 0, 2);
 
 
-            Label nameLabel = new Label()
+            nameLabel = new Label()
             {
                 TextColor = Options.LightText,
                 FontSize = 10,
@@ -355,7 +354,7 @@ namespace Bravatec.Xamarin.Shell.Menu
             HasTileFooter = true;
             TileFooterRow = new RowDefinition { Height = new global::Xamarin.Forms.GridLength(150, GridUnitType.Absolute) };
 
-            Grid g_SocialMedia = new Grid() { };
+            g_SocialMedia = new Grid() { };
             g_SocialMedia = new Grid();
             g_SocialMedia.Padding = 5;
             g_SocialMedia.RowDefinitions.Add(new RowDefinition() { Height = new global::Xamarin.Forms.GridLength(1, GridUnitType.Star) });
@@ -366,7 +365,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                 Orientation = ScrollOrientation.Horizontal,
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Never
             };
-            StackLayout sl_SocialMedia = new StackLayout { Orientation = StackOrientation.Horizontal };
+            sl_SocialMedia = new StackLayout { Orientation = StackOrientation.Horizontal };
             s_Social.Content = sl_SocialMedia;
             List<string> l_items = new List<string>();
             l_items.Add("Facebook");
@@ -441,7 +440,7 @@ namespace Bravatec.Xamarin.Shell.Menu
             HasFooter = false;
             
             PageFooterContentGenerator = new Bravatec.Xamarin.Forms.Delegate<View>(
-                s => BuildPageFooter());
+                () => BuildPageFooter());
             RenderOnCreation = false;
 
             RenderCompleteEventHandlers =
@@ -474,6 +473,8 @@ namespace Bravatec.Xamarin.Shell.Menu
 
             if (sidebar)
                 SidebarData = new MenuSidebarData { Items = _menuNavigationItems };
+
+            GenerateSidebar();
         }
 
 
@@ -542,8 +543,8 @@ namespace Bravatec.Xamarin.Shell.Menu
             }
         }
 
-        int i_Page = 0;
-        int i_Page_Size = 0;
+        int i_Page = 1;
+        int i_Page_Size = 200;
         private Bravatec.Xamarin.Forms.Menu.Menu _currentMenu;
 
         bool LinkedInAuthorisation = false;

@@ -761,7 +761,7 @@ namespace Bravatec.Xamarin.Shell.Pages
             }
 
             ActivityIndicator.IsRunning = true;
-            var x = Task.Run(async () => await Api.CallApiAsync<CoffeeChat>("/v1/coffeechat?forceExecute=" + ForceExecute.ToString(), RequestMethod.POST, coffeeChatRequest)).Result;
+            var x = Task.Run(async () => await Api.CallApiAsync<Bravatec.Core.Models.Api.CoffeeChat.CoffeeChat>("/v1/coffeechat?forceExecute=" + ForceExecute.ToString(), RequestMethod.POST, coffeeChatRequest)).Result;
             var success = x.Item1;
             var coffeeChat = x.Item2;
             if (!success)

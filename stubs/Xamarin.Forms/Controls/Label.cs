@@ -61,6 +61,7 @@ namespace Xamarin.Forms
         }
         public LineBreakMode LineBreakMode { get; set; } = LineBreakMode.WordWrap;
         public int MaxLines { get; set; } = -1;
+        public double LineHeight { get; set; } = -1;
         public Thickness Padding { get; set; }
     }
 

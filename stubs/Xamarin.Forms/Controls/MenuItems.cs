@@ -22,7 +22,14 @@ namespace Xamarin.Forms
             set { SetValue(CommandProperty, value); }
         }
 
-        public string Text { get; set; }
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem), null);
+
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+
         public bool IsDestructive { get; set; }
 
         /// <summary>Chooses the item: its Command runs.</summary>

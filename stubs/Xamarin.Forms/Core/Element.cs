@@ -348,4 +348,22 @@ namespace Xamarin.Forms
             return Done;
         }
     }
+
+    /// <summary>An animation of one value; like the others it finishes at once: Commit hands the callback the end value.</summary>
+    public class Animation
+    {
+        readonly Action<double> callback;
+        readonly double end;
+
+        public Animation(Action<double> callback, double start = 0, double end = 1)
+        {
+            this.callback = callback;
+            this.end = end;
+        }
+
+        public void Commit(VisualElement owner, string name, uint rate = 16, uint length = 250)
+        {
+            callback?.Invoke(end);
+        }
+    }
 }

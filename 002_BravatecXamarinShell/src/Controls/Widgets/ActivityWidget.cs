@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Bravatec.Xamarin.Shell.Controls.Pages;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 
@@ -85,7 +84,7 @@ namespace Bravatec.Xamarin.Shell.Controls.Widgets
                 GViewFooter.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() =>
                 {
                     dataManager.Options.FooterFocus = "Activity";
-                    ((NavigationPage)Application.Current.MainPage).Navigation.PushAsync(new Pages.ActivityCenter(dataManager));
+                    ((NavigationPage)Application.Current.MainPage).Navigation.PushAsync(new ActivityCenter(dataManager));
                 }) });
                 ((Grid)this).Children.Add(GViewFooter, 1, 2);
                 if (!b_TabletView)

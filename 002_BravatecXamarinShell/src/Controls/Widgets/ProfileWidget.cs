@@ -64,7 +64,7 @@ namespace Bravatec.Xamarin.Shell.Controls.Widgets
 
                 profileInfoGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 profileInfoGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                profileInfoGrid.Children.Add(new ImageCircle()
+                profileInfoGrid.Children.Add(new Bravatec.Xamarin.Forms.ImageCircle()
                 {
                     Source = !string.IsNullOrWhiteSpace(ProfilePhotoUri) ? ProfilePhotoUri : ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PersonPlaceholder.png"),
                     VerticalOptions = LayoutOptions.Center,

@@ -1,0 +1,4 @@
+-- A job position.
+SELECT PositionId, Description
+FROM Positions
+WHERE PositionId = @PositionId;

@@ -1,0 +1,377 @@
+-- Stands in for the Bravatec server database (SQL Server behind the data service), which cannot be had here.
+-- Only the tables the procedures in procedures/ and methods/ read or write. Dates are ISO 8601 text (UTC).
+
+CREATE TABLE Applications (
+	ApplicationId INTEGER PRIMARY KEY,
+	Name TEXT NOT NULL,
+	ApplicationKey TEXT NOT NULL UNIQUE
+);
+
+CREATE TABLE Multis (
+	MultiId INTEGER PRIMARY KEY,
+	CompanyName TEXT NOT NULL,
+	Address1 TEXT,
+	Town TEXT,
+	Postcode TEXT,
+	Latitude REAL,
+	Longitude REAL,
+	BrandingId INTEGER,
+	ManagerOnlyOnlineCerts INTEGER
+);
+
+CREATE TABLE Sites (
+	SiteId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL REFERENCES Multis(MultiId),
+	Parent_SiteId INTEGER REFERENCES Sites(SiteId),
+	Description TEXT NOT NULL,
+	Manager_MultiUserId INTEGER
+);
+
+CREATE TABLE Positions (
+	PositionId INTEGER PRIMARY KEY,
+	MultiId INTEGER,
+	Description TEXT NOT NULL
+);
+
+CREATE TABLE MultiUsers (
+	MultiUserId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL REFERENCES Multis(MultiId),
+	SiteId INTEGER,
+	PositionId INTEGER,
+	DivisionId INTEGER,
+	Title TEXT,
+	Firstname TEXT,
+	Initials TEXT,
+	Surname TEXT,
+	Gender TEXT,
+	DateofBirth TEXT,
+	NINumber TEXT,
+	StaffId TEXT,
+	ExternalReference TEXT,
+	ExternalReference2 TEXT,
+	Email TEXT,
+	Telephone TEXT,
+	Mobile TEXT,
+	HomeAddress1 TEXT,
+	HomeAddress2 TEXT,
+	HomeAddress3 TEXT,
+	HomeTown TEXT,
+	HomeCounty TEXT,
+	HomePostcode TEXT,
+	UserName TEXT NOT NULL UNIQUE COLLATE NOCASE,
+	Password TEXT NOT NULL,
+	ReminderQuestion TEXT,
+	ReminderAnswer TEXT,
+	ResetPassword INTEGER NOT NULL DEFAULT 0,
+	FailedLoginCount INTEGER NOT NULL DEFAULT 0,
+	LockoutDateTime TEXT,
+	LastLogin TEXT,
+	StartDate TEXT,
+	LeaveDate TEXT,
+	Active INTEGER NOT NULL DEFAULT 1,
+	VirtualUser INTEGER NOT NULL DEFAULT 0,
+	TCsConfirmed INTEGER NOT NULL DEFAULT 0,
+	Segment TEXT,
+	MenuSelector INTEGER,
+	Start_Visible INTEGER,
+	Image_Id INTEGER,
+	Include_In_Directory INTEGER NOT NULL DEFAULT 0,
+	Directory_Position_Id INTEGER,
+	Directory_Bio TEXT,
+	Admin INTEGER NOT NULL DEFAULT 0,
+	CompanyAdmin INTEGER NOT NULL DEFAULT 0,
+	RolesAdmin INTEGER NOT NULL DEFAULT 0,
+	AppraisalAdmin INTEGER NOT NULL DEFAULT 0,
+	AuthorisationAdmin INTEGER NOT NULL DEFAULT 0,
+	ComplaintsAdmin INTEGER NOT NULL DEFAULT 0,
+	EnforcementLiaisonAdmin INTEGER NOT NULL DEFAULT 0,
+	EnquiriesAdmin INTEGER NOT NULL DEFAULT 0,
+	IncidentAdmin INTEGER NOT NULL DEFAULT 0,
+	ResitAdmin INTEGER NOT NULL DEFAULT 0,
+	TrainingRecordAdmin INTEGER NOT NULL DEFAULT 0,
+	DocumentsAdmin INTEGER NOT NULL DEFAULT 0,
+	CustomCourseCreator INTEGER NOT NULL DEFAULT 0,
+	QuestionBankTool INTEGER NOT NULL DEFAULT 0,
+	ShowReports INTEGER NOT NULL DEFAULT 0,
+	CreateId INTEGER,
+	CreateDate TEXT,
+	AmendId INTEGER,
+	AmendDate TEXT
+);
+
+CREATE TABLE Singles (
+	SingleId INTEGER PRIMARY KEY,
+	UserId INTEGER,
+	Title TEXT,
+	Firstname TEXT,
+	Initials TEXT,
+	MiddleName TEXT,
+	Surname TEXT,
+	Address1 TEXT,
+	Address2 TEXT,
+	Address3 TEXT,
+	Town TEXT,
+	County TEXT,
+	Postcode TEXT,
+	TelephoneDay TEXT,
+	TelephoneEvening TEXT,
+	Mobile TEXT,
+	Email TEXT,
+	MPS INTEGER,
+	TPS INTEGER,
+	EPS INTEGER,
+	SMSPS INTEGER,
+	FPS INTEGER,
+	UserName TEXT NOT NULL UNIQUE COLLATE NOCASE,
+	Password TEXT NOT NULL,
+	SourceId INTEGER,
+	LastLogin TEXT,
+	ReminderQuestion TEXT,
+	ReminderAnswer TEXT,
+	FailedLoginCount INTEGER NOT NULL DEFAULT 0,
+	LockoutDateTime TEXT,
+	Active INTEGER NOT NULL DEFAULT 1,
+	CreateId INTEGER,
+	CreateDate TEXT,
+	AmendId INTEGER,
+	AmendDate TEXT
+);
+
+-- Tokens the account site issues at sign-in; the REST API takes them as bearer tokens.
+CREATE TABLE ApiTokens (
+	Token TEXT PRIMARY KEY,
+	MultiUserId INTEGER,
+	SingleId INTEGER,
+	Persistent INTEGER NOT NULL DEFAULT 0,
+	Created TEXT NOT NULL,
+	Expires TEXT NOT NULL
+);
+
+-- One-time guids that AuthenticateViaSSO exchanges for a session (minted by the REST sso call and SsoSet).
+CREATE TABLE SSO (
+	Session_Guid TEXT PRIMARY KEY,
+	MultiUserId INTEGER,
+	SingleId INTEGER,
+	Client_Guid TEXT,
+	Key TEXT,
+	Created TEXT NOT NULL,
+	Expires TEXT NOT NULL,
+	Used TEXT
+);
+
+-- Data service sessions: one guid per sign-in.
+CREATE TABLE UserSessions (
+	Session_Guid TEXT PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL DEFAULT 0,
+	SingleId INTEGER NOT NULL DEFAULT 0,
+	DeviceIdentifier TEXT,
+	DeviceType TEXT,
+	ApplicationId INTEGER,
+	Version TEXT,
+	Created TEXT NOT NULL,
+	Expires TEXT NOT NULL,
+	Ended TEXT
+);
+
+CREATE TABLE Activity_Log (
+	Id INTEGER PRIMARY KEY,
+	User_Id INTEGER NOT NULL,
+	User_Type_Id INTEGER NOT NULL,
+	Activity_Id INTEGER NOT NULL,
+	Description TEXT,
+	Create_Date TEXT NOT NULL
+);
+
+CREATE TABLE Generic_Configuration (
+	Id INTEGER PRIMARY KEY,
+	Parent_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Generic_Configuration_Key_Id INTEGER NOT NULL,
+	Value TEXT NOT NULL,
+	Description TEXT,
+	ReferenceId INTEGER NOT NULL DEFAULT 0,
+	Create_Id INTEGER NOT NULL DEFAULT 0,
+	Create_Date TEXT NOT NULL,
+	Amend_Id INTEGER NOT NULL DEFAULT 0,
+	Amend_Date TEXT NOT NULL
+);
+
+CREATE TABLE Generic_Bit (
+	Id INTEGER PRIMARY KEY,
+	Parent_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Generic_Configuration_Key_Id INTEGER NOT NULL,
+	Value INTEGER NOT NULL
+);
+
+CREATE TABLE Generic_Link (
+	Id INTEGER PRIMARY KEY,
+	Object_Id INTEGER NOT NULL,
+	Object_Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Link_Id INTEGER NOT NULL,
+	Link_Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Generic_Configuration_Key_Id INTEGER NOT NULL,
+	Link_Description TEXT,
+	Link_Additional TEXT,
+	Create_Id INTEGER NOT NULL DEFAULT 0,
+	Create_Date TEXT NOT NULL,
+	Amend_Id INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Features (
+	FeatureId INTEGER PRIMARY KEY,
+	FeatureName TEXT NOT NULL UNIQUE
+);
+
+-- A feature applies to a user of the organisation, optionally only to one position or one user.
+CREATE TABLE Feature_Access (
+	FeatureId INTEGER NOT NULL REFERENCES Features(FeatureId),
+	MultiId INTEGER NOT NULL,
+	PositionId INTEGER,
+	MultiUserId INTEGER
+);
+
+CREATE TABLE EventTrainers (
+	EventTrainerId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	MultiUserid INTEGER,
+	Name TEXT NOT NULL,
+	Address1 TEXT,
+	Address2 TEXT,
+	Address3 TEXT,
+	Town TEXT,
+	County TEXT,
+	Postcode TEXT,
+	Mobile TEXT,
+	eMail TEXT,
+	Active INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ActivityCentre_Feed (
+	Id INTEGER PRIMARY KEY,
+	User_Id INTEGER NOT NULL,
+	User_Type_Id INTEGER NOT NULL,
+	UTC_Create_Date TEXT NOT NULL,
+	Path TEXT,
+	Text TEXT,
+	Detail TEXT,
+	Action TEXT,
+	Seen INTEGER NOT NULL DEFAULT 0,
+	Acknowledged INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ResourceCategories (
+	ResourceCategoryId INTEGER PRIMARY KEY,
+	Description TEXT NOT NULL
+);
+
+CREATE TABLE Resources (
+	ResourceId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	BrandingId INTEGER,
+	ResourceType TEXT NOT NULL,
+	FileName TEXT NOT NULL,
+	Description TEXT,
+	ThumbnailResourceId INTEGER,
+	DefaultMedia INTEGER,
+	Active INTEGER NOT NULL DEFAULT 1,
+	ResourceCategoryId INTEGER,
+	DisplayOrder INTEGER,
+	Hosting_Type TEXT,
+	Version TEXT,
+	CreateId INTEGER,
+	CreateDate TEXT,
+	AmendId INTEGER,
+	AmendDate TEXT
+);
+
+-- Files the service stores (Azure blob containers in the real service), served at /blob/<Container>/<File_Name>.
+CREATE TABLE Blobs (
+	Container TEXT NOT NULL,
+	File_Name TEXT NOT NULL,
+	Content_Type TEXT NOT NULL,
+	Content BLOB NOT NULL,
+	PRIMARY KEY (Container, File_Name)
+);
+
+CREATE TABLE Industry_News (
+	Id INTEGER PRIMARY KEY,
+	ApplicationId INTEGER NOT NULL,
+	Title TEXT NOT NULL,
+	Content TEXT,
+	Tags TEXT NOT NULL DEFAULT '[]',
+	Image_Files TEXT NOT NULL DEFAULT '[]',
+	Create_Date TEXT NOT NULL
+);
+
+CREATE TABLE Mailing_Lists (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Description TEXT NOT NULL,
+	Auto_Subscribe INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Mailing_Addresses (
+	Id INTEGER PRIMARY KEY,
+	Address TEXT NOT NULL UNIQUE COLLATE NOCASE,
+	Firstname TEXT,
+	Surname TEXT,
+	Amend_Id INTEGER,
+	Amend_Date TEXT
+);
+
+CREATE TABLE Mailing_List_Members (
+	Mailing_List_Id INTEGER NOT NULL REFERENCES Mailing_Lists(Id),
+	Mailing_Address_Id INTEGER NOT NULL REFERENCES Mailing_Addresses(Id),
+	Status INTEGER NOT NULL,
+	PRIMARY KEY (Mailing_List_Id, Mailing_Address_Id)
+);
+
+CREATE TABLE Products (
+	ProductId INTEGER PRIMARY KEY,
+	CustomCourseId INTEGER NOT NULL DEFAULT 0,
+	Title TEXT NOT NULL,
+	Description TEXT,
+	Colour TEXT,
+	Icon_File TEXT,
+	Image_File TEXT,
+	HTML5Live INTEGER NOT NULL DEFAULT 1,
+	Active INTEGER NOT NULL DEFAULT 1,
+	ScormLaunchUrl TEXT,
+	Category TEXT
+);
+
+CREATE TABLE ProductTiles (
+	ProductTileId INTEGER PRIMARY KEY,
+	ProductId INTEGER NOT NULL REFERENCES Products(ProductId),
+	Image_File TEXT,
+	Colour TEXT,
+	Icon_File TEXT,
+	TitleFront TEXT,
+	TitleBack TEXT,
+	BackDesc TEXT,
+	InCourseLogo_File TEXT,
+	InCourseTitle TEXT,
+	InCourseMenuImage_File TEXT,
+	Active INTEGER NOT NULL DEFAULT 1,
+	XapName TEXT,
+	ContentScaling INTEGER NOT NULL DEFAULT 0,
+	HTML5Live INTEGER,
+	XCoursePlayerLive INTEGER,
+	HideInCourseProgressPercentage INTEGER,
+	HideLoadingBar INTEGER,
+	DisableScreensaver INTEGER,
+	MoreInfoXaml TEXT,
+	MoreInfoVideoUrl TEXT,
+	MoreInfoImageUrls TEXT,
+	ScormLaunchUrl TEXT,
+	CustomMenuPage INTEGER,
+	CustomFeedbackPage INTEGER
+);
+
+-- The products an organisation uses (its course catalogue).
+CREATE TABLE Products_Used (
+	MultiId INTEGER NOT NULL,
+	ProductId INTEGER NOT NULL REFERENCES Products(ProductId),
+	PRIMARY KEY (MultiId, ProductId)
+);

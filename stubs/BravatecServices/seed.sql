@@ -1,0 +1,176 @@
+-- Stands in for the Bravatec server database's data, which cannot be had here: a small demo organisation.
+
+INSERT INTO Applications (ApplicationId, Name, ApplicationKey) VALUES
+	(0, 'LanlaLia', 'YOUR-APPLICATION-KEY');
+
+INSERT INTO Multis (MultiId, CompanyName, Address1, Town, Postcode, Latitude, Longitude, BrandingId, ManagerOnlyOnlineCerts) VALUES
+	(109897, 'LanlaLia Demo Ltd', '1 High Street', 'Bristol', 'BS1 4DJ', 51.4545, -2.5879, 484, 0),
+	(125867, 'LanlaLia Public', NULL, NULL, NULL, NULL, NULL, 484, 0);
+
+INSERT INTO Sites (SiteId, MultiId, Parent_SiteId, Description, Manager_MultiUserId) VALUES
+	(1, 109897, NULL, 'Head Office', 200002),
+	(2, 109897, 1, 'Riverside', NULL),
+	(3, 109897, 1, 'Hilltop', NULL);
+
+INSERT INTO Positions (PositionId, MultiId, Description) VALUES
+	(11, 109897, 'Team Member'),
+	(12, 109897, 'Site Manager'),
+	(13, 109897, 'Trainer'),
+	(14, 109897, 'Administrator'),
+	(15, 125867, 'Guest');
+
+INSERT INTO MultiUsers (MultiUserId, MultiId, SiteId, PositionId, Title, Firstname, Initials, Surname, Gender, DateofBirth, StaffId, Email,
+		UserName, Password, ResetPassword, StartDate, Active, TCsConfirmed, Admin, CompanyAdmin, ShowReports, CreateId, CreateDate) VALUES
+	(200001, 109897, 2, 11, 'Ms', 'Lucy', 'L', 'Learner', 'F', '1995-04-12T00:00:00', 'S1001', 'lucy.learner@lanlalia.example',
+		'learner', 'learner1', 0, '2022-01-10T00:00:00', 1, 1, 0, 0, 0, 0, '2022-01-10T09:00:00'),
+	(200002, 109897, 1, 12, 'Mr', 'Mark', 'M', 'Manager', 'M', '1980-09-30T00:00:00', 'S1002', 'mark.manager@lanlalia.example',
+		'manager', 'manager1', 0, '2019-03-04T00:00:00', 1, 1, 0, 0, 1, 0, '2019-03-04T09:00:00'),
+	(200003, 109897, 2, 11, 'Mr', 'Sam', 'S', 'Staff', 'M', '1998-02-01T00:00:00', 'S1003', 'sam.staff@lanlalia.example',
+		'staff1', 'staff1pw', 0, '2023-06-01T00:00:00', 1, 1, 0, 0, 0, 0, '2023-06-01T09:00:00'),
+	(200004, 109897, 3, 11, 'Ms', 'Sophie', 'S', 'Staff', 'F', '2000-11-20T00:00:00', 'S1004', 'sophie.staff@lanlalia.example',
+		'staff2', 'staff2pw', 0, '2023-09-15T00:00:00', 1, 1, 0, 0, 0, 0, '2023-09-15T09:00:00'),
+	(200005, 109897, 1, 13, 'Mr', 'Tom', 'T', 'Trainer', 'M', '1985-07-07T00:00:00', 'S1005', 'tom.trainer@lanlalia.example',
+		'trainer', 'trainer1', 0, '2020-02-02T00:00:00', 1, 1, 0, 0, 0, 0, '2020-02-02T09:00:00'),
+	(200006, 109897, 1, 14, 'Ms', 'Ada', 'A', 'Admin', 'F', '1978-05-05T00:00:00', 'S1006', 'ada.admin@lanlalia.example',
+		'admin', 'admin1', 0, '2018-01-01T00:00:00', 1, 1, 1, 1, 1, 0, '2018-01-01T09:00:00'),
+	(200007, 109897, 2, 11, 'Mr', 'Rob', 'R', 'Reset', 'M', '1990-12-12T00:00:00', 'S1007', 'rob.reset@lanlalia.example',
+		'reset', 'reset1', 1, '2024-01-08T00:00:00', 1, 1, 0, 0, 0, 0, '2024-01-08T09:00:00'),
+	(200100, 125867, NULL, 15, NULL, 'Public', NULL, 'Guest', NULL, NULL, NULL, NULL,
+		'appv2publicfacing', '<password>', 0, '2018-01-01T00:00:00', 1, 1, 0, 0, 0, 0, '2018-01-01T09:00:00');
+
+INSERT INTO Singles (SingleId, UserId, Title, Firstname, Surname, Email, UserName, Password, Active, CreateDate) VALUES
+	(300001, 5300001, 'Mr', 'Simon', 'Single', 'simon.single@lanlalia.example', 'single', 'single1', 1, '2021-05-01T09:00:00');
+
+-- Configuration: table 79 = applications (keys 1144/1145 = iOS/Android versions no longer allowed, "version~message~storeId"),
+-- table 1 = organisation (menu tiles: value "1" shows the tile), table 43 = position.
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(0, 79, 1144, '0.9.1~This version of the app is no longer supported. Please update from the App Store.~1234567890', 'Disallowed iOS version', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(0, 79, 1145, '0.9.1~This version of the app is no longer supported. Please update from the Play Store.', 'Disallowed Android version', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 427, '1', 'Courses', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 428, '1', 'Messages', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 429, '1', 'Stats', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 215, '1', 'Events', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 431, '1', 'Bookshelf', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 432, '1', 'News', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 179, '1', 'Social Learning', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 1025, '1', 'Quiz', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 436, '1', 'Authorisations', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 437, '1', 'Certificates', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 415, '1', 'Appraisals', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 278, '1', 'Surveys', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 230, '1', 'Rotas', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 438, '1', 'User Profile', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 434, '1', 'Videos', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 445, '1', 'Career Pathway', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 1195, '1', 'Coffee Chats', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 809, '1', 'Miles', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 769, '1', 'Trainer', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(125867, 1, 427, '1', 'Courses', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(125867, 1, 429, '1', 'Stats', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(12, 43, 436, '1', 'Site managers see authorisations', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
+
+-- Table 79 key 1555: the landing page offers "Register as a new user".
+INSERT INTO Generic_Bit (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value) VALUES
+	(0, 79, 1555, 1);
+
+-- Key 827: console user (object table 109) of a multi user (link table 2) or single user (link table 29).
+-- Key 450: the organisation (link table 1) whose course catalogue the application (object table 79) shows.
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(5200001, 109, 200001, 2, 827, 'Console user', '2022-01-10T09:00:00'),
+	(5200002, 109, 200002, 2, 827, 'Console user', '2019-03-04T09:00:00'),
+	(5300001, 109, 300001, 29, 827, 'Console user', '2021-05-01T09:00:00'),
+	(0, 79, 109897, 1, 450, 'Find a Course catalogue', '2023-01-01T00:00:00');
+
+INSERT INTO Features (FeatureId, FeatureName) VALUES
+	(1, 'Surveys'),
+	(2, 'Incidents'),
+	(3, 'Authorisations'),
+	(4, 'Social Learning Reviewer'),
+	(5, 'Staff Appraisals'),
+	(6, 'Appraisals');
+
+INSERT INTO Feature_Access (FeatureId, MultiId, PositionId, MultiUserId) VALUES
+	(1, 109897, NULL, NULL),
+	(2, 109897, NULL, NULL),
+	(6, 109897, NULL, NULL),
+	(3, 109897, 12, NULL),
+	(5, 109897, 12, NULL),
+	(3, 109897, NULL, 200006),
+	(4, 109897, NULL, 200006);
+
+INSERT INTO EventTrainers (EventTrainerId, MultiId, MultiUserid, Name, Town, Mobile, eMail, Active) VALUES
+	(301, 109897, 200005, 'Tom Trainer', 'Bristol', '07700 900123', 'tom.trainer@lanlalia.example', 1);
+
+INSERT INTO ActivityCentre_Feed (User_Id, User_Type_Id, UTC_Create_Date, Path, Text, Detail, Action, Seen, Acknowledged) VALUES
+	(200001, 2, '2024-05-01T09:00:00', 'https://icons.example/activity/news.svg', 'New post', 'Welcome to the new learning app', NULL, 0, 0),
+	(200001, 2, '2024-05-02T10:30:00', 'https://icons.example/activity/courses.svg', 'Course assigned', 'Food Hygiene Level 2 has been assigned to you', NULL, 1, 0),
+	(200001, 2, '2024-05-03T14:15:00', 'https://icons.example/activity/messages.svg', 'New message', 'Your manager sent you a message', NULL, 1, 1),
+	(200002, 2, '2024-05-03T08:00:00', 'https://icons.example/activity/authorisations.svg', 'Sign-off waiting', 'Sam Staff is waiting for a sign-off', NULL, 0, 0),
+	(300001, 29, '2024-04-20T12:00:00', 'https://icons.example/activity/courses.svg', 'Course available', 'Health and Safety Essentials is available', NULL, 0, 0);
+
+INSERT INTO ResourceCategories (ResourceCategoryId, Description) VALUES
+	(30229, 'Industry Resources'),
+	(30230, 'Thumbnails');
+
+INSERT INTO Resources (ResourceId, MultiId, BrandingId, ResourceType, FileName, Description, ThumbnailResourceId, Active, ResourceCategoryId, DisplayOrder, Hosting_Type, CreateDate) VALUES
+	(9101, 125867, 484, 'Thumbnail', 'guide-thumb.png', 'Guide thumbnail', NULL, 1, 30230, NULL, 'Azure Storage', '2023-02-01T09:00:00'),
+	(9001, 125867, 484, 'PDF', 'Allergen Guide.pdf', 'Allergen Guide', 9101, 1, 30229, 1, 'Azure Storage', '2023-02-01T09:00:00'),
+	(9002, 125867, 484, 'Url', 'https://www.food.gov.uk/business-guidance', 'Food Standards Guidance', NULL, 1, 30229, 2, NULL, '2023-02-01T09:00:00'),
+	(9003, 125867, 484, 'PDF', 'Fire Safety Checklist.pdf', 'Fire Safety Checklist', NULL, 1, 30229, NULL, 'Azure Storage', '2023-02-01T09:00:00'),
+	(9004, 125867, 484, 'PDF', 'Old Handbook.pdf', 'Old Handbook', NULL, 0, 30229, NULL, 'Azure Storage', '2020-02-01T09:00:00');
+
+INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
+	('resources', '9101_guide-thumb.png', 'image/png', X'89504e470d0a1a0a0000000d4948445200000001000000010802000000907753de0000000c49444154789c6338c910030002bb0126387970950000000049454e44ae426082'),
+	('resources', '9001_Allergen Guide.pdf', 'application/pdf', CAST('%PDF-1.4
+1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj
+2 0 obj << /Type /Pages /Kids [3 0 R] /Count 1 >> endobj
+3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >> endobj
+4 0 obj << /Length 44 >> stream
+BT /F1 12 Tf 10 50 Td (Allergen Guide) Tj ET
+endstream endobj
+5 0 obj << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> endobj
+trailer << /Root 1 0 R >>
+%%EOF
+' AS BLOB)),
+	('resources', '9003_Fire Safety Checklist.pdf', 'application/pdf', CAST('%PDF-1.4
+1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj
+2 0 obj << /Type /Pages /Kids [3 0 R] /Count 1 >> endobj
+3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >> endobj
+4 0 obj << /Length 51 >> stream
+BT /F1 12 Tf 10 50 Td (Fire Safety Checklist) Tj ET
+endstream endobj
+5 0 obj << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> endobj
+trailer << /Root 1 0 R >>
+%%EOF
+' AS BLOB)),
+	('news', 'kitchen.png', 'image/png', X'89504e470d0a1a0a0000000d4948445200000001000000010802000000907753de0000000c49444154789c6338c910030002bb0126387970950000000049454e44ae426082'),
+	('products', 'course.png', 'image/png', X'89504e470d0a1a0a0000000d4948445200000001000000010802000000907753de0000000c49444154789c6338c910030002bb0126387970950000000049454e44ae426082');
+
+INSERT INTO Industry_News (Id, ApplicationId, Title, Content, Tags, Image_Files, Create_Date) VALUES
+	(1, 0, 'New allergen labelling rules', '<p>Food businesses must show full ingredient lists on pre-packed food.</p>', '["allergens","food safety"]', '["kitchen.png"]', '2024-04-28T08:00:00'),
+	(2, 0, 'Hospitality hiring picks up', '<p>Employers report the strongest spring hiring in five years.</p>', '["jobs"]', '[]', '2024-04-30T08:00:00'),
+	(3, 0, 'Fire safety week', '<p>Check your alarms and escape routes this week.</p>', '["fire safety"]', '[]', '2024-05-02T08:00:00');
+
+INSERT INTO Mailing_Lists (Id, MultiId, Description, Auto_Subscribe) VALUES
+	(1084, 1, 'App Newsletter', 1),
+	(1085, 1, 'Partner Offers', 0);
+
+INSERT INTO Products (ProductId, CustomCourseId, Title, Description, Colour, Icon_File, Image_File, HTML5Live, Active, Category) VALUES
+	(3001, 0, 'Food Hygiene', 'Food Hygiene Level 2', '#2E7D32', 'course.png', 'course.png', 1, 1, 'Food Safety'),
+	(3002, 0, 'Health and Safety', 'Health and Safety Essentials', '#1565C0', 'course.png', 'course.png', 1, 1, 'Compliance'),
+	(3003, 0, 'Fire Safety', 'Fire Safety Awareness', '#C62828', 'course.png', 'course.png', 1, 1, 'Compliance'),
+	(3004, 0, 'Allergen Awareness', 'Allergen Awareness for Food Handlers', '#6A1B9A', 'course.png', 'course.png', 1, 1, 'Food Safety'),
+	(3005, 0, 'Forklift Safety', 'Forklift Truck Safety', '#EF6C00', 'course.png', 'course.png', 1, 1, 'Warehouse');
+
+INSERT INTO ProductTiles (ProductTileId, ProductId, Image_File, Colour, Icon_File, TitleFront, TitleBack, BackDesc, InCourseLogo_File, InCourseTitle, Active, HTML5Live) VALUES
+	(4001, 3001, 'course.png', '#2E7D32', 'course.png', 'Food Hygiene Level 2', 'Food Hygiene', 'Safe handling, storage and preparation of food for anyone working in a kitchen.', 'course.png', 'Food Hygiene', 1, 1),
+	(4002, 3002, 'course.png', '#1565C0', 'course.png', 'Health and Safety Essentials', 'Health and Safety', 'The basics of keeping yourself and others safe at work.', 'course.png', 'Health and Safety', 1, 1),
+	(4003, 3003, 'course.png', '#C62828', 'course.png', 'Fire Safety Awareness', 'Fire Safety', 'Preventing fires and what to do when the alarm sounds.', 'course.png', 'Fire Safety', 1, 1),
+	(4004, 3004, 'course.png', '#6A1B9A', 'course.png', 'Allergen Awareness', 'Allergens', 'The 14 allergens and how to keep customers safe.', 'course.png', 'Allergens', 1, 1),
+	(4005, 3005, 'course.png', '#EF6C00', 'course.png', 'Forklift Truck Safety', 'Forklifts', 'Operating forklift trucks safely.', 'course.png', 'Forklifts', 1, 1);
+
+INSERT INTO Products_Used (MultiId, ProductId) VALUES
+	(109897, 3001),
+	(109897, 3002),
+	(109897, 3003),
+	(109897, 3004);
