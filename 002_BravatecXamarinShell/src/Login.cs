@@ -1022,11 +1022,7 @@ namespace Bravatec.Xamarin.Shell
                 //Load The Main App
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var d_Data = new DataManager(s_SessionId, o_Options, mu_MultiUser, s_SingleUser, new DataAccess());
-                    d_Data.l_ActivityEvents = l_ActivityLogin.ToList();
-                    d_Data.av_SummaryCount = av_Summary;
-
-                    Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(d_Data));
+                    OnLoginSuccessful(new LoginSuccessfulEventArgs { SessionId = s_SessionId, options = o_Options, MultiUserInfo = mu_MultiUser, SingleUserInfo = s_SingleUser, User_Id = mu_MultiUser != null ? mu_MultiUser.UserId : 0 });
                 });
             });
 

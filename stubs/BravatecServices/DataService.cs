@@ -53,6 +53,7 @@ namespace BravatecServices
         {
             var method = context.Request.Path.Value.TrimEnd('/');
             method = method.Substring(method.LastIndexOf('/') + 1);
+            var called = method;
             try
             {
                 var body = Decode(await ReadBody(context.Request));
@@ -67,6 +68,7 @@ namespace BravatecServices
                     {
                         var nameMember = method == "CallProcedure" ? "ProcedureName" : "MethodName";
                         var name = root.TryGetProperty(nameMember, out var n) ? n.GetString() : null;
+                        called = method + " " + name;
                         if (!_db.TouchSession(session))
                         {
                             throw new Fault(400, SessionExpired);
@@ -124,19 +126,23 @@ namespace BravatecServices
                 args["NewGuid"] = Guid.NewGuid().ToString();
                 args["BaseUrl"] = context.Request.Scheme + "://" + context.Request.Host.Value;
 
+                if (Environment.GetEnvironmentVariable("TRACE6") != null) Console.Error.WriteLine("TRACE " + called + " " + string.Join(",", args.Select(a => a.Key + "=" + a.Value)));
                 var result = _db.Run(script.Sql, args);
                 await Write(context, 200, Reply(method, script, result));
             }
             catch (Fault fault)
             {
+                Console.Error.WriteLine(called + ": " + fault.Message);
                 await Write(context, fault.Status, ErrorBody(fault.Message));
             }
             catch (SqliteException ex)
             {
+                Console.Error.WriteLine(called + ": " + ex.Message);
                 await Write(context, 500, ErrorBody(ex.Message));
             }
             catch (JsonException ex)
             {
+                Console.Error.WriteLine(called + ": " + ex.Message);
                 await Write(context, 400, ErrorBody("The request body is not valid JSON: " + ex.Message));
             }
         }
@@ -284,8 +290,10 @@ namespace BravatecServices
                             }
                             break;
                         case "array":
-                            // A plain array of rows (GetList with JsonStringData = false)
-                            WriteRows(writer, script, result);
+                            // A plain array of rows (GetList with JsonStringData = false). Quotes and backslashes inside strings
+                            // go as \u0022 and \u005c, so that GetList with JsonStringData = true (which un-escapes \" and \\
+                            // before parsing) reads the same rows: GetAzureNewsDateRange is read both ways
+                            writer.WriteRawValue(Json(w => WriteRows(w, script, result)).Replace("\\\\", "\\u005c").Replace("\\\"", "\\u0022"));
                             break;
                         default:
                             // The WCF double-encoded table: a string holding the compact array of rows (GetList)

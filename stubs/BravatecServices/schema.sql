@@ -257,7 +257,8 @@ CREATE TABLE ActivityCentre_Feed (
 	Detail TEXT,
 	Action TEXT,
 	Seen INTEGER NOT NULL DEFAULT 0,
-	Acknowledged INTEGER NOT NULL DEFAULT 0
+	Acknowledged INTEGER NOT NULL DEFAULT 0,
+	Area TEXT -- the menu tile the item belongs to (Messages, Courses, Authorisations...): unseen items make its notification bubble
 );
 
 CREATE TABLE ResourceCategories (
@@ -374,4 +375,81 @@ CREATE TABLE Products_Used (
 	MultiId INTEGER NOT NULL,
 	ProductId INTEGER NOT NULL REFERENCES Products(ProductId),
 	PRIMARY KEY (MultiId, ProductId)
+);
+
+-- Terms and conditions of an organisation (the last version counts) and who agreed to which version.
+CREATE TABLE Terms (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Value TEXT NOT NULL,
+	ResourceId INTEGER NOT NULL DEFAULT 0,
+	Create_Date TEXT NOT NULL
+);
+
+CREATE TABLE Terms_Agreed (
+	TermId INTEGER NOT NULL REFERENCES Terms(Id),
+	MultiUserId INTEGER NOT NULL,
+	Agreed_Date TEXT NOT NULL,
+	PRIMARY KEY (TermId, MultiUserId)
+);
+
+-- Company news (the menu's news strip and the news pages) and who has read which item.
+CREATE TABLE News (
+	NewsId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	NewsTitle TEXT NOT NULL,
+	NewsType TEXT NOT NULL DEFAULT 'Text',
+	NewsContent TEXT,
+	Caption TEXT,
+	Author TEXT,
+	Image_Files TEXT NOT NULL DEFAULT '[]',
+	Active INTEGER NOT NULL DEFAULT 1,
+	GlobalNews INTEGER NOT NULL DEFAULT 0,
+	AllowComments INTEGER NOT NULL DEFAULT 1,
+	Priority INTEGER,
+	Live_Start_Date TEXT,
+	Live_End_Date TEXT,
+	CreateId INTEGER NOT NULL DEFAULT 0,
+	CreateDate TEXT NOT NULL
+);
+
+CREATE TABLE News_Read (
+	NewsId INTEGER NOT NULL REFERENCES News(NewsId),
+	MultiUserId INTEGER NOT NULL,
+	Read_Date TEXT NOT NULL,
+	PRIMARY KEY (NewsId, MultiUserId)
+);
+
+-- Surveys of an organisation (Display_Type 27: the pop-up survey on the home screen) and their assignment to users.
+CREATE TABLE Generic_Survey (
+	SurveyId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Title TEXT NOT NULL,
+	Description TEXT,
+	Display_Type INTEGER NOT NULL DEFAULT 0,
+	Pathway_Group_Id INTEGER NOT NULL DEFAULT 0,
+	Active INTEGER NOT NULL DEFAULT 1,
+	LiveStartDate TEXT NOT NULL,
+	LiveEndDate TEXT NOT NULL,
+	CreateDate TEXT NOT NULL
+);
+
+CREATE TABLE Generic_SurveyAssign (
+	SurveyAssignId INTEGER PRIMARY KEY,
+	SurveyId INTEGER NOT NULL REFERENCES Generic_Survey(SurveyId),
+	MultiUserId INTEGER NOT NULL,
+	Status TEXT NOT NULL DEFAULT 'Not Started', -- Not Started, In Progress, Submitted, Complete
+	Percentage_Complete INTEGER,
+	CreateDate TEXT NOT NULL
+);
+
+-- A user's results in the courses (products) of the organisation; a product without a row is not started.
+CREATE TABLE Course_Results (
+	MultiUserId INTEGER NOT NULL,
+	ProductId INTEGER NOT NULL REFERENCES Products(ProductId),
+	Status TEXT NOT NULL, -- Passed, Failed, In Progress
+	Score INTEGER,
+	Minutes_Spent INTEGER NOT NULL DEFAULT 0,
+	Last_Accessed TEXT NOT NULL,
+	PRIMARY KEY (MultiUserId, ProductId)
 );

@@ -101,12 +101,13 @@ INSERT INTO Feature_Access (FeatureId, MultiId, PositionId, MultiUserId) VALUES
 INSERT INTO EventTrainers (EventTrainerId, MultiId, MultiUserid, Name, Town, Mobile, eMail, Active) VALUES
 	(301, 109897, 200005, 'Tom Trainer', 'Bristol', '07700 900123', 'tom.trainer@lanlalia.example', 1);
 
-INSERT INTO ActivityCentre_Feed (User_Id, User_Type_Id, UTC_Create_Date, Path, Text, Detail, Action, Seen, Acknowledged) VALUES
-	(200001, 2, '2024-05-01T09:00:00', 'https://icons.example/activity/news.svg', 'New post', 'Welcome to the new learning app', NULL, 0, 0),
-	(200001, 2, '2024-05-02T10:30:00', 'https://icons.example/activity/courses.svg', 'Course assigned', 'Food Hygiene Level 2 has been assigned to you', NULL, 1, 0),
-	(200001, 2, '2024-05-03T14:15:00', 'https://icons.example/activity/messages.svg', 'New message', 'Your manager sent you a message', NULL, 1, 1),
-	(200002, 2, '2024-05-03T08:00:00', 'https://icons.example/activity/authorisations.svg', 'Sign-off waiting', 'Sam Staff is waiting for a sign-off', NULL, 0, 0),
-	(300001, 29, '2024-04-20T12:00:00', 'https://icons.example/activity/courses.svg', 'Course available', 'Health and Safety Essentials is available', NULL, 0, 0);
+INSERT INTO ActivityCentre_Feed (User_Id, User_Type_Id, UTC_Create_Date, Path, Text, Detail, Action, Seen, Acknowledged, Area) VALUES
+	(200001, 2, '2024-05-01T09:00:00', 'https://icons.example/activity/news.svg', 'New post', 'Welcome to the new learning app', NULL, 0, 0, 'News'),
+	(200001, 2, '2024-05-02T10:30:00', 'https://icons.example/activity/courses.svg', 'Course assigned', 'Food Hygiene Level 2 has been assigned to you', NULL, 1, 0, 'Courses'),
+	(200001, 2, '2024-05-03T14:15:00', 'https://icons.example/activity/messages.svg', 'New message', 'Your manager sent you a message', NULL, 1, 1, 'Messages'),
+	(200001, 2, '2024-05-04T11:00:00', 'https://icons.example/activity/messages.svg', 'New message', 'Head Office sent a message to all staff', NULL, 0, 0, 'Messages'),
+	(200002, 2, '2024-05-03T08:00:00', 'https://icons.example/activity/authorisations.svg', 'Sign-off waiting', 'Sam Staff is waiting for a sign-off', NULL, 0, 0, 'Authorisations'),
+	(300001, 29, '2024-04-20T12:00:00', 'https://icons.example/activity/courses.svg', 'Course available', 'Health and Safety Essentials is available', NULL, 0, 0, 'Courses');
 
 INSERT INTO ResourceCategories (ResourceCategoryId, Description) VALUES
 	(30229, 'Industry Resources'),
@@ -174,3 +175,43 @@ INSERT INTO Products_Used (MultiId, ProductId) VALUES
 	(109897, 3002),
 	(109897, 3003),
 	(109897, 3004);
+
+-- Terms of the demo organisation: everyone but staff2 has agreed to the current version.
+INSERT INTO Terms (Id, MultiId, Value, ResourceId, Create_Date) VALUES
+	(1, 109897, 'By using this app you agree to complete your assigned training honestly and to keep your sign-in details to yourself.', 0, '2022-01-01T00:00:00');
+
+INSERT INTO Terms_Agreed (TermId, MultiUserId, Agreed_Date) VALUES
+	(1, 200001, '2022-01-10T09:05:00'),
+	(1, 200002, '2019-03-04T09:05:00'),
+	(1, 200003, '2023-06-01T09:05:00'),
+	(1, 200005, '2020-02-02T09:05:00'),
+	(1, 200006, '2018-01-01T09:05:00'),
+	(1, 200007, '2024-01-08T09:05:00');
+
+-- Company news; dates are relative to the day the server starts so that the menu's last-year window shows them.
+INSERT INTO News (NewsId, MultiId, NewsTitle, NewsType, NewsContent, Caption, Author, Image_Files, Active, GlobalNews, AllowComments, Priority, Live_Start_Date, Live_End_Date, CreateId, CreateDate) VALUES
+	(17, 109897, 'Welcome to the new learning app', 'Text', '<p>Everything you need for your training is now in one place: courses, sign-offs and your team''s "news".</p>', 'Welcome to the new learning app', 'Mark Manager', '[]', 1, 0, 1, 1,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days'), NULL, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days')),
+	(18, 109897, 'Kitchen refit at Riverside', 'Image', '<p>The Riverside kitchen reopens next week with new equipment.</p>', 'The Riverside kitchen reopens next week', 'Ada Admin', '["kitchen.png"]', 1, 0, 1, NULL,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-5 days'), NULL, 200006, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-5 days')),
+	(19, 109897, 'Summer rota published', 'Text', '<p>The summer rota is now available in the app.</p>', 'The summer rota is now available', 'Mark Manager', '[]', 1, 0, 0, NULL,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'), NULL, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days')),
+	(20, 109897, 'Old announcement', 'Text', '<p>Withdrawn.</p>', 'Withdrawn', 'Ada Admin', '[]', 0, 0, 0, NULL,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-40 days'), NULL, 200006, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-40 days'));
+
+INSERT INTO News_Read (NewsId, MultiUserId, Read_Date) VALUES
+	(17, 200001, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-19 days'));
+
+-- Surveys: a staff survey for the learner (not a pop-up one).
+INSERT INTO Generic_Survey (SurveyId, MultiId, Title, Description, Display_Type, Active, LiveStartDate, LiveEndDate, CreateDate) VALUES
+	(501, 109897, 'Staff Satisfaction', 'Tell us how we are doing', 0, 1, '2024-01-01T00:00:00', '2099-12-31T00:00:00', '2024-01-01T00:00:00');
+
+INSERT INTO Generic_SurveyAssign (SurveyAssignId, SurveyId, MultiUserId, Status, Percentage_Complete, CreateDate) VALUES
+	(601, 501, 200001, 'Not Started', 0, '2024-01-02T00:00:00');
+
+-- Course results: the learner passed one course, failed one and is part way through one.
+INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent, Last_Accessed) VALUES
+	(200001, 3001, 'Passed', 92, 45, '2024-04-10T10:00:00'),
+	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
+	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
+	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');

@@ -19,11 +19,12 @@ namespace LanlaLia.Pages
             Options options = dataManager.Options;
             m_Menu = new Bravatec.Xamarin.Forms.Menu.Menu(options.MenuData, dataManager);
 
-            NavigationPage conseal = new NavigationPage(m_Menu);
+            // The callers push this container over the login page, so it holds the menu itself
+            NavigationPage conseal = this;
+            PushAsync(m_Menu);
             conseal.BarBackgroundColor = options.NavBarBackground;
             conseal.BarTextColor = options.NavBarText;
 
-            Application.Current.MainPage = conseal;
             GC.Collect();
 
             conseal.Pushed += (sender, e) =>

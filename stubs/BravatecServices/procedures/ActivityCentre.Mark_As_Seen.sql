@@ -1,0 +1,4 @@
+-- Marks the listed activity items of a user as seen.
+UPDATE ActivityCentre_Feed SET Seen = 1
+WHERE User_Id = @User_Id AND User_Type_Id = @User_Type_Id AND Id IN (SELECT value FROM json_each(@IdList));
+SELECT changes() AS Updated;
