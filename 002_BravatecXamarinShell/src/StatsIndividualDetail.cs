@@ -139,7 +139,7 @@ namespace Bravatec.Xamarin.Shell
 					{
 						DataManager.DataAccess.CallMIRIVO(DataManager.SessionId, "multiusersanswersquery", new List<Param>()
 							{
-								new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+								new Param("MultiUserId", cs_CourseStat.MultiUserId),
 								new Param("ProductId", cs_CourseStat.ProductId),
 							}, (result) =>
 							{
@@ -288,7 +288,7 @@ namespace Bravatec.Xamarin.Shell
 				{
 					DataManager.DataAccess.CallMIRIVO(DataManager.SessionId, "htmlconsolestatssummaryquery", new List<Param>() 
 					{
-						new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+						new Param("MultiUserId", StatInfo.MultiUserId),
 						new Param("ProductId", StatInfo.ProductId),
 
 					}, (result) =>

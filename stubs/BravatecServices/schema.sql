@@ -453,3 +453,69 @@ CREATE TABLE Course_Results (
 	Last_Accessed TEXT NOT NULL,
 	PRIMARY KEY (MultiUserId, ProductId)
 );
+
+-- Issue 9 (progress and records): what the stats pages read about a course and an attempt.
+ALTER TABLE Products ADD COLUMN Total_Pages INTEGER NOT NULL DEFAULT 20;
+ALTER TABLE Products ADD COLUMN Total_Questions INTEGER NOT NULL DEFAULT 10;
+ALTER TABLE Products ADD COLUMN Pass_Percent REAL NOT NULL DEFAULT 80;
+ALTER TABLE Course_Results ADD COLUMN Attempts INTEGER NOT NULL DEFAULT 1;
+ALTER TABLE Course_Results ADD COLUMN Pages_Complete INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE Course_Results ADD COLUMN Exam_Minutes INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE Course_Results ADD COLUMN First_Accessed TEXT;
+
+-- The answers a user gave in a course's exam (the current attempt).
+CREATE TABLE Course_Answers (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ProductId INTEGER NOT NULL REFERENCES Products(ProductId),
+	Reference TEXT NOT NULL,
+	Question TEXT NOT NULL,
+	Value TEXT NOT NULL,
+	IsCorrect INTEGER NOT NULL,
+	Action_Date TEXT NOT NULL
+);
+
+-- Failed attempts that were reset (who reset them and when); the result and answers of the attempt are removed.
+CREATE TABLE Course_Resets (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ProductId INTEGER NOT NULL,
+	Score INTEGER,
+	Attempts INTEGER NOT NULL,
+	CreateId INTEGER,
+	Reset_Date TEXT NOT NULL
+);
+
+-- Issue 9: documents users upload (attachments, evidence of training records...) and external training records
+-- (the same definitions as issue 10's, hence IF NOT EXISTS).
+CREATE TABLE IF NOT EXISTS Documents (
+	DocumentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ItemId INTEGER NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1,
+	UploadDate TEXT,
+	DefaultDocument INTEGER,
+	CreateId INTEGER,
+	DocumentType TEXT NOT NULL,
+	FileName TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS TrainingRecords (
+	TrainingRecordId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	Description TEXT,
+	Outcome TEXT,
+	Supplier TEXT,
+	Department TEXT,
+	StartDate TEXT,
+	EndDate TEXT,
+	CreateDate TEXT,
+	AmendDate TEXT,
+	Location TEXT,
+	Comments TEXT,
+	Active INTEGER,
+	CreateId INTEGER,
+	ExternalReference TEXT,
+	ProductId INTEGER,
+	AmendId INTEGER
+);

@@ -215,3 +215,32 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
+
+-- Issue 9 (progress and records): attempts and answers behind the stats; the manager may reset failed attempts.
+UPDATE MultiUsers SET ResitAdmin = 1 WHERE MultiUserId = 200002;
+
+UPDATE Course_Results SET Attempts = 1, Pages_Complete = 20, Exam_Minutes = 10, First_Accessed = '2024-04-01T09:00:00' WHERE MultiUserId = 200001 AND ProductId = 3001;
+UPDATE Course_Results SET Attempts = 2, Pages_Complete = 20, Exam_Minutes = 15, First_Accessed = '2024-04-15T09:00:00' WHERE MultiUserId = 200001 AND ProductId = 3002;
+UPDATE Course_Results SET Attempts = 1, Pages_Complete = 6, First_Accessed = '2024-05-01T09:00:00' WHERE MultiUserId = 200001 AND ProductId = 3003;
+UPDATE Course_Results SET Attempts = 1, Pages_Complete = 20, Exam_Minutes = 12, First_Accessed = '2024-02-20T09:00:00' WHERE MultiUserId = 200003 AND ProductId = 3001;
+
+INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent, Last_Accessed, Attempts, Pages_Complete, Exam_Minutes, First_Accessed) VALUES
+	(200004, 3002, 'Passed', 85, 35, '2024-02-11T10:00:00', 1, 20, 9, '2024-02-10T10:00:00'),
+	(200004, 3003, 'Failed', 60, 20, '2024-04-22T10:00:00', 3, 20, 11, '2024-04-18T10:00:00');
+
+INSERT INTO Course_Answers (MultiUserId, ProductId, Reference, Question, Value, IsCorrect, Action_Date) VALUES
+	(200001, 3001, 'Q1', 'At what temperature should a fridge be kept?', '5°C or below', 1, '2024-04-10T09:40:00'),
+	(200001, 3001, 'Q2', 'How long should you wash your hands for?', '20 seconds', 1, '2024-04-10T09:42:00'),
+	(200001, 3002, 'Q1', 'Who is responsible for health and safety at work?', 'Only the manager', 0, '2024-04-20T09:30:00'),
+	(200001, 3002, 'Q2', 'What must you do after an accident?', 'Record it in the accident book', 1, '2024-04-20T09:32:00'),
+	(200001, 3002, 'Q3', 'When may a fire door be wedged open?', 'When it is hot', 0, '2024-04-20T09:35:00'),
+	(200004, 3003, 'Q1', 'What does a red fire extinguisher hold?', 'Foam', 0, '2024-04-22T09:50:00');
+
+-- Issue 9: an external training record of the learner with its evidence, and an archived one.
+INSERT INTO TrainingRecords (TrainingRecordId, MultiUserId, Description, Outcome, Supplier, StartDate, EndDate, CreateDate, AmendDate, Location, Comments, Active, CreateId, AmendId) VALUES
+	(9901, 200001, 'First Aid at Work', 'Passed', 'St John Ambulance', '2023-11-06T09:00:00', '2023-11-08T17:00:00', '2023-11-09T10:00:00', '2023-11-09T10:00:00', 'Bristol', 'Three-day course', 1, 200001, 200001),
+	(9902, 200001, 'Barista Basics', 'Attended', 'Coffee Academy', '2022-05-10T09:00:00', '2022-05-10T16:00:00', '2022-05-11T10:00:00', '2022-05-11T10:00:00', 'Bath', NULL, 0, 200001, 200001);
+
+INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DefaultDocument, CreateId, DocumentType, FileName) VALUES
+	(8801, 200001, 9901, 1, '2023-11-09T10:05:00', 0, 200001, 'TrainingRecord', 'first-aid-certificate.pdf'),
+	(8802, 200001, 0, 1, '2024-01-15T12:00:00', 0, 200001, 'Attachment', 'food-hygiene-certificate.pdf');
