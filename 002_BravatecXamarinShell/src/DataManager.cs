@@ -316,7 +316,7 @@ namespace Bravatec.Xamarin.Shell
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess())));
+                                new LanlaLia.Pages.NavContainer(new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess()));
                             });
                         };
                     }

@@ -933,7 +933,7 @@ namespace Bravatec.Xamarin.Shell
                   dm.l_CachedIndustryNews = l_IndustryNews.ToList();
                   dm.l_CachedIndustryResources = l_IndustryResources.ToList();
 
-                  Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
+                  new LanlaLia.Pages.NavContainer(dm);
                });
             };
          });

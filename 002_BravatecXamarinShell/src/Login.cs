@@ -291,7 +291,7 @@ namespace Bravatec.Xamarin.Shell
                                                     var dm = new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess());
                                                     dm.l_ActivityEvents = l_ActivityLogin.ToList();
                                                     dm.av_SummaryCount = av_Summary;
-                                                    Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
+                                                    new LanlaLia.Pages.NavContainer(dm);
                                                 });
                                             };
 
@@ -350,7 +350,7 @@ namespace Bravatec.Xamarin.Shell
                         var dm = new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new DataAccess());
                         dm.l_ActivityEvents = l_ActivityLogin.ToList();
                         dm.av_SummaryCount = av_Summary;
-                        Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
+                        new LanlaLia.Pages.NavContainer(dm);
                     });
                 };
             });
@@ -1050,7 +1050,7 @@ namespace Bravatec.Xamarin.Shell
                         dm.av_SummaryCount = av_Summary;
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            generic_LoginPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(dm));
+                            new LanlaLia.Pages.NavContainer(dm);
                         });
                     };
 

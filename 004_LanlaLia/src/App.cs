@@ -74,7 +74,7 @@ namespace LanlaLia
 			// Login Successful, go to our app
 			login.LoginSuccessful += (sender, e) => {
 				Device.BeginInvokeOnMainThread(() => {
-					login.Navigation.PushModalAsync(new NavContainer(new Bravatec.Xamarin.Shell.DataManager(e.SessionId, e.options, e.MultiUserInfo, e.SingleUserInfo, new Bravatec.Xamarin.Forms.DataAccess())));
+					new NavContainer(new Bravatec.Xamarin.Shell.DataManager(e.SessionId, e.options, e.MultiUserInfo, e.SingleUserInfo, new Bravatec.Xamarin.Forms.DataAccess()));
 				});
 			};
 

@@ -75,6 +75,7 @@ namespace LanlaLia.Host
 				return Task.FromResult(int.TryParse(answer, out int n) && n >= 1 && n <= choices.Count ? choices[n - 1] : cancel);
 			};
 			Device.OpenUriHandler = uri => Console.WriteLine("(browser opens " + uri + ")");
+			Xamarin.Essentials.Launcher.UriOpened += uri => Console.WriteLine("(browser opens " + uri + ")");
 
 			LanlaLia.App app = null;
 			Device.BeginInvokeOnMainThread(() =>
@@ -247,6 +248,17 @@ namespace LanlaLia.Host
 		}
 
 		/// <summary>
+		/// Where the head keeps the id of a tapped push notification until the app resumes
+		/// </summary>
+		static readonly Dictionary<string, string> PushKeys = new Dictionary<string, string>
+		{
+			{ "message", "BravatecMobileConsolePushMessageIdToLaunch" },
+			{ "news", "BravatecMobileConsolePushNewsIdToLaunch" },
+			{ "upload", "BravatecMobileConsolePushUserUploadIdSubmitted" },
+			{ "approved", "BravatecMobileConsolePushUserUploadIdApproved" }
+		};
+
+		/// <summary>
 		/// A number taps; a number and text types or picks; back; open URL; sleep; resume
 		/// </summary>
 		public static void Command(string line)
@@ -267,7 +279,14 @@ namespace LanlaLia.Host
 			else if (parts[0] == "sleep")
 				Application.Current.SendSleep();
 			else if (parts[0] == "resume")
+			{
 				Application.Current.SendResume();
+				// As the Android head did: a push notification tapped while asleep opens its page
+				if (Bravatec.Xamarin.Forms.Menu.Menu.DataManager is Bravatec.Xamarin.Shell.DataManager dataManager)
+					dataManager.HandlePushNotificationSuppliedInfo();
+			}
+			else if (parts[0] == "push" && parts.Length == 2 && parts[1].Split(' ') is var push && push.Length == 2 && PushKeys.ContainsKey(push[0]))
+				DependencyService.Get<ISettingsManager>().Save(PushKeys[push[0]], push[1]);
 			else if (int.TryParse(parts[0], out int n) && n >= 1 && n <= actions.Count)
 			{
 				var action = actions[n - 1];
@@ -279,7 +298,7 @@ namespace LanlaLia.Host
 					action.type("");
 			}
 			else
-				Console.WriteLine("(commands: a number taps, a number and text types or picks, back, open URL, sleep, resume, quit)");
+				Console.WriteLine("(commands: a number taps, a number and text types or picks, back, open URL, sleep, push message|news|upload|approved ID, resume, quit)");
 		}
 	}
 }

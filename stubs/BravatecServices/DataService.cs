@@ -126,7 +126,6 @@ namespace BravatecServices
                 args["NewGuid"] = Guid.NewGuid().ToString();
                 args["BaseUrl"] = context.Request.Scheme + "://" + context.Request.Host.Value;
 
-                if (Environment.GetEnvironmentVariable("TRACE6") != null) Console.Error.WriteLine("TRACE " + called + " " + string.Join(",", args.Select(a => a.Key + "=" + a.Value)));
                 var result = _db.Run(script.Sql, args);
                 await Write(context, 200, Reply(method, script, result));
             }

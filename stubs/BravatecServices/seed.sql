@@ -188,11 +188,12 @@ INSERT INTO Terms_Agreed (TermId, MultiUserId, Agreed_Date) VALUES
 	(1, 200006, '2018-01-01T09:05:00'),
 	(1, 200007, '2024-01-08T09:05:00');
 
--- Company news; dates are relative to the day the server starts so that the menu's last-year window shows them.
+-- Company news (NewsContent: the text, or for Image/Video/Audio items the stored file in container news);
+-- dates are relative to the day the server starts so that the menu's last-year window shows them.
 INSERT INTO News (NewsId, MultiId, NewsTitle, NewsType, NewsContent, Caption, Author, Image_Files, Active, GlobalNews, AllowComments, Priority, Live_Start_Date, Live_End_Date, CreateId, CreateDate) VALUES
 	(17, 109897, 'Welcome to the new learning app', 'Text', '<p>Everything you need for your training is now in one place: courses, sign-offs and your team''s "news".</p>', 'Welcome to the new learning app', 'Mark Manager', '[]', 1, 0, 1, 1,
 		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days'), NULL, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days')),
-	(18, 109897, 'Kitchen refit at Riverside', 'Image', '<p>The Riverside kitchen reopens next week with new equipment.</p>', 'The Riverside kitchen reopens next week', 'Ada Admin', '["kitchen.png"]', 1, 0, 1, NULL,
+	(18, 109897, 'Kitchen refit at Riverside', 'Image', 'kitchen.png', 'The Riverside kitchen reopens next week with new equipment.', 'Ada Admin', '[]', 1, 0, 1, NULL,
 		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-5 days'), NULL, 200006, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-5 days')),
 	(19, 109897, 'Summer rota published', 'Text', '<p>The summer rota is now available in the app.</p>', 'The summer rota is now available', 'Mark Manager', '[]', 1, 0, 0, NULL,
 		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'), NULL, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days')),

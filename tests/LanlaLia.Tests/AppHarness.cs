@@ -22,15 +22,24 @@ namespace LanlaLia.Tests
 		readonly WebApplication server;
 		public readonly string ServerUrl;
 		public readonly string DataFolder;
+		readonly string database = Path.Combine(Path.GetTempPath(), "lanlalia-test-" + Guid.NewGuid().ToString("N") + ".db");
 		public readonly List<string> Alerts = new List<string>();
 		public bool AcceptAlerts = true;
 
 		public AppHarness(string dataFolder = null, params string[] serverArgs)
 		{
-			server = BravatecServices.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }.Concat(serverArgs).ToArray());
+			server = BravatecServices.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--db", database }.Concat(serverArgs).ToArray());
 			server.StartAsync().Wait();
 			ServerUrl = server.Urls.First();
 			DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "lanlalia-test-" + Guid.NewGuid().ToString("N"));
+			Restart();
+		}
+
+		/// <summary>
+		/// Starts the app as the host does, on the same phone storage: after the first time, as if the app was closed and opened again
+		/// </summary>
+		public void Restart()
+		{
 			Program.Start(ServerUrl, DataFolder);
 			Page.AlertHandler = (page, title, message, accept, cancel) =>
 			{
@@ -61,16 +70,44 @@ namespace LanlaLia.Tests
 		}
 
 		/// <summary>
+		/// Types a host command against the screen as it is now, e.g. "3 text" for the third element
+		/// </summary>
+		public void Command(string line)
+		{
+			Program.Render();
+			Program.Command(line);
+			Device.RunPending();
+		}
+
+		/// <summary>
 		/// From Landing through the hosted sign-in page to the menu
 		/// </summary>
 		public void SignIn(string username, string password, bool rememberMe = false)
 		{
-			// Landing draws its home again once the guest content is in: let it settle first, as a user would
 			Assert.True(WaitForText("Button Sign In"));
-			WaitFor(() => false, 2);
+			Settle();
 			Tap("Button Sign In");
 			Assert.True(WaitForText("Account page"));
 			Tap("Account page", username + " " + password + (rememberMe ? " true" : ""));
+		}
+
+		/// <summary>
+		/// Lets Landing settle: it draws its home again once the guest content is in, as a user would wait for
+		/// </summary>
+		public void Settle() => WaitFor(() => false, 2);
+
+		/// <summary>
+		/// The server expires every session, as it does after a while unused
+		/// </summary>
+		public void ExpireSessions()
+		{
+			using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + database))
+			{
+				connection.Open();
+				var command = connection.CreateCommand();
+				command.CommandText = "UPDATE UserSessions SET Expires = '2000-01-01T00:00:00'";
+				command.ExecuteNonQuery();
+			}
 		}
 
 		public bool WaitForMenu() => WaitFor(() => Current is Bravatec.Xamarin.Forms.Menu.Menu, 30);
@@ -78,6 +115,8 @@ namespace LanlaLia.Tests
 		public void Dispose()
 		{
 			server.StopAsync().Wait();
+			Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+			File.Delete(database);
 		}
 	}
 }

@@ -48,15 +48,11 @@ namespace LanlaLia.Tests
 		[Fact]
 		public void StartingAgain_WithTheSavedAccount_SignsInAutomatically()
 		{
-			string data;
 			using (var app = new AppHarness())
 			{
 				app.SignIn("manager", "manager1", rememberMe: true);
 				Assert.True(app.WaitForMenu());
-				data = app.DataFolder;
-			}
-			using (var app = new AppHarness(data))
-			{
+				app.Restart();
 				Assert.IsType<Login>(app.Current);
 				Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
 			}

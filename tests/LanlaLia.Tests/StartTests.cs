@@ -11,16 +11,14 @@ namespace LanlaLia.Tests
 		[Fact]
 		public void App_ShowsLanding_WithoutASavedAccount_AndLogin_WithOne()
 		{
-			string data;
 			using (var app = new AppHarness())
 			{
 				Assert.IsType<Landing>(app.Current);
 				Assert.True(app.WaitForText("Button Sign In"));
 				DependencyService.Get<ISettingsManager>().Save("RememberMe", "true");
-				data = app.DataFolder;
-			}
-			using (var app = new AppHarness(data))
+				app.Restart();
 				Assert.IsType<Login>(app.Current);
+			}
 		}
 	}
 }

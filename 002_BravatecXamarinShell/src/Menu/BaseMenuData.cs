@@ -133,7 +133,7 @@ namespace Bravatec.Xamarin.Shell.Menu
             var login = new Login(options);
             login.LoginSuccessful += (sender2, e2) =>
             {
-                Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new Bravatec.Xamarin.Forms.DataAccess()))));
+                Device.BeginInvokeOnMainThread(() => new LanlaLia.Pages.NavContainer(new DataManager(e2.SessionId, e2.options, e2.MultiUserInfo, e2.SingleUserInfo, new Bravatec.Xamarin.Forms.DataAccess())));
             };
             Page page = login;
 

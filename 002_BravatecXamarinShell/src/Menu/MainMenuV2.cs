@@ -1066,7 +1066,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                 {
                                     try
                                     {
-                                        await Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(da_datamanager));
+                                        new LanlaLia.Pages.NavContainer(da_datamanager);
                                     }
                                     catch (Exception exy)
                                     {

@@ -198,7 +198,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                             case "Home":
                                 if (da_datamanager.b_ShowActivityBubble != ActivityBubbleShowing)
                                 {
-                                    await Application.Current.MainPage.Navigation.PushModalAsync(new LanlaLia.Pages.NavContainer(da_datamanager));
+                                    new LanlaLia.Pages.NavContainer(da_datamanager);
                                 }
                                 break;
                             case "Courses":

@@ -19,12 +19,11 @@ namespace LanlaLia.Pages
             Options options = dataManager.Options;
             m_Menu = new Bravatec.Xamarin.Forms.Menu.Menu(options.MenuData, dataManager);
 
-            // The callers push this container over the login page, so it holds the menu itself
-            NavigationPage conseal = this;
-            PushAsync(m_Menu);
+            NavigationPage conseal = new NavigationPage(m_Menu);
             conseal.BarBackgroundColor = options.NavBarBackground;
             conseal.BarTextColor = options.NavBarText;
 
+            Application.Current.MainPage = conseal;
             GC.Collect();
 
             conseal.Pushed += (sender, e) =>
@@ -41,7 +40,7 @@ namespace LanlaLia.Pages
 
                 if (e.Page is CourseViewer)
                 {
-                    Courses lastCoursePage = this.Navigation.NavigationStack.Where(w => w is Courses).Cast<Courses>().LastOrDefault();
+                    Courses lastCoursePage = conseal.Navigation.NavigationStack.Where(w => w is Courses).Cast<Courses>().LastOrDefault();
 
 					if (lastCoursePage != null)
 					{

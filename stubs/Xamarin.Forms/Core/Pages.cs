@@ -116,23 +116,27 @@ namespace Xamarin.Forms
 
         public Task DisplayAlert(string title, string message, string cancel)
         {
-            var handler = AlertHandler;
-            return handler == null ? Task.FromResult(true) : handler(this, title, message, null, cancel);
+            return Shown(() => AlertHandler == null ? Task.FromResult(true) : AlertHandler(this, title, message, null, cancel));
         }
 
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
         {
-            var handler = AlertHandler;
-            return handler == null ? Task.FromResult(true) : handler(this, title, message, accept, cancel);
+            return Shown(() => AlertHandler == null ? Task.FromResult(true) : AlertHandler(this, title, message, accept, cancel));
         }
 
         public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
         {
             buttons = buttons ?? new string[0];
-            var handler = ActionSheetHandler;
-            if (handler != null)
-                return handler(this, title, cancel, destruction, buttons);
-            return Task.FromResult(buttons.Length > 0 ? buttons[0] : destruction ?? cancel);
+            return Shown(() => ActionSheetHandler != null ? ActionSheetHandler(this, title, cancel, destruction, buttons)
+                : Task.FromResult(buttons.Length > 0 ? buttons[0] : destruction ?? cancel));
+        }
+
+        // As on a phone, the dialog shows once the main thread is free, and the call returns before it is answered
+        static Task<T> Shown<T>(Func<Task<T>> answer)
+        {
+            var done = new TaskCompletionSource<T>();
+            Device.BeginInvokeOnMainThread(async () => done.SetResult(await answer()));
+            return done.Task;
         }
     }
 
