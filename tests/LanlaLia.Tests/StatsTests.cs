@@ -33,5 +33,48 @@ namespace LanlaLia.Tests
 				Assert.Contains("Record it in the accident book", app.Screen);
 			}
 		}
+
+		static void OpenTeamMember(AppHarness app, string name)
+		{
+			OpenStats(app, "manager", "manager1");
+			Assert.True(app.WaitForText("DESCENDANTS"), app.Screen);
+			app.Tap("DESCENDANTS");
+			Assert.True(app.WaitForText(name), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			app.Tap(name);
+			Assert.True(app.WaitFor(() => app.Current is StatsIndividual && app.Current.Title == name), app.Screen);
+		}
+
+		[Fact]
+		public void TeamStats_ForAManager_ListTheTeamAndOpenOnePersonsResults()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenTeamMember(app, "Sophie Staff");
+				Assert.True(app.WaitForText("Tap: Fire Safety Reset"), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.Contains("Tap: Health and Safety 100%", app.Screen);
+				Assert.DoesNotContain("Food Hygiene", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void ResetCourse_OfAFailedAttempt_StartsTheCourseAfresh()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenTeamMember(app, "Lucy Learner");
+				Assert.True(app.WaitForText("Tap: Health and Safety Reset"), app.Screen);
+				app.Tap("Tap: Health and Safety");
+				Assert.True(app.WaitForText("Reset Course"), app.Screen);
+				app.Tap("Reset Course");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Success"))), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				// back to the team list and into Lucy's results again: the failed attempt is gone
+				LanlaLia.Host.Program.Command("back");
+				LanlaLia.Host.Program.Command("back");
+				Assert.True(app.WaitFor(() => app.Current is Stats), app.Screen);
+				app.Tap("Lucy Learner");
+				Assert.True(app.WaitForText("Tap: Food Hygiene 100%"), app.Screen);
+				Assert.DoesNotContain("Health and Safety", app.Screen);
+			}
+		}
 	}
 }
