@@ -76,5 +76,20 @@ namespace LanlaLia.Tests
 				Assert.DoesNotContain("Health and Safety", app.Screen);
 			}
 		}
+
+		[Fact]
+		public void Timeline_ShowsMyCoursesNewsAndExternalTraining()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenStats(app, "learner", "learner1");
+				Assert.True(app.WaitForText("TIMELINE"), app.Screen);
+				app.Tap("TIMELINE");
+				Assert.True(app.WaitForText("First Aid at Work"), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.Contains("Health and Safety e-Learning, Fail", app.Screen);
+				Assert.Contains("Welcome to the new learning app Read", app.Screen);
+				Assert.DoesNotContain("Barista Basics", app.Screen);
+			}
+		}
 	}
 }
