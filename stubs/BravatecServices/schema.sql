@@ -453,3 +453,45 @@ CREATE TABLE Course_Results (
 	Last_Accessed TEXT NOT NULL,
 	PRIMARY KEY (MultiUserId, ProductId)
 );
+
+-- issue 8 (courses, library, videos, how-to uploads, career pathway)
+-- How far into a course a user is (percent), for the course lists.
+ALTER TABLE Course_Results ADD COLUMN Percentage_Complete INTEGER;
+
+-- Who opened which resource when (MarkResourceViewed); trending documents are counted from it.
+CREATE TABLE Resource_Views (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ResourceId INTEGER NOT NULL REFERENCES Resources(ResourceId),
+	Viewed_Date TEXT NOT NULL
+);
+
+-- A resource category may sit inside another one (0: at the top).
+ALTER TABLE ResourceCategories ADD COLUMN ParentCategoryId INTEGER NOT NULL DEFAULT 0;
+
+-- Video playlists of an organisation and the videos in them.
+CREATE TABLE Playlists (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Title TEXT NOT NULL,
+	Parent_Id INTEGER,
+	DisplayOrder INTEGER,
+	ThumbnailResourceId INTEGER
+);
+
+CREATE TABLE Playlist_Items (
+	PlaylistId INTEGER NOT NULL REFERENCES Playlists(Id),
+	ResourceId INTEGER NOT NULL REFERENCES Resources(ResourceId),
+	DisplayOrder INTEGER NOT NULL DEFAULT 0,
+	PRIMARY KEY (PlaylistId, ResourceId)
+);
+
+-- How-to videos uploaded by administrators: started, filled part by part into Blobs ('howto', '<Id><ext>'), then ended.
+CREATE TABLE HowTo_Uploads (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	Title TEXT NOT NULL,
+	File_Name TEXT,
+	Started TEXT NOT NULL,
+	Ended TEXT
+);

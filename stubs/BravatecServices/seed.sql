@@ -215,3 +215,43 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
+
+-- issue 8: course progress, videos and a playlist of the demo organisation.
+UPDATE Course_Results SET Percentage_Complete = CASE WHEN Status = 'In Progress' THEN 40 ELSE 100 END;
+
+INSERT INTO ResourceCategories (ResourceCategoryId, Description) VALUES
+	(30231, 'Training Videos');
+
+INSERT INTO Resources (ResourceId, MultiId, BrandingId, ResourceType, FileName, Description, ThumbnailResourceId, Active, ResourceCategoryId, DisplayOrder, Hosting_Type, CreateDate) VALUES
+	(9201, 109897, NULL, 'Video', 'Knife Skills.mp4', 'Knife Skills', NULL, 1, 30231, 1, 'Azure Storage', '2024-03-01T09:00:00'),
+	(9202, 109897, NULL, 'Video', 'Hand Washing.mp4', 'Hand Washing', NULL, 1, 30231, 2, 'Azure Storage', '2024-03-02T09:00:00');
+
+INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
+	('resources', '9201_Knife Skills.mp4', 'video/mp4', X'000000186674797069736f6d0000020069736f6d69736f32000000086d646174'),
+	('resources', '9202_Hand Washing.mp4', 'video/mp4', X'000000186674797069736f6d0000020069736f6d69736f32000000086d646174');
+
+INSERT INTO Playlists (Id, MultiId, Title, Parent_Id, DisplayOrder, ThumbnailResourceId) VALUES
+	(701, 109897, 'Kitchen Basics', NULL, 1, NULL);
+
+INSERT INTO Playlist_Items (PlaylistId, ResourceId, DisplayOrder) VALUES
+	(701, 9202, 1),
+	(701, 9201, 2);
+
+-- The manager opened the allergen guide twice and the learner once: it trends for the organisation.
+INSERT INTO Resource_Views (MultiUserId, ResourceId, Viewed_Date) VALUES
+	(200002, 9001, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-2 days')),
+	(200002, 9001, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-40 days')),
+	(200001, 9003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-3 days'));
+
+-- issue 8: a grouped course: the custom course "Kitchen Induction" (802) holds the custom course "House Rules" (801)
+-- (key 1488 links a parent course to a child course; table 68 = custom courses).
+INSERT INTO Products (ProductId, CustomCourseId, Title, Description, Colour, Icon_File, Image_File, HTML5Live, Active, Category) VALUES
+	(3006, 802, 'Kitchen Induction', 'Your first week in our kitchens', '#00838F', 'course.png', 'course.png', 1, 1, 'Food Safety'),
+	(3007, 801, 'House Rules', 'How we work at LanlaLia Demo', '#00838F', 'course.png', 'course.png', 1, 1, 'Food Safety');
+
+INSERT INTO Products_Used (MultiId, ProductId) VALUES
+	(109897, 3006),
+	(109897, 3007);
+
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(802, 68, 801, 68, 1488, 'Kitchen Induction holds House Rules', '2024-01-01T00:00:00');

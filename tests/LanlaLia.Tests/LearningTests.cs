@@ -1,0 +1,59 @@
+using System.Linq;
+using Bravatec.Xamarin.Forms;
+using Bravatec.Xamarin.Shell;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LanlaLia.Tests
+{
+	public class LearningTests
+	{
+		static AppHarness SignedIn(string user, string password)
+		{
+			var app = new AppHarness();
+			app.SignIn(user, password);
+			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			return app;
+		}
+
+		static void OpenTile(AppHarness app, string tile)
+		{
+			Assert.True(app.WaitForText("Tap: " + tile), app.Screen);
+			app.WaitFor(() => false, 1);
+			app.Tap("Tap: " + tile);
+		}
+
+		static void Back(AppHarness app)
+		{
+			LanlaLia.Host.Program.Command("back");
+			Device.RunPending();
+		}
+
+		[Fact]
+		public void Courses_LaunchACourseInTheBrowser_AndAGroupedOneInTheViewer_WhichRefreshesCoursesOnClose()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Courses");
+				Assert.True(app.WaitFor(() => app.Current is Courses && app.Screen.Contains("Tap: Allergen Awareness")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.DoesNotContain("House Rules", app.Screen);
+
+				int opened = Device.OpenedUris.Count;
+				app.Tap("Tap: Allergen Awareness");
+				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), app.Screen);
+				Assert.Matches("^https://course.learning.example/\\?SSO=[0-9a-f-]{36}$", Device.OpenedUris.Last().ToString());
+
+				app.Tap("Tap: Kitchen Induction");
+				Assert.True(app.WaitFor(() => app.Current is CoursesGrouped && app.Screen.Contains("House Rules")), app.Screen);
+				app.Tap("House Rules");
+				Assert.True(app.WaitFor(() => app.Current is CourseViewer), app.Screen);
+				var source = (UrlWebViewSource)((CourseViewer)app.Current).wv_WebView.Source;
+				Assert.StartsWith("https://customcourse.learning.example/?sso=", source.Url);
+
+				Back(app);
+				Back(app);
+				Assert.True(app.WaitFor(() => app.Current is Courses && app.Screen.Contains("Tap: Allergen Awareness")), app.Screen);
+			}
+		}
+	}
+}
