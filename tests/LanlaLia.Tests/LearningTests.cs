@@ -55,5 +55,40 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is Courses && app.Screen.Contains("Tap: Allergen Awareness")), app.Screen);
 			}
 		}
+	
+		[Fact]
+		public void Bookshelf_BrowseSearchAndOpen()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Bookshelf");
+				Assert.True(app.WaitFor(() => app.Current is Bookshelf && app.Screen.Contains("Tap: Industry Resources")), app.Screen + string.Join("\n", app.Alerts));
+				app.Tap("Tap: Industry Resources");
+				Assert.True(app.WaitForText("Tap: Food Standards Guidance"), app.Screen);
+				int opened = Xamarin.Essentials.Launcher.Opened.Count;
+				app.Tap("Tap: Allergen Guide");
+				Assert.True(app.WaitFor(() => Xamarin.Essentials.Launcher.Opened.Count > opened), app.Screen);
+				var pdf = Xamarin.Essentials.Launcher.Opened.Last().AbsoluteUri;
+				Assert.EndsWith("/blob/resources/9001_Allergen%20Guide.pdf", pdf);
+				Assert.StartsWith("%PDF", new System.Net.Http.HttpClient().GetStringAsync(pdf).Result);
+
+				app.Tap("Entry Search", "fire");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("1 items")), app.Screen);
+				Assert.Contains("Tap: Fire Safety Checklist", app.Screen);
+				Assert.DoesNotContain("Tap: Allergen Guide", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void Videos_Watch()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Videos");
+				Assert.True(app.WaitFor(() => app.Current is Videos && app.Screen.Contains("Knife Skills")), app.Screen + string.Join("\n", app.Alerts));
+				app.WaitFor(() => false, 3);
+				Assert.Fail(app.Screen);
+			}
+		}
 	}
 }
