@@ -374,7 +374,7 @@ namespace Bravatec.Xamarin.Shell
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                Application.Current.MainPage.Navigation.PushAsync(new VideoPlayer(Title, Url));
+                Bravatec.Xamarin.Shell.Menu.BaseMenuData.CurrentPage.Navigation.PushAsync(new VideoPlayer(Title, Url));
             });
         }
 

@@ -85,9 +85,29 @@ namespace LanlaLia.Tests
 			using (var app = SignedIn("learner", "learner1"))
 			{
 				OpenTile(app, "Videos");
-				Assert.True(app.WaitFor(() => app.Current is Videos && app.Screen.Contains("Knife Skills")), app.Screen + string.Join("\n", app.Alerts));
-				app.WaitFor(() => false, 3);
-				Assert.Fail(app.Screen);
+				Assert.True(app.WaitFor(() => app.Current is Videos && app.Screen.Contains("Tap: Knife Skills")), app.Screen + string.Join("\n", app.Alerts));
+				app.Tap("Tap: Knife Skills");
+				Assert.True(app.WaitFor(() => app.Current is VideoPlayer), app.Screen);
+				var player = (VideoPlayer)app.Current;
+				var video = (UrlWebViewSource)((WebView)player.Content).Source;
+				Assert.EndsWith("/blob/resources/9201_Knife%20Skills.mp4", video.Url);
+				Back(app);
+				Assert.True(app.WaitFor(() => app.Current is Videos), app.Screen);
+				Assert.Null(player.Content);
+
+				app.Tap("Tap: Playlists");
+				Assert.True(app.WaitForText("Kitchen Basics"), app.Screen);
+				app.Tap("Kitchen Basics");
+				Assert.True(app.WaitFor(() => app.Current is VideosPlaylistItems && app.Screen.Contains("Hand Washing")), app.Screen);
+
+				// A brand that offers downloads: the video is saved on the phone
+				((Bravatec.Xamarin.Shell.Options)Bravatec.Xamarin.Forms.Menu.Menu.DataManager.Options).ShowDownloadButton = true;
+				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) => System.Threading.Tasks.Task.FromResult("Download");
+				app.Tap("Tap: Hand Washing");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("successfully been saved"))), app.Screen + string.Join("\n", app.Alerts));
+				var saved = System.IO.Directory.GetFiles(app.DataFolder, "HandWashing.mp4", System.IO.SearchOption.AllDirectories);
+				Assert.Single(saved);
+				Assert.Equal(32, new System.IO.FileInfo(saved[0]).Length);
 			}
 		}
 	}
