@@ -495,3 +495,11 @@ CREATE TABLE HowTo_Uploads (
 	Started TEXT NOT NULL,
 	Ended TEXT
 );
+
+-- Career pathways of an organisation.
+CREATE TABLE Pathways (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Description TEXT NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1
+);

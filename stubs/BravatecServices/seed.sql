@@ -255,3 +255,8 @@ INSERT INTO Products_Used (MultiId, ProductId) VALUES
 
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
 	(802, 68, 801, 68, 1488, 'Kitchen Induction holds House Rules', '2024-01-01T00:00:00');
+
+-- issue 8: the career pathways of the demo organisation.
+INSERT INTO Pathways (Id, MultiId, Description, Active) VALUES
+	(41, 109897, 'Kitchen Team Pathway', 1),
+	(42, 109897, 'Front of House Pathway', 1);

@@ -110,5 +110,16 @@ namespace LanlaLia.Tests
 				Assert.Equal(32, new System.IO.FileInfo(saved[0]).Length);
 			}
 		}
+	
+		[Fact]
+		public void CareerPathway_FromTheMenu_ListsTheOrganisationsPathways()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Career Pathway");
+				Assert.True(app.WaitFor(() => app.Current is PathwayMenu && app.Screen.Contains("Kitchen Team Pathway")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains("Front of House Pathway", app.Screen);
+			}
+		}
 	}
 }
