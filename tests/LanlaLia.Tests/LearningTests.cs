@@ -1,0 +1,125 @@
+using System.Linq;
+using Bravatec.Xamarin.Forms;
+using Bravatec.Xamarin.Shell;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LanlaLia.Tests
+{
+	public class LearningTests
+	{
+		static AppHarness SignedIn(string user, string password)
+		{
+			var app = new AppHarness();
+			app.SignIn(user, password);
+			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			return app;
+		}
+
+		static void OpenTile(AppHarness app, string tile)
+		{
+			Assert.True(app.WaitForText("Tap: " + tile), app.Screen);
+			app.WaitFor(() => false, 1);
+			app.Tap("Tap: " + tile);
+		}
+
+		static void Back(AppHarness app)
+		{
+			LanlaLia.Host.Program.Command("back");
+			Device.RunPending();
+		}
+
+		[Fact]
+		public void Courses_LaunchACourseInTheBrowser_AndAGroupedOneInTheViewer_WhichRefreshesCoursesOnClose()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Courses");
+				Assert.True(app.WaitFor(() => app.Current is Courses && app.Screen.Contains("Tap: Allergen Awareness")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.DoesNotContain("House Rules", app.Screen);
+
+				int opened = Device.OpenedUris.Count;
+				app.Tap("Tap: Allergen Awareness");
+				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), app.Screen);
+				Assert.Matches("^https://course.learning.example/\\?SSO=[0-9a-f-]{36}$", Device.OpenedUris.Last().ToString());
+
+				app.Tap("Tap: Kitchen Induction");
+				Assert.True(app.WaitFor(() => app.Current is CoursesGrouped && app.Screen.Contains("House Rules")), app.Screen);
+				app.Tap("House Rules");
+				Assert.True(app.WaitFor(() => app.Current is CourseViewer), app.Screen);
+				var source = (UrlWebViewSource)((CourseViewer)app.Current).wv_WebView.Source;
+				Assert.StartsWith("https://customcourse.learning.example/?sso=", source.Url);
+
+				Back(app);
+				Back(app);
+				Assert.True(app.WaitFor(() => app.Current is Courses && app.Screen.Contains("Tap: Allergen Awareness")), app.Screen);
+			}
+		}
+	
+		[Fact]
+		public void Bookshelf_BrowseSearchAndOpen()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Bookshelf");
+				Assert.True(app.WaitFor(() => app.Current is Bookshelf && app.Screen.Contains("Tap: Industry Resources")), app.Screen + string.Join("\n", app.Alerts));
+				app.Tap("Tap: Industry Resources");
+				Assert.True(app.WaitForText("Tap: Food Standards Guidance"), app.Screen);
+				int opened = Xamarin.Essentials.Launcher.Opened.Count;
+				app.Tap("Tap: Allergen Guide");
+				Assert.True(app.WaitFor(() => Xamarin.Essentials.Launcher.Opened.Count > opened), app.Screen);
+				var pdf = Xamarin.Essentials.Launcher.Opened.Last().AbsoluteUri;
+				Assert.EndsWith("/blob/resources/9001_Allergen%20Guide.pdf", pdf);
+				Assert.StartsWith("%PDF", new System.Net.Http.HttpClient().GetStringAsync(pdf).Result);
+
+				app.Tap("Entry Search", "fire");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("1 items")), app.Screen);
+				Assert.Contains("Tap: Fire Safety Checklist", app.Screen);
+				Assert.DoesNotContain("Tap: Allergen Guide", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void Videos_Watch()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Videos");
+				Assert.True(app.WaitFor(() => app.Current is Videos && app.Screen.Contains("Tap: Knife Skills")), app.Screen + string.Join("\n", app.Alerts));
+				app.Tap("Tap: Knife Skills");
+				Assert.True(app.WaitFor(() => app.Current is VideoPlayer), app.Screen);
+				var player = (VideoPlayer)app.Current;
+				var video = (UrlWebViewSource)((WebView)player.Content).Source;
+				Assert.EndsWith("/blob/resources/9201_Knife%20Skills.mp4", video.Url);
+				Back(app);
+				Assert.True(app.WaitFor(() => app.Current is Videos), app.Screen);
+				Assert.Null(player.Content);
+
+				app.Tap("Tap: Playlists");
+				Assert.True(app.WaitForText("Kitchen Basics"), app.Screen);
+				app.Tap("Kitchen Basics");
+				Assert.True(app.WaitFor(() => app.Current is VideosPlaylistItems && app.Screen.Contains("Hand Washing")), app.Screen);
+
+				// A brand that offers downloads: the video is saved on the phone
+				((Bravatec.Xamarin.Shell.Options)Bravatec.Xamarin.Forms.Menu.Menu.DataManager.Options).ShowDownloadButton = true;
+				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) => System.Threading.Tasks.Task.FromResult("Download");
+				app.Tap("Tap: Hand Washing");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("successfully been saved"))), app.Screen + string.Join("\n", app.Alerts));
+				var saved = System.IO.Directory.GetFiles(app.DataFolder, "HandWashing.mp4", System.IO.SearchOption.AllDirectories);
+				Assert.Single(saved);
+				Assert.Equal(32, new System.IO.FileInfo(saved[0]).Length);
+			}
+		}
+	
+		[Fact]
+		public void CareerPathway_FromTheMenu_ListsTheOrganisationsPathways()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Career Pathway");
+				Assert.True(app.WaitFor(() => app.Current is PathwayMenu && app.Screen.Contains("Kitchen Team Pathway")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains("Front of House Pathway", app.Screen);
+			}
+		}
+	}
+}
