@@ -374,7 +374,7 @@ namespace Bravatec.Xamarin.Shell
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                Bravatec.Xamarin.Shell.Menu.BaseMenuData.CurrentPage.Navigation.PushAsync(new VideoPlayer(Title, Url));
+                Application.Current.MainPage.Navigation.PushAsync(new VideoPlayer(Title, Url));
             });
         }
 

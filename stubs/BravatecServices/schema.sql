@@ -518,6 +518,8 @@ CREATE TABLE IF NOT EXISTS TrainingRecords (
 	ExternalReference TEXT,
 	ProductId INTEGER,
 	AmendId INTEGER
+);
+
 -- issue 8 (courses, library, videos, how-to uploads, career pathway)
 -- How far into a course a user is (percent), for the course lists.
 ALTER TABLE Course_Results ADD COLUMN Percentage_Complete INTEGER;

@@ -245,6 +245,7 @@ INSERT INTO TrainingRecords (TrainingRecordId, MultiUserId, Description, Outcome
 INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DefaultDocument, CreateId, DocumentType, FileName) VALUES
 	(8801, 200001, 9901, 1, '2023-11-09T10:05:00', 0, 200001, 'TrainingRecord', 'first-aid-certificate.pdf'),
 	(8802, 200001, 0, 1, '2024-01-15T12:00:00', 0, 200001, 'Attachment', 'food-hygiene-certificate.pdf');
+
 -- issue 8: course progress, videos and a playlist of the demo organisation.
 UPDATE Course_Results SET Percentage_Complete = CASE WHEN Status = 'In Progress' THEN 40 ELSE 100 END;
 
