@@ -453,3 +453,85 @@ CREATE TABLE Course_Results (
 	Last_Accessed TEXT NOT NULL,
 	PRIMARY KEY (MultiUserId, ProductId)
 );
+
+-- issue-12: sign-offs (authorisation checklists of an organisation, nested groups), their assignment to users,
+-- uploaded documents (evidence photos) and the resources a user has viewed.
+CREATE TABLE Authorisation_Groups (
+	AuthorisationGroupId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	ParentGroupId INTEGER NOT NULL DEFAULT 0,
+	Description TEXT NOT NULL,
+	DisplayOrder INTEGER NOT NULL DEFAULT 0,
+	Expired INTEGER NOT NULL DEFAULT 0,
+	GroupGUID TEXT,
+	ChildGUID TEXT
+);
+
+CREATE TABLE Authorisation_Items (
+	AuthorisationId INTEGER PRIMARY KEY,
+	AuthorisationGroupId INTEGER NOT NULL REFERENCES Authorisation_Groups(AuthorisationGroupId),
+	Description TEXT NOT NULL,
+	DisplayOrder INTEGER NOT NULL DEFAULT 0,
+	AllowComments INTEGER, -- 1 manager comments, 2 employee comments, 3 both, 99 final sign-off of the group
+	ShowNAOption INTEGER
+);
+
+CREATE TABLE Authorisation_Assigns (
+	AuthorisationAssignId INTEGER PRIMARY KEY,
+	AuthorisationId INTEGER NOT NULL REFERENCES Authorisation_Items(AuthorisationId),
+	MultiUserId INTEGER NOT NULL,
+	SelfAuthDate TEXT,
+	AuthorisedById INTEGER,
+	AuthorisedDate TEXT,
+	EmployeeComments TEXT,
+	Comments TEXT, -- the manager's
+	CommentDate TEXT,
+	CommentorId INTEGER,
+	NA INTEGER
+);
+
+-- Documents users upload (table 74 of the links); the file itself is sent in parts and kept in Blobs ('documents', '<DocumentId>_<FileName>').
+CREATE TABLE Documents (
+	DocumentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER,
+	DocumentType TEXT,
+	FileName TEXT NOT NULL,
+	ItemId INTEGER,
+	Active INTEGER NOT NULL DEFAULT 1,
+	CreateId INTEGER,
+	CreateDate TEXT NOT NULL,
+	Uploaded TEXT
+);
+
+-- Parts of a file being uploaded (base64 text, in order), until the upload is ended.
+CREATE TABLE Upload_Parts (
+	Container TEXT NOT NULL,
+	Id INTEGER NOT NULL,
+	ChunkNo INTEGER NOT NULL,
+	Base64 TEXT NOT NULL,
+	PRIMARY KEY (Container, Id, ChunkNo)
+);
+
+CREATE TABLE Resources_Viewed (
+	MultiUserId INTEGER NOT NULL,
+	ResourceId INTEGER NOT NULL,
+	ObjectId INTEGER NOT NULL DEFAULT 0,
+	ObjectGenericConfigurationTableId INTEGER NOT NULL DEFAULT 0,
+	Viewed_Date TEXT NOT NULL
+);
+
+-- An assignment with its checklist item, group, user and the manager who signed it off.
+CREATE VIEW AuthorisationsAssign_View AS
+SELECT aa.AuthorisationAssignId, aa.AuthorisationId, ai.AuthorisationGroupId, aa.MultiUserId,
+	coalesce(s.Manager_MultiUserId, ps.Manager_MultiUserId) AS ManagerMultiUserId,
+	ai.Description AS AuthorisationDescription, ag.Description AS AuthorisationGroup, ag.DisplayOrder AS GroupDisplayOrder,
+	ai.DisplayOrder AS AuthDisplayOrder, ai.AllowComments, aa.AuthorisedById, aa.AuthorisedDate, aa.SelfAuthDate,
+	au.Firstname AS AuthoriserFirstname, au.Surname AS AuthoriserSurname, aa.CommentDate, aa.Comments, aa.EmployeeComments,
+	mu.Firstname, mu.Surname, aa.NA, ai.ShowNAOption, ag.MultiId
+FROM Authorisation_Assigns aa
+JOIN Authorisation_Items ai ON ai.AuthorisationId = aa.AuthorisationId
+JOIN Authorisation_Groups ag ON ag.AuthorisationGroupId = ai.AuthorisationGroupId
+JOIN MultiUsers mu ON mu.MultiUserId = aa.MultiUserId
+LEFT JOIN Sites s ON s.SiteId = mu.SiteId
+LEFT JOIN Sites ps ON ps.SiteId = s.Parent_SiteId
+LEFT JOIN MultiUsers au ON au.MultiUserId = aa.AuthorisedById;

@@ -215,3 +215,34 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
+
+-- issue-12: sign-offs. Kitchen Induction holds three checks and a nested group; reading the allergen guide needs the guide
+-- viewed first (configuration table 75 key 455: a resource linked to an authorisation), the hand washing check needs an
+-- evidence photo (key 456). The learner and both staff have the checklists.
+INSERT INTO Authorisation_Groups (AuthorisationGroupId, MultiId, ParentGroupId, Description, DisplayOrder, Expired) VALUES
+	(701, 109897, 0, 'Kitchen Induction', 1, 0),
+	(702, 109897, 701, 'Opening Checks', 1, 0),
+	(703, 109897, 0, 'Front of House', 2, 0);
+
+INSERT INTO Authorisation_Items (AuthorisationId, AuthorisationGroupId, Description, DisplayOrder, AllowComments, ShowNAOption) VALUES
+	(7001, 701, 'Fire exits shown', 1, 2, 1),
+	(7002, 701, 'Hand washing demonstrated', 2, NULL, NULL),
+	(7003, 701, 'Allergen guide read', 3, NULL, NULL),
+	(7004, 702, 'Fridge temperatures logged', 1, 1, NULL),
+	(7005, 703, 'Greeting customers', 1, 3, NULL);
+
+INSERT INTO Authorisation_Assigns (AuthorisationAssignId, AuthorisationId, MultiUserId, SelfAuthDate, AuthorisedById, AuthorisedDate) VALUES
+	(8001, 7001, 200001, NULL, NULL, NULL),
+	(8002, 7002, 200001, NULL, NULL, NULL),
+	(8003, 7003, 200001, NULL, NULL, NULL),
+	(8004, 7004, 200001, NULL, NULL, NULL),
+	(8005, 7005, 200001, '2024-04-01T10:00:00', 200002, '2024-04-02T10:00:00'),
+	(8011, 7001, 200003, '2024-05-01T10:00:00', NULL, NULL),
+	(8012, 7002, 200003, '2024-05-01T10:05:00', NULL, NULL),
+	(8013, 7003, 200003, NULL, NULL, NULL),
+	(8014, 7004, 200003, NULL, NULL, NULL),
+	(8021, 7005, 200004, '2024-05-02T09:00:00', NULL, NULL);
+
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(7003, 75, 455, '9001', 'Resource to view before sign-off', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(7002, 75, 456, '1', 'Evidence photo required', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
