@@ -151,6 +151,9 @@ namespace LanlaLia.Host
 			{
 				var text = string.Join(" ", Texts(element).Take(4));
 				Add(lines, pad + "Tap: " + (text == "" ? element.GetType().Name : text), () => tap.SendTapped((View)element), null);
+				// what can be tapped inside it on its own (a check box in a tappable row)
+				foreach (var inner in element.LogicalChildren.SelectMany(Descendants).OfType<View>().Where(v => v.IsVisible && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
+					Add(lines, pad + " Tap: " + (string.Join(" ", Texts(inner).Take(4)) is string t && t != "" ? t : inner.GetType().Name), () => inner.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(inner), null);
 				return;
 			}
 			switch (element)
@@ -231,6 +234,16 @@ namespace LanlaLia.Host
 				else
 					Console.WriteLine("(the page says: " + Regex.Replace(response.Content.ReadAsStringAsync().Result, "<[^>]*>|\\s+", " ").Trim() + ")");
 			}
+		}
+
+		static IEnumerable<Element> Descendants(Element element)
+		{
+			yield return element;
+			if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+				yield break;
+			foreach (var child in element.LogicalChildren)
+				foreach (var inner in Descendants(child))
+					yield return inner;
 		}
 
 		static IEnumerable<string> Texts(Element element)

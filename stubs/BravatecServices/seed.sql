@@ -246,3 +246,7 @@ INSERT INTO Authorisation_Assigns (AuthorisationAssignId, AuthorisationId, Multi
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(7003, 75, 455, '9001', 'Resource to view before sign-off', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
 	(7002, 75, 456, '1', 'Evidence photo required', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+-- Key 143: managers may sign off a whole group of a staff member's checklist at once.
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(109897, 1, 143, '1', 'Authorise whole groups', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
