@@ -535,3 +535,42 @@ JOIN MultiUsers mu ON mu.MultiUserId = aa.MultiUserId
 LEFT JOIN Sites s ON s.SiteId = mu.SiteId
 LEFT JOIN Sites ps ON ps.SiteId = s.Parent_SiteId
 LEFT JOIN MultiUsers au ON au.MultiUserId = aa.AuthorisedById;
+
+-- issue-12: the sections and questions of surveys and the answers given in an assignment.
+CREATE TABLE Generic_SurveySection (
+	Id INTEGER PRIMARY KEY,
+	SurveyId INTEGER NOT NULL REFERENCES Generic_Survey(SurveyId),
+	Title TEXT NOT NULL,
+	Description TEXT,
+	"Order" INTEGER NOT NULL DEFAULT 0,
+	Active INTEGER NOT NULL DEFAULT 1,
+	LiveStartDate TEXT,
+	LiveEndDate TEXT
+);
+
+CREATE TABLE Generic_SurveyQuestion (
+	Id INTEGER PRIMARY KEY,
+	SectionId INTEGER NOT NULL REFERENCES Generic_SurveySection(Id),
+	QuestionTypeId INTEGER NOT NULL, -- 1 free text, 2 one of the choices, 3 several, 5 yes/no, 6 number, 7 date, 8/9 slider...
+	QuestionOrder INTEGER NOT NULL DEFAULT 0,
+	QuestionDescription TEXT NOT NULL,
+	Information TEXT,
+	QuestionParameters TEXT NOT NULL DEFAULT '', -- the choices, ';' between them
+	Mandatory TEXT NOT NULL DEFAULT '0', -- '1': an answer is required
+	Active INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE Generic_SurveyAnswer (
+	Id INTEGER PRIMARY KEY,
+	SurveyAssignId INTEGER NOT NULL REFERENCES Generic_SurveyAssign(SurveyAssignId),
+	SurveyQuestionId INTEGER NOT NULL REFERENCES Generic_SurveyQuestion(Id),
+	Answer TEXT,
+	Active INTEGER NOT NULL DEFAULT 1,
+	CreateId INTEGER,
+	AmendId INTEGER,
+	CreateDate TEXT NOT NULL,
+	AmendDate TEXT NOT NULL
+);
+
+ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Id INTEGER;
+ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Date TEXT;

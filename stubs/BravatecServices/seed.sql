@@ -217,7 +217,7 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
 
 -- issue-12: sign-offs. Kitchen Induction holds three checks and a nested group; reading the allergen guide needs the guide
--- viewed first (configuration table 75 key 455: a resource linked to an authorisation), the hand washing check needs an
+-- viewed first (configuration table 45 = checklist items, key 455: a resource linked to an authorisation), the hand washing check needs an
 -- evidence photo (key 456). The learner and both staff have the checklists.
 INSERT INTO Authorisation_Groups (AuthorisationGroupId, MultiId, ParentGroupId, Description, DisplayOrder, Expired) VALUES
 	(701, 109897, 0, 'Kitchen Induction', 1, 0),
@@ -244,9 +244,29 @@ INSERT INTO Authorisation_Assigns (AuthorisationAssignId, AuthorisationId, Multi
 	(8021, 7005, 200004, '2024-05-02T09:00:00', NULL, NULL);
 
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
-	(7003, 75, 455, '9001', 'Resource to view before sign-off', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
-	(7002, 75, 456, '1', 'Evidence photo required', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+	(7003, 45, 455, '9001', 'Resource to view before sign-off', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(7002, 45, 456, '1', 'Evidence photo required', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
 
 -- Key 143: managers may sign off a whole group of a staff member's checklist at once.
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(109897, 1, 143, '1', 'Authorise whole groups', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+-- issue-12: the learner's Staff Satisfaction survey has two sections; a Kitchen Feedback survey the learner has submitted.
+INSERT INTO Generic_Survey (SurveyId, MultiId, Title, Description, Display_Type, Active, LiveStartDate, LiveEndDate, CreateDate) VALUES
+	(502, 109897, 'Kitchen Feedback', 'How was the kitchen refit?', 0, 1, '2024-01-01T00:00:00', '2099-12-31T00:00:00', '2024-03-01T00:00:00');
+
+INSERT INTO Generic_SurveyAssign (SurveyAssignId, SurveyId, MultiUserId, Status, Percentage_Complete, CreateDate, Submit_Id, Submit_Date) VALUES
+	(602, 502, 200001, 'Submitted', 100, '2024-03-02T00:00:00', 200001, '2024-03-03T10:00:00');
+
+INSERT INTO Generic_SurveySection (Id, SurveyId, Title, Description, "Order", Active) VALUES
+	(511, 501, 'About you', 'A few questions about your role.', 1, 1),
+	(512, 501, 'Your team', 'How your team works together.', 2, 1),
+	(521, 502, 'The new kitchen', 'Your view of the refit.', 1, 1);
+
+INSERT INTO Generic_SurveyQuestion (Id, SectionId, QuestionTypeId, QuestionOrder, QuestionDescription, Information, QuestionParameters, Mandatory, Active) VALUES
+	(5111, 511, 1, 1, 'What do you enjoy most about your job?', NULL, '', '1', 1),
+	(5121, 512, 2, 1, 'How well does your team work together?', NULL, 'Very well;Well;Not well', '0', 1),
+	(5211, 521, 1, 1, 'What do you think of the new kitchen?', NULL, '', '1', 1);
+
+INSERT INTO Generic_SurveyAnswer (Id, SurveyAssignId, SurveyQuestionId, Answer, Active, CreateId, AmendId, CreateDate, AmendDate) VALUES
+	(1, 602, 5211, 'Much more space to work in', 1, 200001, 200001, '2024-03-03T10:00:00', '2024-03-03T10:00:00');

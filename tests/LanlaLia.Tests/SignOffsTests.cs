@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Bravatec.Xamarin.Shell;
+using Microsoft.Data.Sqlite;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LanlaLia.Tests
+{
+	public class SignOffsTests
+	{
+		/// <summary>
+		/// The server stand-in with its database in a known file, so that a test can read what the app stored
+		/// </summary>
+		internal static AppHarness Start(out string db)
+		{
+			db = Path.Combine(Path.GetTempPath(), "lanlalia-db-" + Guid.NewGuid().ToString("N") + ".db");
+			return new AppHarness(null, "--db", db);
+		}
+
+		internal static object Query(string db, string sql)
+		{
+			using (var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = db, Pooling = false }.ToString()))
+			{
+				connection.Open();
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = sql;
+					var value = command.ExecuteScalar();
+					return value is DBNull ? null : value;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Signs in and lets the menu settle. Until the news procedures are in (another issue), the menu's news
+		/// widget throws on a news row without an image address; that is not this area's concern
+		/// </summary>
+		internal static void SignInToMenu(AppHarness app, string user, string password)
+		{
+			app.SignIn(user, password);
+			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			Settle(app, 3);
+		}
+
+		internal static void Settle(AppHarness app, int seconds = 1)
+		{
+			for (int i = 0; i < seconds; i++)
+			{
+				try
+				{
+					app.WaitFor(() => false, 1);
+				}
+				catch (UriFormatException)
+				{
+				}
+			}
+		}
+
+		static void OpenMyGroup(AppHarness app, string group)
+		{
+			app.Tap("Tap: Authorisations");
+			Assert.True(app.WaitForText("Tap: " + group), app.Screen);
+			app.Tap("Tap: " + group);
+			Assert.True(app.WaitFor(() => app.Current is UserAuthorisations && app.Current.Title == group), app.Screen);
+			Assert.True(app.WaitForText("Allergen guide read"), app.Screen);
+		}
+
+		/// <summary>
+		/// Taps the n-th thing of a kind listed after the line holding the text
+		/// </summary>
+		static void TapAfter(AppHarness app, string text, string what, int n = 1)
+		{
+			var lines = app.Screen.Split('\n').ToList();
+			var start = lines.FindIndex(l => l.Contains(text));
+			Assert.True(start >= 0, app.Screen);
+			var line = lines.Skip(start + 1).Where(l => l.Contains("Tap: " + what)).Skip(n - 1).First();
+			LanlaLia.Host.Program.Command(line.Substring(1, line.IndexOf(']') - 1));
+			Device.RunPending();
+		}
+
+		[Fact]
+		public void MySignOffs_SelfSignOffNotApplicableAndEvidencePhoto_AreStored()
+		{
+			using (var app = Start(out var db))
+			{
+				var photo = Path.Combine(app.DataFolder, "hands.jpg");
+				Directory.CreateDirectory(app.DataFolder);
+				File.WriteAllBytes(photo, Enumerable.Range(0, 50000).Select(i => (byte)(i * 7)).ToArray());
+				Plugin.Media.CrossMedia.ChooseFile = _ => photo;
+				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
+					Task.FromResult(buttons.Contains("Upload Evidence") ? "Upload Evidence" : buttons.Contains("Gallery") ? "Gallery" : cancel);
+				SignInToMenu(app, "learner", "learner1");
+				OpenMyGroup(app, "Kitchen Induction");
+
+				// Fire exits shown: its comments icon, then sign-off, then not applicable
+				TapAfter(app, "Kitchen Induction", "Checkbox", 1);
+				Assert.True(app.WaitFor(() => Query(db, "SELECT SelfAuthDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8001") is string), app.Screen);
+				TapAfter(app, "Kitchen Induction", "Checkbox", 2);
+				Assert.True(app.WaitFor(() => (long?)Query(db, "SELECT NA FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8001") == 1), app.Screen);
+				Assert.Null(Query(db, "SELECT SelfAuthDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8001"));
+
+				// Hand washing demonstrated: an evidence photo from the gallery
+				TapAfter(app, "Fire exits shown", "Image");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Success"))), string.Join("\n", app.Alerts));
+				var stored = (byte[])Query(db, "SELECT b.Content FROM Generic_Link l JOIN Documents d ON d.DocumentId = l.Link_Id " +
+					"JOIN Blobs b ON b.Container = 'documents' AND b.File_Name = d.DocumentId || '_' || d.FileName WHERE l.Object_Id = 8002");
+				Assert.Equal(File.ReadAllBytes(photo), stored);
+				Plugin.Media.CrossMedia.ChooseFile = null;
+				Page.ActionSheetHandler = null;
+			}
+		}
+
+		[Fact]
+		public void MySignOffs_ALinkedResourceNotViewed_RefusesTheSignOff()
+		{
+			using (var app = Start(out var db))
+			{
+				SignInToMenu(app, "learner", "learner1");
+				OpenMyGroup(app, "Kitchen Induction");
+				TapAfter(app, "Hand washing demonstrated", "Checkbox");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("View Resources"))), string.Join("\n", app.Alerts));
+				Settle(app);
+				Assert.Null(Query(db, "SELECT SelfAuthDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8003"));
+			}
+		}
+
+		[Fact]
+		public void StaffSignOffs_SingleGroupAndCancel_AreStored()
+		{
+			using (var app = Start(out var db))
+			{
+				SignInToMenu(app, "manager", "manager1");
+				app.Tap("Tap: Authorisations");
+				Assert.True(app.WaitForText("Sam Staff"), app.Screen);
+				app.Tap("Sam Staff");
+				Assert.True(app.WaitForText("Kitchen Induction"), app.Screen);
+				app.Tap("Kitchen Induction");
+				Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
+
+				// one item signed off, then taken back
+				TapAfter(app, "Fire exits shown", "Checkbox");
+				Assert.True(app.WaitFor(() => (long?)Query(db, "SELECT AuthorisedById FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8011") == 200002), app.Screen);
+				TapAfter(app, "Fire exits shown", "Checkbox");
+				Assert.True(app.WaitFor(() => Query(db, "SELECT AuthorisedById FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8011") == null), app.Screen);
+
+				// the nested group at once
+				TapAfter(app, "Authorise Group Opening Checks", "Checkbox");
+				Assert.True(app.WaitFor(() => Query(db, "SELECT AuthorisedDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8014") is string), app.Screen);
+				Assert.Null(Query(db, "SELECT AuthorisedDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8013"));
+			}
+		}
+	}
+}
