@@ -490,17 +490,18 @@ CREATE TABLE Authorisation_Assigns (
 	NA INTEGER
 );
 
--- Documents users upload (table 74 of the links); the file itself is sent in parts and kept in Blobs ('documents', '<DocumentId>_<FileName>').
-CREATE TABLE Documents (
+-- Documents users upload (table 74 of the links), as issue-11 has them; the file itself is sent in parts and kept in Blobs
+-- ('documents', '<DocumentId>_<FileName>').
+CREATE TABLE IF NOT EXISTS Documents (
 	DocumentId INTEGER PRIMARY KEY,
-	MultiUserId INTEGER,
-	DocumentType TEXT,
+	MultiUserId INTEGER NOT NULL,
+	ItemId INTEGER NOT NULL,
+	DocumentType TEXT NOT NULL,
 	FileName TEXT NOT NULL,
-	ItemId INTEGER,
 	Active INTEGER NOT NULL DEFAULT 1,
+	DefaultDocument INTEGER,
 	CreateId INTEGER,
-	CreateDate TEXT NOT NULL,
-	Uploaded TEXT
+	UploadDate TEXT NOT NULL
 );
 
 -- Parts of a file being uploaded (base64 text, in order), until the upload is ended.
@@ -512,11 +513,11 @@ CREATE TABLE Upload_Parts (
 	PRIMARY KEY (Container, Id, ChunkNo)
 );
 
-CREATE TABLE Resources_Viewed (
+-- The resources a user has opened, as issue-8 has them.
+CREATE TABLE IF NOT EXISTS Resource_Views (
+	Id INTEGER PRIMARY KEY,
 	MultiUserId INTEGER NOT NULL,
-	ResourceId INTEGER NOT NULL,
-	ObjectId INTEGER NOT NULL DEFAULT 0,
-	ObjectGenericConfigurationTableId INTEGER NOT NULL DEFAULT 0,
+	ResourceId INTEGER NOT NULL REFERENCES Resources(ResourceId),
 	Viewed_Date TEXT NOT NULL
 );
 
@@ -574,3 +575,150 @@ CREATE TABLE Generic_SurveyAnswer (
 
 ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Id INTEGER;
 ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Date TEXT;
+
+-- issue-12: incidents reported at a site (MultiUserId: the reporting user, or the site's own account for site incidents),
+-- their extra fields and their documents; Site_MultiUserId is the site's own account.
+CREATE TABLE Incidents (
+	IncidentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER,
+	IncidentDate TEXT,
+	IncidentTime TEXT,
+	Telephone TEXT,
+	InjuredPartyTitle TEXT,
+	InjuredPartyName TEXT,
+	InjuredPartyAddress TEXT,
+	InjuredPartyGender TEXT,
+	InjuredPartyAge INTEGER,
+	InjuredPartyDOB TEXT,
+	InjuredPartyRelationship TEXT,
+	InjuredPartyJobTitle TEXT,
+	InjuredPartyOffWork INTEGER,
+	InjuredPartyTelephone TEXT,
+	InjuredPartyEmail TEXT,
+	IncidentLocation TEXT,
+	IncidentType TEXT,
+	IncidentDescription TEXT,
+	Injury TEXT,
+	BodyPartInjured TEXT,
+	TreatmentGiven TEXT,
+	TreatmentDetails TEXT,
+	Unconscious INTEGER,
+	Rescuscitation INTEGER,
+	HospitalOver24H INTEGER,
+	Witnesses INTEGER,
+	WitnessDetails TEXT,
+	OtherComments TEXT,
+	Region TEXT,
+	TypeOfIncident TEXT,
+	OffendingPartyName TEXT,
+	OffendingPartyAddress TEXT,
+	OffendingPartyGender TEXT,
+	OffendingPartyAge INTEGER,
+	OffendingPartyRelationship TEXT,
+	OffendingPartyJobTitle TEXT,
+	OffendingPartyOffWork INTEGER,
+	NoFurtherActionDate TEXT,
+	NoFurtherActionUserId INTEGER,
+	WetDry TEXT,
+	Lighting TEXT,
+	Ambulance INTEGER,
+	CCTVRetained INTEGER,
+	RiddorReportable INTEGER,
+	ReportedToAuthorities INTEGER,
+	ReportedBy TEXT,
+	HSEIncidentNumber TEXT,
+	DateReported TEXT,
+	Claim INTEGER,
+	ExcessOfClaim REAL,
+	PaidByClient INTEGER,
+	KindOfAccident TEXT,
+	DirectToHospital INTEGER,
+	OffWorkSevenDays INTEGER,
+	PhotoProof INTEGER,
+	FuturePrevention TEXT,
+	RiskAssessment INTEGER,
+	Escalated INTEGER,
+	EscalatedName TEXT,
+	SupportCentreNotes TEXT,
+	ReasonForClosure TEXT,
+	ClosureDuration TEXT,
+	Improvements TEXT,
+	EOName TEXT,
+	EOTelephone TEXT,
+	EOEmail TEXT,
+	EOIssuesRaised TEXT,
+	EOReportIssued INTEGER,
+	EORatingScore TEXT,
+	EORatingGiven INTEGER,
+	FireBrigade INTEGER,
+	Police INTEGER,
+	PubClosure INTEGER,
+	FireCause TEXT,
+	ProductName TEXT,
+	ProductCode TEXT,
+	ProductDistributor TEXT,
+	ProductBatchCode TEXT,
+	ProductUseByDate TEXT,
+	ProductDeliveryDate TEXT,
+	ProductQuantityAffected TEXT,
+	ProductQualityIssue TEXT,
+	ProductReachGuest INTEGER,
+	SupplierResponseReceived INTEGER,
+	PubNotifiedDate TEXT,
+	GuestContacted INTEGER,
+	FoodSubstance TEXT,
+	PartyAdults INTEGER,
+	PartyChildren INTEGER,
+	IllAdults INTEGER,
+	IllChildren INTEGER,
+	Symptoms TEXT,
+	GP INTEGER,
+	GPSample INTEGER,
+	PubTeamIllness INTEGER,
+	PubTeamIllnessDesc TEXT,
+	MealsSold INTEGER,
+	EHInvolvement INTEGER,
+	EHInvolvementDesc TEXT,
+	CrimeReference TEXT,
+	EstimatedLoss REAL,
+	Machines TEXT,
+	Weapon TEXT,
+	Injured INTEGER,
+	GoodwillGesture INTEGER,
+	GuestComplaintRefNo TEXT,
+	BDM INTEGER,
+	OM INTEGER,
+	OD INTEGER,
+	FHSM INTEGER,
+	AllToNotify TEXT,
+	Submitted INTEGER,
+	AlarmActivated INTEGER,
+	Sensitive INTEGER,
+	Resolved INTEGER,
+	BDMNotified INTEGER,
+	EnteredBy TEXT,
+	EnteredByPosition TEXT,
+	CreateId INTEGER,
+	CreateDate TEXT,
+	AmendId INTEGER,
+	AmendDate TEXT
+);
+
+CREATE TABLE Incident_Extras (
+	Id INTEGER PRIMARY KEY,
+	IncidentId INTEGER REFERENCES Incidents(IncidentId),
+	Reference TEXT NOT NULL,
+	Value TEXT,
+	CreateId INTEGER,
+	CreateDate TEXT NOT NULL,
+	AmendId INTEGER,
+	AmendDate TEXT NOT NULL
+);
+
+CREATE TABLE Incident_Documents (
+	IncidentId INTEGER NOT NULL REFERENCES Incidents(IncidentId),
+	DocumentId INTEGER NOT NULL REFERENCES Documents(DocumentId),
+	PRIMARY KEY (IncidentId, DocumentId)
+);
+
+ALTER TABLE Sites ADD COLUMN Site_MultiUserId INTEGER;

@@ -270,3 +270,13 @@ INSERT INTO Generic_SurveyQuestion (Id, SectionId, QuestionTypeId, QuestionOrder
 
 INSERT INTO Generic_SurveyAnswer (Id, SurveyAssignId, SurveyQuestionId, Answer, Active, CreateId, AmendId, CreateDate, AmendDate) VALUES
 	(1, 602, 5211, 'Much more space to work in', 1, 200001, 200001, '2024-03-03T10:00:00', '2024-03-03T10:00:00');
+
+-- issue-12: incidents. Key 435: the Stats page shows the Incidents button. Each site has its own account for site incidents.
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(109897, 1, 435, '1', 'Incidents', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+UPDATE Sites SET Site_MultiUserId = 900000 + SiteId WHERE MultiId = 109897;
+
+INSERT INTO Incidents (IncidentId, MultiUserId, IncidentDate, IncidentTime, IncidentLocation, IncidentType, IncidentDescription, Injury, ReportedBy, Submitted, CreateId, CreateDate) VALUES
+	(4001, 900002, '2024-04-20T00:00:00', '14:30', 'Kitchen', 'Accident', 'Slipped on a wet floor near the dishwasher', 'Bruised knee', 'Sam Staff', 1, 200003, '2024-04-20T15:00:00'),
+	(4002, 900003, '2024-05-01T00:00:00', '19:10', 'Bar', 'Near Miss', 'Broken glass left on the bar', NULL, 'Sophie Staff', 1, 200004, '2024-05-01T19:30:00');

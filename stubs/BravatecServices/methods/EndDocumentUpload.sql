@@ -18,7 +18,6 @@ SELECT 'documents', d.DocumentId || '_' || d.FileName,
 	(SELECT unhex(group_concat(h, '')) FROM (SELECT h FROM hex ORDER BY i))
 FROM Documents d
 WHERE d.DocumentId = @Id AND EXISTS (SELECT 1 FROM Upload_Parts WHERE Container = 'documents' AND Id = @Id);
-UPDATE Documents SET Uploaded = @Now WHERE DocumentId = @Id
-	AND EXISTS (SELECT 1 FROM Blobs WHERE Container = 'documents' AND File_Name = DocumentId || '_' || FileName);
 DELETE FROM Upload_Parts WHERE Container = 'documents' AND Id = @Id;
-SELECT FileName FROM Documents WHERE DocumentId = @Id AND Uploaded IS NOT NULL;
+SELECT d.FileName FROM Documents d JOIN Blobs b ON b.Container = 'documents' AND b.File_Name = d.DocumentId || '_' || d.FileName
+WHERE d.DocumentId = @Id;

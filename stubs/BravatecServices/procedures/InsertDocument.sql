@@ -1,4 +1,4 @@
--- A document a user is about to upload; its file follows in parts (UploadFilePart, then EndDocumentUpload).
-INSERT INTO Documents (MultiUserId, DocumentType, FileName, ItemId, Active, CreateId, CreateDate)
-VALUES (@MultiUserId, @DocumentType, @FileName, @ItemId, coalesce(@Active, 1), @CreateId, @Now);
+-- Records a document added to an item; its file is uploaded afterwards as documents/<NewId>_<FileName>.
+INSERT INTO Documents (MultiUserId, ItemId, DocumentType, FileName, Active, CreateId, UploadDate)
+VALUES (@MultiUserId, @ItemId, @DocumentType, @FileName, coalesce(@Active, 1), @CreateId, @Now);
 SELECT last_insert_rowid() AS NewId;
