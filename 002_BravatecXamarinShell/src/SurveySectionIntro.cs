@@ -129,12 +129,12 @@ namespace Bravatec.Xamarin.Shell
         void NextUnansweredQuestion(Forms.SurveyQuestionList sq)
         {
             Navigation.PushAsync(new SurveyQuestion(DataManager, surveyInfoPage, sq, s_parent, surveylist, ssl, surveyInfoPage.l_SurveyAnswers));
-            var page = Navigation.NavigationStack[Navigation.NavigationStack.Count - 2];
+            var page = Application.Current.MainPage.Navigation.NavigationStack[Application.Current.MainPage.Navigation.NavigationStack.Count - 2];
 
             if (page == null)
                 return;
             {
-                Navigation.RemovePage(page);
+                Application.Current.MainPage.Navigation.RemovePage(page);
                 page = null;
                 GC.Collect(); // Just in case the GC is waiting for something to dump
             }

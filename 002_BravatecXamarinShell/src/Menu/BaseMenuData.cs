@@ -77,9 +77,6 @@ namespace Bravatec.Xamarin.Shell.Menu
             get
             {
                 var root = Application.Current.MainPage;
-                // The menu's NavContainer is pushed modally over the sign-in page: its pages go on the container
-                if (root?.Navigation?.ModalStack.LastOrDefault() is NavigationPage container)
-                    root = container;
                 if (root?.Navigation == null)
                     return null;
 
