@@ -151,7 +151,10 @@ namespace LanlaLia.Host
 			if (tap != null)
 			{
 				var text = string.Join(" ", Texts(element).Take(4));
-				Add(lines, pad + "Tap: " + (text == "" ? element.GetType().Name : text), () => tap.SendTapped((View)element), null);
+				// a picker that is also tapped (to explain why it is disabled) can still be picked from
+				var tappedPicker = element as Picker;
+				Add(lines, pad + "Tap: " + (text == "" ? element.GetType().Name : text) + (tappedPicker != null ? " {" + string.Join(" | ", tappedPicker.Items) + "}" : ""), () => tap.SendTapped((View)element),
+					tappedPicker == null ? null : t => tappedPicker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : tappedPicker.Items.IndexOf(t));
 				// what can be tapped inside it on its own (a check box in a tappable row)
 				foreach (var inner in element.LogicalChildren.SelectMany(Descendants).OfType<View>().Where(v => v.IsVisible && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
 					Add(lines, pad + " Tap: " + (string.Join(" ", Texts(inner).Take(4)) is string t && t != "" ? t : inner.GetType().Name), () => inner.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(inner), null);

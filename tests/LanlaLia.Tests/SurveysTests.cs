@@ -32,7 +32,7 @@ namespace LanlaLia.Tests
 				app.Tap("Button Start");
 				StartSection(app, "About you");
 				app.Tap("Editor", "Helping new starters");
-				app.Tap("Button Submit");
+				app.Tap("Button Next");
 				StartSection(app, "Your team");
 				var line = app.Screen.Split('\n').SkipWhile(l => !l.Contains("Well")).Skip(1).First(l => l.Contains("Tap: BoxView"));
 				LanlaLia.Host.Program.Command(line.Substring(1, line.IndexOf(']') - 1));
@@ -46,7 +46,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void RequiredAnswer_LeftEmpty_IsNotSaved()
+		public void RequiredAnswer_LeftEmpty_IsRefused()
 		{
 			using (var app = SignOffsTests.Start(out var db))
 			{
@@ -54,9 +54,10 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is SurveyInfo && app.Screen.Contains("Button Start")), app.Screen);
 				app.Tap("Button Start");
 				StartSection(app, "About you");
+				// the question's button stays disabled while the required answer is empty
 				app.Tap("Button Submit");
-				Assert.True(app.WaitFor(() => !(app.Current is SurveyQuestion)), app.Screen);
 				SignOffsTests.Settle(app);
+				Assert.IsType<SurveyQuestion>(app.Current);
 				Assert.Equal(0L, SignOffsTests.Query(db, "SELECT count(*) FROM Generic_SurveyAnswer WHERE SurveyAssignId = 601"));
 				Assert.Equal("Not Started", SignOffsTests.Query(db, "SELECT Status FROM Generic_SurveyAssign WHERE SurveyAssignId = 601"));
 			}
