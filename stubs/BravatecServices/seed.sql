@@ -278,6 +278,6 @@ INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Ge
 
 UPDATE Sites SET Site_MultiUserId = 900000 + SiteId WHERE MultiId = 109897;
 
-INSERT INTO Incidents (IncidentId, MultiUserId, IncidentDate, IncidentTime, IncidentLocation, IncidentType, IncidentDescription, Injury, ReportedBy, Submitted, CreateId, CreateDate) VALUES
-	(4001, 900002, '2024-04-20T00:00:00', '14:30', 'Kitchen', 'Accident', 'Slipped on a wet floor near the dishwasher', 'Bruised knee', 'Sam Staff', 1, 200003, '2024-04-20T15:00:00'),
-	(4002, 900003, '2024-05-01T00:00:00', '19:10', 'Bar', 'Near Miss', 'Broken glass left on the bar', NULL, 'Sophie Staff', 1, 200004, '2024-05-01T19:30:00');
+INSERT INTO Incidents (IncidentId, MultiUserId, IncidentDate, IncidentTime, IncidentLocation, TypeOfIncident, IncidentType, IncidentDescription, ReportedBy, Submitted, CreateId, CreateDate) VALUES
+	(4001, 900002, '2024-04-20T00:00:00', '14:30', 'Kitchen', 'Property Damage', 'Burst/Overflow', 'Dishwasher overflowed onto the kitchen floor', 'Sam Staff', 1, 200003, '2024-04-20T15:00:00'),
+	(4002, 900003, '2024-05-01T00:00:00', '19:10', 'Bar Area', 'Crime/Violence', 'Vandalism', 'Broken glass left on the bar', 'Sophie Staff', 1, 200004, '2024-05-01T19:30:00');

@@ -1,5 +1,6 @@
 using System.Linq;
 using Bravatec.Xamarin.Shell;
+using Xamarin.Forms;
 using Xunit;
 
 namespace LanlaLia.Tests
@@ -12,6 +13,26 @@ namespace LanlaLia.Tests
 			app.Tap("Tap: Stats");
 			Assert.True(app.WaitForText("Button Incidents"), app.Screen);
 			app.Tap("Button Incidents");
+		}
+
+		/// <summary>
+		/// Fills what a tab of the form leaves empty: entries, editors and the pickers still on "-- Please Select --" (their first choice)
+		/// </summary>
+		static void FillTab(AppHarness app, string tab)
+		{
+			app.Tap("Button " + tab);
+			Device.RunPending();
+			foreach (var line in app.Screen.Split('\n').Where(l => l.StartsWith("[")).ToList())
+			{
+				var number = line.Substring(1, line.IndexOf(']') - 1);
+				if (line.Contains("Picker : -- Please Select --"))
+					LanlaLia.Host.Program.Command(number + " 2");
+				else if (line.TrimEnd().EndsWith("Entry :"))
+					LanlaLia.Host.Program.Command(number + " 30");
+				else if (line.Contains("Editor Type here...: ") && line.TrimEnd().EndsWith(":"))
+					LanlaLia.Host.Program.Command(number + " Details");
+				Device.RunPending();
+			}
 		}
 
 		[Fact]
@@ -29,6 +50,9 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: PickerExtended", "2");
 				app.Tap("Dance Floor", "Kitchen");
 				app.Tap("Editor", "Freezer door handle broke off");
+				FillTab(app, "Injured Party");
+				FillTab(app, "Injuries");
+				FillTab(app, "Witnesses");
 				app.Tap("Button Save Changes");
 				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Success"))), string.Join("\n", app.Alerts) + "\n" + app.Screen);
 				Assert.Equal("Kitchen", SignOffsTests.Query(db, "SELECT IncidentLocation FROM Incidents WHERE MultiUserId = 200001 AND TypeOfIncident = 'Property Damage'"));
@@ -42,19 +66,26 @@ namespace LanlaLia.Tests
 			using (var app = SignOffsTests.Start(out var db))
 			{
 				OpenIncidents(app, "manager", "manager1");
-				Assert.True(app.WaitFor(() => app.Current is IncidentsSites && app.Screen.Contains("Riverside")), app.Screen);
-				app.Tap("Riverside");
-				Assert.True(app.WaitFor(() => app.Current is IncidentsList), app.Screen);
+				Assert.True(app.WaitFor(() => app.Current is IncidentsSites && app.Screen.Contains("Item ")), app.Screen);
+				// the site list draws its rows with the recipients' row, which shows no text: Head Office, Hilltop, Riverside
+				var line = app.Screen.Split('\n').Where(l => l.Contains("] ") && l.Contains("Item ")).ElementAt(2);
+				LanlaLia.Host.Program.Command(line.Substring(1, line.IndexOf(']') - 1));
+				Assert.True(app.WaitFor(() => app.Current is IncidentsList && app.Current.Title == "Riverside"), app.Screen);
+				Assert.True(app.WaitForText("No incidents"), app.Screen);
+				SignOffsTests.Settle(app, 2);
 				app.Tap("Tap: ALL");
-				Assert.True(app.WaitForText("Accident"), app.Screen);
-				app.Tap("Accident");
+				Assert.True(app.WaitForText("Burst/Overflow"), app.Screen);
+				app.Tap("Item Burst/Overflow");
 				Assert.True(app.WaitFor(() => app.Current is IncidentAddEdit && app.Screen.Contains("Button Save Changes")), app.Screen);
 				app.Tap("Button Description");
-				Assert.True(app.WaitForText("Slipped on a wet floor"), app.Screen);
-				app.Tap("Slipped on a wet floor", "Slipped on a wet floor near the dishwasher; mat now in place");
+				Assert.True(app.WaitForText("Dishwasher overflowed"), app.Screen);
+				app.Tap("Dishwasher overflowed", "Dishwasher overflowed; the drain is cleared");
+				FillTab(app, "Injured Party");
+				FillTab(app, "Injuries");
+				FillTab(app, "Witnesses");
 				app.Tap("Button Save Changes");
 				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Success"))), string.Join("\n", app.Alerts) + "\n" + app.Screen);
-				Assert.Equal("Slipped on a wet floor near the dishwasher; mat now in place", SignOffsTests.Query(db, "SELECT IncidentDescription FROM Incidents WHERE IncidentId = 4001"));
+				Assert.Equal("Dishwasher overflowed; the drain is cleared", SignOffsTests.Query(db, "SELECT IncidentDescription FROM Incidents WHERE IncidentId = 4001"));
 				Assert.Equal(200002L, SignOffsTests.Query(db, "SELECT AmendId FROM Incidents WHERE IncidentId = 4001"));
 			}
 		}

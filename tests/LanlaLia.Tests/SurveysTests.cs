@@ -15,10 +15,10 @@ namespace LanlaLia.Tests
 			app.Tap("Item " + title);
 		}
 
-		static void StartSection(AppHarness app, string section)
+		static void StartSection(AppHarness app, string section, string button = "Start")
 		{
 			Assert.True(app.WaitFor(() => app.Current is SurveySectionIntro && app.Screen.Contains(section)), app.Screen);
-			app.Tap("Button Start");
+			app.Tap("Button " + button);
 			Assert.True(app.WaitFor(() => app.Current is SurveyQuestion), app.Screen);
 		}
 
@@ -33,7 +33,7 @@ namespace LanlaLia.Tests
 				StartSection(app, "About you");
 				app.Tap("Editor", "Helping new starters");
 				app.Tap("Button Next");
-				StartSection(app, "Your team");
+				StartSection(app, "Your team", "Resume");
 				var line = app.Screen.Split('\n').SkipWhile(l => !l.Contains("Well")).Skip(1).First(l => l.Contains("Tap: BoxView"));
 				LanlaLia.Host.Program.Command(line.Substring(1, line.IndexOf(']') - 1));
 				Device.RunPending();
