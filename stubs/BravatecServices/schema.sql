@@ -569,3 +569,272 @@ CREATE TABLE Pathways (
 	Description TEXT NOT NULL,
 	Active INTEGER NOT NULL DEFAULT 1
 );
+
+-- issue-12: sign-offs (authorisation checklists of an organisation, nested groups), their assignment to users,
+-- uploaded documents (evidence photos) and the resources a user has viewed.
+CREATE TABLE Authorisation_Groups (
+	AuthorisationGroupId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	ParentGroupId INTEGER NOT NULL DEFAULT 0,
+	Description TEXT NOT NULL,
+	DisplayOrder INTEGER NOT NULL DEFAULT 0,
+	Expired INTEGER NOT NULL DEFAULT 0,
+	GroupGUID TEXT,
+	ChildGUID TEXT
+);
+
+CREATE TABLE Authorisation_Items (
+	AuthorisationId INTEGER PRIMARY KEY,
+	AuthorisationGroupId INTEGER NOT NULL REFERENCES Authorisation_Groups(AuthorisationGroupId),
+	Description TEXT NOT NULL,
+	DisplayOrder INTEGER NOT NULL DEFAULT 0,
+	AllowComments INTEGER, -- 1 manager comments, 2 employee comments, 3 both, 99 final sign-off of the group
+	ShowNAOption INTEGER
+);
+
+CREATE TABLE Authorisation_Assigns (
+	AuthorisationAssignId INTEGER PRIMARY KEY,
+	AuthorisationId INTEGER NOT NULL REFERENCES Authorisation_Items(AuthorisationId),
+	MultiUserId INTEGER NOT NULL,
+	SelfAuthDate TEXT,
+	AuthorisedById INTEGER,
+	AuthorisedDate TEXT,
+	EmployeeComments TEXT,
+	Comments TEXT, -- the manager's
+	CommentDate TEXT,
+	CommentorId INTEGER,
+	NA INTEGER
+);
+
+-- Documents users upload (table 74 of the links), as issue-11 has them; the file itself is sent in parts and kept in Blobs
+-- ('documents', '<DocumentId>_<FileName>').
+CREATE TABLE IF NOT EXISTS Documents (
+	DocumentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ItemId INTEGER NOT NULL,
+	DocumentType TEXT NOT NULL,
+	FileName TEXT NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1,
+	DefaultDocument INTEGER,
+	CreateId INTEGER,
+	UploadDate TEXT NOT NULL
+);
+
+-- Parts of a file being uploaded (base64 text, in order), until the upload is ended.
+CREATE TABLE Upload_Parts (
+	Container TEXT NOT NULL,
+	Id INTEGER NOT NULL,
+	ChunkNo INTEGER NOT NULL,
+	Base64 TEXT NOT NULL,
+	PRIMARY KEY (Container, Id, ChunkNo)
+);
+
+-- The resources a user has opened, as issue-8 has them.
+CREATE TABLE IF NOT EXISTS Resource_Views (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ResourceId INTEGER NOT NULL REFERENCES Resources(ResourceId),
+	Viewed_Date TEXT NOT NULL
+);
+
+-- An assignment with its checklist item, group, user and the manager who signed it off.
+CREATE VIEW AuthorisationsAssign_View AS
+SELECT aa.AuthorisationAssignId, aa.AuthorisationId, ai.AuthorisationGroupId, aa.MultiUserId,
+	coalesce(s.Manager_MultiUserId, ps.Manager_MultiUserId) AS ManagerMultiUserId,
+	ai.Description AS AuthorisationDescription, ag.Description AS AuthorisationGroup, ag.DisplayOrder AS GroupDisplayOrder,
+	ai.DisplayOrder AS AuthDisplayOrder, ai.AllowComments, aa.AuthorisedById, aa.AuthorisedDate, aa.SelfAuthDate,
+	au.Firstname AS AuthoriserFirstname, au.Surname AS AuthoriserSurname, aa.CommentDate, aa.Comments, aa.EmployeeComments,
+	mu.Firstname, mu.Surname, aa.NA, ai.ShowNAOption, ag.MultiId
+FROM Authorisation_Assigns aa
+JOIN Authorisation_Items ai ON ai.AuthorisationId = aa.AuthorisationId
+JOIN Authorisation_Groups ag ON ag.AuthorisationGroupId = ai.AuthorisationGroupId
+JOIN MultiUsers mu ON mu.MultiUserId = aa.MultiUserId
+LEFT JOIN Sites s ON s.SiteId = mu.SiteId
+LEFT JOIN Sites ps ON ps.SiteId = s.Parent_SiteId
+LEFT JOIN MultiUsers au ON au.MultiUserId = aa.AuthorisedById;
+
+-- issue-12: the sections and questions of surveys and the answers given in an assignment.
+CREATE TABLE Generic_SurveySection (
+	Id INTEGER PRIMARY KEY,
+	SurveyId INTEGER NOT NULL REFERENCES Generic_Survey(SurveyId),
+	Title TEXT NOT NULL,
+	Description TEXT,
+	"Order" INTEGER NOT NULL DEFAULT 0,
+	Active INTEGER NOT NULL DEFAULT 1,
+	LiveStartDate TEXT,
+	LiveEndDate TEXT
+);
+
+CREATE TABLE Generic_SurveyQuestion (
+	Id INTEGER PRIMARY KEY,
+	SectionId INTEGER NOT NULL REFERENCES Generic_SurveySection(Id),
+	QuestionTypeId INTEGER NOT NULL, -- 1 free text, 2 one of the choices, 3 several, 5 yes/no, 6 number, 7 date, 8/9 slider...
+	QuestionOrder INTEGER NOT NULL DEFAULT 0,
+	QuestionDescription TEXT NOT NULL,
+	Information TEXT,
+	QuestionParameters TEXT NOT NULL DEFAULT '', -- the choices, ';' between them
+	Mandatory TEXT NOT NULL DEFAULT '0', -- '1': an answer is required
+	Active INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE Generic_SurveyAnswer (
+	Id INTEGER PRIMARY KEY,
+	SurveyAssignId INTEGER NOT NULL REFERENCES Generic_SurveyAssign(SurveyAssignId),
+	SurveyQuestionId INTEGER NOT NULL REFERENCES Generic_SurveyQuestion(Id),
+	Answer TEXT,
+	Active INTEGER NOT NULL DEFAULT 1,
+	CreateId INTEGER,
+	AmendId INTEGER,
+	CreateDate TEXT NOT NULL,
+	AmendDate TEXT NOT NULL
+);
+
+ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Id INTEGER;
+ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Date TEXT;
+
+-- issue-12: incidents reported at a site (MultiUserId: the reporting user, or the site's own account for site incidents),
+-- their extra fields and their documents; Site_MultiUserId is the site's own account.
+CREATE TABLE Incidents (
+	IncidentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER,
+	IncidentDate TEXT,
+	IncidentTime TEXT,
+	Telephone TEXT,
+	InjuredPartyTitle TEXT,
+	InjuredPartyName TEXT,
+	InjuredPartyAddress TEXT,
+	InjuredPartyGender TEXT,
+	InjuredPartyAge INTEGER,
+	InjuredPartyDOB TEXT,
+	InjuredPartyRelationship TEXT,
+	InjuredPartyJobTitle TEXT,
+	InjuredPartyOffWork INTEGER,
+	InjuredPartyTelephone TEXT,
+	InjuredPartyEmail TEXT,
+	IncidentLocation TEXT,
+	IncidentType TEXT,
+	IncidentDescription TEXT,
+	Injury TEXT,
+	BodyPartInjured TEXT,
+	TreatmentGiven TEXT,
+	TreatmentDetails TEXT,
+	Unconscious INTEGER,
+	Rescuscitation INTEGER,
+	HospitalOver24H INTEGER,
+	Witnesses INTEGER,
+	WitnessDetails TEXT,
+	OtherComments TEXT,
+	Region TEXT,
+	TypeOfIncident TEXT,
+	OffendingPartyName TEXT,
+	OffendingPartyAddress TEXT,
+	OffendingPartyGender TEXT,
+	OffendingPartyAge INTEGER,
+	OffendingPartyRelationship TEXT,
+	OffendingPartyJobTitle TEXT,
+	OffendingPartyOffWork INTEGER,
+	NoFurtherActionDate TEXT,
+	NoFurtherActionUserId INTEGER,
+	WetDry TEXT,
+	Lighting TEXT,
+	Ambulance INTEGER,
+	CCTVRetained INTEGER,
+	RiddorReportable INTEGER,
+	ReportedToAuthorities INTEGER,
+	ReportedBy TEXT,
+	HSEIncidentNumber TEXT,
+	DateReported TEXT,
+	Claim INTEGER,
+	ExcessOfClaim REAL,
+	PaidByClient INTEGER,
+	KindOfAccident TEXT,
+	DirectToHospital INTEGER,
+	OffWorkSevenDays INTEGER,
+	PhotoProof INTEGER,
+	FuturePrevention TEXT,
+	RiskAssessment INTEGER,
+	Escalated INTEGER,
+	EscalatedName TEXT,
+	SupportCentreNotes TEXT,
+	ReasonForClosure TEXT,
+	ClosureDuration TEXT,
+	Improvements TEXT,
+	EOName TEXT,
+	EOTelephone TEXT,
+	EOEmail TEXT,
+	EOIssuesRaised TEXT,
+	EOReportIssued INTEGER,
+	EORatingScore TEXT,
+	EORatingGiven INTEGER,
+	FireBrigade INTEGER,
+	Police INTEGER,
+	PubClosure INTEGER,
+	FireCause TEXT,
+	ProductName TEXT,
+	ProductCode TEXT,
+	ProductDistributor TEXT,
+	ProductBatchCode TEXT,
+	ProductUseByDate TEXT,
+	ProductDeliveryDate TEXT,
+	ProductQuantityAffected TEXT,
+	ProductQualityIssue TEXT,
+	ProductReachGuest INTEGER,
+	SupplierResponseReceived INTEGER,
+	PubNotifiedDate TEXT,
+	GuestContacted INTEGER,
+	FoodSubstance TEXT,
+	PartyAdults INTEGER,
+	PartyChildren INTEGER,
+	IllAdults INTEGER,
+	IllChildren INTEGER,
+	Symptoms TEXT,
+	GP INTEGER,
+	GPSample INTEGER,
+	PubTeamIllness INTEGER,
+	PubTeamIllnessDesc TEXT,
+	MealsSold INTEGER,
+	EHInvolvement INTEGER,
+	EHInvolvementDesc TEXT,
+	CrimeReference TEXT,
+	EstimatedLoss REAL,
+	Machines TEXT,
+	Weapon TEXT,
+	Injured INTEGER,
+	GoodwillGesture INTEGER,
+	GuestComplaintRefNo TEXT,
+	BDM INTEGER,
+	OM INTEGER,
+	OD INTEGER,
+	FHSM INTEGER,
+	AllToNotify TEXT,
+	Submitted INTEGER,
+	AlarmActivated INTEGER,
+	Sensitive INTEGER,
+	Resolved INTEGER,
+	BDMNotified INTEGER,
+	EnteredBy TEXT,
+	EnteredByPosition TEXT,
+	CreateId INTEGER,
+	CreateDate TEXT,
+	AmendId INTEGER,
+	AmendDate TEXT
+);
+
+CREATE TABLE Incident_Extras (
+	Id INTEGER PRIMARY KEY,
+	IncidentId INTEGER REFERENCES Incidents(IncidentId),
+	Reference TEXT NOT NULL,
+	Value TEXT,
+	CreateId INTEGER,
+	CreateDate TEXT NOT NULL,
+	AmendId INTEGER,
+	AmendDate TEXT NOT NULL
+);
+
+CREATE TABLE Incident_Documents (
+	IncidentId INTEGER NOT NULL REFERENCES Incidents(IncidentId),
+	DocumentId INTEGER NOT NULL REFERENCES Documents(DocumentId),
+	PRIMARY KEY (IncidentId, DocumentId)
+);
+
+ALTER TABLE Sites ADD COLUMN Site_MultiUserId INTEGER;

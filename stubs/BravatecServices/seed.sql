@@ -290,3 +290,68 @@ INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link
 INSERT INTO Pathways (Id, MultiId, Description, Active) VALUES
 	(41, 109897, 'Kitchen Team Pathway', 1),
 	(42, 109897, 'Front of House Pathway', 1);
+
+-- issue-12: sign-offs. Kitchen Induction holds three checks and a nested group; reading the allergen guide needs the guide
+-- viewed first (configuration table 45 = checklist items, key 455: a resource linked to an authorisation), the hand washing check needs an
+-- evidence photo (key 456). The learner and both staff have the checklists.
+INSERT INTO Authorisation_Groups (AuthorisationGroupId, MultiId, ParentGroupId, Description, DisplayOrder, Expired) VALUES
+	(701, 109897, 0, 'Kitchen Induction', 1, 0),
+	(702, 109897, 701, 'Opening Checks', 1, 0),
+	(703, 109897, 0, 'Front of House', 2, 0);
+
+INSERT INTO Authorisation_Items (AuthorisationId, AuthorisationGroupId, Description, DisplayOrder, AllowComments, ShowNAOption) VALUES
+	(7001, 701, 'Fire exits shown', 1, 2, 1),
+	(7002, 701, 'Hand washing demonstrated', 2, NULL, NULL),
+	(7003, 701, 'Allergen guide read', 3, NULL, NULL),
+	(7004, 702, 'Fridge temperatures logged', 1, 1, NULL),
+	(7005, 703, 'Greeting customers', 1, 3, NULL);
+
+INSERT INTO Authorisation_Assigns (AuthorisationAssignId, AuthorisationId, MultiUserId, SelfAuthDate, AuthorisedById, AuthorisedDate) VALUES
+	(8001, 7001, 200001, NULL, NULL, NULL),
+	(8002, 7002, 200001, NULL, NULL, NULL),
+	(8003, 7003, 200001, NULL, NULL, NULL),
+	(8004, 7004, 200001, NULL, NULL, NULL),
+	(8005, 7005, 200001, '2024-04-01T10:00:00', 200002, '2024-04-02T10:00:00'),
+	(8011, 7001, 200003, '2024-05-01T10:00:00', NULL, NULL),
+	(8012, 7002, 200003, '2024-05-01T10:05:00', NULL, NULL),
+	(8013, 7003, 200003, NULL, NULL, NULL),
+	(8014, 7004, 200003, NULL, NULL, NULL),
+	(8021, 7005, 200004, '2024-05-02T09:00:00', NULL, NULL);
+
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(7003, 45, 455, '9001', 'Resource to view before sign-off', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(7002, 45, 456, '1', 'Evidence photo required', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+-- Key 143: managers may sign off a whole group of a staff member's checklist at once.
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(109897, 1, 143, '1', 'Authorise whole groups', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+-- issue-12: the learner's Staff Satisfaction survey has two sections; a Kitchen Feedback survey the learner has submitted.
+INSERT INTO Generic_Survey (SurveyId, MultiId, Title, Description, Display_Type, Active, LiveStartDate, LiveEndDate, CreateDate) VALUES
+	(502, 109897, 'Kitchen Feedback', 'How was the kitchen refit?', 0, 1, '2024-01-01T00:00:00', '2099-12-31T00:00:00', '2024-03-01T00:00:00');
+
+INSERT INTO Generic_SurveyAssign (SurveyAssignId, SurveyId, MultiUserId, Status, Percentage_Complete, CreateDate, Submit_Id, Submit_Date) VALUES
+	(602, 502, 200001, 'Submitted', 100, '2024-03-02T00:00:00', 200001, '2024-03-03T10:00:00');
+
+INSERT INTO Generic_SurveySection (Id, SurveyId, Title, Description, "Order", Active) VALUES
+	(511, 501, 'About you', 'A few questions about your role.', 1, 1),
+	(512, 501, 'Your team', 'How your team works together.', 2, 1),
+	(521, 502, 'The new kitchen', 'Your view of the refit.', 1, 1);
+
+INSERT INTO Generic_SurveyQuestion (Id, SectionId, QuestionTypeId, QuestionOrder, QuestionDescription, Information, QuestionParameters, Mandatory, Active) VALUES
+	(5111, 511, 1, 1, 'What do you enjoy most about your job?', NULL, '', '1', 1),
+	(5121, 512, 2, 1, 'How well does your team work together?', NULL, 'Very well;Well;Not well', '0', 1),
+	(5211, 521, 1, 1, 'What do you think of the new kitchen?', NULL, '', '1', 1);
+
+INSERT INTO Generic_SurveyAnswer (Id, SurveyAssignId, SurveyQuestionId, Answer, Active, CreateId, AmendId, CreateDate, AmendDate) VALUES
+	(1, 602, 5211, 'Much more space to work in', 1, 200001, 200001, '2024-03-03T10:00:00', '2024-03-03T10:00:00');
+
+-- issue-12: incidents. Key 435: the Stats page shows the Incidents button. Each site has its own account for site incidents.
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(109897, 1, 435, '1', 'Incidents', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+UPDATE Sites SET Site_MultiUserId = 900000 + SiteId WHERE MultiId = 109897;
+
+INSERT INTO Incidents (IncidentId, MultiUserId, IncidentDate, IncidentTime, IncidentLocation, TypeOfIncident, IncidentType, IncidentDescription, ReportedBy, Submitted, CreateId, CreateDate) VALUES
+	(4001, 900002, '2024-04-20T00:00:00', '14:30', 'Kitchen', 'Property Damage', 'Burst/Overflow', 'Dishwasher overflowed onto the kitchen floor', 'Sam Staff', 1, 200003, '2024-04-20T15:00:00'),
+	(4002, 900003, '2024-05-01T00:00:00', '19:10', 'Bar Area', 'Crime/Violence', 'Vandalism', 'Broken glass left on the bar', 'Sophie Staff', 1, 200004, '2024-05-01T19:30:00');
