@@ -453,3 +453,161 @@ CREATE TABLE Course_Results (
 	Last_Accessed TEXT NOT NULL,
 	PRIMARY KEY (MultiUserId, ProductId)
 );
+
+-- issue-10 (events): event types, venues, dated and undated events, bookings, booking requests, video meetings, notes, messages and mail sent.
+CREATE TABLE EventCourseNames (
+	EventCourseNamesId INTEGER PRIMARY KEY,
+	MultiId INTEGER,
+	Description TEXT NOT NULL,
+	DisplayOrder INTEGER,
+	ExternalReference TEXT,
+	CourseType TEXT,
+	What_To_Expect TEXT,
+	RegisterInterest INTEGER NOT NULL DEFAULT 0,
+	Active INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE EventVenues (
+	EventVenueId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	VenueName TEXT NOT NULL,
+	Address1 TEXT,
+	Address2 TEXT,
+	Address3 TEXT,
+	Town TEXT,
+	County TEXT,
+	Postcode TEXT,
+	Latitude REAL,
+	Longitude REAL
+);
+
+-- An event (EventDate NULL: not dated yet, users register interest).
+CREATE TABLE EventCourses (
+	EventCourseId INTEGER PRIMARY KEY,
+	EventDate TEXT,
+	EventEndDate TEXT,
+	EventTrainerId INTEGER,
+	EventVenueId INTEGER,
+	EventCourseNamesId INTEGER NOT NULL REFERENCES EventCourseNames(EventCourseNamesId),
+	MultiId INTEGER NOT NULL,
+	EventOrganiser INTEGER,
+	Active INTEGER NOT NULL DEFAULT 1,
+	InviteOnly INTEGER,
+	MinAttendees INTEGER,
+	MaxAttendees INTEGER,
+	ExternalReference TEXT,
+	Agenda TEXT
+);
+
+CREATE TABLE EventBookings (
+	EventBookingId INTEGER PRIMARY KEY,
+	EventCourseId INTEGER NOT NULL REFERENCES EventCourses(EventCourseId),
+	MultiUserId INTEGER NOT NULL,
+	Attended INTEGER,
+	Passed INTEGER,
+	Failed INTEGER,
+	BookingDate TEXT,
+	CreateId INTEGER,
+	CreateDate TEXT,
+	AttendanceConfirmed INTEGER,
+	CertificateIssued INTEGER,
+	CancelledDate TEXT,
+	ExternalReference TEXT,
+	NotAttendingReason TEXT
+);
+
+-- A user's request for a place, waiting for (or answered by) their manager.
+CREATE TABLE EventBookingPending (
+	Id INTEGER PRIMARY KEY,
+	EventCourseId INTEGER NOT NULL REFERENCES EventCourses(EventCourseId),
+	MultiUserId INTEGER NOT NULL,
+	ManagerMultiUserId INTEGER NOT NULL,
+	CreateDate TEXT NOT NULL,
+	ManagerApprovedDate TEXT,
+	ManagerRejectedDate TEXT,
+	OrganiserRejectedDate TEXT
+);
+
+CREATE TABLE Meetings (
+	Id INTEGER PRIMARY KEY,
+	Title TEXT NOT NULL,
+	Start_Date TEXT NOT NULL,
+	End_Date TEXT NOT NULL,
+	Created_By_Id INTEGER NOT NULL,
+	Cancelled INTEGER NOT NULL DEFAULT 0,
+	Cancelled_Date TEXT,
+	External_Id INTEGER,
+	External_Url TEXT
+);
+
+-- Who is invited to a meeting (Type_Id 2: a multi user).
+CREATE TABLE Meeting_Users (
+	Meeting_Id INTEGER NOT NULL REFERENCES Meetings(Id),
+	Object_Id INTEGER NOT NULL,
+	Type_Id INTEGER NOT NULL,
+	PRIMARY KEY (Meeting_Id, Object_Id, Type_Id)
+);
+
+CREATE TABLE IF NOT EXISTS Generic_Notes (
+	Id INTEGER PRIMARY KEY,
+	Parent_Id INTEGER NOT NULL,
+	Table_Id INTEGER NOT NULL,
+	Note TEXT,
+	Amend_Id INTEGER NOT NULL DEFAULT 0,
+	Amend_Date TEXT NOT NULL
+);
+
+-- Messages the events pages send (SendMessage) and mail queued for sending (Send_Mail).
+CREATE TABLE IF NOT EXISTS Event_Messages (
+	Id INTEGER PRIMARY KEY,
+	FromMultiUserId INTEGER NOT NULL,
+	ToMultiUserId INTEGER NOT NULL,
+	Title TEXT,
+	Body TEXT,
+	MessageLink TEXT,
+	Sent_Date TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Mail_Queue (
+	Id INTEGER PRIMARY KEY,
+	Profile_Id INTEGER,
+	To_Addresses TEXT NOT NULL,
+	Subject TEXT,
+	Body TEXT,
+	Is_Body_Html INTEGER,
+	Create_Id INTEGER,
+	Create_Date TEXT NOT NULL
+);
+
+-- issue-10: documents attached to records (DocumentType 'EventCourse': an event's, ItemId its EventCourseId) and training records.
+CREATE TABLE IF NOT EXISTS Documents (
+	DocumentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ItemId INTEGER NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1,
+	UploadDate TEXT,
+	DefaultDocument INTEGER,
+	CreateId INTEGER,
+	DocumentType TEXT NOT NULL,
+	FileName TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS TrainingRecords (
+	TrainingRecordId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	Description TEXT,
+	Outcome TEXT,
+	Supplier TEXT,
+	Department TEXT,
+	StartDate TEXT,
+	EndDate TEXT,
+	CreateDate TEXT,
+	AmendDate TEXT,
+	Location TEXT,
+	Comments TEXT,
+	Active INTEGER,
+	CreateId INTEGER,
+	ExternalReference TEXT,
+	ProductId INTEGER,
+	AmendId INTEGER
+);

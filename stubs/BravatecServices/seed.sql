@@ -215,3 +215,44 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
+
+-- issue-10 (events). Table 1 key 10: bookings need the user's confirmation; key 198: booked users may cancel their attendance.
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(109897, 1, 10, '1', 'Event bookings need confirming', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 198, '1', 'Booked users may cancel', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
+
+INSERT INTO EventCourseNames (EventCourseNamesId, MultiId, Description, DisplayOrder, CourseType, What_To_Expect, RegisterInterest) VALUES
+	(11, 109897, 'Food Safety Workshop', 1, 'Classroom', 'A hands-on morning on safe food handling.', 0),
+	(12, 109897, 'First Aid Refresher', 2, 'Classroom', 'Practise CPR and the recovery position.', 0),
+	(13, 109897, 'Fire Marshal Training', 3, 'Classroom', 'What a fire marshal does before, during and after an alarm.', 0),
+	(14, 109897, 'Customer Service Masterclass', 4, 'Workshop', 'Handling complaints with confidence.', 1);
+
+INSERT INTO EventVenues (EventVenueId, MultiId, VenueName, Address1, Town, County, Postcode, Latitude, Longitude) VALUES
+	(21, 109897, 'Riverside Training Room', '12 Quay Street', 'Bristol', 'Avon', 'BS1 4DJ', 51.4536, -2.5952),
+	(22, 109897, 'Hilltop Hall', '3 Park Row', 'Bristol', 'Avon', 'BS8 1TH', 51.4584, -2.6030);
+
+-- Dates are relative to the day the server starts: three coming events, one past, one not dated yet.
+INSERT INTO EventCourses (EventCourseId, EventDate, EventEndDate, EventTrainerId, EventVenueId, EventCourseNamesId, MultiId, EventOrganiser, Active, InviteOnly, MinAttendees, MaxAttendees, Agenda) VALUES
+	(401, date('now', '+3 days') || 'T10:00:00', date('now', '+3 days') || 'T12:00:00', 301, 21, 11, 109897, 200006, 1, 0, 2, 10, 'Hand washing, storage, cross-contamination.'),
+	(402, date('now', '+5 days') || 'T09:30:00', date('now', '+5 days') || 'T16:00:00', 301, 22, 12, 109897, 200006, 1, 0, 2, 8, 'CPR, bleeding, burns.'),
+	(403, date('now', '+4 days') || 'T14:00:00', date('now', '+4 days') || 'T15:00:00', 301, 21, 13, 109897, 200006, 1, 0, 1, 6, 'Alarms, evacuation, roll call.'),
+	(404, NULL, NULL, NULL, 22, 14, 109897, 200006, 1, 0, NULL, 12, NULL),
+	(405, date('now', '-10 days') || 'T10:00:00', date('now', '-10 days') || 'T12:00:00', 301, 21, 11, 109897, 200006, 1, 0, 2, 10, NULL);
+
+INSERT INTO EventBookings (EventBookingId, EventCourseId, MultiUserId, Attended, BookingDate, CreateId, CreateDate, AttendanceConfirmed) VALUES
+	(501, 402, 200001, NULL, date('now', '-2 days') || 'T09:00:00', 200006, date('now', '-2 days') || 'T09:00:00', NULL),
+	(502, 403, 200001, NULL, date('now', '-3 days') || 'T09:00:00', 200006, date('now', '-3 days') || 'T09:00:00', 1),
+	(503, 403, 200004, NULL, date('now', '-3 days') || 'T09:00:00', 200006, date('now', '-3 days') || 'T09:00:00', 1),
+	(504, 405, 200001, 1, date('now', '-20 days') || 'T09:00:00', 200006, date('now', '-20 days') || 'T09:00:00', 1);
+
+-- Sam Staff asked his manager for a place on the Food Safety Workshop.
+INSERT INTO EventBookingPending (Id, EventCourseId, MultiUserId, ManagerMultiUserId, CreateDate) VALUES
+	(601, 401, 200003, 200002, date('now', '-1 days') || 'T08:00:00');
+
+INSERT INTO Meetings (Id, Title, Start_Date, End_Date, Created_By_Id, Cancelled, External_Id, External_Url) VALUES
+	(701, 'Team catch-up', date('now', '+2 days') || 'T11:00:00', date('now', '+2 days') || 'T11:30:00', 200006, 0, 9701, 'https://whereby.example/team-catch-up');
+
+INSERT INTO Meeting_Users (Meeting_Id, Object_Id, Type_Id) VALUES
+	(701, 200006, 2),
+	(701, 200001, 2),
+	(701, 200002, 2);

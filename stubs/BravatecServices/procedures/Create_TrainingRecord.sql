@@ -1,0 +1,8 @@
+-- Creates a training record (TrainingRecordId NULL or 0) or rewrites the given one.
+UPDATE TrainingRecords SET MultiUserId = @MultiUserId, Description = @Description, Outcome = @Outcome, Supplier = @Supplier,
+	StartDate = @StartDate, EndDate = @EndDate, Location = @Location, Active = @Active, AmendId = @AmendId, AmendDate = COALESCE(@AmendDate, @Now)
+WHERE TrainingRecordId = @TrainingRecordId AND @TrainingRecordId <> 0;
+INSERT INTO TrainingRecords (MultiUserId, Description, Outcome, Supplier, StartDate, EndDate, Location, Active, CreateId, CreateDate, AmendId, AmendDate)
+SELECT @MultiUserId, @Description, @Outcome, @Supplier, @StartDate, @EndDate, @Location, @Active, @CreateId, COALESCE(@CreateDate, @Now), @AmendId, COALESCE(@AmendDate, @Now)
+WHERE COALESCE(@TrainingRecordId, 0) = 0;
+SELECT CASE WHEN COALESCE(@TrainingRecordId, 0) = 0 THEN last_insert_rowid() ELSE @TrainingRecordId END AS TrainingRecordId;

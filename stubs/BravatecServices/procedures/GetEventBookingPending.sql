@@ -1,0 +1,10 @@
+-- Booking requests the user made or that wait for the user as manager, with both names.
+SELECT p.Id, COALESCE((SELECT b.EventBookingId FROM EventBookings b WHERE b.EventCourseId = p.EventCourseId AND b.MultiUserId = p.MultiUserId), 0) AS BookingId,
+	p.EventCourseId, p.MultiUserId, p.ManagerMultiUserId,
+	e.Firstname AS EmployeeFirstname, e.Surname AS EmployeeSurname, m.Firstname AS ManagerFirstname, m.Surname AS ManagerSurname,
+	p.CreateDate, p.ManagerApprovedDate, p.ManagerRejectedDate, p.OrganiserRejectedDate
+FROM EventBookingPending p
+LEFT JOIN MultiUsers e ON e.MultiUserId = p.MultiUserId
+LEFT JOIN MultiUsers m ON m.MultiUserId = p.ManagerMultiUserId
+WHERE p.MultiUserId = @MultiUserId OR p.ManagerMultiUserId = @MultiUserId
+ORDER BY p.Id;
