@@ -150,7 +150,7 @@ namespace LanlaLia.Host
 			var tap = element is View view ? view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() : null;
 			if (tap != null)
 			{
-				var text = string.Join(" ", Texts(element).Take(4));
+				var text = element is Bravatec.Xamarin.Forms.Controls.Checkbox box ? "Checkbox " + (box.IsChecked ? "on" : "off") : string.Join(" ", Texts(element).Take(4));
 				Add(lines, pad + "Tap: " + (text == "" ? element.GetType().Name : text), () => tap.SendTapped((View)element), null);
 				return;
 			}
@@ -198,6 +198,9 @@ namespace LanlaLia.Host
 						var item = cell.BindingContext;
 						var text = string.Join(" ", Texts(cell).Take(4));
 						Add(lines, pad + "Item " + (text == "" ? item?.ToString() : text), () => list.SendItemTapped(item), null);
+						// a long press on the row shows its context actions; here they are listed under it
+						foreach (var menuItem in cell.ContextActions)
+							Add(lines, pad + " Action " + menuItem.Text, () => menuItem.Activate(), null);
 					}
 					return;
 			}

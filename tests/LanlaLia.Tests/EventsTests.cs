@@ -1,0 +1,170 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Bravatec.Xamarin.Shell;
+using Xunit;
+
+namespace LanlaLia.Tests
+{
+	/// <summary>
+	/// The events jobs from the menu's "Events" and "Trainer" tiles. The seed's events are a few days ahead
+	/// (Food Safety Workshop +3, Fire Marshal Training +4, First Aid Refresher +5), one Food Safety Workshop 10 days back
+	/// </summary>
+	public class EventsTests
+	{
+		static AppHarness SignInAndOpen(string user, string password, string tile)
+		{
+			var app = new AppHarness();
+			app.SignIn(user, password);
+			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			Assert.True(app.WaitForText("Tap: " + tile), app.Screen);
+			app.Tap("Tap: " + tile);
+			return app;
+		}
+
+		/// <summary>
+		/// The events list shows the current month; the month bar's forward arrow (its second tappable grid) shows the next
+		/// </summary>
+		static void ShowEventsList(AppHarness app, string eventName)
+		{
+			Assert.True(app.WaitFor(() => app.Current is Events), app.Screen);
+			if (!app.WaitForText(eventName, 10))
+			{
+				var line = app.Screen.Split('\n').Where(l => Regex.IsMatch(l, @"^\[\d+\]\s*Tap: Grid")).Skip(1).First();
+				app.Command(Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value);
+				Assert.True(app.WaitForText(eventName), app.Screen);
+			}
+		}
+
+		/// <summary>
+		/// Taps the last list item with the text: the coming one where a past event has the same name
+		/// </summary>
+		static void OpenEvent(AppHarness app, string eventName)
+		{
+			ShowEventsList(app, eventName);
+			var line = app.Screen.Split('\n').Last(l => Regex.IsMatch(l, @"^\[\d+\]\s*Item ") && l.Contains(eventName));
+			app.Command(Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value);
+			Assert.True(app.WaitFor(() => app.Current is EventDetails), app.Screen);
+			Assert.True(app.WaitForText("Button Documents"), app.Screen);
+		}
+
+		[Fact]
+		public void Browse_OpensAnEventsDetailsWithItsVenue()
+		{
+			using (var app = SignInAndOpen("learner", "learner1", "Events"))
+			{
+				OpenEvent(app, "First Aid Refresher");
+				Assert.Contains("Hilltop Hall", app.Screen);
+				Assert.Contains("Attendees: 1 / 8", app.Screen);
+				Assert.Contains("Practise CPR and the recovery position.", app.Screen);
+				Assert.DoesNotContain("Map Unavailable", app.Screen);
+				Assert.Empty(app.Alerts);
+			}
+		}
+
+		[Fact]
+		public void RequestAPlace_WithTheLineManager_ShowsTheRequestSubmitted()
+		{
+			using (var app = SignInAndOpen("learner", "learner1", "Events"))
+			{
+				OpenEvent(app, "Food Safety Workshop");
+				app.Tap("Button Request a place");
+				Assert.True(app.WaitFor(() => app.Current is GenericPopUp), app.Screen);
+				Assert.True(app.WaitForText("Entry Search Manager"), app.Screen);
+				app.Tap("Entry Search Manager", "Mark");
+				Assert.True(app.WaitForText("Item Mr Mark Manager"), app.Screen);
+				app.Tap("Item Mr Mark Manager");
+				Assert.True(app.WaitForText("Line Manager: Mark Manager"), app.Screen);
+				app.Tap("Button Submit");
+				OpenEvent(app, "Food Safety Workshop");
+				Assert.True(app.WaitForText("Request Submitted"), app.Screen);
+				Assert.DoesNotContain("Button Request a place", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void ConfirmAttendance_OnABookedEvent_LeavesOnlyTheCancel()
+		{
+			using (var app = SignInAndOpen("learner", "learner1", "Events"))
+			{
+				OpenEvent(app, "First Aid Refresher");
+				app.Tap("Button Confirm Attendance");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				Assert.Contains(app.Alerts, a => a.Contains("confirmed a booking for Event 'First Aid Refresher'"));
+				app.Tap("Tap: Events");
+				OpenEvent(app, "First Aid Refresher");
+				Assert.Contains("Button Cancel Attendance", app.Screen);
+				Assert.DoesNotContain("Button Confirm Attendance", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void CancelAttendance_WithAReason_FreesThePlace()
+		{
+			using (var app = SignInAndOpen("learner", "learner1", "Events"))
+			{
+				OpenEvent(app, "Fire Marshal Training");
+				Assert.Contains("Attendees: 2 / 6", app.Screen);
+				app.Tap("Button Cancel Attendance");
+				Assert.True(app.WaitFor(() => app.Current is EventCancel), app.Screen);
+				app.Tap("Editor", "Rota clash");
+				app.Tap("Button Submit Reason");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				Assert.Contains(app.Alerts, a => a.Contains("successfully submitted a reason"));
+				app.Tap("Tap: Events");
+				OpenEvent(app, "Fire Marshal Training");
+				Assert.Contains("Attendees: 1 / 6", app.Screen);
+				Assert.DoesNotContain("Button Cancel Attendance", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void ApproveARequest_FromTheRequestsTab_BooksTheStaffMember()
+		{
+			using (var app = SignInAndOpen("manager", "manager1", "Events"))
+			{
+				ShowEventsList(app, "Food Safety Workshop");
+				app.Tap("Tap: REQUESTS");
+				Assert.True(app.WaitForText("Item Sam Staff Food Safety Workshop"), app.Screen);
+				app.Tap("Action Approve");
+				Assert.True(app.WaitForText("Action Cancel"), app.Screen);
+				Assert.DoesNotContain("Action Approve", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void DeclineARequest_FromTheRequestsTab_TakesItOffTheList()
+		{
+			using (var app = SignInAndOpen("manager", "manager1", "Events"))
+			{
+				ShowEventsList(app, "Food Safety Workshop");
+				app.Tap("Tap: REQUESTS");
+				Assert.True(app.WaitForText("Item Sam Staff Food Safety Workshop"), app.Screen);
+				app.Tap("Action Decline");
+				Assert.True(app.WaitFor(() => !app.Screen.Contains("Action Approve")), app.Screen);
+				Assert.DoesNotContain("Action Cancel", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void Trainer_TakesThePastSessionsOutcome()
+		{
+			using (var app = SignInAndOpen("trainer", "trainer1", "Trainer"))
+			{
+				Assert.True(app.WaitFor(() => app.Current is EventTrainerDates), app.Screen);
+				Assert.True(app.WaitForText("Fire Marshal Training"), app.Screen);
+				// the past session is the first; a coming one shows its attendees only
+				app.Tap("Item 10:00 Food Safety Workshop");
+				Assert.True(app.WaitFor(() => app.Current is EventRegister), app.Screen);
+				Assert.True(app.WaitForText("Tap: Checkbox"), app.Screen);
+				// Lucy Learner attended: Attended on, Not Attended off, then Pass and Fail
+				var boxes = app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ToList();
+				Assert.Contains("Checkbox on", boxes[0]);
+				Assert.Contains("Checkbox off", boxes[2]);
+				app.Command(Regex.Match(boxes[2], @"^\[(\d+)\]").Groups[1].Value);
+				app.Command("back");
+				app.Tap("Item 10:00 Food Safety Workshop");
+				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ElementAtOrDefault(2)?.Contains("Checkbox on") == true), app.Screen);
+			}
+		}
+	}
+}
