@@ -257,3 +257,11 @@ INSERT INTO Meeting_Users (Meeting_Id, Object_Id, Type_Id) VALUES
 	(701, 200006, 2),
 	(701, 200001, 2),
 	(701, 200002, 2);
+
+-- issue-10 (video meetings): the organisation holds a video call provider (table 72), so its admins may set up meetings.
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(109897, 1, 1, 72, 582, 'Whereby', '2023-01-01T00:00:00');
+-- The invitees of the team catch-up as the app reads them: links of the meeting (table 17, key 1475) to users (table 2).
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Id, Create_Date) VALUES
+	(701, 17, 200001, 2, 1475, 200006, '2023-01-01T00:00:00'),
+	(701, 17, 200002, 2, 1475, 200006, '2023-01-01T00:00:00');

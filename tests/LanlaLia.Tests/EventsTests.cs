@@ -88,9 +88,8 @@ namespace LanlaLia.Tests
 			{
 				OpenEvent(app, "First Aid Refresher");
 				app.Tap("Button Confirm Attendance");
-				Assert.True(app.WaitForMenu(), app.Screen);
-				Assert.Contains(app.Alerts, a => a.Contains("confirmed a booking for Event 'First Aid Refresher'"));
-				app.Tap("Tap: Events");
+				// "Return to menu" opens the events list again
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("confirmed a booking for Event 'First Aid Refresher'"))), app.Screen);
 				OpenEvent(app, "First Aid Refresher");
 				Assert.Contains("Button Cancel Attendance", app.Screen);
 				Assert.DoesNotContain("Button Confirm Attendance", app.Screen);
@@ -164,6 +163,33 @@ namespace LanlaLia.Tests
 				app.Command("back");
 				app.Tap("Item 10:00 Food Safety Workshop");
 				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ElementAtOrDefault(2)?.Contains("Checkbox on") == true), app.Screen);
+			}
+		}
+
+		[Fact]
+		public void NewVideoMeeting_WithAnInvitee_ShowsInTheEventsList()
+		{
+			using (var app = SignInAndOpen("admin", "admin1", "Events"))
+			{
+				Assert.True(app.WaitForText("Button New Video Meeting"), app.Screen);
+				app.Tap("Button New Video Meeting");
+				Assert.True(app.WaitFor(() => app.Current is VideoMeeting), app.Screen);
+				var day = System.DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+				app.Tap("Entry Video Title", "Menu review");
+				app.Command("3 " + day);
+				app.Command("4 10:00");
+				app.Command("5 " + day);
+				app.Command("6 10:30");
+				app.Tap("Entry Start typing", "Lucy");
+				Assert.True(app.WaitForText("Item Lucy Learner"), app.Screen);
+				app.Tap("Item Lucy Learner");
+				app.Tap("Button Send Invite");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("Your call has been created successfully"))), app.Screen);
+				ShowEventsList(app, "Menu review");
+				app.Tap("Item 10:00 Menu review");
+				Assert.True(app.WaitFor(() => app.Current is VideoMeeting), app.Screen);
+				Assert.True(app.WaitForText("Lucy Learner"), app.Screen);
+				Assert.Contains("Button Edit Invitees", app.Screen);
 			}
 		}
 	}
