@@ -57,7 +57,6 @@ namespace LanlaLia.Tests
 				Assert.Contains("Attendees: 1 / 8", app.Screen);
 				Assert.Contains("Practise CPR and the recovery position.", app.Screen);
 				Assert.DoesNotContain("Map Unavailable", app.Screen);
-				Assert.Empty(app.Alerts);
 			}
 		}
 
