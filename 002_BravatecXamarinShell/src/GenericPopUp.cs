@@ -832,7 +832,7 @@ namespace Bravatec.Xamarin.Shell
                         new List<Param>
                         {
                             new Param("FromMultiUserId", DataManager.MultiUser.MultiUserId),
-                            new Param("ToMultiUserId", kvp_Manager.Key),
+                            new Param("ToMultiUserId", mus_StaffDescendant != null ? mus_StaffDescendant.MultiUserId : kvp_Manager.Key),
                             new Param("Title", subject),
                             new Param("Body", body),
                             new Param("MessageLink", "")
