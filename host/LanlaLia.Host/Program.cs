@@ -150,7 +150,7 @@ namespace LanlaLia.Host
 			var tap = element is View view ? view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() : null;
 			if (tap != null)
 			{
-				var text = string.Join(" ", Texts(element).Take(4));
+				var text = element is Bravatec.Xamarin.Forms.Controls.Checkbox box ? "Checkbox " + (box.IsChecked ? "on" : "off") : string.Join(" ", Texts(element).Take(4));
 				// a picker that is also tapped (to explain why it is disabled) can still be picked from
 				var tappedPicker = element as Picker;
 				Add(lines, pad + "Tap: " + (text == "" ? element.GetType().Name : text) + (tappedPicker != null ? " {" + string.Join(" | ", tappedPicker.Items) + "}" : ""), () => tap.SendTapped((View)element),
@@ -204,6 +204,9 @@ namespace LanlaLia.Host
 						var item = cell.BindingContext;
 						var text = string.Join(" ", Texts(cell).Take(4));
 						Add(lines, pad + "Item " + (text == "" ? item?.ToString() : text), () => list.SendItemTapped(item), null);
+						// a long press on the row shows its context actions; here they are listed under it
+						foreach (var menuItem in cell.ContextActions)
+							Add(lines, pad + " Action " + menuItem.Text, () => menuItem.Activate(), null);
 					}
 					return;
 			}
