@@ -453,3 +453,69 @@ CREATE TABLE Course_Results (
 	Last_Accessed TEXT NOT NULL,
 	PRIMARY KEY (MultiUserId, ProductId)
 );
+
+-- Issue 11 (messages, news likes and comments, documents, rotas, coffee chats).
+-- Messages: one row per message, one Message_Assign row per recipient (archived rows leave the inbox).
+CREATE TABLE Messages (
+	MessageId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	MessageTitle TEXT NOT NULL,
+	HtmlContent TEXT,
+	MessageLink TEXT,
+	Parent_Id INTEGER,
+	Sender_Archived INTEGER NOT NULL DEFAULT 0,
+	Active INTEGER NOT NULL DEFAULT 1,
+	CreateId INTEGER NOT NULL,
+	CreateDate TEXT NOT NULL
+);
+
+CREATE TABLE Message_Assign (
+	MessageAssignId INTEGER PRIMARY KEY,
+	MessageId INTEGER NOT NULL REFERENCES Messages(MessageId),
+	MultiUserId INTEGER NOT NULL,
+	HasRead INTEGER NOT NULL DEFAULT 0,
+	Read_Date TEXT,
+	Archived INTEGER NOT NULL DEFAULT 0
+);
+
+-- Documents attached to things (DocumentType Attachment: ItemId is a message); the file is the blob documents/<DocumentId>_<FileName>.
+CREATE TABLE Documents (
+	DocumentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ItemId INTEGER NOT NULL,
+	DocumentType TEXT NOT NULL,
+	FileName TEXT NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1,
+	DefaultDocument INTEGER,
+	CreateId INTEGER,
+	UploadDate TEXT NOT NULL
+);
+
+-- Chunks of a file being uploaded (base64 text), joined into a blob when the upload completes.
+CREATE TABLE Upload_Chunks (
+	Container TEXT NOT NULL,
+	File_Name TEXT NOT NULL,
+	ChunkNo INTEGER NOT NULL,
+	Bytes TEXT NOT NULL,
+	PRIMARY KEY (Container, File_Name, ChunkNo)
+);
+
+-- Divisions and roles of an organisation (message recipients can be chosen by them).
+CREATE TABLE Divisions (
+	DivisionId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Description TEXT NOT NULL
+);
+
+CREATE TABLE Roles (
+	RoleId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Description TEXT NOT NULL,
+	Colour TEXT
+);
+
+CREATE TABLE MultiUser_Roles (
+	RoleId INTEGER NOT NULL REFERENCES Roles(RoleId),
+	MultiUserId INTEGER NOT NULL,
+	PRIMARY KEY (RoleId, MultiUserId)
+);

@@ -188,11 +188,11 @@ INSERT INTO Terms_Agreed (TermId, MultiUserId, Agreed_Date) VALUES
 	(1, 200006, '2018-01-01T09:05:00'),
 	(1, 200007, '2024-01-08T09:05:00');
 
--- Company news; dates are relative to the day the server starts so that the menu's last-year window shows them.
+-- Company news (NewsContent: the text, or for Image/Video/Audio items the stored file); dates are relative to the day the server starts so that the menu's last-year window shows them.
 INSERT INTO News (NewsId, MultiId, NewsTitle, NewsType, NewsContent, Caption, Author, Image_Files, Active, GlobalNews, AllowComments, Priority, Live_Start_Date, Live_End_Date, CreateId, CreateDate) VALUES
 	(17, 109897, 'Welcome to the new learning app', 'Text', '<p>Everything you need for your training is now in one place: courses, sign-offs and your team''s "news".</p>', 'Welcome to the new learning app', 'Mark Manager', '[]', 1, 0, 1, 1,
 		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days'), NULL, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days')),
-	(18, 109897, 'Kitchen refit at Riverside', 'Image', '<p>The Riverside kitchen reopens next week with new equipment.</p>', 'The Riverside kitchen reopens next week', 'Ada Admin', '["kitchen.png"]', 1, 0, 1, NULL,
+	(18, 109897, 'Kitchen refit at Riverside', 'Image', 'kitchen.png', 'The Riverside kitchen reopens next week with new equipment.', 'Ada Admin', '[]', 1, 0, 1, NULL,
 		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-5 days'), NULL, 200006, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-5 days')),
 	(19, 109897, 'Summer rota published', 'Text', '<p>The summer rota is now available in the app.</p>', 'The summer rota is now available', 'Mark Manager', '[]', 1, 0, 0, NULL,
 		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'), NULL, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days')),
@@ -215,3 +215,24 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
+
+-- Issue 11: messages. The manager wrote to the learner and the staff; head office wrote to the learner (unread).
+INSERT INTO Messages (MessageId, MultiId, MessageTitle, HtmlContent, MessageLink, Parent_Id, Active, CreateId, CreateDate) VALUES
+	(701, 109897, 'Team meeting on Friday', '<p>Please come to the team meeting on Friday at 9am in the Riverside kitchen.</p>', '', NULL, 1, 200002, '2024-05-03T14:15:00'),
+	(702, 109897, 'New allergen training', '<p>Everyone must complete the allergen course by the end of the month.</p>', '', NULL, 1, 200006, '2024-05-04T11:00:00');
+
+INSERT INTO Message_Assign (MessageId, MultiUserId, HasRead, Read_Date, Archived) VALUES
+	(701, 200001, 1, '2024-05-03T15:00:00', 0),
+	(701, 200003, 0, NULL, 0),
+	(702, 200001, 0, NULL, 0);
+
+INSERT INTO Divisions (DivisionId, MultiId, Description) VALUES
+	(21, 109897, 'Kitchens');
+
+UPDATE MultiUsers SET DivisionId = 21 WHERE MultiUserId IN (200001, 200003, 200004);
+
+INSERT INTO Roles (RoleId, MultiId, Description, Colour) VALUES
+	(31, 109897, 'First Aider', '#C62828');
+
+INSERT INTO MultiUser_Roles (RoleId, MultiUserId) VALUES
+	(31, 200003);

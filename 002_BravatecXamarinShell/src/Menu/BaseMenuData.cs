@@ -76,7 +76,7 @@ namespace Bravatec.Xamarin.Shell.Menu
         {
             get
             {
-                var root = Application.Current.MainPage;
+                var root = Application.Current.MainPage?.Navigation.ModalStack.LastOrDefault() ?? Application.Current.MainPage;
                 if (root?.Navigation == null)
                     return null;
 

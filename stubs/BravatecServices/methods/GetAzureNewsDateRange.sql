@@ -1,8 +1,9 @@
 -- reply: array
 -- json: ImageUrls
 -- The company news of the session user's organisation (and global news) that went live between From and To, newest first,
--- with whether the user has read each item. From and To may come either way round.
-SELECT n.NewsId, n.MultiId, n.NewsTitle, n.NewsType, n.NewsContent, n.Caption, n.Author, n.CreateDate, n.CreateId, n.Active,
+-- with whether the user has read each item. For Image, Video and Audio items NewsContent is the address of the file. From and To may come either way round.
+SELECT n.NewsId, n.MultiId, n.NewsTitle, n.NewsType,
+	CASE WHEN n.NewsType IN ('Image', 'Video', 'Audio') THEN @BaseUrl || '/blob/news/' || replace(n.NewsContent, ' ', '%20') ELSE n.NewsContent END AS NewsContent, n.Caption, n.Author, n.CreateDate, n.CreateId, n.Active,
 	n.GlobalNews, n.AllowComments, n.Priority, n.Live_Start_Date, n.Live_End_Date,
 	(r.NewsId IS NOT NULL) AS HasRead, r.Read_Date AS ReadDate, p.Description AS Position, si.Description AS Site,
 	(SELECT json_group_array(@BaseUrl || '/blob/news/' || replace(value, ' ', '%20')) FROM json_each(n.Image_Files)) AS ImageUrls,
