@@ -1,26 +1,107 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
-using Bravatec.Xamarin.Forms;
+using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Shell;
+using LanlaLia.Host;
 using Xamarin.Forms;
 using Xunit;
 
 namespace LanlaLia.Tests
 {
+	/// <summary>
+	/// Steps the communication jobs share: a menu tile, the n-th of several same-named elements, the HTML a web view shows
+	/// </summary>
+	static class Screens
+	{
+		public static void OpenTile(AppHarness app, string user, string password, string tile)
+		{
+			app.SignIn(user, password);
+			Assert.True(app.WaitForMenu());
+			Assert.True(app.WaitForText("Tap: " + tile));
+			app.Tap("Tap: " + tile);
+		}
+
+		public static void TapNth(AppHarness app, string text, int n)
+		{
+			var line = app.Screen.Split('\n').Where(l => Regex.IsMatch(l, @"^\[\d+\]") && l.Contains(text)).ElementAt(n);
+			Program.Command(Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value);
+			Device.RunPending();
+		}
+
+		public static IEnumerable<Element> Tree(Element element)
+		{
+			yield return element;
+			foreach (var child in element.LogicalChildren)
+				foreach (var e in Tree(child))
+					yield return e;
+		}
+
+		public static string Html(Page page) =>
+			string.Join("\n", Tree(page).OfType<WebView>().Select(w => (w.Source as HtmlWebViewSource)?.Html));
+
+		public static void LogOut(AppHarness app)
+		{
+			while (!(app.Current is Bravatec.Xamarin.Forms.Menu.Menu))
+			{
+				Program.Command("back");
+				Device.RunPending();
+			}
+			app.Tap("Toolbar");
+			app.Tap("Log Out");
+			Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen);
+		}
+	}
+
 	public class MessagesTests
 	{
 		[Fact]
-		public void Debug_Messages()
+		public void J39_ReadAMessage_ThenDeleteIt_LeavesTheInbox()
 		{
 			using (var app = new AppHarness())
 			{
-				app.SignIn("learner", "learner1");
+				Screens.OpenTile(app, "learner", "learner1", "Messages");
+				Assert.True(app.WaitForText("New allergen training"), app.Screen);
+				app.Tap("New allergen training");
+				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("Everyone must complete the allergen course")), app.Screen);
+				Screens.TapNth(app, "Tap: Frame", 2);
+				Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen);
+				Assert.Contains("Notice: 1 message(s) deleted", app.Alerts);
+				Assert.DoesNotContain("New allergen training", app.Screen);
+
+				// the server kept it: the inbox opened again shows only the other message
+				Program.Command("back");
 				Assert.True(app.WaitForMenu());
-				Assert.True(app.WaitForText("Tap: Messages"));
 				app.Tap("Tap: Messages");
-				app.WaitFor(() => false, 4);
-				var nav = Application.Current.MainPage.Navigation.NavigationStack;
-				Assert.Fail(Application.Current.MainPage.GetType() + " " + string.Join(",", nav.Select(p => p.GetType().Name)) + "\n" + app.Screen);
+				Assert.True(app.WaitForText("Team meeting on Friday"), app.Screen);
+				Assert.DoesNotContain("New allergen training", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void J40_SendANewMessage_TheRecipientFindsItInTheirInbox()
+		{
+			using (var app = new AppHarness())
+			{
+				Screens.OpenTile(app, "learner", "learner1", "Messages");
+				Assert.True(app.WaitForText("Button Create New"));
+				app.Tap("Button Create New");
+				Assert.True(app.WaitForText("Entry To..."));
+				app.Tap("Entry To...", "Sam");
+				app.WaitFor(() => false, 2);
+				app.Tap("Entry To...", "Sam St");
+				Assert.True(app.WaitForText("Sam Staff - (Riverside)"), app.Screen);
+				app.Tap("Sam Staff - (Riverside)");
+				app.Tap("Entry Subject", "Cover on Saturday");
+				app.Tap("Editor Your message", "Can you cover my shift?");
+				app.Tap("Button Send");
+				Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen + string.Join("\n", app.Alerts));
+				Screens.LogOut(app);
+
+				Screens.OpenTile(app, "staff1", "staff1pw", "Messages");
+				Assert.True(app.WaitForText("Cover on Saturday"), app.Screen);
+				app.Tap("Cover on Saturday");
+				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("Can you cover my shift?")), app.Screen);
+				Assert.Contains("Lucy Learner", app.Screen);
 			}
 		}
 	}
