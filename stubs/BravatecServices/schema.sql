@@ -519,3 +519,20 @@ CREATE TABLE MultiUser_Roles (
 	MultiUserId INTEGER NOT NULL,
 	PRIMARY KEY (RoleId, MultiUserId)
 );
+
+-- Likes and comments on company news.
+CREATE TABLE News_Likes (
+	NewsId INTEGER NOT NULL REFERENCES News(NewsId),
+	MultiUserId INTEGER NOT NULL,
+	LikeDate TEXT NOT NULL,
+	PRIMARY KEY (NewsId, MultiUserId)
+);
+
+CREATE TABLE News_Comments (
+	NewsCommentsId INTEGER PRIMARY KEY,
+	NewsId INTEGER NOT NULL REFERENCES News(NewsId),
+	MultiUserId INTEGER NOT NULL,
+	Comments TEXT NOT NULL,
+	CommentDate TEXT NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1
+);

@@ -236,3 +236,10 @@ INSERT INTO Roles (RoleId, MultiId, Description, Colour) VALUES
 
 INSERT INTO MultiUser_Roles (RoleId, MultiUserId) VALUES
 	(31, 200003);
+
+-- Issue 11: the manager liked and commented on the kitchen news.
+INSERT INTO News_Likes (NewsId, MultiUserId, LikeDate) VALUES
+	(18, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-4 days'));
+
+INSERT INTO News_Comments (NewsId, MultiUserId, Comments, CommentDate, Active) VALUES
+	(18, 200002, 'Looking forward to cooking in it!', strftime('%Y-%m-%dT%H:%M:%S', 'now', '-4 days'), 1);

@@ -792,7 +792,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 			tgr_CommentValue.Command = new Command(async () =>
           {
 			
-				await global::Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new NewsCommentsPage(DataManager, newsItem.newsPage, newsItem, lbl_NumberComments));
+				await Navigation.PushAsync(new NewsCommentsPage(DataManager, newsItem.newsPage, newsItem, lbl_NumberComments));
           });
 
 			g_NewsObject.Children.Add(g_NewsHeader);

@@ -7,7 +7,10 @@ SELECT n.NewsId, n.MultiId, n.NewsTitle, n.NewsType,
 	n.GlobalNews, n.AllowComments, n.Priority, n.Live_Start_Date, n.Live_End_Date,
 	(r.NewsId IS NOT NULL) AS HasRead, r.Read_Date AS ReadDate, p.Description AS Position, si.Description AS Site,
 	(SELECT json_group_array(@BaseUrl || '/blob/news/' || replace(value, ' ', '%20')) FROM json_each(n.Image_Files)) AS ImageUrls,
-	(SELECT @BaseUrl || '/blob/news/' || replace(value, ' ', '%20') FROM json_each(n.Image_Files) LIMIT 1) AS ThumbnailUrl
+	(SELECT @BaseUrl || '/blob/news/' || replace(value, ' ', '%20') FROM json_each(n.Image_Files) LIMIT 1) AS ThumbnailUrl,
+	(SELECT count(*) FROM News_Likes l WHERE l.NewsId = n.NewsId) AS NoOfLikes,
+	(SELECT count(*) FROM News_Comments c WHERE c.NewsId = n.NewsId AND c.Active = 1) AS NoOfComments,
+	EXISTS (SELECT 1 FROM News_Likes l WHERE l.NewsId = n.NewsId AND l.MultiUserId = mu.MultiUserId) AS HasLiked
 FROM UserSessions s
 JOIN MultiUsers mu ON mu.MultiUserId = s.MultiUserId
 JOIN News n ON n.MultiId = mu.MultiId OR n.GlobalNews = 1
