@@ -189,6 +189,8 @@ INSERT INTO Terms_Agreed (TermId, MultiUserId, Agreed_Date) VALUES
 	(1, 200007, '2024-01-08T09:05:00');
 
 -- Company news (NewsContent: the text, or for Image/Video/Audio items the stored file); dates are relative to the day the server starts so that the menu's last-year window shows them.
+-- Company news (NewsContent: the text, or for Image/Video/Audio items the stored file in container news);
+-- dates are relative to the day the server starts so that the menu's last-year window shows them.
 INSERT INTO News (NewsId, MultiId, NewsTitle, NewsType, NewsContent, Caption, Author, Image_Files, Active, GlobalNews, AllowComments, Priority, Live_Start_Date, Live_End_Date, CreateId, CreateDate) VALUES
 	(17, 109897, 'Welcome to the new learning app', 'Text', '<p>Everything you need for your training is now in one place: courses, sign-offs and your team''s "news".</p>', 'Welcome to the new learning app', 'Mark Manager', '[]', 1, 0, 1, 1,
 		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days'), NULL, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-20 days')),
