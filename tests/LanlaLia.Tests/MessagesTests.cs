@@ -64,8 +64,7 @@ namespace LanlaLia.Tests
 				app.Tap("New allergen training");
 				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("Everyone must complete the allergen course")), app.Screen);
 				Screens.TapNth(app, "Tap: Frame", 2);
-				Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen);
-				Assert.Contains("Notice: 1 message(s) deleted", app.Alerts);
+				Assert.True(app.WaitFor(() => app.Current is MessagesPage && app.Alerts.Contains("Notice: 1 message(s) deleted")), app.Screen);
 				Assert.DoesNotContain("New allergen training", app.Screen);
 
 				// the server kept it: the inbox opened again shows only the other message
