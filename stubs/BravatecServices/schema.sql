@@ -536,3 +536,12 @@ CREATE TABLE News_Comments (
 	CommentDate TEXT NOT NULL,
 	Active INTEGER NOT NULL DEFAULT 1
 );
+
+-- Rota shifts: who works when, at which site.
+CREATE TABLE Rota_Shifts (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	SiteId INTEGER NOT NULL,
+	Start TEXT NOT NULL,
+	End TEXT NOT NULL
+);

@@ -245,3 +245,10 @@ INSERT INTO News_Likes (NewsId, MultiUserId, LikeDate) VALUES
 
 INSERT INTO News_Comments (NewsId, MultiUserId, Comments, CommentDate, Active) VALUES
 	(18, 200002, 'Looking forward to cooking in it!', strftime('%Y-%m-%dT%H:%M:%S', 'now', '-4 days'), 1);
+
+-- Issue 11: rota shifts around the day the server starts (Riverside: the learner and Sam; Head Office: the manager).
+INSERT INTO Rota_Shifts (MultiUserId, SiteId, Start, End) VALUES
+	(200001, 2, strftime('%Y-%m-%dT09:00:00', 'now'), strftime('%Y-%m-%dT13:00:00', 'now')),
+	(200001, 2, strftime('%Y-%m-%dT14:00:00', 'now', '+1 days'), strftime('%Y-%m-%dT20:00:00', 'now', '+1 days')),
+	(200003, 2, strftime('%Y-%m-%dT08:00:00', 'now'), strftime('%Y-%m-%dT16:00:00', 'now')),
+	(200002, 1, strftime('%Y-%m-%dT09:00:00', 'now', '+2 days'), strftime('%Y-%m-%dT17:00:00', 'now', '+2 days'));
