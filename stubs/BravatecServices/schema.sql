@@ -545,3 +545,22 @@ CREATE TABLE Rota_Shifts (
 	Start TEXT NOT NULL,
 	End TEXT NOT NULL
 );
+
+-- Campus badges a user has earned (badge: a configuration row of table 1, key 1420) and the profile's audit trail.
+CREATE TABLE Campus_Badges_Earned (
+	MultiUserId INTEGER NOT NULL,
+	BadgeId INTEGER NOT NULL REFERENCES Generic_Configuration(Id),
+	Earned_Date TEXT NOT NULL,
+	PRIMARY KEY (MultiUserId, BadgeId)
+);
+
+CREATE TABLE Profile_Audit_Trail (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ColumnName TEXT NOT NULL,
+	OldValue TEXT,
+	NewValue TEXT,
+	OldDescription TEXT,
+	NewDescription TEXT,
+	ChangeDate TEXT NOT NULL
+);

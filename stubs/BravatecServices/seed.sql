@@ -252,3 +252,14 @@ INSERT INTO Rota_Shifts (MultiUserId, SiteId, Start, End) VALUES
 	(200001, 2, strftime('%Y-%m-%dT14:00:00', 'now', '+1 days'), strftime('%Y-%m-%dT20:00:00', 'now', '+1 days')),
 	(200003, 2, strftime('%Y-%m-%dT08:00:00', 'now'), strftime('%Y-%m-%dT16:00:00', 'now')),
 	(200002, 1, strftime('%Y-%m-%dT09:00:00', 'now', '+2 days'), strftime('%Y-%m-%dT17:00:00', 'now', '+2 days'));
+
+-- Issue 11: two campus badges of the demo organisation; the learner earned the first. The learner moved site once.
+INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(90001, 109897, 1, 1420, 'Food Safety Star', 'Passed every food safety course', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(90002, 109897, 1, 1420, 'Fire Marshal', 'Passed fire safety', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
+
+INSERT INTO Campus_Badges_Earned (MultiUserId, BadgeId, Earned_Date) VALUES
+	(200001, 90001, '2024-04-10T10:00:00');
+
+INSERT INTO Profile_Audit_Trail (MultiUserId, ColumnName, OldValue, NewValue, OldDescription, NewDescription, ChangeDate) VALUES
+	(200001, 'SiteId', '3', '2', 'Hilltop', 'Riverside', '2023-03-01T09:00:00');

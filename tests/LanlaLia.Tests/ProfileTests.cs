@@ -9,13 +9,40 @@ namespace LanlaLia.Tests
 	public class ProfileTests
 	{
 		[Fact]
-		public void J49_MyProfile()
+		public void J49_MyProfile_ShowsMyBadge_AndKeepsTheBioIWrite()
 		{
 			using (var app = new AppHarness())
 			{
 				Screens.OpenTile(app, "learner", "learner1", "User Profile");
-				app.WaitFor(() => false, 5);
-				Assert.Fail(app.Screen + string.Join("\n", app.Alerts));
+				Assert.True(app.WaitForText("Tap: Food Safety Star"), app.Screen);
+				Assert.Contains("Lucy Learner", app.Screen);
+				app.Tap("Tap: SvgCachedImage");
+				Assert.True(app.WaitFor(() => app.Current is UserProfileEditBio), app.Screen);
+				app.Tap("Editor", "I love baking bread");
+				app.Tap("Button Save");
+				Assert.True(app.WaitFor(() => app.Current is UserProfile && app.Screen.Contains("I love baking bread")), app.Screen + string.Join("\n", app.Alerts));
+
+				// the bio came from the server when the profile opens again
+				Program.Command("back");
+				Assert.True(app.WaitForMenu());
+				app.Tap("Tap: User Profile");
+				Assert.True(app.WaitFor(() => app.Current is UserProfile && app.Screen.Contains("I love baking bread")), app.Screen);
+			}
+		}
+
+		[Fact]
+		public void J48_AColleaguesProfile_FromTheNewsLikes()
+		{
+			using (var app = new AppHarness())
+			{
+				Screens.OpenTile(app, "learner", "learner1", "User Profile");
+				Assert.True(app.WaitForText("Tap: Food Safety Star"), app.Screen);
+				Program.Command("back");
+				Assert.True(app.WaitForMenu());
+				var dm = (DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
+				app.Current.Navigation.PushAsync(new UserProfile(dm, 200002));
+				Assert.True(app.WaitForText("Mark Manager"), app.Screen);
+				Assert.DoesNotContain("Food Safety Star", app.Screen);
 			}
 		}
 
