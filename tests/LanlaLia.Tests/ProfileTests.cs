@@ -14,8 +14,7 @@ namespace LanlaLia.Tests
 			using (var app = new AppHarness())
 			{
 				Screens.OpenTile(app, "learner", "learner1", "User Profile");
-				Assert.True(app.WaitForText("Tap: Food Safety Star"), app.Screen);
-				Assert.Contains("Lucy Learner", app.Screen);
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Tap: Food Safety Star") && app.Screen.Contains("Lucy Learner")), app.Screen);
 				app.Tap("Tap: SvgCachedImage");
 				Assert.True(app.WaitFor(() => app.Current is UserProfileEditBio), app.Screen);
 				app.Tap("Editor", "I love baking bread");
@@ -41,7 +40,7 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForMenu());
 				var dm = (DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
 				app.Current.Navigation.PushAsync(new UserProfile(dm, 200002));
-				Assert.True(app.WaitForText("Mark Manager"), app.Screen);
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Mark Manager") && app.Screen.Contains("Bio")), app.Screen);
 				Assert.DoesNotContain("Food Safety Star", app.Screen);
 			}
 		}
