@@ -404,3 +404,49 @@ INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Id, Create_Date) VALUES
 	(701, 17, 200001, 2, 1475, 200006, '2023-01-01T00:00:00'),
 	(701, 17, 200002, 2, 1475, 200006, '2023-01-01T00:00:00');
+
+-- Issue 11: messages. The manager wrote to the learner and the staff; head office wrote to the learner (unread).
+INSERT INTO Messages (MessageId, MultiId, MessageTitle, HtmlContent, MessageLink, Parent_Id, Active, CreateId, CreateDate) VALUES
+	(701, 109897, 'Team meeting on Friday', '<p>Please come to the team meeting on Friday at 9am in the Riverside kitchen.</p>', '', NULL, 1, 200002, '2024-05-03T14:15:00'),
+	(702, 109897, 'New allergen training', '<p>Everyone must complete the allergen course by the end of the month.</p>', '', NULL, 1, 200006, '2024-05-04T11:00:00');
+
+INSERT INTO Message_Assign (MessageId, MultiUserId, HasRead, Read_Date, Archived) VALUES
+	(701, 200001, 1, '2024-05-03T15:00:00', 0),
+	(701, 200003, 0, NULL, 0),
+	(702, 200001, 0, NULL, 0);
+
+INSERT INTO Divisions (DivisionId, MultiId, Description) VALUES
+	(21, 109897, 'Kitchens');
+
+UPDATE MultiUsers SET DivisionId = 21 WHERE MultiUserId IN (200001, 200003, 200004);
+
+INSERT INTO Roles (RoleId, MultiId, Description, Colour) VALUES
+	(31, 109897, 'First Aider', '#C62828');
+
+INSERT INTO MultiUser_Roles (RoleId, MultiUserId) VALUES
+	(31, 200003);
+
+-- Issue 11: the manager liked and commented on the kitchen news.
+INSERT INTO News_Likes (NewsId, MultiUserId, LikeDate) VALUES
+	(18, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-4 days'));
+
+INSERT INTO News_Comments (NewsId, MultiUserId, Comments, CommentDate, Active) VALUES
+	(18, 200002, 'Looking forward to cooking in it!', strftime('%Y-%m-%dT%H:%M:%S', 'now', '-4 days'), 1);
+
+-- Issue 11: rota shifts around the day the server starts (Riverside: the learner and Sam; Head Office: the manager).
+INSERT INTO Rota_Shifts (MultiUserId, SiteId, Start, End) VALUES
+	(200001, 2, strftime('%Y-%m-%dT09:00:00', 'now'), strftime('%Y-%m-%dT13:00:00', 'now')),
+	(200001, 2, strftime('%Y-%m-%dT14:00:00', 'now', '+1 days'), strftime('%Y-%m-%dT20:00:00', 'now', '+1 days')),
+	(200003, 2, strftime('%Y-%m-%dT08:00:00', 'now'), strftime('%Y-%m-%dT16:00:00', 'now')),
+	(200002, 1, strftime('%Y-%m-%dT09:00:00', 'now', '+2 days'), strftime('%Y-%m-%dT17:00:00', 'now', '+2 days'));
+
+-- Issue 11: two campus badges of the demo organisation; the learner earned the first. The learner moved site once.
+INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(90001, 109897, 1, 1420, 'Food Safety Star', 'Passed every food safety course', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(90002, 109897, 1, 1420, 'Fire Marshal', 'Passed fire safety', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
+
+INSERT INTO Campus_Badges_Earned (MultiUserId, BadgeId, Earned_Date) VALUES
+	(200001, 90001, '2024-04-10T10:00:00');
+
+INSERT INTO Profile_Audit_Trail (MultiUserId, ColumnName, OldValue, NewValue, OldDescription, NewDescription, ChangeDate) VALUES
+	(200001, 'SiteId', '3', '2', 'Hilltop', 'Riverside', '2023-03-01T09:00:00');

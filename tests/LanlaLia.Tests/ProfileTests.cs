@@ -1,0 +1,63 @@
+using System.Linq;
+using Bravatec.Xamarin.Shell;
+using LanlaLia.Host;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LanlaLia.Tests
+{
+	public class ProfileTests
+	{
+		[Fact]
+		public void J49_MyProfile_ShowsMyBadge_AndKeepsTheBioIWrite()
+		{
+			using (var app = new AppHarness())
+			{
+				Screens.OpenTile(app, "learner", "learner1", "User Profile");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Tap: Food Safety Star") && app.Screen.Contains("Lucy Learner")), app.Screen);
+				app.Tap("Tap: SvgCachedImage");
+				Assert.True(app.WaitFor(() => app.Current is UserProfileEditBio), app.Screen);
+				app.Tap("Editor", "I love baking bread");
+				app.Tap("Button Save");
+				Assert.True(app.WaitFor(() => app.Current is UserProfile && app.Screen.Contains("I love baking bread")), app.Screen + string.Join("\n", app.Alerts));
+
+				// the bio came from the server when the profile opens again
+				Program.Command("back");
+				Assert.True(app.WaitForMenu());
+				app.Tap("Tap: User Profile");
+				Assert.True(app.WaitFor(() => app.Current is UserProfile && app.Screen.Contains("I love baking bread")), app.Screen);
+			}
+		}
+
+		[Fact]
+		public void J48_AColleaguesProfile_FromTheNewsLikes()
+		{
+			using (var app = new AppHarness())
+			{
+				Screens.OpenTile(app, "learner", "learner1", "User Profile");
+				Assert.True(app.WaitForText("Tap: Food Safety Star"), app.Screen);
+				Program.Command("back");
+				Assert.True(app.WaitForMenu());
+				var dm = (DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
+				app.Current.Navigation.PushAsync(new UserProfile(dm, 200002));
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Mark Manager") && app.Screen.Contains("Bio")), app.Screen);
+				Assert.DoesNotContain("Food Safety Star", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void J50_MyRota_ShowsMyShiftsOfTheWeek()
+		{
+			using (var app = new AppHarness())
+			{
+				Screens.OpenTile(app, "learner", "learner1", "Rotas");
+				var today = System.DateTime.Now.ToString("ddd dd MMM");
+				var tomorrow = System.DateTime.Now.AddDays(1).ToString("ddd dd MMM");
+				Assert.True(app.WaitForText(today + " - 09:00 till 13:00"), app.Screen);
+				if (System.DateTime.Now.DayOfWeek != System.DayOfWeek.Sunday)
+					Assert.Contains(tomorrow + " - 14:00 till 20:00", app.Screen);
+				Assert.DoesNotContain("08:00 till 16:00", app.Screen);
+			}
+		}
+	}
+}
