@@ -453,3 +453,34 @@ CREATE TABLE Course_Results (
 	Last_Accessed TEXT NOT NULL,
 	PRIMARY KEY (MultiUserId, ProductId)
 );
+
+-- Issue 13 (Miles): points given (Value, negative for a prize redeemed) under a period (table 47) or a prize (table 17),
+-- and who earns each one (table 2 = a user, table 50 = a site).
+CREATE TABLE Generic_League_Point (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Parent_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Value INTEGER NOT NULL,
+	Notes TEXT,
+	Create_Id INTEGER NOT NULL,
+	Create_Date TEXT NOT NULL
+);
+
+CREATE TABLE Generic_League_Point_Earner (
+	Id INTEGER PRIMARY KEY,
+	Point_Id INTEGER NOT NULL REFERENCES Generic_League_Point(Id),
+	Parent_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Create_Id INTEGER NOT NULL,
+	Create_Date TEXT NOT NULL
+);
+
+-- Periods of an organisation (Type_Id 3: the months in which gifts are given).
+CREATE TABLE Generic_Period (
+	Id INTEGER PRIMARY KEY,
+	Parent_Id INTEGER NOT NULL,
+	Type_Id INTEGER NOT NULL,
+	Start_Date TEXT NOT NULL,
+	End_Date TEXT NOT NULL
+);

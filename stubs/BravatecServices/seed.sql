@@ -216,3 +216,37 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
+
+-- Issue 13 (Miles). Organisation config (table 1): key 879 = Miles a manager may give a month, key 250 = reward types;
+-- under each reward (table 17): key 251 = its description, key 252 = its Miles ("3x10": 10 Miles, at most 3 a week).
+-- Positions linked to rewards (table 43, key 1096) give only those, from their own Miles; other positions give any
+-- other reward from their monthly allowance.
+INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(13001, 109897, 1, 879, '200', 'Miles a month', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13002, 109897, 1, 250, 'User to User Gift', 'Reward', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13003, 109897, 1, 250, 'Great Service', 'Reward', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13004, 13002, 17, 251, 'A gift from a colleague', 'Description', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13005, 13002, 17, 252, '5', 'Miles', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13006, 13003, 17, 251, 'Great customer service', 'Description', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13007, 13003, 17, 252, '3x20', 'Miles', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(11, 43, 13002, 17, 1096, 'Team members give user to user gifts', '2024-01-01T00:00:00');
+
+-- The current month is a gifting period (made relative to the day the server starts).
+INSERT INTO Generic_Period (Id, Parent_Id, Type_Id, Start_Date, End_Date) VALUES
+	(13101, 109897, 3, strftime('%Y-%m-01T00:00:00', 'now'), strftime('%Y-%m-01T00:00:00', 'now', 'start of month', '+1 month'));
+
+-- Miles already given: the manager gave the learner 100 and Sam 60 for great service; Sam gave the learner 5.
+INSERT INTO Generic_League_Point (Id, MultiId, Parent_Id, Generic_Configuration_Table_Id, Value, Notes, Create_Id, Create_Date) VALUES
+	(13201, 109897, 13101, 47, 100, 'Great customer service', 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-3 days')),
+	(13202, 109897, 13101, 47, 60, 'Great customer service', 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-2 days')),
+	(13203, 109897, 13101, 47, 5, 'Thanks for the cover', 200003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'));
+
+INSERT INTO Generic_League_Point_Earner (Point_Id, Parent_Id, Generic_Configuration_Table_Id, Create_Id, Create_Date) VALUES
+	(13201, 200001, 2, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-3 days')),
+	(13201, 2, 50, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-3 days')),
+	(13202, 200003, 2, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-2 days')),
+	(13202, 2, 50, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-2 days')),
+	(13203, 200001, 2, 200003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days')),
+	(13203, 2, 50, 200003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'));
