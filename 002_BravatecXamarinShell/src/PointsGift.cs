@@ -545,7 +545,7 @@ namespace Bravatec.Xamarin.Shell
                                             },
                                             (arRes1) =>
                                             {
-                                                dataManager.DataAccess.GetList<IdObj>(aRes);
+                                                dataManager.DataAccess.GetList<IdObj>(arRes1);
 
                                                 //Created the reward for the selected user now...
 

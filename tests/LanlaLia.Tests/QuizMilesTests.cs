@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Shell;
 using Xunit;
 using Xunit.Abstractions;
@@ -19,19 +20,96 @@ namespace LanlaLia.Tests
 		{
 			app.SignIn(user, password);
 			Assert.True(app.WaitForMenu(), app.Screen);
+			Assert.True(app.WaitForText("Miles", 30), app.Screen);
 			app.Tap("Miles");
 			Assert.True(app.WaitFor(() => app.Current is PointsHub), app.Screen);
+			// the hub answers taps once it has the site's users
+			app.Settle();
 		}
 
+		static bool ShowsMiles(AppHarness app, int miles) => app.WaitFor(() => Regex.IsMatch(app.Screen, @"\s" + miles + @"\s+miles"));
+
 		[Fact]
-		public void Explore()
+		public void MilesHub_ShowsTheBalanceFromThePointsEarned_AndTheProfile()
 		{
 			using (var app = new AppHarness())
 			{
 				OpenMiles(app, "learner", "learner1");
-				app.WaitFor(() => false, 3);
+				// 100 from the manager and 5 from Sam in the seed
+				Assert.True(ShowsMiles(app, 105), app.Screen);
+				app.Tap("Tap: Grid");
+				Assert.True(app.WaitFor(() => app.Current is PointProfile && app.Screen.Contains("Lucy Learner")), app.Screen);
+				Assert.Contains("Riverside", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void GiftingMiles_MovesThemFromTheGiverToTheColleague()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenMiles(app, "learner", "learner1");
+				Assert.True(ShowsMiles(app, 105), app.Screen);
+				app.Tap("Button SEND GIFT");
+				Assert.True(app.WaitForText("User to User Gift"), app.Screen);
+				app.Tap("Picker Pick User", "Sam Staff");
+				app.Tap("Picker Pick Reason", "User to User Gift");
+				app.Tap("Entry Give a reason", "Thanks for the help");
+				app.Tap("Button SEND GIFT");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Success"))), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.Contains("Confirmation: You are about to award Sam Staff with 5 Miles for Thanks for the help", app.Alerts);
+				app.Tap("Tap: Home");
+				OpenMilesFromMenu(app);
+				Assert.True(ShowsMiles(app, 100), app.Screen);
+
+				app.Tap("Toolbar");
+				app.Tap("Log Out");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen);
+				// Sam had 60 from the manager and gave 5 to the learner
+				OpenMiles(app, "staff1", "staff1pw");
+				Assert.True(ShowsMiles(app, 60), app.Screen);
+			}
+		}
+
+		static void OpenMilesFromMenu(AppHarness app)
+		{
+			Assert.True(app.WaitForMenu(), app.Screen);
+			Assert.True(app.WaitForText("Miles", 30), app.Screen);
+			app.Tap("Miles");
+			Assert.True(app.WaitFor(() => app.Current is PointsHub), app.Screen);
+			// the hub answers taps once it has the site's users
+			app.Settle();
+		}
+
+		[Fact]
+		public void MilesActivityAndLeaderboard_ListThePointsGivenAndTheTotals()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenMiles(app, "learner", "learner1");
+				app.Tap("Tap: ACTIVITY");
+				Assert.True(app.WaitFor(() => app.Current is PointActivity && app.Screen.Contains("Item Sam Staff Great customer service 60")), app.Screen);
+				Assert.Contains("Item Lucy Learner Thanks for the cover 5", app.Screen);
+				app.Command("back");
+				app.Tap("Tap: LEADERBOARDS");
+				Assert.True(app.WaitFor(() => app.Current is PointLeaders && app.Screen.Contains("Item 1 Lucy Learner Riverside 105")), app.Screen);
+				Assert.Contains("Item 2 Sam Staff Riverside 60", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void MilesFaqsAndTerms_OpenFromTheHub()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenMiles(app, "learner", "learner1");
+				app.Tap("Button FAQS");
+				Assert.True(app.WaitFor(() => app.Current is PointsFAQ), app.Screen);
 				output.WriteLine(app.Screen);
-				output.WriteLine(string.Join("\n", app.Alerts));
+				app.Command("back");
+				app.Tap("Button T&Cs");
+				Assert.True(app.WaitFor(() => app.Current is PointsTCs), app.Screen);
+				output.WriteLine(app.Screen);
 			}
 		}
 	}
