@@ -104,12 +104,10 @@ namespace LanlaLia.Tests
 			{
 				OpenMiles(app, "learner", "learner1");
 				app.Tap("Button FAQS");
-				Assert.True(app.WaitFor(() => app.Current is PointsFAQ), app.Screen);
-				output.WriteLine(app.Screen);
+				Assert.True(app.WaitFor(() => app.Current is PointsFAQ && app.Screen.Contains("What are Miles?")), app.Screen);
 				app.Command("back");
 				app.Tap("Button T&Cs");
-				Assert.True(app.WaitFor(() => app.Current is PointsTCs), app.Screen);
-				output.WriteLine(app.Screen);
+				Assert.True(app.WaitFor(() => app.Current is PointsTCs && app.Screen.Contains("All prizes can only be claimed once")), app.Screen);
 			}
 		}
 	}
