@@ -137,7 +137,7 @@ namespace Bravatec.Xamarin.Shell
                                                      new Param("Parent_Id", dataManager.MultiUser.SiteId.Value),
                                                      new Param("Generic_Configuration_Table_Id", 50), new Param("Id", 0)}, (arRes2) =>
                                                      {
-                                                         var lip2 = dataManager.DataAccess.GetList<IdObj>(arRes1);
+                                                         var lip2 = dataManager.DataAccess.GetList<IdObj>(arRes2);
                                                          Device.BeginInvokeOnMainThread(async () =>
                                                                {
                                                                    PointsHub.l_MyBreakdown.Add(new GenericLeaguePointTable()

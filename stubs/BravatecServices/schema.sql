@@ -484,3 +484,17 @@ CREATE TABLE Generic_Period (
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
 );
+
+-- Issue 13: documents stored for users or items (DocumentType 'Prizes': the picture of a prize, ItemId its configuration row).
+CREATE TABLE IF NOT EXISTS Documents (
+	DocumentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ItemId INTEGER NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1,
+	UploadDate TEXT,
+	DefaultDocument INTEGER,
+	CreateId INTEGER,
+	DocumentType TEXT NOT NULL,
+	FileName TEXT NOT NULL,
+	AzureUrl TEXT
+);

@@ -250,3 +250,13 @@ INSERT INTO Generic_League_Point_Earner (Point_Id, Parent_Id, Generic_Configurat
 	(13202, 2, 50, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-2 days')),
 	(13203, 200001, 2, 200003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days')),
 	(13203, 2, 50, 200003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'));
+
+-- Issue 13: prizes (organisation config key 858, "Miles;prize") with their pictures, and the PIN managers enter to hand one over (key 874).
+INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(13011, 109897, 1, 858, '50;Free coffee', 'Prize', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13012, 109897, 1, 858, '500;Extra day off', 'Prize', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13013, 109897, 1, 874, '4321', 'Prize PIN', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DocumentType, FileName) VALUES
+	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
+	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');

@@ -110,5 +110,28 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is PointsTCs && app.Screen.Contains("All prizes can only be claimed once")), app.Screen);
 			}
 		}
+
+		[Fact]
+		public void RedeemingAPrize_NeedsTheManagersPin_AndTakesItsMiles()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenMiles(app, "learner", "learner1");
+				Assert.True(ShowsMiles(app, 105), app.Screen);
+				app.Tap("Tap: PRIZES");
+				Assert.True(app.WaitForText("50 miles"), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				app.Tap("50 miles");
+				Assert.True(app.WaitFor(() => app.Current is PointPrizes && app.Screen.Contains("Free coffee")), app.Screen);
+				app.Tap("Entry Enter PIN", "1111");
+				app.Tap("Button REDEEM");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Oops!: Incorrect Code")), string.Join("\n", app.Alerts));
+				app.Tap("Entry Enter PIN", "4321");
+				app.Tap("Button REDEEM");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Prize has been redeemed")), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				app.Tap("Tap: Home");
+				OpenMilesFromMenu(app);
+				Assert.True(ShowsMiles(app, 55), app.Screen);
+			}
+		}
 	}
 }
