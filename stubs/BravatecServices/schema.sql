@@ -1107,3 +1107,48 @@ CREATE TABLE Profile_Audit_Trail (
 	NewDescription TEXT,
 	ChangeDate TEXT NOT NULL
 );
+
+-- Issue 13 (Miles): points given (Value, negative for a prize redeemed) under a period (table 47) or a prize (table 17),
+-- and who earns each one (table 2 = a user, table 50 = a site).
+CREATE TABLE Generic_League_Point (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Parent_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Value INTEGER NOT NULL,
+	Notes TEXT,
+	Create_Id INTEGER NOT NULL,
+	Create_Date TEXT NOT NULL
+);
+
+CREATE TABLE Generic_League_Point_Earner (
+	Id INTEGER PRIMARY KEY,
+	Point_Id INTEGER NOT NULL REFERENCES Generic_League_Point(Id),
+	Parent_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Create_Id INTEGER NOT NULL,
+	Create_Date TEXT NOT NULL
+);
+
+-- Periods of an organisation (Type_Id 3: the months in which gifts are given).
+CREATE TABLE Generic_Period (
+	Id INTEGER PRIMARY KEY,
+	Parent_Id INTEGER NOT NULL,
+	Type_Id INTEGER NOT NULL,
+	Start_Date TEXT NOT NULL,
+	End_Date TEXT NOT NULL
+);
+
+-- Issue 13: documents stored for users or items (DocumentType 'Prizes': the picture of a prize, ItemId its configuration row).
+CREATE TABLE IF NOT EXISTS Documents (
+	DocumentId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	ItemId INTEGER NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1,
+	UploadDate TEXT,
+	DefaultDocument INTEGER,
+	CreateId INTEGER,
+	DocumentType TEXT NOT NULL,
+	FileName TEXT NOT NULL,
+	AzureUrl TEXT
+);
