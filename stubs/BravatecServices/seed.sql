@@ -216,3 +216,13 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3002, 'Failed', 55, 30, '2024-04-20T10:00:00'),
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
+
+-- issue 7: activity feed rows of the learner that link to a task (Action is JSON {Id, Type_Id} as ActivityCenter's JSONActions; Type_Id 19 = news item)
+INSERT INTO ActivityCentre_Feed (User_Id, User_Type_Id, UTC_Create_Date, Path, Text, Detail, Action, Seen, Acknowledged, Area) VALUES
+	(200001, 2, '2024-05-05T08:30:00', 'https://icons.example/activity/news.svg', 'News posted', 'Summer rota published', '{"Id":19,"Type_Id":19}', 0, 0, 'News');
+
+-- issue 7: the help page's texts (table 79, for every application: Parent_Id -1): 1434 about "title|image|text", 1435 FAQ "question|answer", 1436 contact "title|text|phone|e-mail"
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(-1, 79, 1434, 'About LanlaLia|https://icons.example/help/about.png|LanlaLia brings your training, library and news together in one app.', 'Help: about', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(-1, 79, 1435, 'How do I change my password?|Open Account in the menu and choose Change password.', 'Help: FAQ', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(-1, 79, 1436, 'Support|Our team answers on weekdays, 9am to 5pm.|01632 960123|support@lanlalia.example', 'Help: contact', '2023-01-01T00:00:00', '2023-01-01T00:00:00');

@@ -110,6 +110,20 @@ namespace LanlaLia.Tests
 			}
 		}
 
+		/// <summary>
+		/// Reads one value from the server's database, to check what the server stored
+		/// </summary>
+		public object Scalar(string sql)
+		{
+			using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + database))
+			{
+				connection.Open();
+				var command = connection.CreateCommand();
+				command.CommandText = sql;
+				return command.ExecuteScalar();
+			}
+		}
+
 		public bool WaitForMenu() => WaitFor(() => Current is Bravatec.Xamarin.Forms.Menu.Menu, 30);
 
 		public void Dispose()

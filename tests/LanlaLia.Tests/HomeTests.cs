@@ -1,0 +1,116 @@
+using Bravatec.Xamarin.Shell;
+using Xunit;
+
+namespace LanlaLia.Tests
+{
+	public class HomeTests
+	{
+		static AppHarness SignedIn(string username, string password)
+		{
+			var app = new AppHarness();
+			app.SignIn(username, password);
+			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			return app;
+		}
+
+		[Fact]
+		public void Home_ShowsWidgetsAndBubbles_AndRecordsEachTap()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				Assert.True(app.WaitForText("Tap: Messages 1"), app.Screen);
+				Assert.Contains("Progress", app.Screen);
+				Assert.Contains("Tap: Manage account", app.Screen);
+				Assert.Contains("Summer rota published", app.Screen);
+				app.Tap("Tap: Stats");
+				app.Tap("Toolbar");
+				app.Tap("Item Help");
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Activity_Log WHERE User_Id = 200001 AND Description IN ('Menu Button - Stats', 'Menu Button - Help')") == 2));
+			}
+		}
+
+		[Fact]
+		public void ActivityFeed_TappingARow_AcknowledgesItAndOpensTheLinkedNews()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				app.Tap("Tap: Activity");
+				Assert.True(app.WaitForText("Item News posted"), app.Screen);
+				app.Tap("Item News posted");
+				Assert.True(app.WaitForText("Button Show News Feed"), app.Screen);
+				Assert.Contains("Summer rota published", app.Screen);
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT Acknowledged FROM ActivityCentre_Feed WHERE Action LIKE '%\"Type_Id\":19%'") == 1));
+			}
+		}
+
+		[Fact]
+		public void Terms_NotYetAgreed_ContinueAgreesAndOpensTheMenu()
+		{
+			using (var app = new AppHarness())
+			{
+				app.SignIn("staff2", "staff2pw");
+				Assert.True(app.WaitFor(() => app.Current is Welcome), app.Screen);
+				app.Tap("Button Continue");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Terms_Agreed WHERE MultiUserId = 200004") == 1));
+			}
+		}
+
+		[Fact]
+		public void Terms_Cancel_LogsOutWithoutAgreeing()
+		{
+			using (var app = new AppHarness())
+			{
+				app.SignIn("staff2", "staff2pw");
+				Assert.True(app.WaitFor(() => app.Current is Welcome), app.Screen);
+				app.Tap("Button Cancel");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen);
+				Assert.Equal(0L, app.Scalar("SELECT count(*) FROM Terms_Agreed WHERE MultiUserId = 200004"));
+			}
+		}
+
+		[Fact]
+		public void PasswordReset_OnTheAccountPage_ThenTheNewPasswordSignsIn()
+		{
+			using (var app = new AppHarness())
+			{
+				app.SignIn("reset", "reset1");
+				Assert.True(app.WaitForText("Change Password"), app.Screen);
+				Assert.True(app.WaitForText("Account page"), app.Screen);
+				app.Tap("Account page", "newpass9 newpass9");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				app.Tap("Toolbar");
+				app.Tap("Log Out");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen);
+				app.SignIn("reset", "newpass9");
+				Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			}
+		}
+
+		[Fact]
+		public void Help_FromTheSidebar_ShowsTheSupportContact()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				app.Tap("Toolbar");
+				app.Tap("Item Help");
+				Assert.True(app.WaitFor(() => app.Current is HelpFAQs), app.Screen);
+				app.Tap("Tap: CONTACT");
+				Assert.True(app.WaitForText("01632 960123"), app.Screen);
+				Assert.Contains("support@lanlalia.example", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void Account_FromTheSidebar_HostsTheSecurityPageWithTheToken()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				app.Tap("Toolbar");
+				app.Tap("Item Account");
+				Assert.True(app.WaitFor(() => app.Current is AccountsSecurity), app.Screen);
+				Assert.Contains("/Security?Token=", app.Screen);
+			}
+		}
+	}
+}
