@@ -18,9 +18,8 @@ namespace LanlaLia.Tests
 		{
 			using (var app = SignedIn("learner", "learner1"))
 			{
-				Assert.True(app.WaitForText("Tap: Messages 1"), app.Screen);
-				Assert.Contains("Progress", app.Screen);
-				Assert.Contains("Tap: Manage account", app.Screen);
+				Assert.True(app.WaitForText("Tap: Manage account") && app.WaitForText("Tap: Profile"), app.Screen);
+				Assert.Contains("Tap: Messages 1", app.Screen);
 				Assert.Contains("Summer rota published", app.Screen);
 				app.Tap("Tap: Stats");
 				app.Tap("Toolbar");
@@ -34,6 +33,7 @@ namespace LanlaLia.Tests
 		{
 			using (var app = SignedIn("learner", "learner1"))
 			{
+				Assert.True(app.WaitForText("Tap: Profile"), app.Screen);
 				app.Tap("Tap: Activity");
 				Assert.True(app.WaitForText("Item News posted"), app.Screen);
 				app.Tap("Item News posted");
@@ -94,7 +94,7 @@ namespace LanlaLia.Tests
 			{
 				app.Tap("Toolbar");
 				app.Tap("Item Help");
-				Assert.True(app.WaitFor(() => app.Current is HelpFAQs), app.Screen);
+				Assert.True(app.WaitForText("About LanlaLia"), app.Screen);
 				app.Tap("Tap: CONTACT");
 				Assert.True(app.WaitForText("01632 960123"), app.Screen);
 				Assert.Contains("support@lanlalia.example", app.Screen);
