@@ -226,3 +226,9 @@ INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Ge
 	(-1, 79, 1434, 'About LanlaLia|https://icons.example/help/about.png|LanlaLia brings your training, library and news together in one app.', 'Help: about', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(-1, 79, 1435, 'How do I change my password?|Open Account in the menu and choose Change password.', 'Help: FAQ', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(-1, 79, 1436, 'Support|Our team answers on weekdays, 9am to 5pm.|01632 960123|support@lanlalia.example', 'Help: contact', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
+
+-- issue 7: the organisation's social-media pages (table 1 of the organisation 109897): 406 Facebook, 407 Twitter, 1432 Instagram
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(109897, 1, 406, 'https://www.facebook.com/LanlaLiaExample', 'Facebook page', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 407, 'https://twitter.com/lanlaliaexample', 'Twitter page', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
+	(109897, 1, 1432, 'https://www.instagram.com/lanlaliaexample', 'Instagram page', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
