@@ -44,6 +44,21 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void ActivityFeed_ARowWithoutALink_ShowsItsDetailAndBack()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				Assert.True(app.WaitForText("Tap: Profile"), app.Screen);
+				app.Tap("Tap: Activity");
+				Assert.True(app.WaitForText("Item Course assigned"), app.Screen);
+				app.Tap("Item Course assigned");
+				Assert.True(app.WaitForText("Food Hygiene Level 2 has been assigned to you"), app.Screen);
+				app.Tap("Button Back");
+				Assert.True(app.WaitForText("Item News posted"), app.Screen);
+			}
+		}
+
+		[Fact]
 		public void Terms_NotYetAgreed_ContinueAgreesAndOpensTheMenu()
 		{
 			using (var app = new AppHarness())
