@@ -232,3 +232,75 @@ INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Ge
 	(109897, 1, 406, 'https://www.facebook.com/LanlaLiaExample', 'Facebook page', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(109897, 1, 407, 'https://twitter.com/lanlaliaexample', 'Twitter page', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(109897, 1, 1432, 'https://www.instagram.com/lanlaliaexample', 'Instagram page', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
+-- Issue 9 (progress and records): attempts and answers behind the stats; the manager may reset failed attempts.
+UPDATE MultiUsers SET ResitAdmin = 1 WHERE MultiUserId = 200002;
+
+UPDATE Course_Results SET Attempts = 1, Pages_Complete = 20, Exam_Minutes = 10, First_Accessed = '2024-04-01T09:00:00' WHERE MultiUserId = 200001 AND ProductId = 3001;
+UPDATE Course_Results SET Attempts = 2, Pages_Complete = 20, Exam_Minutes = 15, First_Accessed = '2024-04-15T09:00:00' WHERE MultiUserId = 200001 AND ProductId = 3002;
+UPDATE Course_Results SET Attempts = 1, Pages_Complete = 6, First_Accessed = '2024-05-01T09:00:00' WHERE MultiUserId = 200001 AND ProductId = 3003;
+UPDATE Course_Results SET Attempts = 1, Pages_Complete = 20, Exam_Minutes = 12, First_Accessed = '2024-02-20T09:00:00' WHERE MultiUserId = 200003 AND ProductId = 3001;
+
+INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent, Last_Accessed, Attempts, Pages_Complete, Exam_Minutes, First_Accessed) VALUES
+	(200004, 3002, 'Passed', 85, 35, '2024-02-11T10:00:00', 1, 20, 9, '2024-02-10T10:00:00'),
+	(200004, 3003, 'Failed', 60, 20, '2024-04-22T10:00:00', 3, 20, 11, '2024-04-18T10:00:00');
+
+INSERT INTO Course_Answers (MultiUserId, ProductId, Reference, Question, Value, IsCorrect, Action_Date) VALUES
+	(200001, 3001, 'Q1', 'At what temperature should a fridge be kept?', '5°C or below', 1, '2024-04-10T09:40:00'),
+	(200001, 3001, 'Q2', 'How long should you wash your hands for?', '20 seconds', 1, '2024-04-10T09:42:00'),
+	(200001, 3002, 'Q1', 'Who is responsible for health and safety at work?', 'Only the manager', 0, '2024-04-20T09:30:00'),
+	(200001, 3002, 'Q2', 'What must you do after an accident?', 'Record it in the accident book', 1, '2024-04-20T09:32:00'),
+	(200001, 3002, 'Q3', 'When may a fire door be wedged open?', 'When it is hot', 0, '2024-04-20T09:35:00'),
+	(200004, 3003, 'Q1', 'What does a red fire extinguisher hold?', 'Foam', 0, '2024-04-22T09:50:00');
+
+-- Issue 9: an external training record of the learner with its evidence, and an archived one.
+INSERT INTO TrainingRecords (TrainingRecordId, MultiUserId, Description, Outcome, Supplier, StartDate, EndDate, CreateDate, AmendDate, Location, Comments, Active, CreateId, AmendId) VALUES
+	(9901, 200001, 'First Aid at Work', 'Passed', 'St John Ambulance', '2023-11-06T09:00:00', '2023-11-08T17:00:00', '2023-11-09T10:00:00', '2023-11-09T10:00:00', 'Bristol', 'Three-day course', 1, 200001, 200001),
+	(9902, 200001, 'Barista Basics', 'Attended', 'Coffee Academy', '2022-05-10T09:00:00', '2022-05-10T16:00:00', '2022-05-11T10:00:00', '2022-05-11T10:00:00', 'Bath', NULL, 0, 200001, 200001);
+
+INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DefaultDocument, CreateId, DocumentType, FileName) VALUES
+	(8801, 200001, 9901, 1, '2023-11-09T10:05:00', 0, 200001, 'TrainingRecord', 'first-aid-certificate.pdf'),
+	(8802, 200001, 0, 1, '2024-01-15T12:00:00', 0, 200001, 'Attachment', 'food-hygiene-certificate.pdf');
+-- issue 8: course progress, videos and a playlist of the demo organisation.
+UPDATE Course_Results SET Percentage_Complete = CASE WHEN Status = 'In Progress' THEN 40 ELSE 100 END;
+
+INSERT INTO ResourceCategories (ResourceCategoryId, Description) VALUES
+	(30231, 'Training Videos');
+
+INSERT INTO Resources (ResourceId, MultiId, BrandingId, ResourceType, FileName, Description, ThumbnailResourceId, Active, ResourceCategoryId, DisplayOrder, Hosting_Type, CreateDate) VALUES
+	(9201, 109897, NULL, 'Video', 'Knife Skills.mp4', 'Knife Skills', NULL, 1, 30231, 1, 'Azure Storage', '2024-03-01T09:00:00'),
+	(9202, 109897, NULL, 'Video', 'Hand Washing.mp4', 'Hand Washing', NULL, 1, 30231, 2, 'Azure Storage', '2024-03-02T09:00:00');
+
+INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
+	('resources', '9201_Knife Skills.mp4', 'video/mp4', X'000000186674797069736f6d0000020069736f6d69736f32000000086d646174'),
+	('resources', '9202_Hand Washing.mp4', 'video/mp4', X'000000186674797069736f6d0000020069736f6d69736f32000000086d646174');
+
+INSERT INTO Playlists (Id, MultiId, Title, Parent_Id, DisplayOrder, ThumbnailResourceId) VALUES
+	(701, 109897, 'Kitchen Basics', NULL, 1, NULL);
+
+INSERT INTO Playlist_Items (PlaylistId, ResourceId, DisplayOrder) VALUES
+	(701, 9202, 1),
+	(701, 9201, 2);
+
+-- The manager opened the allergen guide twice and the learner once: it trends for the organisation.
+INSERT INTO Resource_Views (MultiUserId, ResourceId, Viewed_Date) VALUES
+	(200002, 9001, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-2 days')),
+	(200002, 9001, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-40 days')),
+	(200001, 9003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-3 days'));
+
+-- issue 8: a grouped course: the custom course "Kitchen Induction" (802) holds the custom course "House Rules" (801)
+-- (key 1488 links a parent course to a child course; table 68 = custom courses).
+INSERT INTO Products (ProductId, CustomCourseId, Title, Description, Colour, Icon_File, Image_File, HTML5Live, Active, Category) VALUES
+	(3006, 802, 'Kitchen Induction', 'Your first week in our kitchens', '#00838F', 'course.png', 'course.png', 1, 1, 'Food Safety'),
+	(3007, 801, 'House Rules', 'How we work at LanlaLia Demo', '#00838F', 'course.png', 'course.png', 1, 1, 'Food Safety');
+
+INSERT INTO Products_Used (MultiId, ProductId) VALUES
+	(109897, 3006),
+	(109897, 3007);
+
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(802, 68, 801, 68, 1488, 'Kitchen Induction holds House Rules', '2024-01-01T00:00:00');
+
+-- issue 8: the career pathways of the demo organisation.
+INSERT INTO Pathways (Id, MultiId, Description, Active) VALUES
+	(41, 109897, 'Kitchen Team Pathway', 1),
+	(42, 109897, 'Front of House Pathway', 1);
