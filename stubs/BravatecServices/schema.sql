@@ -497,7 +497,8 @@ CREATE TABLE IF NOT EXISTS Documents (
 	DefaultDocument INTEGER,
 	CreateId INTEGER,
 	DocumentType TEXT NOT NULL,
-	FileName TEXT NOT NULL
+	FileName TEXT NOT NULL,
+	AzureUrl TEXT
 );
 
 CREATE TABLE IF NOT EXISTS TrainingRecords (
@@ -1022,7 +1023,7 @@ CREATE TABLE Message_Assign (
 );
 
 -- Documents attached to things (DocumentType Attachment: ItemId is a message); the file is the blob documents/<DocumentId>_<FileName>.
-CREATE TABLE Documents (
+CREATE TABLE IF NOT EXISTS Documents (
 	DocumentId INTEGER PRIMARY KEY,
 	MultiUserId INTEGER NOT NULL,
 	ItemId INTEGER NOT NULL,
