@@ -486,8 +486,8 @@ CREATE TABLE Course_Resets (
 	Reset_Date TEXT NOT NULL
 );
 
--- Issue 9: documents users upload (attachments, evidence of training records...) and external training records
--- (the same definitions as issue 10's, hence IF NOT EXISTS).
+-- Documents users upload, and external training records: one table for every area (DocumentType says whose:
+-- 'EventCourse' an event's, 'Attachment' a message's, 'Prizes' a prize picture...; the file is the blob documents/<DocumentId>_<FileName>).
 CREATE TABLE IF NOT EXISTS Documents (
 	DocumentId INTEGER PRIMARY KEY,
 	MultiUserId INTEGER NOT NULL,
@@ -607,20 +607,6 @@ CREATE TABLE Authorisation_Assigns (
 	NA INTEGER
 );
 
--- Documents users upload (table 74 of the links), as issue-11 has them; the file itself is sent in parts and kept in Blobs
--- ('documents', '<DocumentId>_<FileName>').
-CREATE TABLE IF NOT EXISTS Documents (
-	DocumentId INTEGER PRIMARY KEY,
-	MultiUserId INTEGER NOT NULL,
-	ItemId INTEGER NOT NULL,
-	DocumentType TEXT NOT NULL,
-	FileName TEXT NOT NULL,
-	Active INTEGER NOT NULL DEFAULT 1,
-	DefaultDocument INTEGER,
-	CreateId INTEGER,
-	UploadDate TEXT NOT NULL
-);
-
 -- Parts of a file being uploaded (base64 text, in order), until the upload is ended.
 CREATE TABLE Upload_Parts (
 	Container TEXT NOT NULL,
@@ -628,14 +614,6 @@ CREATE TABLE Upload_Parts (
 	ChunkNo INTEGER NOT NULL,
 	Base64 TEXT NOT NULL,
 	PRIMARY KEY (Container, Id, ChunkNo)
-);
-
--- The resources a user has opened, as issue-8 has them.
-CREATE TABLE IF NOT EXISTS Resource_Views (
-	Id INTEGER PRIMARY KEY,
-	MultiUserId INTEGER NOT NULL,
-	ResourceId INTEGER NOT NULL REFERENCES Resources(ResourceId),
-	Viewed_Date TEXT NOT NULL
 );
 
 -- An assignment with its checklist item, group, user and the manager who signed it off.
@@ -965,39 +943,6 @@ CREATE TABLE IF NOT EXISTS Mail_Queue (
 	Create_Date TEXT NOT NULL
 );
 
--- issue-10: documents attached to records (DocumentType 'EventCourse': an event's, ItemId its EventCourseId) and training records.
-CREATE TABLE IF NOT EXISTS Documents (
-	DocumentId INTEGER PRIMARY KEY,
-	MultiUserId INTEGER NOT NULL,
-	ItemId INTEGER NOT NULL,
-	Active INTEGER NOT NULL DEFAULT 1,
-	UploadDate TEXT,
-	DefaultDocument INTEGER,
-	CreateId INTEGER,
-	DocumentType TEXT NOT NULL,
-	FileName TEXT NOT NULL
-);
-
-CREATE TABLE IF NOT EXISTS TrainingRecords (
-	TrainingRecordId INTEGER PRIMARY KEY,
-	MultiUserId INTEGER NOT NULL,
-	Description TEXT,
-	Outcome TEXT,
-	Supplier TEXT,
-	Department TEXT,
-	StartDate TEXT,
-	EndDate TEXT,
-	CreateDate TEXT,
-	AmendDate TEXT,
-	Location TEXT,
-	Comments TEXT,
-	Active INTEGER,
-	CreateId INTEGER,
-	ExternalReference TEXT,
-	ProductId INTEGER,
-	AmendId INTEGER
-);
-
 -- Issue 11 (messages, news likes and comments, documents, rotas, coffee chats).
 -- Messages: one row per message, one Message_Assign row per recipient (archived rows leave the inbox).
 CREATE TABLE Messages (
@@ -1020,19 +965,6 @@ CREATE TABLE Message_Assign (
 	HasRead INTEGER NOT NULL DEFAULT 0,
 	Read_Date TEXT,
 	Archived INTEGER NOT NULL DEFAULT 0
-);
-
--- Documents attached to things (DocumentType Attachment: ItemId is a message); the file is the blob documents/<DocumentId>_<FileName>.
-CREATE TABLE IF NOT EXISTS Documents (
-	DocumentId INTEGER PRIMARY KEY,
-	MultiUserId INTEGER NOT NULL,
-	ItemId INTEGER NOT NULL,
-	DocumentType TEXT NOT NULL,
-	FileName TEXT NOT NULL,
-	Active INTEGER NOT NULL DEFAULT 1,
-	DefaultDocument INTEGER,
-	CreateId INTEGER,
-	UploadDate TEXT NOT NULL
 );
 
 -- Chunks of a file being uploaded (base64 text), joined into a blob when the upload completes.
@@ -1138,18 +1070,4 @@ CREATE TABLE Generic_Period (
 	Type_Id INTEGER NOT NULL,
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
-);
-
--- Issue 13: documents stored for users or items (DocumentType 'Prizes': the picture of a prize, ItemId its configuration row).
-CREATE TABLE IF NOT EXISTS Documents (
-	DocumentId INTEGER PRIMARY KEY,
-	MultiUserId INTEGER NOT NULL,
-	ItemId INTEGER NOT NULL,
-	Active INTEGER NOT NULL DEFAULT 1,
-	UploadDate TEXT,
-	DefaultDocument INTEGER,
-	CreateId INTEGER,
-	DocumentType TEXT NOT NULL,
-	FileName TEXT NOT NULL,
-	AzureUrl TEXT
 );
