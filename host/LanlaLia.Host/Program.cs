@@ -257,8 +257,12 @@ namespace LanlaLia.Host
 		{
 			if (element is VisualElement visual && !visual.IsVisible)
 				yield break;
-			if (element is Label label && !string.IsNullOrWhiteSpace(label.Text))
-				yield return label.Text.Trim();
+			if (element is Label label)
+			{
+				var labelText = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+				if (!string.IsNullOrWhiteSpace(labelText))
+					yield return labelText.Trim();
+			}
 			if (element is Button button && !string.IsNullOrWhiteSpace(button.Text))
 				yield return button.Text.Trim();
 			foreach (var child in element.LogicalChildren)
