@@ -1094,7 +1094,7 @@ namespace Bravatec.Xamarin.Shell
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             btn_BookEvent.IsEnabled = !DataManager.Options.SampleAppView;
-                            Navigation.PushAsync(new GenericPopUp(DataManager, this, ev.CourseName, "", 0, true));
+                            Navigation.PushAsync(new GenericPopUp(DataManager, this, ev.CourseName, "", btn_Sender.Text.ToLower() == "book my staff" ? 2 : 0, true));
                         });
                     }
                 }

@@ -509,3 +509,41 @@ INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id
 INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DocumentType, FileName) VALUES
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
+
+-- issue 7 (session 2)
+-- A team member with a live, unsubmitted pop-up survey (Display_Type 27, the home screen's splash survey) of one single-choice question.
+-- She works at a site of her own outside the manager's sites, so she is nobody's staff.
+INSERT INTO Sites (SiteId, MultiId, Parent_SiteId, Description, Manager_MultiUserId) VALUES
+	(70, 109897, NULL, 'Harbourside', NULL);
+
+INSERT INTO MultiUsers (MultiUserId, MultiId, SiteId, PositionId, Title, Firstname, Initials, Surname, Gender, DateofBirth, StaffId, Email,
+		UserName, Password, ResetPassword, StartDate, Active, TCsConfirmed, Admin, CompanyAdmin, ShowReports, CreateId, CreateDate) VALUES
+	(200070, 109897, 70, 11, 'Ms', 'Paula', 'P', 'Popup', 'F', '1996-03-03T00:00:00', 'S1070', 'paula.popup@lanlalia.example',
+		'popup', 'popup1', 0, '2024-02-01T00:00:00', 1, 1, 0, 0, 0, 0, '2024-02-01T09:00:00');
+
+INSERT INTO Terms_Agreed (TermId, MultiUserId, Agreed_Date) VALUES
+	(1, 200070, '2024-02-01T09:05:00');
+
+INSERT INTO Generic_Survey (SurveyId, MultiId, Title, Description, Display_Type, Active, LiveStartDate, LiveEndDate, CreateDate) VALUES
+	(570, 109897, 'Pulse Check', 'How are you feeling this week?', 27, 1, '2024-01-01T00:00:00', '2099-12-31T00:00:00', '2024-02-01T00:00:00');
+
+INSERT INTO Generic_SurveyAssign (SurveyAssignId, SurveyId, MultiUserId, Status, Percentage_Complete, CreateDate) VALUES
+	(670, 570, 200070, 'Not Started', 0, '2024-02-02T00:00:00');
+
+INSERT INTO Generic_SurveySection (Id, SurveyId, Title, Description, "Order", Active) VALUES
+	(571, 570, 'This week', 'Your week at work.', 1, 1);
+
+INSERT INTO Generic_SurveyQuestion (Id, SectionId, QuestionTypeId, QuestionOrder, QuestionDescription, Information, QuestionParameters, Mandatory, Active) VALUES
+	(5701, 571, 2, 1, 'How do you feel about work this week?', NULL, 'Great;Fine;Not good', '1', 1);
+
+-- A video meeting under way since a few minutes ago (times relative to the server's start), set up by the admin with the trainer invited.
+INSERT INTO Meetings (Id, Title, Start_Date, End_Date, Created_By_Id, Cancelled, External_Id, External_Url) VALUES
+	(7070, 'Daily huddle', strftime('%Y-%m-%dT%H:%M:00', 'now', 'localtime', '-5 minutes'), strftime('%Y-%m-%dT%H:%M:00', 'now', 'localtime', '+2 hours'),
+		200006, 0, 7070, 'https://whereby.example/daily-huddle');
+
+INSERT INTO Meeting_Users (Meeting_Id, Object_Id, Type_Id) VALUES
+	(7070, 200006, 2),
+	(7070, 200005, 2);
+
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Id, Create_Date) VALUES
+	(7070, 17, 200005, 2, 1475, 200006, '2024-01-01T00:00:00');

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Shell;
+using Xamarin.Forms;
 using Xunit;
 
 namespace LanlaLia.Tests
@@ -189,6 +190,49 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is VideoMeeting), app.Screen);
 				Assert.True(app.WaitForText("Lucy Learner"), app.Screen);
 				Assert.Contains("Button Edit Invitees", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void BookMyStaff_WhenTheOrganisationAllowsIt_BooksTheChosenStaffMember()
+		{
+			using (var app = new AppHarness())
+			{
+				// Key 317 of the organisation: requests go through the pending system with its booking form, and managers may book their staff.
+				// Set in this test's database only: the seed keeps plain requests (J33)
+				app.Scalar("INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) " +
+					"VALUES (109897, 1, 317, 'Pending System Booking Form Book Staff Button', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00')");
+				app.SignIn("manager", "manager1");
+				Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.True(app.WaitForText("Tap: Events"), app.Screen);
+				app.Tap("Tap: Events");
+				OpenEvent(app, "First Aid Refresher");
+				Assert.True(app.WaitForText("Button Book My Staff"), app.Screen);
+				app.Tap("Button Book My Staff");
+				Assert.True(app.WaitFor(() => app.Current is GenericPopUp), app.Screen);
+				Assert.True(app.WaitForText("Entry Search Staff"), app.Screen);
+				app.Tap("Entry Search Staff", "Sam");
+				Assert.True(app.WaitForText("Item Mr Sam Staff"), app.Screen);
+				app.Tap("Item Mr Sam Staff");
+				Assert.True(app.WaitForText("Staff Member: Sam Staff"), app.Screen);
+				app.Tap("Button Submit");
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM EventBookings WHERE EventCourseId = 402 AND MultiUserId = 200003") == 1), app.Screen);
+			}
+		}
+
+		[Fact]
+		public void VideoMeeting_UnderWay_IsJoinedInTheEmbeddedRoom()
+		{
+			using (var app = SignInAndOpen("trainer", "trainer1", "Events"))
+			{
+				ShowEventsList(app, "Daily huddle");
+				app.Tap("Daily huddle");
+				Assert.True(app.WaitFor(() => app.Current is VideoMeeting), app.Screen);
+				Assert.True(app.WaitForText("Button Join"), app.Screen);
+				app.Tap("Button Join");
+				Assert.True(app.WaitFor(() => app.Current.Title == "Whereby"), app.Screen);
+				var room = (HtmlWebViewSource)((WebView)((ContentPage)app.Current).Content).Source;
+				Assert.Contains("src=\"https://whereby.example/daily-huddle?embed&iframeSource=cpllearning&displayName=Tom%20Trainer", room.Html);
 			}
 		}
 	}

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Shell;
 using Xunit;
 
@@ -125,6 +127,43 @@ namespace LanlaLia.Tests
 				app.Tap("Item Account");
 				Assert.True(app.WaitFor(() => app.Current is AccountsSecurity), app.Screen);
 				Assert.Contains("/Security?Token=", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void PopUpSurvey_OnTheHomeScreen_IsAnsweredAndSubmitted()
+		{
+			using (var app = new AppHarness())
+			{
+				app.SignIn("popup", "popup1");
+				Assert.True(app.WaitFor(() => app.Current is SplashSurvey, 30), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.True(app.WaitForText("a quick question"), app.Screen);
+				Assert.Contains("Pulse Check", app.Screen);
+				app.Tap("Button Start");
+				// each choice is its label with a tappable box over it
+				Assert.True(app.WaitForText("Tap: BoxView"), app.Screen);
+				var lines = app.Screen.Split('\n').ToList();
+				var box = lines.Skip(lines.FindIndex(l => l.Trim() == "Fine")).First(l => l.Contains("Tap: BoxView"));
+				app.Command(Regex.Match(box, @"^\[(\d+)\]").Groups[1].Value);
+				Assert.True(app.WaitForText("Thank You, Paula"), app.Screen);
+				Assert.True(app.WaitFor(() => (string)app.Scalar("SELECT Status FROM Generic_SurveyAssign WHERE SurveyAssignId = 670") == "Submitted"));
+				Assert.Equal("Fine", app.Scalar("SELECT Answer FROM Generic_SurveyAnswer WHERE SurveyAssignId = 670"));
+				app.Tap("Button Close");
+				Assert.True(app.WaitForMenu(), app.Screen);
+			}
+		}
+
+		[Fact]
+		public void SocialMedia_Facebook_OpensTheOrganisationsPage()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				// the strip shows Facebook, Twitter and Instagram (the organisation has no LinkedIn page), Facebook first
+				Assert.True(app.WaitForText("Tap: Frame"), app.Screen);
+				int opened = Xamarin.Essentials.Launcher.Opened.Count;
+				app.Tap("Tap: Frame");
+				Assert.True(app.WaitFor(() => Xamarin.Essentials.Launcher.Opened.Count > opened), app.Screen);
+				Assert.Equal("https://www.facebook.com/LanlaLiaExample", Xamarin.Essentials.Launcher.Opened.Last().ToString());
 			}
 		}
 	}

@@ -295,7 +295,7 @@ namespace Bravatec.Xamarin.Shell.Menu
 						new Param("KeyId",keyId==0?406:keyId)
 					}, getOptions =>
 				   {
-					   l_Links = DataManager.DataAccess.GetObject<List<Generic_Configuration>>(getOptions);
+					   l_Links = DataManager.DataAccess.GetList<Generic_Configuration>(getOptions);
 					   OpenLink = l_Links.FirstOrDefault(f => f.Value != null && f.Value != "");
 					   Launcher.OpenAsync(new Uri(OpenLink == null ? DefaultLink : OpenLink.Value));
 				   });
