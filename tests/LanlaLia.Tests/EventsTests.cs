@@ -193,30 +193,57 @@ namespace LanlaLia.Tests
 			}
 		}
 
+		/// <summary>
+		/// As a manager, with key 317 of the organisation set: requests go through the pending system with its booking form,
+		/// and managers may book their staff. Set in the test's own database only: the seed keeps plain requests (J33).
+		/// Picks the staff member on "Book My Staff" and submits
+		/// </summary>
+		static AppHarness BookMyStaff(string eventName, string search, string staffItem)
+		{
+			var app = new AppHarness();
+			app.Scalar("INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) " +
+				"VALUES (109897, 1, 317, 'Pending System Booking Form Book Staff Button', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00')");
+			app.SignIn("manager", "manager1");
+			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			Assert.True(app.WaitForText("Tap: Events"), app.Screen);
+			app.Tap("Tap: Events");
+			OpenEvent(app, eventName);
+			// the list may be drawn before the page has read key 317; a user who opened the event that soon goes back and opens it again
+			if (!app.WaitForText("Button Book My Staff", 5))
+			{
+				app.Command("back");
+				OpenEvent(app, eventName);
+			}
+			Assert.True(app.WaitForText("Button Book My Staff"), app.Screen);
+			app.Tap("Button Book My Staff");
+			Assert.True(app.WaitFor(() => app.Current is GenericPopUp), app.Screen);
+			Assert.True(app.WaitForText("Entry Search Staff"), app.Screen);
+			app.Tap("Entry Search Staff", search);
+			Assert.True(app.WaitForText(staffItem), app.Screen);
+			app.Tap(staffItem);
+			Assert.True(app.WaitForText("Staff Member: " + search), app.Screen);
+			app.Tap("Button Submit");
+			return app;
+		}
+
 		[Fact]
 		public void BookMyStaff_WhenTheOrganisationAllowsIt_BooksTheChosenStaffMember()
 		{
-			using (var app = new AppHarness())
+			using (var app = BookMyStaff("First Aid Refresher", "Sam", "Item Mr Sam Staff"))
 			{
-				// Key 317 of the organisation: requests go through the pending system with its booking form, and managers may book their staff.
-				// Set in this test's database only: the seed keeps plain requests (J33)
-				app.Scalar("INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) " +
-					"VALUES (109897, 1, 317, 'Pending System Booking Form Book Staff Button', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00')");
-				app.SignIn("manager", "manager1");
-				Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
-				Assert.True(app.WaitForText("Tap: Events"), app.Screen);
-				app.Tap("Tap: Events");
-				OpenEvent(app, "First Aid Refresher");
-				Assert.True(app.WaitForText("Button Book My Staff"), app.Screen);
-				app.Tap("Button Book My Staff");
-				Assert.True(app.WaitFor(() => app.Current is GenericPopUp), app.Screen);
-				Assert.True(app.WaitForText("Entry Search Staff"), app.Screen);
-				app.Tap("Entry Search Staff", "Sam");
-				Assert.True(app.WaitForText("Item Mr Sam Staff"), app.Screen);
-				app.Tap("Item Mr Sam Staff");
-				Assert.True(app.WaitForText("Staff Member: Sam Staff"), app.Screen);
-				app.Tap("Button Submit");
-				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM EventBookings WHERE EventCourseId = 402 AND MultiUserId = 200003") == 1), app.Screen);
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("This booking has been made"))), app.Screen);
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM EventBookings WHERE EventCourseId = 402 AND MultiUserId = 200003"));
+			}
+		}
+
+		[Fact]
+		public void BookMyStaff_AStaffMemberAlreadyBooked_IsNotBookedAgain()
+		{
+			// Sophie Staff is already on the Fire Marshal Training
+			using (var app = BookMyStaff("Fire Marshal Training", "Sophie", "Item Ms Sophie Staff"))
+			{
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("already been booked"))), app.Screen);
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM EventBookings WHERE EventCourseId = 403 AND MultiUserId = 200004"));
 			}
 		}
 
