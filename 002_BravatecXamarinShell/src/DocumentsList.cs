@@ -397,7 +397,7 @@ namespace Bravatec.Xamarin.Shell
                             FileExtention = extention,
                             BytesToUpload = bytes.ToArray().ToList(),
                             CurrentChunk = 0,
-                            FileName = finalFile.Name
+                            FileName = finalFile.Name.GetFilenameFromPath()
                         };
                         fileUploads.Add(newUpload);
 

@@ -1101,7 +1101,7 @@ namespace Bravatec.Xamarin.Shell
 							FileExtention = ext,
 							BytesToUpload = file.ToArray().ToList(),
 							CurrentChunk = 0,
-							FileName = myfile.Name
+							FileName = myfile.Name.GetFilenameFromPath()
 						};
 
 						fileUploads.Add(FileUp);

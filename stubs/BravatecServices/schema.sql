@@ -1071,3 +1071,7 @@ CREATE TABLE Generic_Period (
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
 );
+
+-- issue 9 (session 2)
+-- Whether a course issues its certificate online (CheckCourseHasOnlineCertificate).
+ALTER TABLE Products ADD COLUMN Online_Certificate INTEGER NOT NULL DEFAULT 1;
