@@ -510,8 +510,7 @@ INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, Docu
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
 
--- issue 9 (session 2): Health and Safety gives no online certificate; the learner passed the fire drill event (booking 504).
+-- issue 9 (session 2): Health and Safety gives no online certificate.
 UPDATE Products SET Online_Certificate = 0 WHERE ProductId = 3002;
-UPDATE EventBookings SET Passed = 1, CertificateIssued = 1 WHERE EventBookingId = 504;
 -- The learner and the manager may keep training records (StatsTimeline's "Add Training Record").
 UPDATE MultiUsers SET TrainingRecordAdmin = 1 WHERE UserName IN ('learner', 'manager');

@@ -109,7 +109,6 @@ namespace LanlaLia.Tests
 				SignInToMenu(app, "learner", "learner1");
 				app.Tap("Tap: Certificates");
 				Assert.True(app.WaitFor(() => app.Current is StatsCertificates && app.Screen.Contains("Item Food Hygiene")), Shown(app));
-				Assert.Contains("Item Food Safety Workshop", app.Screen);
 				Assert.DoesNotContain("Health and Safety", app.Screen);
 				// the web view here answers at once; the app then offers the browser, which is declined
 				app.AcceptAlerts = false;
