@@ -547,3 +547,8 @@ INSERT INTO Meeting_Users (Meeting_Id, Object_Id, Type_Id) VALUES
 
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Id, Create_Date) VALUES
 	(7070, 17, 200005, 2, 1475, 200006, '2024-01-01T00:00:00');
+
+-- issue 9 (session 2): Health and Safety gives no online certificate.
+UPDATE Products SET Online_Certificate = 0 WHERE ProductId = 3002;
+-- The learner and the manager may keep training records (StatsTimeline's "Add Training Record").
+UPDATE MultiUsers SET TrainingRecordAdmin = 1 WHERE UserName IN ('learner', 'manager');
