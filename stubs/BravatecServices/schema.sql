@@ -1071,3 +1071,67 @@ CREATE TABLE Generic_Period (
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
 );
+
+-- issue 11 (session 2, issue-11b): social learning posts (a file, if any, in the blob container "social" as <Id>.<FileType>),
+-- their reactions, ratings, views and comments. Categories are configuration rows (table 74, key 662, Create_Id = organisation,
+-- Value = category, Parent_Id = its icon document or 0).
+CREATE TABLE User_Uploads (
+	Id INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	Title TEXT NOT NULL,
+	Description TEXT,
+	Category TEXT NOT NULL,
+	Tags TEXT,
+	FileType TEXT NOT NULL,
+	UploadStartDate TEXT NOT NULL,
+	UploadEndDate TEXT,
+	Approved INTEGER NOT NULL DEFAULT 0,
+	Rejected INTEGER NOT NULL DEFAULT 0,
+	CheckedById INTEGER,
+	CheckedDate TEXT,
+	Archived INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE User_Upload_Likes (
+	UserUploadId INTEGER NOT NULL REFERENCES User_Uploads(Id),
+	MultiUserId INTEGER NOT NULL,
+	"Like" INTEGER NOT NULL,
+	Dislike INTEGER NOT NULL,
+	Guid TEXT NOT NULL,
+	PRIMARY KEY (UserUploadId, MultiUserId)
+);
+
+CREATE TABLE User_Upload_Ratings (
+	UserUploadId INTEGER NOT NULL REFERENCES User_Uploads(Id),
+	MultiUserId INTEGER NOT NULL,
+	Rating INTEGER NOT NULL,
+	PRIMARY KEY (UserUploadId, MultiUserId)
+);
+
+CREATE TABLE User_Upload_Views (
+	UserUploadId INTEGER NOT NULL REFERENCES User_Uploads(Id),
+	MultiUserId INTEGER NOT NULL,
+	ReadDate TEXT NOT NULL,
+	PRIMARY KEY (UserUploadId, MultiUserId)
+);
+
+CREATE TABLE User_Upload_Comments (
+	Id INTEGER PRIMARY KEY,
+	UserUploadId INTEGER NOT NULL REFERENCES User_Uploads(Id),
+	Comment TEXT NOT NULL,
+	Active INTEGER NOT NULL DEFAULT 1,
+	Create_Id INTEGER NOT NULL,
+	Create_Date TEXT NOT NULL,
+	Amend_Id INTEGER,
+	Amend_Date TEXT
+);
+
+-- The users who review the social learning posts of their organisation (the feature "Social Learning Reviewer" applies to them).
+CREATE VIEW Social_Learning_Reviewers AS
+SELECT mu.MultiUserId, mu.MultiId
+FROM MultiUsers mu
+WHERE EXISTS (
+	SELECT 1 FROM Feature_Access fa JOIN Features f ON f.FeatureId = fa.FeatureId
+	WHERE f.FeatureName = 'Social Learning Reviewer' AND fa.MultiId = mu.MultiId
+		AND (fa.PositionId IS NULL OR fa.PositionId = mu.PositionId)
+		AND (fa.MultiUserId IS NULL OR fa.MultiUserId = mu.MultiUserId));

@@ -509,3 +509,27 @@ INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id
 INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DocumentType, FileName) VALUES
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
+
+-- issue 11 (session 2, issue-11b): social learning. Categories of the demo organisation (no icon documents); two live posts
+-- (a photo by Sam, a text post by the manager) and one pending post by Sophie. Ada the admin reviews posts (feature 4 above).
+INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Id, Create_Date, Amend_Date) VALUES
+	(11601, 0, 74, 662, 'Food Safety', 'Social learning category', 109897, '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(11602, 0, 74, 662, 'Customer Service', 'Social learning category', 109897, '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+INSERT INTO User_Uploads (Id, MultiUserId, Title, Description, Category, Tags, FileType, UploadStartDate, UploadEndDate, Approved, Rejected, CheckedById, CheckedDate) VALUES
+	(11701, 200003, 'Labelling the fridge', 'Every tub gets a date label', 'Food Safety', 'fridge,labels', 'png',
+		strftime('%Y-%m-%dT10:00:00', 'now', '-3 days'), strftime('%Y-%m-%dT10:01:00', 'now', '-3 days'), 1, 0, 200006, strftime('%Y-%m-%dT12:00:00', 'now', '-3 days')),
+	(11702, 200002, 'Greeting guests', 'Smile and greet within ten seconds', 'Customer Service', 'welcome', 'text',
+		strftime('%Y-%m-%dT09:00:00', 'now', '-2 days'), strftime('%Y-%m-%dT09:00:00', 'now', '-2 days'), 1, 0, 200006, strftime('%Y-%m-%dT11:00:00', 'now', '-2 days')),
+	(11703, 200004, 'Closing checklist', 'What I check before locking up', 'Food Safety', 'closing', 'text',
+		strftime('%Y-%m-%dT18:00:00', 'now', '-1 days'), strftime('%Y-%m-%dT18:00:00', 'now', '-1 days'), 0, 0, NULL, NULL);
+
+-- The photo of the first post (a 1x1 PNG).
+INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
+	('social', '11701.png', 'image/png', unhex('89504E470D0A1A0A0000000D49484452000000010000000108060000001F15C4890000000D4944415478DA63F8CFC0F01F0005000201A1C2A3F00000000049454E44AE426082'));
+
+-- Sam likes the manager's post, the manager comments on Sam's.
+INSERT INTO User_Upload_Likes (UserUploadId, MultiUserId, "Like", Dislike, Guid) VALUES
+	(11702, 200003, 1, 0, 'a1b2c3d4-0000-4000-8000-000000011702');
+INSERT INTO User_Upload_Comments (UserUploadId, Comment, Active, Create_Id, Create_Date) VALUES
+	(11701, 'Great tip, thanks Sam', 1, 200002, strftime('%Y-%m-%dT13:00:00', 'now', '-3 days'));
