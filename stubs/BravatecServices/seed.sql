@@ -531,5 +531,5 @@ INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
 -- Sam likes the manager's post, the manager comments on Sam's.
 INSERT INTO User_Upload_Likes (UserUploadId, MultiUserId, "Like", Dislike, Guid) VALUES
 	(11702, 200003, 1, 0, 'a1b2c3d4-0000-4000-8000-000000011702');
-INSERT INTO User_Upload_Comments (UserUploadId, Comment, Active, Create_Id, Create_Date) VALUES
-	(11701, 'Great tip, thanks Sam', 1, 200002, strftime('%Y-%m-%dT13:00:00', 'now', '-3 days'));
+INSERT INTO User_Upload_Comments (UserUploadId, Comment, Active, Create_Id, Create_Date, Amend_Id, Amend_Date) VALUES
+	(11701, 'Great tip, thanks Sam', 1, 200002, strftime('%Y-%m-%dT13:00:00', 'now', '-3 days'), 200002, strftime('%Y-%m-%dT13:00:00', 'now', '-3 days'));
