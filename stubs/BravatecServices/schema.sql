@@ -1072,11 +1072,10 @@ CREATE TABLE Generic_Period (
 	End_Date TEXT NOT NULL
 );
 
-<<<<<<< HEAD
 -- issue 9 (session 2)
 -- Whether a course issues its certificate online (CheckCourseHasOnlineCertificate).
 ALTER TABLE Products ADD COLUMN Online_Certificate INTEGER NOT NULL DEFAULT 1;
-=======
+
 -- issue 11 (session 2, issue-11b): social learning posts (a file, if any, in the blob container "social" as <Id>.<FileType>),
 -- their reactions, ratings, views and comments. Categories are configuration rows (table 74, key 662, Create_Id = organisation,
 -- Value = category, Parent_Id = its icon document or 0).
@@ -1140,4 +1139,3 @@ WHERE EXISTS (
 	WHERE f.FeatureName = 'Social Learning Reviewer' AND fa.MultiId = mu.MultiId
 		AND (fa.PositionId IS NULL OR fa.PositionId = mu.PositionId)
 		AND (fa.MultiUserId IS NULL OR fa.MultiUserId = mu.MultiUserId));
->>>>>>> issue-11b
