@@ -34,7 +34,6 @@ namespace LanlaLia.Tests
 			app.Command(Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value + (typed == null ? "" : " " + typed));
 		}
 
-		static IEnumerable<Element> All(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(All));
 
 		static byte[] Stored(AppHarness app, string documentsWhere) =>
 			(byte[])app.Scalar("SELECT b.Content FROM Documents d JOIN Blobs b ON b.Container = 'documents' AND b.File_Name = d.DocumentId || '_' || d.FileName WHERE " + documentsWhere);
@@ -140,11 +139,8 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: Certificates");
 				Assert.True(app.WaitFor(() => app.Current is StatsCertificates && app.Screen.Contains("DESCENDANTS")), Shown(app));
 				app.Tap("DESCENDANTS");
-				// the rows show the name in formatted text, which the host does not list: Sophie's row is found by its place
-				Assert.True(app.WaitForText("Item Bravatec.Xamarin.Shell.ListViewItemUser"), Shown(app));
-				var staff = All(app.Current).OfType<ListView>().Select(l => l.ItemsSource as IEnumerable<ListViewItemUser>).First(s => s != null).ToList();
-				var row = app.Screen.Split('\n').Where(l => l.Contains("Item Bravatec.Xamarin.Shell.ListViewItemUser")).ElementAt(staff.FindIndex(u => u.Firstname == "Sophie"));
-				app.Command(Regex.Match(row, @"^\[(\d+)\]").Groups[1].Value);
+				Assert.True(app.WaitForText("Sophie"), Shown(app));
+				app.Tap("Sophie");
 				Assert.True(app.WaitForText("Item Health and Safety"), Shown(app));
 				app.Tap("Item Health and Safety");
 				Assert.True(app.WaitFor(() => app.Alerts.Contains("Certificate Unavailable: Certificate not available online for this course.")), Shown(app));
