@@ -1071,3 +1071,79 @@ CREATE TABLE Generic_Period (
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
 );
+
+-- issue 8 (session 2): the groups, folders, items, categories and icons of career pathways, who belongs to which group,
+-- what unlocks what (Generic_Dependency) and the messages shown as a user's progress through a pathway grows.
+CREATE TABLE Pathway_Groups (
+	Pathway_Group_Id INTEGER PRIMARY KEY,
+	Pathway_Id INTEGER NOT NULL REFERENCES Pathways(Id),
+	Description TEXT NOT NULL,
+	Order_Index INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Pathway_Group_Members (
+	Pathway_Group_Id INTEGER NOT NULL REFERENCES Pathway_Groups(Pathway_Group_Id),
+	MultiUserId INTEGER NOT NULL,
+	PRIMARY KEY (Pathway_Group_Id, MultiUserId)
+);
+
+CREATE TABLE Pathway_Icons (
+	Id INTEGER PRIMARY KEY,
+	Pathway_Id INTEGER NOT NULL REFERENCES Pathways(Id),
+	Description TEXT NOT NULL,
+	CDN_Address TEXT
+);
+
+-- A folder of a group; Parent_Id NULL: a root folder.
+CREATE TABLE Pathway_Folders (
+	Id INTEGER PRIMARY KEY,
+	Pathway_Group_Id INTEGER NOT NULL REFERENCES Pathway_Groups(Pathway_Group_Id),
+	Parent_Id INTEGER,
+	Icon_Id INTEGER,
+	Description TEXT NOT NULL,
+	Order_Index INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Pathway_Categories (
+	Id INTEGER PRIMARY KEY,
+	Pathway_Id INTEGER NOT NULL REFERENCES Pathways(Id),
+	Description TEXT NOT NULL,
+	Order_Index INTEGER NOT NULL DEFAULT 0
+);
+
+-- An item of a folder (Parent_Id): what it opens (Action, e.g. Resource with the resource id in Action_Data).
+CREATE TABLE Pathway_Items (
+	Id INTEGER PRIMARY KEY,
+	Pathway_Group_Id INTEGER NOT NULL REFERENCES Pathway_Groups(Pathway_Group_Id),
+	Parent_Id INTEGER,
+	Category_Id INTEGER,
+	Order_Index INTEGER NOT NULL DEFAULT 0,
+	GroupOrder INTEGER NOT NULL DEFAULT 0,
+	Icon_Id INTEGER,
+	Description TEXT NOT NULL,
+	Action TEXT NOT NULL,
+	Action_Data TEXT,
+	Action_Data_2 TEXT
+);
+
+-- Object (a pathway folder: table 87, an item: table 88) can only be opened once the dependency (Dependency_Value
+-- of table Dependency_Generic_Configuration_Table_Id, e.g. a folder) is complete.
+CREATE TABLE Generic_Dependency (
+	Id INTEGER PRIMARY KEY,
+	Object_Id INTEGER NOT NULL,
+	Object_Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Dependency_Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Dependency_Value INTEGER NOT NULL
+);
+
+-- A message of a pathway (table 108) for users whose progress has reached Percentage.
+CREATE TABLE Pathway_Progression (
+	Id INTEGER PRIMARY KEY,
+	Object_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL DEFAULT 108,
+	Percentage INTEGER NOT NULL DEFAULT 0,
+	Title TEXT NOT NULL,
+	Information TEXT,
+	Icon_Id INTEGER,
+	Active INTEGER NOT NULL DEFAULT 1
+);

@@ -509,3 +509,49 @@ INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id
 INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DocumentType, FileName) VALUES
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
+
+-- issue 8 (session 2): the career pathways' groups, folders, items and messages.
+-- Kitchen Team Pathway (41): two groups, the learner belongs to Kitchen Team; its folder Kitchen Team holds Food Safety
+-- and Knife Skills, which opens once Food Safety is done. Front of House Pathway (42): one group whose one folder
+-- (the group's own) sorts its items into categories.
+INSERT INTO Pathway_Groups (Pathway_Group_Id, Pathway_Id, Description, Order_Index) VALUES
+	(411, 41, 'Kitchen Team', 1),
+	(412, 41, 'Head Chef', 2),
+	(420, 42, 'Front of House', 1);
+
+INSERT INTO Pathway_Group_Members (Pathway_Group_Id, MultiUserId) VALUES
+	(411, 200001),
+	(420, 200001);
+
+INSERT INTO Pathway_Icons (Id, Pathway_Id, Description, CDN_Address) VALUES
+	(4101, 41, 'Folder', 'https://icons.example/pathway/folder.png'),
+	(4102, 41, 'Document', 'https://icons.example/pathway/document.png'),
+	(4103, 41, 'Star', 'https://icons.example/pathway/star.png');
+
+INSERT INTO Pathway_Folders (Id, Pathway_Group_Id, Parent_Id, Icon_Id, Description, Order_Index) VALUES
+	(501, 411, NULL, 4101, 'Kitchen Team', 1),
+	(502, 412, NULL, 4101, 'Head Chef', 2),
+	(511, 411, 501, 4101, 'Food Safety', 1),
+	(512, 411, 501, 4101, 'Knife Skills', 2),
+	(521, 412, 502, 4101, 'Menu Planning', 1),
+	(420, 420, NULL, 4101, 'Front of House', 1);
+
+INSERT INTO Pathway_Categories (Id, Pathway_Id, Description, Order_Index) VALUES
+	(431, 42, 'Health and Safety', 1),
+	(432, 42, 'Service', 2);
+
+INSERT INTO Pathway_Items (Id, Pathway_Group_Id, Parent_Id, Category_Id, Order_Index, GroupOrder, Icon_Id, Description, Action, Action_Data, Action_Data_2) VALUES
+	(601, 411, 511, NULL, 1, 1, 4102, 'Read the Allergen Guide', 'Resource', '9001', NULL),
+	(602, 411, 512, NULL, 1, 1, 4102, 'Watch Knife Skills', 'Resource', '9201', NULL),
+	(603, 412, 521, NULL, 1, 1, 4102, 'Watch Hand Washing', 'Resource', '9202', NULL),
+	(621, 420, 420, 431, 1, 1, 4102, 'Fire Safety Checklist', 'Resource', '9003', NULL),
+	(622, 420, 420, 432, 2, 1, 4102, 'Food Standards Guidance', 'Resource', '9002', NULL);
+
+-- Knife Skills (folder, table 87) depends on the folder Food Safety.
+INSERT INTO Generic_Dependency (Id, Object_Id, Object_Generic_Configuration_Table_Id, Dependency_Generic_Configuration_Table_Id, Dependency_Value) VALUES
+	(1, 512, 87, 87, 511);
+
+INSERT INTO Pathway_Progression (Id, Object_Id, Generic_Configuration_Table_Id, Percentage, Title, Information, Icon_Id, Active) VALUES
+	(1, 41, 108, 0, 'Welcome to the Kitchen Team Pathway', 'Work through each area in turn: Knife Skills opens once Food Safety is done.', 4103, 1),
+	(2, 41, 108, 50, 'Halfway there', 'You have finished half of the Kitchen Team areas. Keep going!', 4103, 1),
+	(3, 41, 108, 25, 'Old notice', 'No longer shown.', NULL, 0);

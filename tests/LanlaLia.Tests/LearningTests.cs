@@ -112,6 +112,44 @@ namespace LanlaLia.Tests
 		}
 	
 		[Fact]
+		public void HowToVideo_AnAdminUploadsAVideoFromThePhone_TheServerStoresTheFile()
+		{
+			var video = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "i8-plating-" + System.Guid.NewGuid().ToString("N") + ".mp4");
+			var bytes = new byte[100000];
+			new System.Random(8).NextBytes(bytes);
+			System.IO.File.WriteAllBytes(video, bytes);
+			try
+			{
+				using (var app = SignedIn("admin", "admin1"))
+				{
+					// A brand that lets its administrators upload how-to videos
+					((Bravatec.Xamarin.Shell.Options)Bravatec.Xamarin.Forms.Menu.Menu.DataManager.Options).VideoAdminUploader = true;
+					OpenTile(app, "Videos");
+					Assert.True(app.WaitFor(() => app.Current is Videos && app.Screen.Contains("Upload Video")), app.Screen + string.Join("\n", app.Alerts));
+					app.Tap("Upload Video");
+					Assert.True(app.WaitFor(() => app.Current is HowToVideoUpload), app.Screen);
+					app.Tap("Entry Title", "Plating Up");
+
+					// The phone's video picker asks which file to hand back
+					typeof(LanlaLia.Host.Program).GetField("input", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+						.SetValue(null, new System.IO.StringReader(video + "\n"));
+					app.Tap("Select Video");
+					Assert.True(app.WaitForText("Button Upload"), app.Screen);
+					app.Tap("Button Upload");
+					Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Upload Complete"))), app.Screen + string.Join("\n", app.Alerts));
+
+					var file = (string)app.Scalar("SELECT File_Name FROM HowTo_Uploads WHERE Title = 'Plating Up' AND Ended IS NOT NULL");
+					Assert.Matches("^\\d+\\.mp4$", file);
+					Assert.Equal(bytes, new System.Net.Http.HttpClient().GetByteArrayAsync(app.ServerUrl + "/blob/howto/" + file).Result);
+				}
+			}
+			finally
+			{
+				System.IO.File.Delete(video);
+			}
+		}
+
+		[Fact]
 		public void CareerPathway_FromTheMenu_ListsTheOrganisationsPathways()
 		{
 			using (var app = SignedIn("learner", "learner1"))

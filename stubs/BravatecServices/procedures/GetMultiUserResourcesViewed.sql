@@ -1,4 +1,4 @@
--- The resources a user has opened.
-SELECT DISTINCT ResourceId, 0 AS ObjectId, 0 AS ObjectGenericConfigurationTableId
+-- The resources a user has opened (ObjectId in table 23: the resource).
+SELECT DISTINCT ResourceId, ResourceId AS ObjectId, 23 AS ObjectGenericConfigurationTableId
 FROM Resource_Views
 WHERE MultiUserId = @MultiUserId;
