@@ -1,0 +1,125 @@
+using System.Linq;
+using Bravatec.Xamarin.Forms;
+using Bravatec.Xamarin.Shell;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LanlaLia.Tests
+{
+	public class PathwayTests
+	{
+		static AppHarness SignedIn(string user, string password)
+		{
+			var app = new AppHarness();
+			app.SignIn(user, password);
+			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			return app;
+		}
+
+		static void OpenTile(AppHarness app, string tile)
+		{
+			Assert.True(app.WaitForText("Tap: " + tile), app.Screen);
+			app.WaitFor(() => false, 1);
+			app.Tap("Tap: " + tile);
+		}
+
+		/// <summary>
+		/// Taps the first numbered element at or after the line showing the text (a tile's tappable box follows its label)
+		/// </summary>
+		static void TapAt(AppHarness app, string text)
+		{
+			var lines = app.Screen.Split('\n').ToList();
+			int at = lines.FindIndex(l => l.Contains(text));
+			Assert.True(at >= 0, "No \"" + text + "\" on the screen:\n" + app.Screen);
+			var line = lines.Skip(at).First(l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\[\d+\]"));
+			app.Command(System.Text.RegularExpressions.Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value);
+		}
+
+		static void Back(AppHarness app)
+		{
+			LanlaLia.Host.Program.Command("back");
+			Device.RunPending();
+		}
+
+		/// <summary>
+		/// From the menu into the Kitchen Team folder of the Kitchen Team Pathway, past its welcome message
+		/// </summary>
+		static void OpenKitchenTeam(AppHarness app)
+		{
+			OpenTile(app, "Career Pathway");
+			Assert.True(app.WaitFor(() => app.Current is PathwayMenu && app.Screen.Contains("Kitchen Team Pathway")), app.Screen + string.Join("\n", app.Alerts));
+			TapAt(app, "Kitchen Team Pathway");
+			Assert.True(app.WaitForText("Tap: HEAD CHEF"), app.Screen + string.Join("\n", app.Alerts));
+			app.Tap("Tap: KITCHEN TEAM");
+			Assert.True(app.WaitFor(() => app.Current is CustomisedPopUp), app.Screen + string.Join("\n", app.Alerts));
+			Assert.Contains("Welcome to the Kitchen Team Pathway", app.Screen);
+			app.Tap("Button OK");
+			Assert.True(app.WaitForText("Tap: KNIFE SKILLS"), app.Screen);
+		}
+
+		[Fact]
+		public void CareerPathway_ReadTheItemsOfAnArea_CongratulatesOnThePhaseAndStoresIt()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				// A brand that congratulates on a finished phase (LanlaLia's settings leave it off)
+				((Bravatec.Xamarin.Shell.Options)Bravatec.Xamarin.Forms.Menu.Menu.DataManager.Options).ShowCongratsPathway = true;
+				OpenKitchenTeam(app);
+				app.Tap("Tap: FOOD SAFETY");
+				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Read the Allergen Guide")), app.Screen);
+
+				int opened = Device.OpenedUris.Count;
+				app.Tap("Tap: Read the Allergen Guide");
+				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), app.Screen + string.Join("\n", app.Alerts));
+				Assert.StartsWith("%PDF", new System.Net.Http.HttpClient().GetStringAsync(Device.OpenedUris.Last()).Result);
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Resource_Views WHERE MultiUserId = 200001 AND ResourceId = 9001") == 1));
+				Assert.DoesNotContain(app.Alerts, a => a.StartsWith("Congratulations"));
+
+				Back(app);
+				Assert.True(app.WaitForText("Tap: FOOD SAFETY"), app.Screen);
+				app.Tap("Tap: FOOD SAFETY");
+				Assert.True(app.WaitFor(() => app.Current is Congratulations), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains("completing the Kitchen Team phase of the Kitchen Team Pathway pathway!", app.Screen);
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Generic_Link WHERE Generic_Configuration_Key_Id = 458 AND Object_Id = 411 AND Link_Id = 200001") == 1));
+			}
+		}
+
+		[Fact]
+		public void CareerPathway_AnAreaStaysLockedUntilTheAreaItDependsOnIsDone()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenKitchenTeam(app);
+				app.Tap("Tap: KNIFE SKILLS");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Locked: This item is dependent on you completing the Food Safety item")), string.Join("\n", app.Alerts));
+				Assert.IsNotType<PathwayCarousel>(app.Current);
+
+				app.Tap("Tap: FOOD SAFETY");
+				Assert.True(app.WaitForText("Tap: Read the Allergen Guide"), app.Screen);
+				int opened = Device.OpenedUris.Count;
+				app.Tap("Tap: Read the Allergen Guide");
+				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), app.Screen + string.Join("\n", app.Alerts));
+				Back(app);
+				Assert.True(app.WaitForText("Tap: KNIFE SKILLS"), app.Screen);
+				app.Tap("Tap: KNIFE SKILLS");
+				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Watch Knife Skills")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Single(app.Alerts, a => a.StartsWith("Locked"));
+			}
+		}
+
+		[Fact]
+		public void CareerPathway_APathwayOfCategories_OpensACategorysItems()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				OpenTile(app, "Career Pathway");
+				Assert.True(app.WaitFor(() => app.Current is PathwayMenu && app.Screen.Contains("Front of House Pathway")), app.Screen + string.Join("\n", app.Alerts));
+				TapAt(app, "Front of House Pathway");
+				Assert.True(app.WaitForText("HEALTH AND SAFETY"), app.Screen + string.Join("\n", app.Alerts));
+				TapAt(app, "HEALTH AND SAFETY");
+				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Fire Safety Checklist")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.DoesNotContain("Food Standards Guidance", app.Screen);
+			}
+		}
+	}
+}
