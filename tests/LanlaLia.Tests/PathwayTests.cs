@@ -108,6 +108,34 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void CareerPathway_APhaseAlreadyStoredAsDone_IsNotCongratulatedAgain_AndTheMessageFollowsProgress()
+		{
+			using (var app = new AppHarness())
+			{
+				// Yesterday the learner read the Food Safety guide and finished the Kitchen Team phase
+				app.Scalar("INSERT INTO Resource_Views (MultiUserId, ResourceId, Viewed_Date) VALUES (200001, 9001, '2026-01-01T09:00:00');" +
+					"INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Date) " +
+					"VALUES (411, 32, 200001, 2, 458, '2026-01-01T09:00:00')");
+				app.SignIn("learner", "learner1");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				((Bravatec.Xamarin.Shell.Options)Bravatec.Xamarin.Forms.Menu.Menu.DataManager.Options).ShowCongratsPathway = true;
+
+				OpenTile(app, "Career Pathway");
+				Assert.True(app.WaitFor(() => app.Current is PathwayMenu && app.Screen.Contains("Kitchen Team Pathway")), app.Screen);
+				TapAt(app, "Kitchen Team Pathway");
+				Assert.True(app.WaitForText("Tap: HEAD CHEF"), app.Screen);
+				app.Tap("Tap: KITCHEN TEAM");
+				Assert.True(app.WaitFor(() => app.Current is CustomisedPopUp), app.Screen);
+				Assert.Contains("Halfway there", app.Screen);
+				app.Tap("Button OK");
+				Assert.True(app.WaitForText("Tap: FOOD SAFETY"), app.Screen);
+				app.Tap("Tap: FOOD SAFETY");
+				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Read the Allergen Guide")), app.Screen);
+				Assert.False(app.WaitFor(() => app.Current is Congratulations, 4), app.Screen);
+			}
+		}
+
+		[Fact]
 		public void CareerPathway_APathwayOfCategories_OpensACategorysItems()
 		{
 			using (var app = SignedIn("learner", "learner1"))
