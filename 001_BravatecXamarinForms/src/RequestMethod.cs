@@ -6,6 +6,9 @@ namespace Bravatec.Xamarin.Forms
         POST,
         PUT,
         PATCH,
-        DELETE
+        DELETE,
+        Get = GET,
+        Post = POST,
+        Put = PUT
     }
 }

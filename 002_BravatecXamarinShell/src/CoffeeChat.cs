@@ -110,7 +110,7 @@ namespace Bravatec.Xamarin.Shell
                         {
                             Task.Run(async () =>
                             {
-                                return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/archive", RequestMethod.POST, l_ChatIds);
+                                return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/archive", RequestMethod.Post, l_ChatIds);
                             });
 
                             this_CC.AllCoffeeChats.RemoveAll(r => r.Id == Id);
@@ -123,7 +123,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         Task.Run(async () =>
                         {
-                            return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/unarchive", RequestMethod.PUT, l_ChatIds);
+                            return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/unarchive", RequestMethod.Put, l_ChatIds);
                         });
 
                         this_CC.AllCoffeeChats.Add(this_CC.ArchivedCoffeeChats.First(f => f.Id == Id));
@@ -169,7 +169,7 @@ namespace Bravatec.Xamarin.Shell
 
                     Task.Run(async () =>
                     {
-                        return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/complete", RequestMethod.PUT, l_ChatIds);
+                        return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/complete", RequestMethod.Put, l_ChatIds);
                     });
 
                     this_CC.RefreshList();
@@ -515,7 +515,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!rec_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/recipient?page={page}&pageSize={pageSize}", RequestMethod.GET);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/recipient?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
 
                         if (!success)
                         {
@@ -553,7 +553,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!req_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/requester?page={page}&pageSize={pageSize}", RequestMethod.GET);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/requester?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
 
                         if (!success)
                         {
@@ -593,7 +593,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!all_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat?page={page}&pageSize={pageSize}", RequestMethod.GET);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
 
                         if (!success)
                         {
@@ -635,7 +635,7 @@ namespace Bravatec.Xamarin.Shell
 
                     while (!arch_retrieved)
                     {
-                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/archived?page={page}&pageSize={pageSize}", RequestMethod.GET);
+                        (success, pagedResults) = await Api.CallApiAsync<PagedResult>($"/v1/coffeechat/archived?page={page}&pageSize={pageSize}", RequestMethod.Get, addToken: false);
 
                         if (!success)
                         {
@@ -827,7 +827,7 @@ namespace Bravatec.Xamarin.Shell
 
         private bool AcceptCoffeeChat(int coffeeChatId)
         {
-            Task.Run(async () => await Api.CallApiAsync<int>($"/v1/coffeechat/{coffeeChatId}/accept", RequestMethod.PUT));
+            Task.Run(async () => await Api.CallApiAsync<int>($"/v1/coffeechat/{coffeeChatId}/accept", RequestMethod.Put));
             RefreshList();
             return true;
         }

@@ -11,8 +11,8 @@ namespace Bravatec.Xamarin.Shell
     /// <summary>
     /// Writes a news article of the type picked in NewsCreate (Text, Image, Video or GIF).
     /// An image or video is uploaded to the "news" storage container and its URL is the article's content.
-    /// The article is stored with Create_News for the recipients chosen in CustomSelectionPicker
-    /// (the whole company when none are chosen), then the news page is refreshed.
+    /// The article is stored with UpdateNews (no Id: a new article, as DrawNews removes one with Active 0),
+    /// then the news page is refreshed.
     /// </summary>
     public class NewsCreateItem : Xamarin.Forms.Menu.MenuContainerPage
     {
@@ -315,20 +315,15 @@ namespace Bravatec.Xamarin.Shell
 
         void CreateNews(string NewsContent, string Caption)
         {
-            DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Create_News", new List<Param>
+            DataManager.DataAccess.CallProcedure(DataManager.SessionId, "UpdateNews", new List<Param>
             {
-                new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+                new Param("Id", null),
                 new Param("NewsTitle", e_Title.Text.EncodeNonAsciiCharacters()),
                 new Param("NewsType", s_NewsType),
                 new Param("NewsContent", NewsContent),
                 new Param("Caption", Caption),
                 new Param("Active", 1),
-                new Param("AllowComments", sw_AllowComments.IsToggled ? 1 : 0),
-                new Param("GlobalNews", l_Recipients.Count == 0 ? 1 : 0),
-                new Param("ToMultiUserIds", string.Join(",", l_Recipients.Where(w => w.Type == "User").Select(s => s.Id.ToString()))),
-                new Param("ToPositionIds", string.Join(",", l_Filters.Where(w => w.Type == "Position").Select(s => s.Id.ToString()))),
-                new Param("ToSiteIds", string.Join(",", l_Filters.Where(w => w.Type == "Site").Select(s => s.Id.ToString()))),
-                new Param("ToDivisionIds", string.Join(",", l_Filters.Where(w => w.Type == "Division").Select(s => s.Id.ToString())))
+                new Param("AllowComments", sw_AllowComments.IsToggled ? 1 : 0)
             }, CreateNewsCompleted);
         }
 

@@ -58,6 +58,22 @@ namespace BravatecServices
 
             app.MapGet("/v1/account/token/validate", (HttpContext context) => api.ValidateToken(context));
             app.MapGet("/v1/account/user/sso", (HttpContext context) => api.UserSso(context));
+            foreach (var list in new[] { "recipient", "requester", "archived" })
+            {
+                app.MapGet("/v1/coffeechat/" + list, (HttpContext context) => api.CoffeeChatList(context, list));
+            }
+            app.MapGet("/v1/coffeechat", (HttpContext context) => api.CoffeeChatList(context, "all"));
+            app.MapPost("/v1/coffeechat", (HttpContext context) => api.CoffeeChatCreate(context));
+            app.MapGet("/v1/coffeechat/topics", (HttpContext context) => api.CoffeeChatTopics(context));
+            app.MapGet("/v1/coffeechat/validrecipients", (HttpContext context) => api.CoffeeChatValidRecipients(context, null));
+            app.MapGet("/v1/coffeechat/validrecipients/{query}", (HttpContext context, string query) => api.CoffeeChatValidRecipients(context, query));
+            app.MapPost("/v1/coffeechat/archive", (HttpContext context) => api.CoffeeChatChange(context, "archive"));
+            app.MapPut("/v1/coffeechat/unarchive", (HttpContext context) => api.CoffeeChatChange(context, "unarchive"));
+            app.MapPut("/v1/coffeechat/complete", (HttpContext context) => api.CoffeeChatChange(context, "complete"));
+            app.MapGet("/v1/coffeechat/{id:long}", (HttpContext context, long id) => api.CoffeeChatGet(context, id));
+            app.MapPut("/v1/coffeechat/{id:long}/accept", (HttpContext context, long id) => api.CoffeeChatAccept(context, id));
+            app.MapGet("/v1/coffeechat/{id:long}/attachments", (HttpContext context, long id) => api.CoffeeChatAttachments(context, id));
+            app.MapPost("/v1/coffeechat/{id:long}/attachments", (HttpContext context, long id) => api.CoffeeChatAttach(context, id));
 
             app.MapGet("/Account/Login", (HttpContext context) => accounts.LoginPage(context));
             app.MapPost("/Account/Login", (HttpContext context) => accounts.Login(context));

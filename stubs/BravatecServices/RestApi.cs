@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace BravatecServices
 {
-    public sealed class RestApi
+    public sealed partial class RestApi
     {
         readonly Database _db;
         readonly AccountSite _accounts;

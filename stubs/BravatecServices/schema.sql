@@ -1071,3 +1071,40 @@ CREATE TABLE Generic_Period (
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
 );
+
+-- issue 11 (session 2): coffee chats. A chat is requested by a user of an organisation (Coffee_Chats) with one or more
+-- recipients (Coffee_Chat_Recipients, Accepted when they accept); each person archives it for themselves (Coffee_Chat_Archived).
+-- Attachments are Documents of DocumentType 'CoffeeChat' (ItemId the chat).
+CREATE TABLE Coffee_Chat_Topics (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Label TEXT NOT NULL,
+	Colour TEXT
+);
+
+CREATE TABLE Coffee_Chats (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	RequesterId INTEGER NOT NULL,
+	TopicId INTEGER NOT NULL,
+	TopicOther TEXT,
+	Location TEXT,
+	StartTime TEXT NOT NULL,
+	EndTime TEXT NOT NULL,
+	Note TEXT,
+	Completed INTEGER NOT NULL DEFAULT 0,
+	CreateDate TEXT NOT NULL
+);
+
+CREATE TABLE Coffee_Chat_Recipients (
+	CoffeeChatId INTEGER NOT NULL REFERENCES Coffee_Chats(Id),
+	MultiUserId INTEGER NOT NULL,
+	Accepted INTEGER NOT NULL DEFAULT 0,
+	PRIMARY KEY (CoffeeChatId, MultiUserId)
+);
+
+CREATE TABLE Coffee_Chat_Archived (
+	CoffeeChatId INTEGER NOT NULL REFERENCES Coffee_Chats(Id),
+	MultiUserId INTEGER NOT NULL,
+	PRIMARY KEY (CoffeeChatId, MultiUserId)
+);

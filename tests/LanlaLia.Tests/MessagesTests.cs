@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Bravatec.Xamarin.Shell;
 using LanlaLia.Host;
 using Xamarin.Forms;
@@ -101,6 +103,54 @@ namespace LanlaLia.Tests
 				app.Tap("Cover on Saturday");
 				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("Can you cover my shift?")), app.Screen);
 				Assert.Contains("Lucy Learner", app.Screen);
+			}
+		}
+			[Fact]
+		public void J40_AMessageWithAnAttachment_TheRecipientOpensTheFile()
+		{
+			using (var app = new AppHarness())
+			{
+				var photo = Path.Combine(app.DataFolder, "shift plan.png");
+				Directory.CreateDirectory(app.DataFolder);
+				File.WriteAllBytes(photo, Enumerable.Range(0, 70000).Select(i => (byte)(i * 13 + i / 256)).ToArray());
+				Plugin.Media.CrossMedia.ChooseFile = _ => photo;
+				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
+					Task.FromResult(buttons.Contains("Photos") ? "Photos" : buttons.Contains("Gallery") ? "Gallery" : cancel);
+				try
+				{
+					Screens.OpenTile(app, "learner", "learner1", "Messages");
+					Assert.True(app.WaitForText("Button Create New"));
+					app.Tap("Button Create New");
+					Assert.True(app.WaitForText("Entry To..."));
+					app.Tap("Entry To...", "Sam St");
+					Assert.True(app.WaitForText("Sam Staff - (Riverside)"), app.Screen);
+					app.Tap("Sam Staff - (Riverside)");
+					app.Tap("Entry Subject", "Next week's plan");
+					app.Tap("Editor Your message", "The plan is attached.");
+					app.Tap("Button Attachments");
+					app.WaitFor(() => false, 1);
+					app.Tap("Button Send");
+					Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen + string.Join("\n", app.Alerts));
+					Assert.Contains("Success: Message sent", app.Alerts);
+					Screens.LogOut(app);
+
+					Screens.OpenTile(app, "staff1", "staff1pw", "Messages");
+					Assert.True(app.WaitForText("Next week's plan"), app.Screen);
+					app.Tap("Next week's plan");
+					Assert.True(app.WaitFor(() => Screens.Tree(app.Current).OfType<FFImageLoading.Forms.CachedImage>()
+						.Any(i => i.Source is UriImageSource)), app.Screen);
+					var attachment = Screens.Tree(app.Current).OfType<FFImageLoading.Forms.CachedImage>().First(i => i.Source is UriImageSource);
+					int opened = Device.OpenedUris.Count;
+					attachment.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(attachment);
+					Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), app.Screen);
+					using (var http = new System.Net.Http.HttpClient())
+						Assert.Equal(File.ReadAllBytes(photo), http.GetByteArrayAsync(Device.OpenedUris.Last()).Result);
+				}
+				finally
+				{
+					Plugin.Media.CrossMedia.ChooseFile = null;
+					Page.ActionSheetHandler = null;
+				}
 			}
 		}
 	}

@@ -60,5 +60,58 @@ namespace LanlaLia.Tests
 				Assert.Contains("2 comments", AllText(app.Current));
 			}
 		}
+			[Fact]
+		public void J43_AnAdminPublishesAnArticle_ThenRemovesIt()
+		{
+			using (var app = new AppHarness())
+			{
+				Screens.OpenTile(app, "admin", "admin1", "News");
+				Assert.True(app.WaitFor(() => app.Current is NewsPage && Screens.Tree(app.Current).Any(e => e.ClassId == "Emotions")), app.Screen);
+				app.Tap("Start an Article");
+				Assert.True(app.WaitFor(() => app.Current is NewsCreate), app.Screen);
+				app.Tap("Tap: Text");
+				Assert.True(app.WaitFor(() => app.Current is NewsCreateItem), app.Screen);
+				app.Tap("Entry Title", "Fire drill on Monday");
+				app.Tap("Editor Article", "Please meet at the car park at 10.");
+				app.Tap("Button Post");
+				Assert.True(app.WaitFor(() => app.Current is NewsPage && AllText(app.Current).Contains("Fire drill on Monday")),
+					app.Screen + string.Join("\n", app.Alerts));
+				var id = (long)app.Scalar("SELECT NewsId FROM News WHERE NewsTitle = 'Fire drill on Monday' AND Active = 1 AND CreateId = 200006");
+
+				// the author removes it: it leaves the list and the server keeps it inactive
+				var item = Screens.Tree(app.Current).OfType<Grid>().First(g => g.ClassId == id.ToString());
+				var archive = Screens.Tree(item).OfType<Frame>().First(f => f.ClassId == "Archive");
+				archive.GestureRecognizers.OfType<TapGestureRecognizer>().First().Command.Execute(null);
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT Active FROM News WHERE NewsId = " + id) == 0), app.Screen);
+				Program.Command("back");
+				Assert.True(app.WaitForMenu());
+				app.Tap("Tap: News");
+				Assert.True(app.WaitFor(() => app.Current is NewsPage && Screens.Tree(app.Current).Any(e => e.ClassId == "Emotions")), app.Screen);
+				Assert.DoesNotContain("Fire drill on Monday", AllText(app.Current));
+			}
+		}
+
+		[Fact]
+		public void J43_UpdateNews_FromAUserWhoIsNoAdmin_ChangesNothing()
+		{
+			using (var app = new AppHarness())
+			{
+				app.SignIn("learner", "learner1");
+				Assert.True(app.WaitForMenu());
+				var dm = Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
+				string answer = null;
+				dm.DataAccess.CallProcedure(dm.SessionId, "UpdateNews", new System.Collections.Generic.List<Bravatec.Xamarin.Forms.Param>
+				{
+					new Bravatec.Xamarin.Forms.Param("Id", 18), new Bravatec.Xamarin.Forms.Param("NewsTitle", "Hacked"),
+					new Bravatec.Xamarin.Forms.Param("NewsType", "Text"), new Bravatec.Xamarin.Forms.Param("NewsContent", "x"),
+					new Bravatec.Xamarin.Forms.Param("Caption", ""), new Bravatec.Xamarin.Forms.Param("Active", 0),
+					new Bravatec.Xamarin.Forms.Param("AllowComments", 1)
+				}, r => answer = dm.DataAccess.GetObject<Bravatec.Xamarin.Forms.StringResult>(r).Value);
+				Assert.True(app.WaitFor(() => answer != null));
+				Assert.Equal("[]", answer);
+				Assert.Equal(1L, app.Scalar("SELECT Active FROM News WHERE NewsId = 18"));
+				Assert.Equal("Kitchen refit at Riverside", app.Scalar("SELECT NewsTitle FROM News WHERE NewsId = 18"));
+			}
+		}
 	}
 }

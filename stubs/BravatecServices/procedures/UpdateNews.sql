@@ -1,0 +1,14 @@
+-- Publishes a news article of the session user's organisation (Id null: a new one) or changes one (Active 0 removes it);
+-- only the organisation's admins may. Image, video and audio content is the file's name in the news container
+-- (its address, as the news list hands it out, is taken back to the name). Answers the article's id, or nothing when refused.
+INSERT INTO News (NewsId, MultiId, NewsTitle, NewsType, NewsContent, Caption, Author, Active, AllowComments, CreateId, CreateDate)
+SELECT @Id, mu.MultiId, @NewsTitle, coalesce(@NewsType, 'Text'),
+	CASE WHEN @NewsType IN ('Image', 'Video', 'Audio') THEN replace(@NewsContent, @BaseUrl || '/blob/news/', '') ELSE @NewsContent END,
+	@Caption, mu.Firstname || ' ' || mu.Surname, coalesce(@Active, 1), coalesce(@AllowComments, 1), mu.MultiUserId, @Now
+FROM UserSessions s
+JOIN MultiUsers mu ON mu.MultiUserId = s.MultiUserId
+WHERE s.Session_Guid = @Session AND mu.Admin = 1
+	AND (@Id IS NULL OR EXISTS (SELECT 1 FROM News n WHERE n.NewsId = @Id AND n.MultiId = mu.MultiId))
+ON CONFLICT (NewsId) DO UPDATE SET NewsTitle = excluded.NewsTitle, NewsType = excluded.NewsType, NewsContent = excluded.NewsContent,
+	Caption = excluded.Caption, Active = excluded.Active, AllowComments = excluded.AllowComments;
+SELECT NewsId AS NewId FROM News WHERE changes() = 1 AND NewsId = coalesce(@Id, last_insert_rowid());
