@@ -510,12 +510,12 @@ INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, Docu
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
 
--- issue 11 (session 2): coffee-chat topics of the demo organisation (Id 99 "Other" lets the user name one), and a chat
+-- issue 11 (session 2): coffee-chat topics of the demo organisation (Id 13764 "Other", the app's own id for it, lets the user name one), and a chat
 -- the manager asked the learner for (waiting for the learner to accept).
 INSERT INTO Coffee_Chat_Topics (Id, MultiId, Label, Colour) VALUES
 	(1, 109897, 'Career development', '#2E86C1'),
 	(2, 109897, 'Training', '#28B463'),
-	(99, 109897, 'Other', '#AAAAAA');
+	(13764, 109897, 'Other', '#AAAAAA');
 INSERT INTO Coffee_Chats (Id, MultiId, RequesterId, TopicId, Location, StartTime, EndTime, Note, CreateDate) VALUES
 	(501, 109897, 200002, 1, 'Riverside café', strftime('%Y-%m-%dT10:00:00', 'now', '+3 days'), strftime('%Y-%m-%dT10:30:00', 'now', '+3 days'),
 		'Your next steps', strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'));

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -44,6 +45,47 @@ namespace LanlaLia.Tests
 					Plugin.Media.CrossMedia.ChooseFile = null;
 					Page.ActionSheetHandler = null;
 				}
+			}
+		}
+			[Fact]
+		public void J47_RequestACoffeeChat_AtABookedTime_IsSentOnlyWhenConfirmed()
+		{
+			using (var app = new AppHarness())
+			{
+				Screens.OpenTile(app, "learner", "learner1", "Coffee Chats");
+				Assert.True(app.WaitFor(() => app.Current is CoffeeChat && app.Screen.Contains("Mark Manager")), app.Screen);
+				app.Tap("Tap: Grid");
+				Assert.True(app.WaitFor(() => app.Current is Bravatec.Xamarin.Shell.Pages.CoffeeChatCreate), app.Screen);
+				app.Tap("Tap: Recipient:");
+				app.Tap("Entry Search...", "Mark");
+				Assert.True(app.WaitForText("Item Mark Manager"), app.Screen);
+				app.Tap("Item Mark Manager");
+				app.Tap("Tap: Location:");
+
+				// what the device's date, time and topic dialogs set: 10:15 on the day the manager's chat with the learner starts at 10:00
+				var tree = Screens.Tree(app.Current).ToList();
+				var topics = tree.OfType<Picker>().First(p => p.ItemDisplayBinding != null);
+				Assert.True(app.WaitFor(() => topics.Items.Contains("Training")), app.Screen);
+				tree.OfType<DatePicker>().First().Date = DateTime.Today.AddDays(3);
+				tree.OfType<TimePicker>().First().Time = new TimeSpan(10, 15, 0);
+				tree.OfType<TimePicker>().Last().Time = new TimeSpan(10, 45, 0);
+				topics.SelectedIndex = topics.Items.IndexOf("Training");
+				tree.OfType<Editor>().First().Text = "About the allergen course";
+				tree.OfType<Entry>().First(e => e.Placeholder != "Search..." && e.Placeholder != "Other...").Text = "Canteen";
+
+				// "Change Date/Time" sends nothing
+				app.Tap("Button Send Request");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Conflict Found"))), app.Screen + string.Join("\n", app.Alerts));
+				app.Settle();
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM Coffee_Chats"));
+
+				// "Send Anyway" books it, and the manager is asked
+				app.AcceptAlerts = false;
+				app.Tap("Button Send Request");
+				Assert.True(app.WaitFor(() => app.Current is CoffeeChat), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Equal(2, app.Alerts.Count(a => a.StartsWith("Conflict Found")));
+				Assert.Equal(200002L, app.Scalar("SELECT r.MultiUserId FROM Coffee_Chats c JOIN Coffee_Chat_Recipients r ON r.CoffeeChatId = c.Id " +
+					"WHERE c.RequesterId = 200001 AND c.TopicId = 2 AND c.Location = 'Canteen' AND c.StartTime LIKE '%T10:15:00'"));
 			}
 		}
 	}
