@@ -269,7 +269,7 @@ namespace Bravatec.Xamarin.Shell
                         FileExtention = fileExtension,
                         BytesToUpload = fileReadContents.ToArray().ToList(),
                         CurrentChunk = 0,
-                        FileName = file.Name
+                        FileName = file.Name.GetFilenameFromPath()
                     };
                     await UploadFile(ItemId, null, fileUpload);
                 }

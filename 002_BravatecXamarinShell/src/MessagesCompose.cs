@@ -603,7 +603,7 @@ namespace Bravatec.Xamarin.Shell
                             FileExtention = extension,
                             BytesToUpload = data.ToArray().ToList(),
                             CurrentChunk = 0,
-                            FileName = mfile2.Name
+                            FileName = mfile2.Name.GetFilenameFromPath()
                         };
                         this.fileUploads.Add(upload);
                         AddImagetoScroller(upload, false);
