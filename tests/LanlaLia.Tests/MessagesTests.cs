@@ -128,7 +128,7 @@ namespace LanlaLia.Tests
 					app.Tap("Entry Subject", "Next week's plan");
 					app.Tap("Editor Your message", "The plan is attached.");
 					app.Tap("Button Attachments");
-					app.WaitFor(() => false, 1);
+					Assert.True(app.WaitFor(() => Screens.Tree(app.Current).OfType<FFImageLoading.Forms.CachedImage>().Any(i => i.Source is StreamImageSource)), app.Screen);
 					app.Tap("Button Send");
 					Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen + string.Join("\n", app.Alerts));
 					Assert.Contains("Success: Message sent", app.Alerts);

@@ -67,7 +67,8 @@ namespace LanlaLia.Tests
 			{
 				Screens.OpenTile(app, "admin", "admin1", "News");
 				Assert.True(app.WaitFor(() => app.Current is NewsPage && Screens.Tree(app.Current).Any(e => e.ClassId == "Emotions")), app.Screen);
-				app.Tap("Start an Article");
+				Assert.True(app.WaitForText("Tap: Start an Article"), app.Screen);
+				app.Tap("Tap: Start an Article");
 				Assert.True(app.WaitFor(() => app.Current is NewsCreate), app.Screen);
 				app.Tap("Tap: Text");
 				Assert.True(app.WaitFor(() => app.Current is NewsCreateItem), app.Screen);
