@@ -20,8 +20,6 @@ namespace LanlaLia.Tests
 				Directory.CreateDirectory(app.DataFolder);
 				File.WriteAllBytes(notes, Enumerable.Range(0, 30000).Select(i => (byte)(i * 7)).ToArray());
 				Plugin.Media.CrossMedia.ChooseFile = _ => notes;
-				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
-					Task.FromResult(buttons.Contains("Gallery") ? "Gallery" : cancel);
 				try
 				{
 					Screens.OpenTile(app, "learner", "learner1", "Coffee Chats");
@@ -32,6 +30,8 @@ namespace LanlaLia.Tests
 					Assert.True(app.WaitForText("Button Attachments (0)"), app.Screen);
 					app.Tap("Button Attachments");
 					Assert.True(app.WaitForText("Button New Attachment"), app.Screen);
+					Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
+						Task.FromResult(buttons.Contains("Gallery") ? "Gallery" : cancel);
 					app.Tap("Button New Attachment");
 					Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Documents WHERE DocumentType = 'CoffeeChat' AND ItemId = 501") == 1), app.Screen);
 					Program.Command("back");

@@ -114,8 +114,6 @@ namespace LanlaLia.Tests
 				Directory.CreateDirectory(app.DataFolder);
 				File.WriteAllBytes(photo, Enumerable.Range(0, 70000).Select(i => (byte)(i * 13 + i / 256)).ToArray());
 				Plugin.Media.CrossMedia.ChooseFile = _ => photo;
-				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
-					Task.FromResult(buttons.Contains("Photos") ? "Photos" : buttons.Contains("Gallery") ? "Gallery" : cancel);
 				try
 				{
 					Screens.OpenTile(app, "learner", "learner1", "Messages");
@@ -127,8 +125,11 @@ namespace LanlaLia.Tests
 					app.Tap("Sam Staff - (Riverside)");
 					app.Tap("Entry Subject", "Next week's plan");
 					app.Tap("Editor Your message", "The plan is attached.");
+					Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
+						Task.FromResult(buttons.Contains("Photos") ? "Photos" : buttons.Contains("Gallery") ? "Gallery" : cancel);
 					app.Tap("Button Attachments");
 					Assert.True(app.WaitFor(() => Screens.Tree(app.Current).OfType<FFImageLoading.Forms.CachedImage>().Any(i => i.Source is StreamImageSource)), app.Screen);
+					Page.ActionSheetHandler = null;
 					app.Tap("Button Send");
 					Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen + string.Join("\n", app.Alerts));
 					Assert.Contains("Success: Message sent", app.Alerts);
