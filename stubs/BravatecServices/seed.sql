@@ -622,3 +622,14 @@ INSERT INTO Pathway_Progression (Id, Object_Id, Generic_Configuration_Table_Id, 
 	(1, 41, 108, 0, 'Welcome to the Kitchen Team Pathway', 'Work through each area in turn: Knife Skills opens once Food Safety is done.', 4103, 1),
 	(2, 41, 108, 50, 'Halfway there', 'You have finished half of the Kitchen Team areas. Keep going!', 4103, 1),
 	(3, 41, 108, 25, 'Old notice', 'No longer shown.', NULL, 0);
+
+-- issue 11 (session 2): coffee-chat topics of the demo organisation (Id 13764 "Other", the app's own id for it, lets the user name one), and a chat
+-- the manager asked the learner for (waiting for the learner to accept).
+INSERT INTO Coffee_Chat_Topics (Id, MultiId, Label, Colour) VALUES
+	(1, 109897, 'Career development', '#2E86C1'),
+	(2, 109897, 'Training', '#28B463'),
+	(13764, 109897, 'Other', '#AAAAAA');
+INSERT INTO Coffee_Chats (Id, MultiId, RequesterId, TopicId, Location, StartTime, EndTime, Note, CreateDate) VALUES
+	(501, 109897, 200002, 1, 'Riverside café', strftime('%Y-%m-%dT10:00:00', 'now', '+3 days'), strftime('%Y-%m-%dT10:30:00', 'now', '+3 days'),
+		'Your next steps', strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'));
+INSERT INTO Coffee_Chat_Recipients (CoffeeChatId, MultiUserId, Accepted) VALUES (501, 200001, 0);
