@@ -1214,6 +1214,7 @@ CREATE TABLE Pathway_Progression (
 	Information TEXT,
 	Icon_Id INTEGER,
 	Active INTEGER NOT NULL DEFAULT 1
+);
 
 -- issue 11 (session 2): coffee chats. A chat is requested by a user of an organisation (Coffee_Chats) with one or more
 -- recipients (Coffee_Chat_Recipients, Accepted when they accept); each person archives it for themselves (Coffee_Chat_Archived).
