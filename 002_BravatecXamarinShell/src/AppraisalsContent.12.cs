@@ -441,6 +441,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 aav_Assign.Introduction = l_Notes[0].Note;
             }
+            SpamSections = l_Notes != null && l_Notes.Any(x => x.Note.Contains("RoleModels"));
 
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Generic_Link", new List<Param>
             {

@@ -133,13 +133,14 @@ namespace Bravatec.Xamarin.Shell
             {
                 if (b_EmployeeEdit || b_ManagerEdit)
                 {
-                    AutoSave();
+                    Device.StartTimer(TimeSpan.FromSeconds(45), AutoSaveCurrentSection);
                 }
             }
 
             btn_Submit.Clicked += (sender, e) => Btn_Submit_Clicked(sender, e, dataManager, aav);
             btn_Complete.Clicked += Btn_Complete_Clicked;
             tap_DescriptionAndroid.Tapped += tap_DescriptionAndroid_Tapped;
+            tap_PastDocuments.Tapped += Tap_PastDocuments_Tapped;
         }
     }
 }

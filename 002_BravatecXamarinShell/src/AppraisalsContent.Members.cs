@@ -21,8 +21,8 @@ namespace Bravatec.Xamarin.Shell
 
 		/// <summary>
 		/// Draws the questions of one section into sl_AppraisalQuestions: each question's title and description, then the
-		/// employee's and the manager's answer (each editable while that side may edit). The "Documents" section (-1) lists the
-		/// documents of the assign.
+		/// employee's and the manager's answer (each editable while that side may edit); an objectives question lists the objectives.
+		/// The "Documents" section (-1) lists the documents of the assign, with the button that adds one while the user may edit.
 		/// </summary>
 		private Task DrawPage(int i_Section)
 		{
@@ -30,6 +30,20 @@ namespace Bravatec.Xamarin.Shell
 
 			if (i_Section == -1)
 			{
+				if (b_EmployeeEdit || b_ManagerEdit || b_LineManagerEdit)
+				{
+					Button btn_AddDocument = new Button
+					{
+						Text = "Add Document",
+						ClassId = "Upload_0",
+						HeightRequest = 40,
+						FontFamily = DataManager.Options.TextFamily,
+						BackgroundColor = DataManager.Options.ButtonBackground,
+						TextColor = DataManager.Options.ButtonText
+					};
+					btn_AddDocument.Clicked += SelectDocUploadFiles;
+					sl_AppraisalQuestions.Children.Add(btn_AddDocument);
+				}
 				DrawPastDocuments();
 				return Task.CompletedTask;
 			}
@@ -61,6 +75,13 @@ namespace Bravatec.Xamarin.Shell
 					sl_Question.Children.Add(lbl_Description);
 				}
 
+				if (aq.QuestionType == "Objectives")
+				{
+					DrawObjectives(sl_Question, aq);
+					sl_AppraisalQuestions.Children.Add(sl_Question);
+					continue;
+				}
+
 				bool b_ForManager = aq.Target != null && aq.Target.Contains("Manager");
 				bool b_ForEmployee = string.IsNullOrWhiteSpace(aq.Target) || aq.Target.Contains("Employee") || !b_ForManager;
 
@@ -77,6 +98,39 @@ namespace Bravatec.Xamarin.Shell
 			}
 
 			return Task.CompletedTask;
+		}
+
+		/// <summary>
+		/// The employee's objectives of an objectives question (their type is the question's parameters), and while either side
+		/// may edit, the button that adds one.
+		/// </summary>
+		private void DrawObjectives(StackLayout sl_Question, AppraisalQuestions aq)
+		{
+			string s_Type = (aq.QuestionParameters ?? "").Replace(" - Read-Only", "").Replace(" - ReadOnly", "");
+			foreach (AppraisalObjectives ao in (l_AppraisalObjectives ?? new List<AppraisalObjectives>()).Where(w => w.ObjectiveType == s_Type && w.Active == 1))
+			{
+				sl_Question.Children.Add(new Label
+				{
+					Text = ao.ObjectiveTitle,
+					TextColor = DataManager.Options.DarkText,
+					FontFamily = DataManager.Options.TextFamily,
+					FontSize = 13
+				});
+			}
+
+			if (b_EmployeeEdit || b_ManagerEdit)
+			{
+				Button btn_AddObjective = new Button
+				{
+					Text = "Add Objective",
+					HeightRequest = 40,
+					FontFamily = DataManager.Options.TextFamily,
+					BackgroundColor = DataManager.Options.ButtonBackground,
+					TextColor = DataManager.Options.ButtonText
+				};
+				btn_AddObjective.Clicked += (sender, e) => Navigation.PushAsync(new AppraisalObjectiveNew(DataManager, aav_Assign, aq, this));
+				sl_Question.Children.Add(btn_AddObjective);
+			}
 		}
 
 		/// <summary>

@@ -198,13 +198,7 @@ namespace Bravatec.Xamarin.Shell
 			g_Main.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 			Content = g_Main;
 			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Generic_Notes", new System.Collections.Generic.List<Param> { new Param("Id", null), new Param("Generic_Configuration_Table_Id", 143), new Param("Parent_Id", aav_Assign.AppraisalId) }, delegate (IAsyncResult resx) {
-				try {
-					var notes = DataManager.DataAccess.GetList<GenericNote>(resx, true, this);
-					var note = notes.FirstOrDefault(x => x.Note.Contains("RoleModels"));
-					if (note != null) {
-						SpamSections = true;
-					}                   
-				} catch { }
+				GetAppraisalIntroductionEvent(resx, DataManager, aav, g_Main);
 			});
 		}
 

@@ -1071,3 +1071,94 @@ CREATE TABLE Generic_Period (
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
 );
+
+-- issue 12 (session 2): appraisals. An appraisal (form) has sections of questions; an assign gives it to an employee
+-- with a manager; answers are per assign, question and user (employee or manager); objectives belong to the employee.
+CREATE TABLE Appraisals (
+	AppraisalId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Title TEXT NOT NULL,
+	Introduction TEXT,
+	IntroVideoUrl TEXT,
+	AppraisalTerm TEXT,
+	EndDate TEXT
+);
+
+CREATE TABLE Appraisal_Assigns (
+	AppraisalAssignId INTEGER PRIMARY KEY,
+	AppraisalId INTEGER NOT NULL REFERENCES Appraisals(AppraisalId),
+	EmployeeMultiUserId INTEGER NOT NULL,
+	ManagerMultiUserId INTEGER NOT NULL DEFAULT 0,
+	LineManagerMultiUserId INTEGER,
+	AppraisalStatus TEXT NOT NULL,
+	AssignDate TEXT NOT NULL,
+	CompleteDate TEXT,
+	MeetingDate TEXT,
+	MeetingLocation TEXT,
+	LineManComments INTEGER,
+	ArchivedDate TEXT,
+	ArchivedById INTEGER,
+	AmendId INTEGER,
+	AmendDate TEXT
+);
+
+CREATE TABLE Appraisal_Sections (
+	AppraisalSectionId INTEGER PRIMARY KEY,
+	AppraisalId INTEGER NOT NULL REFERENCES Appraisals(AppraisalId),
+	Name TEXT,
+	Title TEXT NOT NULL,
+	Introduction TEXT,
+	SectionOrder INTEGER NOT NULL
+);
+
+CREATE TABLE Appraisal_Questions (
+	AppraisalQuestionId INTEGER PRIMARY KEY,
+	AppraisalSectionId INTEGER NOT NULL REFERENCES Appraisal_Sections(AppraisalSectionId),
+	Name TEXT,
+	Title TEXT NOT NULL,
+	Description TEXT,
+	QuestionType TEXT NOT NULL,
+	QuestionParameters TEXT,
+	Target TEXT,
+	Mandatory TEXT,
+	LinkedQuestionId INTEGER,
+	QuestionOrder INTEGER NOT NULL
+);
+
+CREATE TABLE Appraisal_Answers (
+	AppraisalAnswerId INTEGER PRIMARY KEY,
+	AppraisalAssignId INTEGER NOT NULL REFERENCES Appraisal_Assigns(AppraisalAssignId),
+	AppraisalQuestionId INTEGER NOT NULL REFERENCES Appraisal_Questions(AppraisalQuestionId),
+	MultiUserId INTEGER NOT NULL,
+	AnswerValue TEXT,
+	Comments TEXT,
+	AnswerOveridden INTEGER,
+	AmendId INTEGER,
+	AmendDate TEXT,
+	UNIQUE (AppraisalAssignId, AppraisalQuestionId, MultiUserId)
+);
+
+CREATE TABLE Appraisal_Objectives (
+	AppraisalObjectiveId INTEGER PRIMARY KEY,
+	MultiUserId INTEGER NOT NULL,
+	CreatedOnAppraisalAssignId INTEGER NOT NULL,
+	ObjectiveTitle TEXT,
+	ObjectiveDescription TEXT,
+	ObjectiveType TEXT,
+	ActionsPast TEXT,
+	ActionsFuture TEXT,
+	Measure TEXT,
+	SupportRequired TEXT,
+	EmployeeRating INTEGER,
+	ManagerRating INTEGER,
+	Status TEXT,
+	CompleteDate TEXT,
+	EmployeeComments TEXT,
+	ManagerComments TEXT,
+	CompletionType TEXT,
+	TargetCompletionDate TEXT,
+	ActualCompletionDate TEXT,
+	Active INTEGER NOT NULL DEFAULT 1,
+	AmendId INTEGER,
+	AmendDate TEXT
+);

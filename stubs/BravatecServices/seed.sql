@@ -509,3 +509,29 @@ INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id
 INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DocumentType, FileName) VALUES
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
+
+-- issue 12 (session 2): the annual review (two sections: questions for employee and manager, objectives), assigned to
+-- the learner and to staff1 and staff2 with their manager; staff1 has answered and submitted to the manager.
+INSERT INTO Appraisals (AppraisalId, MultiId, Title, Introduction, AppraisalTerm, EndDate) VALUES
+	(501, 109897, 'Annual Review 2024', '<p>Look back on your year and agree your objectives with your manager.</p>', 'Annual', '2099-12-31T00:00:00');
+
+INSERT INTO Appraisal_Sections (AppraisalSectionId, AppraisalId, Name, Title, Introduction, SectionOrder) VALUES
+	(601, 501, 'Review', 'Your Year', '', 1),
+	(602, 501, 'Objectives', 'Objectives', '', 2);
+
+INSERT INTO Appraisal_Questions (AppraisalQuestionId, AppraisalSectionId, Name, Title, Description, QuestionType, QuestionParameters, Target, Mandatory, QuestionOrder) VALUES
+	(701, 601, 'WentWell', 'What went well this year?', 'Think of your main achievements.', 'TextNoComments', '', 'EmployeeAndManager', 'Employee', 1),
+	(702, 601, 'Improve', 'What would you like to improve?', NULL, 'TextNoComments', '', 'Employee', NULL, 2),
+	(703, 602, 'Objectives', 'Objectives for next year', NULL, 'Objectives', 'Annual Objective', 'EmployeeAndManager', NULL, 1);
+
+INSERT INTO Appraisal_Assigns (AppraisalAssignId, AppraisalId, EmployeeMultiUserId, ManagerMultiUserId, AppraisalStatus, AssignDate) VALUES
+	(801, 501, 200001, 200002, 'Awaiting Employee', '2024-04-01T09:00:00'),
+	(802, 501, 200003, 200002, 'Awaiting Manager', '2024-04-01T09:00:00'),
+	(803, 501, 200004, 200002, 'Awaiting Employee', '2024-04-01T09:00:00');
+
+INSERT INTO Appraisal_Answers (AppraisalAssignId, AppraisalQuestionId, MultiUserId, AnswerValue, Comments, AnswerOveridden, AmendId, AmendDate) VALUES
+	(802, 701, 200003, 'Opened the new Riverside bar', '', 0, 200003, '2024-04-10T09:00:00'),
+	(802, 702, 200003, 'Stock control', '', 0, 200003, '2024-04-10T09:00:00');
+
+INSERT INTO Appraisal_Objectives (MultiUserId, CreatedOnAppraisalAssignId, ObjectiveTitle, ObjectiveDescription, ObjectiveType, Active) VALUES
+	(200003, 802, 'Train two new starters', '', 'Annual Objective', 1);
