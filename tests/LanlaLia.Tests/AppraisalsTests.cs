@@ -49,6 +49,7 @@ namespace LanlaLia.Tests
 					Assert.Equal("Opened the terrace", app.Scalar("SELECT AnswerValue FROM Appraisal_Answers WHERE AppraisalAssignId = 801 AND MultiUserId = 200001"));
 
 					app.Tap("Tap: Objectives");
+					Assert.True(app.WaitForText("Button Add Objective"), app.Screen);
 					app.Tap("Button Add Objective");
 					Assert.True(app.WaitFor(() => app.Current is AppraisalObjectiveNew), app.Screen);
 					app.Tap("Editor", "Serve 100 covers a night");
@@ -59,6 +60,7 @@ namespace LanlaLia.Tests
 
 					app.WaitFor(() => false, 2); // a section is not changed within a second of the last change
 					app.Tap("Tap: Documents");
+					Assert.True(app.WaitForText("Button Add Document"), app.Screen);
 					app.Tap("Button Add Document");
 					Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Upload Complete")), string.Join("\n", app.Alerts));
 					Assert.True(app.WaitForText("Tap: " + Path.GetFileName(file)), app.Screen);
