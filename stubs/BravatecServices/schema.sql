@@ -1071,3 +1071,25 @@ CREATE TABLE Generic_Period (
 	Start_Date TEXT NOT NULL,
 	End_Date TEXT NOT NULL
 );
+
+-- issue 13 (session 2): achievements of an organisation (unlocked when the user's Measure reaches Target; Value: the
+-- points they give) and the ones each user unlocked (Announced once Check_Generic_Achievement has told the user).
+CREATE TABLE Generic_Achievement (
+	Id INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	Name TEXT NOT NULL,
+	Description TEXT,
+	Value INTEGER NOT NULL DEFAULT 0,
+	CDN_Icon_Address TEXT,
+	Measure TEXT NOT NULL, -- gifts_given, quiz_rounds, miles_earned, courses_passed
+	Target INTEGER NOT NULL DEFAULT 1,
+	Active INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE Generic_Achievement_Earned (
+	Id INTEGER PRIMARY KEY,
+	Achievement_Id INTEGER NOT NULL REFERENCES Generic_Achievement(Id),
+	MultiUserId INTEGER NOT NULL,
+	Announced INTEGER NOT NULL DEFAULT 0,
+	Create_Date TEXT NOT NULL
+);

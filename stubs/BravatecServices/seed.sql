@@ -509,3 +509,35 @@ INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id
 INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, DocumentType, FileName) VALUES
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
+
+-- issue 13 (session 2): the quiz. An individual quiz (Display_Type 22) and a team quiz (21), each with a round open
+-- this week; a question's choices are ';' apart, the right one starts with '*'. Teams are organisation config rows
+-- (table 1, key 1026, Parent_Id the organisation) under the quiz's team group (Parent_Id -1); members are linked to a
+-- team (table 17) as users (table 2). The quiz intro video is config key 1132.
+INSERT INTO Generic_Survey (SurveyId, MultiId, Title, Description, Display_Type, Active, LiveStartDate, LiveEndDate, CreateDate) VALUES
+	(13401, 109897, 'Food Safety Quiz', 'How well do you know food safety?', 22, 1,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-7 days'), strftime('%Y-%m-%dT%H:%M:%S', 'now', '+30 days'), '2024-01-01T00:00:00'),
+	(13402, 109897, 'Team Cup', 'Play for your team', 21, 1,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-7 days'), strftime('%Y-%m-%dT%H:%M:%S', 'now', '+30 days'), '2024-01-01T00:00:00');
+
+INSERT INTO Generic_SurveySection (Id, SurveyId, Title, Description, "Order", Active, LiveStartDate, LiveEndDate) VALUES
+	(13411, 13401, 'Round 1: Kitchen basics', 'Questions on the kitchen basics', 1, 1,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'), strftime('%Y-%m-%dT%H:%M:%S', 'now', '+6 days')),
+	(13421, 13402, 'Team round 1', 'The first team round', 1, 1,
+		strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'), strftime('%Y-%m-%dT%H:%M:%S', 'now', '+6 days'));
+
+INSERT INTO Generic_SurveyQuestion (Id, SectionId, QuestionTypeId, QuestionOrder, QuestionDescription, Information, QuestionParameters, Mandatory, Active) VALUES
+	(13412, 13411, 2, 1, 'At what temperature should a fridge be kept?', NULL, 'Below 20C;*Below 5C;Below 10C', '1', 1),
+	(13413, 13411, 2, 2, 'How long should you wash your hands for?', NULL, '*20 seconds;5 seconds', '1', 1),
+	(13414, 13411, 2, 3, 'Which board is for raw meat?', NULL, 'Green;*Red;Blue', '1', 1),
+	(13422, 13421, 2, 1, 'What colour is a food safety sign?', NULL, '*Green;Purple', '1', 1);
+
+INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(13431, -1, 1, 1026, 'Quiz teams', 'Group Type', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(13432, 109897, 1, 1132, '91899', 'Quiz intro video', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+-- issue 13 (session 2): achievements of the demo organisation.
+INSERT INTO Generic_Achievement (Id, MultiId, Name, Description, Value, CDN_Icon_Address, Measure, Target) VALUES
+	(13501, 109897, 'First Gift', 'Give a colleague your first gift', 10, 'first-gift.png', 'gifts_given', 1),
+	(13502, 109897, 'Quiz Rookie', 'Play your first quiz round', 10, 'quiz-rookie.png', 'quiz_rounds', 1),
+	(13503, 109897, 'Century', 'Earn 100 Miles', 20, 'century.png', 'miles_earned', 100);
