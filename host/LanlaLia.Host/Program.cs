@@ -171,7 +171,7 @@ namespace LanlaLia.Host
 					Add(lines, pad + "Button " + button.Text, () => button.SendClicked(), null);
 					return;
 				case Entry entry:
-					Add(lines, pad + "Entry " + entry.Placeholder + ": " + entry.Text, null, t => { entry.Text = t; entry.SendCompleted(); });
+					Add(lines, pad + "Entry " + entry.Placeholder + ": " + entry.Text, null, t => { entry.Focus(); entry.Text = t; entry.SendCompleted(); entry.Unfocus(); });
 					return;
 				case Editor editor:
 					Add(lines, pad + "Editor " + editor.Placeholder + ": " + editor.Text, null, t => editor.Text = t);

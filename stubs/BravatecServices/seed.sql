@@ -541,3 +541,11 @@ INSERT INTO Generic_Achievement (Id, MultiId, Name, Description, Value, CDN_Icon
 	(13501, 109897, 'First Gift', 'Give a colleague your first gift', 10, 'first-gift.png', 'gifts_given', 1),
 	(13502, 109897, 'Quiz Rookie', 'Play your first quiz round', 10, 'quiz-rookie.png', 'quiz_rounds', 1),
 	(13503, 109897, 'Century', 'Earn 100 Miles', 20, 'century.png', 'miles_earned', 100);
+
+-- issue 13 (session 2): the manager leads a quiz team (a team's leader is the user who created it); Sam plays in it.
+INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Id, Create_Date, Amend_Id, Amend_Date) VALUES
+	(13433, 109897, 1, 1026, 'Riverside Rockets', 'Quiz team', 200002, '2024-01-01T00:00:00', 200002, '2024-01-01T00:00:00');
+
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Id, Create_Date, Amend_Id) VALUES
+	(13433, 17, 200002, 2, 1026, 200002, '2024-01-01T00:00:00', 200002),
+	(13433, 17, 200003, 2, 1026, 200002, '2024-01-01T00:00:00', 200002);

@@ -133,5 +133,64 @@ namespace LanlaLia.Tests
 				Assert.True(ShowsMiles(app, 55), app.Screen);
 			}
 		}
+
+		[Fact]
+		public void Achievements_UnlockWhatTheUserHasDone_Once()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenMiles(app, "learner", "learner1");
+				app.Tap("PASSPORT");
+				// the learner has earned 105 Miles: Century unlocks, the others stay locked
+				Assert.True(app.WaitFor(() => app.Current is Achievements && app.Screen.Contains("Quiz Rookie")), app.Screen);
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Unlocked!: Century - Earn 100 Miles")), string.Join("\n", app.Alerts));
+				app.Tap("Century");
+				Assert.True(app.WaitFor(() => app.Current is AchievementIndividual && app.Screen.Contains("Unlocked")), app.Screen);
+				app.Command("back");
+				app.Tap("First Gift");
+				Assert.True(app.WaitFor(() => app.Current is AchievementIndividual && app.Screen.Contains("Locked")), app.Screen);
+				// its 20 points are the learner's, and it is told once
+				Assert.Equal(125L, app.Scalar("SELECT sum(p.Value) FROM Generic_League_Point p JOIN Generic_League_Point_Earner e ON e.Point_Id = p.Id WHERE e.Generic_Configuration_Table_Id = 2 AND e.Parent_Id = 200001"));
+				app.Command("back");
+				app.Command("back");
+				Assert.True(app.WaitFor(() => app.Current is PointsHub), app.Screen);
+				app.Settle();
+				app.Tap("PASSPORT");
+				Assert.True(app.WaitFor(() => app.Current is Achievements && app.Screen.Contains("Quiz Rookie")), app.Screen);
+				app.Settle();
+				Assert.Single(app.Alerts, a => a.StartsWith("Unlocked!"));
+			}
+		}
+
+		[Fact]
+		public void AdminSetsAGiftsMiles_AndGiftsThenGiveTheNewValue()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenMiles(app, "admin", "admin1");
+				// the cog beside the balance
+				app.Command("3");
+				Assert.True(app.WaitFor(() => app.Current is PointManager && app.Screen.Contains("User to User Gift")), app.Screen);
+				app.Tap("Entry : 5", "7");
+				app.Tap("Button SAVE");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Miles have been updated successfully")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.True(app.WaitFor(() => app.Current is PointsHub), app.Screen);
+				// the learner's colleague gifts now give 7
+				app.Tap("Tap: Home");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				app.Tap("Toolbar");
+				app.Tap("Log Out");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen);
+				OpenMiles(app, "learner", "learner1");
+				app.Tap("Button SEND GIFT");
+				Assert.True(app.WaitForText("User to User Gift"), app.Screen);
+				app.Tap("Picker Pick User", "Sam Staff");
+				app.Tap("Picker Pick Reason", "User to User Gift");
+				app.Tap("Entry Give a reason", "Thanks for the help");
+				app.Tap("Button SEND GIFT");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Confirmation"))), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.Contains("Confirmation: You are about to award Sam Staff with 7 Miles for Thanks for the help", app.Alerts);
+			}
+		}
 	}
 }

@@ -2,19 +2,11 @@ using System;
 using System.Linq;
 using Bravatec.Xamarin.Shell;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace LanlaLia.Tests
 {
 	public class QuizTests
 	{
-		readonly ITestOutputHelper output;
-
-		public QuizTests(ITestOutputHelper output)
-		{
-			this.output = output;
-		}
-
 		static void OpenQuiz(AppHarness app, string user, string password)
 		{
 			app.SignIn(user, password);
@@ -25,37 +17,102 @@ namespace LanlaLia.Tests
 			app.Settle();
 		}
 
+		/// <summary>
+		/// QuizHome hooks PLAY NOW up when the answer about the user's team comes in; when that answer beats the page's own
+		/// drawing of the button the hook is lost (the app's own race), and the user opens the quiz again
+		/// </summary>
+		static void PlayNow(AppHarness app)
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.True(app.WaitForText("Think you should be part of the team?"), app.Screen);
+				app.Settle();
+				app.Tap("PLAY NOW");
+				if (app.WaitFor(() => app.Current is QuizChoices && app.Screen.Contains("Button PLAY"), 10))
+					return;
+				app.Command("back");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				app.Tap("Quiz");
+				Assert.True(app.WaitFor(() => app.Current is QuizHome), app.Screen);
+			}
+			Assert.Fail(app.Screen);
+		}
+
+		static void PlayRound(AppHarness app)
+		{
+			app.Tap("Button PLAY");
+			Assert.True(app.WaitFor(() => app.Current is QuizRoundIntro && app.Screen.Contains("Button START")), app.Screen);
+			app.Settle();
+			app.Tap("Button START");
+			Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen);
+			app.Tap("Button NEXT");
+			app.Tap("Button NEXT");
+			Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("Question 1 of 3")), app.Screen);
+			app.Tap("Below 5C");
+			Assert.True(app.WaitForText("Question 2 of 3"), app.Screen);
+			app.Tap("5 seconds");
+			Assert.True(app.WaitForText("Question 3 of 3"), app.Screen);
+			app.Tap("Red");
+			Assert.True(app.WaitFor(() => app.Current is Congratulations), app.Screen);
+		}
+
 		[Fact]
-		public void Explore()
+		public void PlayingARound_ScoresTheRightAnswers_AndStoresTheScore()
 		{
 			using (var app = new AppHarness())
 			{
 				OpenQuiz(app, "learner", "learner1");
-				output.WriteLine(app.Screen);
-				Assert.True(app.WaitForText("Think you should be part of the team?"), app.Screen);
+				PlayNow(app);
+				PlayRound(app);
+				// two of the three answers are right
+				Assert.True(app.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(app.Screen, @"You have scored\.\.\.\s+2\s+points")), app.Screen);
+				Assert.Equal(3L, app.Scalar("SELECT count(*) FROM Generic_SurveyAnswer a JOIN Generic_SurveyAssign s ON s.SurveyAssignId = a.SurveyAssignId WHERE s.MultiUserId = 200001 AND s.SurveyId = 13401"));
+				Assert.Equal(2L, app.Scalar("SELECT sum(p.Value) FROM Generic_League_Point p JOIN Generic_League_Point_Earner e ON e.Point_Id = p.Id AND e.Generic_Configuration_Table_Id = 2 WHERE e.Parent_Id = 200001 AND p.Parent_Id = 13411 AND p.Generic_Configuration_Table_Id = 118"));
+				app.Tap("Button HOME");
+				Assert.True(app.WaitFor(() => app.Current is QuizHome), app.Screen);
+				// the round is marked as played by the learner
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM Generic_Link WHERE Object_Id = 13411 AND Object_Generic_Configuration_Table_Id = 118 AND Generic_Configuration_Key_Id = 1060 AND Link_Id = 200001 AND Link_Generic_Configuration_Table_Id = 2"));
+			}
+		}
+
+		[Fact]
+		public void Leaderboard_AddsTheRoundScoreToThePlayersPoints()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenQuiz(app, "learner", "learner1");
+				PlayNow(app);
+				PlayRound(app);
+				app.Tap("Button HOME");
+				Assert.True(app.WaitFor(() => app.Current is QuizHome), app.Screen);
 				app.Settle();
-				app.Tap("PLAY NOW");
-				Assert.True(app.WaitFor(() => app.Current is QuizChoices && app.Screen.Contains("Button PLAY")), app.Screen);
-				app.Tap("Button PLAY");
-				Assert.True(app.WaitFor(() => app.Current is QuizRoundIntro), app.Screen);
+				app.Tap("LEADERBOARD");
+				Assert.True(app.WaitFor(() => app.Current is QuizLeaderboard), app.Screen);
 				app.Settle();
-				output.WriteLine(app.Screen);
-				app.Tap("Button START");
-				Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen + string.Join("\n", app.Alerts));
-				output.WriteLine(app.Screen);
-				app.Tap("Button NEXT");
-				app.Tap("Button NEXT");
-				Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("fridge")), app.Screen);
-				output.WriteLine(app.Screen);
-				app.Tap("Below 5C");
-				Assert.True(app.WaitForText("hands"), app.Screen);
-				app.Tap("5 seconds");
-				Assert.True(app.WaitForText("raw meat"), app.Screen);
-				app.Tap("Red");
-				Assert.True(app.WaitFor(() => app.Current is Congratulations), app.Screen);
+				// the individual board ("All Points"): 105 Miles and the 2 points of the round
+				app.Command("2");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Item 1 Lucy Learner Riverside 107")), app.Screen);
+				Assert.Contains("Item 2 Sam Staff Riverside", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void TeamLeader_ManagesTheTeamsMembers()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenQuiz(app, "manager", "manager1");
+				Assert.True(app.WaitForText("You are a Team Leader!"), app.Screen);
 				app.Settle();
-				output.WriteLine(app.Screen);
-				output.WriteLine(string.Join("\n", app.Alerts));
+				app.Tap("Riverside Rockets");
+				Assert.True(app.WaitFor(() => app.Current is QuizTeamDetails && app.Screen.Contains("Item Sam Staff")), app.Screen);
+				app.Tap("Manage team members");
+				Assert.True(app.WaitFor(() => app.Current is QuizTeam && app.Screen.Contains("Tom Trainer")), app.Screen);
+				app.Tap("CONFIRM SELECTION");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Your team has been updated")), app.Screen + string.Join("\n", app.Alerts));
+				// the list offers the leader's own site; a member not ticked there (Sam, of Riverside) leaves the team
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Generic_Link WHERE Object_Id = 13433 AND Object_Generic_Configuration_Table_Id = 17 AND Generic_Configuration_Key_Id = 1026 AND Link_Id = 200003") == 0));
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM Generic_Link WHERE Object_Id = 13433 AND Object_Generic_Configuration_Table_Id = 17 AND Generic_Configuration_Key_Id = 1026 AND Link_Id = 200002"));
 			}
 		}
 	}
