@@ -76,6 +76,39 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void ARoundLeftHalfWay_ResumesAtTheNextQuestion_AndScoresTheStoredAnswers()
+		{
+			using (var app = new AppHarness())
+			{
+				OpenQuiz(app, "learner", "learner1");
+				PlayNow(app);
+				app.Tap("Button PLAY");
+				Assert.True(app.WaitFor(() => app.Current is QuizRoundIntro && app.Screen.Contains("Button START")), app.Screen);
+				app.Settle();
+				app.Tap("Button START");
+				Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen);
+				app.Tap("Button NEXT");
+				app.Tap("Button NEXT");
+				Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("Question 1 of 3")), app.Screen);
+				app.Tap("Below 5C");
+				Assert.True(app.WaitForText("Question 2 of 3"), app.Screen);
+				app.Command("back");
+				app.Command("back");
+				Assert.True(app.WaitFor(() => app.Current is QuizRoundIntro && app.Screen.Contains("Button START")), app.Screen);
+				app.Tap("Button START");
+				Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen);
+				app.Tap("Button NEXT");
+				app.Tap("Button NEXT");
+				Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("Question 2 of 3")), app.Screen);
+				app.Tap("20 seconds");
+				Assert.True(app.WaitForText("Question 3 of 3"), app.Screen);
+				app.Tap("Red");
+				// the first answer, given before leaving, counts too
+				Assert.True(app.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(app.Screen, @"You have scored\.\.\.\s+3\s+points")), app.Screen);
+			}
+		}
+
+		[Fact]
 		public void Leaderboard_AddsTheRoundScoreToThePlayersPoints()
 		{
 			using (var app = new AppHarness())
