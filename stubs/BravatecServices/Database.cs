@@ -66,6 +66,8 @@ namespace BravatecServices
                 using (var connection = new SqliteConnection(_connectionString))
                 {
                     connection.Open();
+                    // the uploads' base64 parts become bytes in SQL: unhex(group_concat(hex(base64_decode(part)), ''))
+                    connection.CreateFunction("base64_decode", (string text) => text == null ? null : Convert.FromBase64String(text));
                     using (var transaction = connection.BeginTransaction())
                     using (var command = connection.CreateCommand())
                     {

@@ -1,21 +1,10 @@
 -- reply: value
--- Puts the uploaded parts of a document together (base64 decoded here) and stores the file as documents/<Id>_<FileName>;
+-- Puts the uploaded parts of a document together (each base64 decoded) and stores the file as documents/<Id>_<FileName>;
 -- answers the file's name, or nothing when no part came.
-WITH RECURSIVE
-	data(text) AS (SELECT group_concat(Base64, '') FROM (SELECT Base64 FROM Upload_Parts WHERE Container = 'documents' AND Id = @Id ORDER BY ChunkNo)),
-	quad(i) AS (SELECT 1 UNION ALL SELECT i + 4 FROM quad, data WHERE i + 4 <= length(data.text)),
-	vals(i, c3, c4, v) AS (
-		SELECT i, substr(text, i + 2, 1), substr(text, i + 3, 1),
-			((instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i, 1)) - 1) << 18)
-			| ((instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i + 1, 1)) - 1) << 12)
-			| (max(instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i + 2, 1)) - 1, 0) << 6)
-			| max(instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i + 3, 1)) - 1, 0)
-		FROM quad, data),
-	hex(i, h) AS (SELECT i, substr(printf('%06X', v), 1, CASE WHEN c3 = '=' THEN 2 WHEN c4 = '=' THEN 4 ELSE 6 END) FROM vals)
 INSERT OR REPLACE INTO Blobs (Container, File_Name, Content_Type, Content)
 SELECT 'documents', d.DocumentId || '_' || d.FileName,
 	CASE lower(coalesce(@FileExtension, '')) WHEN 'png' THEN 'image/png' WHEN 'pdf' THEN 'application/pdf' ELSE 'image/jpeg' END,
-	(SELECT unhex(group_concat(h, '')) FROM (SELECT h FROM hex ORDER BY i))
+	(SELECT unhex(group_concat(hex(base64_decode(p)), '')) FROM (SELECT Base64 AS p FROM Upload_Parts WHERE Container = 'documents' AND Id = @Id ORDER BY ChunkNo))
 FROM Documents d
 WHERE d.DocumentId = @Id AND EXISTS (SELECT 1 FROM Upload_Parts WHERE Container = 'documents' AND Id = @Id);
 DELETE FROM Upload_Parts WHERE Container = 'documents' AND Id = @Id;

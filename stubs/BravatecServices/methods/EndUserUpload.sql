@@ -1,23 +1,12 @@
 -- json: Done
 -- reply: value
--- Ends the session user's social learning post: puts the uploaded parts of its file together (base64 decoded here) and stores
+-- Ends the session user's social learning post: puts the uploaded parts of its file together (each base64 decoded) and stores
 -- them as social/<Id>.<FileType>. The post then waits for review, or goes live at once when the author's organisation or
 -- position has configuration key 222 set to 1. Answers true, or false when the post is not the session user's.
-WITH RECURSIVE
-	data(text) AS (SELECT group_concat(Base64, '') FROM (SELECT Base64 FROM Upload_Parts WHERE Container = 'social' AND Id = @Id ORDER BY ChunkNo)),
-	quad(i) AS (SELECT 1 UNION ALL SELECT i + 4 FROM quad, data WHERE i + 4 <= length(data.text)),
-	vals(i, c3, c4, v) AS (
-		SELECT i, substr(text, i + 2, 1), substr(text, i + 3, 1),
-			((instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i, 1)) - 1) << 18)
-			| ((instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i + 1, 1)) - 1) << 12)
-			| (max(instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i + 2, 1)) - 1, 0) << 6)
-			| max(instr('ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/', substr(text, i + 3, 1)) - 1, 0)
-		FROM quad, data),
-	hex(i, h) AS (SELECT i, substr(printf('%06X', v), 1, CASE WHEN c3 = '=' THEN 2 WHEN c4 = '=' THEN 4 ELSE 6 END) FROM vals)
 INSERT OR REPLACE INTO Blobs (Container, File_Name, Content_Type, Content)
 SELECT 'social', u.Id || '.' || u.FileType,
 	CASE u.FileType WHEN 'png' THEN 'image/png' WHEN 'gif' THEN 'image/gif' WHEN 'mp4' THEN 'video/mp4' WHEN 'mov' THEN 'video/quicktime' ELSE 'image/jpeg' END,
-	(SELECT unhex(group_concat(h, '')) FROM (SELECT h FROM hex ORDER BY i))
+	(SELECT unhex(group_concat(hex(base64_decode(p)), '')) FROM (SELECT Base64 AS p FROM Upload_Parts WHERE Container = 'social' AND Id = @Id ORDER BY ChunkNo))
 FROM User_Uploads u JOIN UserSessions s ON s.Session_Guid = @Session AND s.MultiUserId = u.MultiUserId
 WHERE u.Id = @Id AND EXISTS (SELECT 1 FROM Upload_Parts WHERE Container = 'social' AND Id = @Id);
 DELETE FROM Upload_Parts WHERE Container = 'social' AND Id = @Id;
