@@ -204,6 +204,9 @@ namespace LanlaLia.Host
 						var item = cell.BindingContext;
 						var text = string.Join(" ", Texts(cell).Take(4));
 						Add(lines, pad + "Item " + (text == "" ? item?.ToString() : text), () => list.SendItemTapped(item), null);
+						// a switch in the row is flipped on its own, as on a phone (a disabled one does not move)
+						foreach (var toggle in cell is ViewCell viewCell && viewCell.View != null ? Descendants(viewCell.View).OfType<Switch>().Where(w => w.IsVisible) : Enumerable.Empty<Switch>())
+							Add(lines, pad + " Switch " + (toggle.IsToggled ? "on" : "off") + (toggle.IsEnabled ? "" : " (disabled)"), () => { if (toggle.IsEnabled) toggle.IsToggled = !toggle.IsToggled; }, null);
 						// a long press on the row shows its context actions; here they are listed under it
 						foreach (var menuItem in cell.ContextActions)
 							Add(lines, pad + " Action " + menuItem.Text, () => menuItem.Activate(), null);

@@ -141,11 +141,17 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is QuizTeamDetails && app.Screen.Contains("Item Sam Staff")), app.Screen);
 				app.Tap("Manage team members");
 				Assert.True(app.WaitFor(() => app.Current is QuizTeam && app.Screen.Contains("Tom Trainer")), app.Screen);
+				// the leader adds Tom by flipping the switch in his row
+				var lines = app.Screen.Split('\n');
+				var tomsSwitch = System.Text.RegularExpressions.Regex.Match(lines[Array.FindIndex(lines, l => l.Contains("Item Tom Trainer")) + 1], @"^\[(\d+)\] +Switch off");
+				Assert.True(tomsSwitch.Success, app.Screen);
+				app.Command(tomsSwitch.Groups[1].Value);
 				app.Tap("CONFIRM SELECTION");
 				Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Your team has been updated")), app.Screen + string.Join("\n", app.Alerts));
 				// the list offers the leader's own site; a member not ticked there (Sam, of Riverside) leaves the team
 				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Generic_Link WHERE Object_Id = 13433 AND Object_Generic_Configuration_Table_Id = 17 AND Generic_Configuration_Key_Id = 1026 AND Link_Id = 200003") == 0));
 				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM Generic_Link WHERE Object_Id = 13433 AND Object_Generic_Configuration_Table_Id = 17 AND Generic_Configuration_Key_Id = 1026 AND Link_Id = 200002"));
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM Generic_Link WHERE Object_Id = 13433 AND Object_Generic_Configuration_Table_Id = 17 AND Generic_Configuration_Key_Id = 1026 AND Link_Id = 200005"));
 			}
 		}
 	}
