@@ -144,7 +144,8 @@ namespace LanlaLia.Host
 
 		static void Walk(Element element, List<string> lines, int depth)
 		{
-			if (element is VisualElement visual && !visual.IsVisible)
+			// a hidden picker that has focus is shown: its dialog is open
+			if (element is VisualElement visual && !visual.IsVisible && !visual.IsFocused)
 				return;
 			var pad = new string(' ', Math.Min(depth, 8));
 			var tap = element is View view ? view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() : null;
@@ -158,6 +159,9 @@ namespace LanlaLia.Host
 				// what can be tapped inside it on its own (a check box in a tappable row)
 				foreach (var inner in element.LogicalChildren.SelectMany(Descendants).OfType<View>().Where(v => v.IsVisible && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
 					Add(lines, pad + " Tap: " + (string.Join(" ", Texts(inner).Take(4)) is string t && t != "" ? t : inner.GetType().Name), () => inner.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(inner), null);
+				// and what can be typed or picked inside it (an entry takes its own touches; a picker once its dialog is open)
+				foreach (var input in element.LogicalChildren.SelectMany(Descendants).Where(e => e is InputView || e is Picker || e is DatePicker || e is TimePicker))
+					Walk(input, lines, depth + 1);
 				return;
 			}
 			switch (element)
@@ -178,13 +182,13 @@ namespace LanlaLia.Host
 					return;
 				case Picker picker:
 					Add(lines, pad + "Picker " + picker.Title + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + " {" + string.Join(" | ", picker.Items) + "}", null,
-						t => picker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : picker.Items.IndexOf(t));
+						t => { picker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : picker.Items.IndexOf(t); picker.Unfocus(); });
 					return;
 				case DatePicker date:
-					Add(lines, pad + "Date " + date.Date.ToString("yyyy-MM-dd"), null, t => date.Date = DateTime.Parse(t));
+					Add(lines, pad + "Date " + date.Date.ToString("yyyy-MM-dd"), null, t => { date.Date = DateTime.Parse(t); date.Unfocus(); });
 					return;
 				case TimePicker time:
-					Add(lines, pad + "Time " + time.Time, null, t => time.Time = TimeSpan.Parse(t));
+					Add(lines, pad + "Time " + time.Time, null, t => { time.Time = TimeSpan.Parse(t); time.Unfocus(); });
 					return;
 				case Switch toggle:
 					Add(lines, pad + "Switch " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = !toggle.IsToggled, null);

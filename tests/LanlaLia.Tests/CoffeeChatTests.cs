@@ -60,18 +60,19 @@ namespace LanlaLia.Tests
 				app.Tap("Entry Search...", "Mark");
 				Assert.True(app.WaitForText("Item Mark Manager"), app.Screen);
 				app.Tap("Item Mark Manager");
+				// as on a phone: a row's tap opens its date, time or topic dialog, or shows its entry; 10:15 on the day the manager's chat with the learner starts at 10:00
+				app.Tap("Tap: Date:");
+				app.Tap("Date " + DateTime.Today.ToString("yyyy-MM-dd"), DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"));
+				app.Tap("Tap: Proposed Start Time:");
+				app.Tap("Time 00:00:00", "10:15");
+				app.Tap("Tap: Proposed End Time:");
+				app.Tap("Time 00:00:00", "10:45");
+				app.Tap("Tap: Topic:");
+				Assert.True(app.WaitForText("Training"), app.Screen);
+				app.Tap("Picker :", "Training");
 				app.Tap("Tap: Location:");
-
-				// what the device's date, time and topic dialogs set: 10:15 on the day the manager's chat with the learner starts at 10:00
-				var tree = Screens.Tree(app.Current).ToList();
-				var topics = tree.OfType<Picker>().First(p => p.ItemDisplayBinding != null);
-				Assert.True(app.WaitFor(() => topics.Items.Contains("Training")), app.Screen);
-				tree.OfType<DatePicker>().First().Date = DateTime.Today.AddDays(3);
-				tree.OfType<TimePicker>().First().Time = new TimeSpan(10, 15, 0);
-				tree.OfType<TimePicker>().Last().Time = new TimeSpan(10, 45, 0);
-				topics.SelectedIndex = topics.Items.IndexOf("Training");
-				tree.OfType<Editor>().First().Text = "About the allergen course";
-				tree.OfType<Entry>().First(e => e.Placeholder != "Search..." && e.Placeholder != "Other...").Text = "Canteen";
+				app.Tap("Entry :", "Canteen");
+				app.Tap("Editor", "About the allergen course");
 
 				// "Change Date/Time" sends nothing
 				app.Tap("Button Send Request");

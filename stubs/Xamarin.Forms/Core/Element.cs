@@ -133,7 +133,8 @@ namespace Xamarin.Forms
         {
             if (IsFocused)
                 return true;
-            if (!IsEnabled || !IsVisible)
+            // a hidden picker still opens its dialog on a phone; a hidden entry takes no focus
+            if (!IsEnabled || !IsVisible && !(this is Picker || this is DatePicker || this is TimePicker))
                 return false;
             IsFocused = true;
             Focused?.Invoke(this, new FocusEventArgs(this, true));
