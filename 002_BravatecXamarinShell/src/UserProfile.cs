@@ -489,7 +489,7 @@ namespace Bravatec.Xamarin.Shell
         {
             DataManager.DataAccess.CallMIRIVO(DataManager.SessionId, "campusbadges", new List<Param>
             {
-                new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+                new Param("MultiUserId", ProfileId),
                 new Param("DataSetNames", "result")
             }, (res) => 
             {
