@@ -160,6 +160,8 @@ namespace LanlaLia.Tests
 				Assert.Contains("Checkbox on", boxes[0]);
 				Assert.Contains("Checkbox off", boxes[2]);
 				app.Command(Regex.Match(boxes[2], @"^\[(\d+)\]").Groups[1].Value);
+				// the register opened again reads the bookings back: only once the server has stored the tick
+				Assert.True(app.WaitFor(() => app.Scalar("SELECT Passed FROM EventBookings WHERE EventBookingId = 504") is long passed && passed == 1), app.Screen);
 				app.Command("back");
 				app.Tap("Item 10:00 Food Safety Workshop");
 				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ElementAtOrDefault(2)?.Contains("Checkbox on") == true), app.Screen);
