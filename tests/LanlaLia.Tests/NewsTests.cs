@@ -48,7 +48,8 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("Looking forward to cooking in it!"), app.Screen);
 				app.Tap("Editor Write a comment", "Great news");
 				app.Tap("Button");
-				Assert.True(app.WaitForText("Great news"), app.Screen);
+				// the comment is listed (not only typed in the editor) once the server has it
+				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Any(l => l.Trim() == "Great news")), app.Screen);
 				Program.Command("back");
 				Program.Command("back");
 				Assert.True(app.WaitForMenu());
