@@ -38,16 +38,24 @@ namespace LanlaLia.Tests
 			Assert.Fail(app.Screen);
 		}
 
+		/// <summary>
+		/// From the round's intro through its videos to the given question
+		/// </summary>
+		static void StartRound(AppHarness app, int question)
+		{
+			app.Tap("Button START");
+			Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen);
+			app.Tap("Button NEXT");
+			app.Tap("Button NEXT");
+			Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("Question " + question + " of 3")), app.Screen);
+		}
+
 		static void PlayRound(AppHarness app)
 		{
 			app.Tap("Button PLAY");
 			Assert.True(app.WaitFor(() => app.Current is QuizRoundIntro && app.Screen.Contains("Button START")), app.Screen);
 			app.Settle();
-			app.Tap("Button START");
-			Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen);
-			app.Tap("Button NEXT");
-			app.Tap("Button NEXT");
-			Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("Question 1 of 3")), app.Screen);
+			StartRound(app, 1);
 			app.Tap("Below 5C");
 			Assert.True(app.WaitForText("Question 2 of 3"), app.Screen);
 			app.Tap("5 seconds");
@@ -85,21 +93,13 @@ namespace LanlaLia.Tests
 				app.Tap("Button PLAY");
 				Assert.True(app.WaitFor(() => app.Current is QuizRoundIntro && app.Screen.Contains("Button START")), app.Screen);
 				app.Settle();
-				app.Tap("Button START");
-				Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen);
-				app.Tap("Button NEXT");
-				app.Tap("Button NEXT");
-				Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("Question 1 of 3")), app.Screen);
+				StartRound(app, 1);
 				app.Tap("Below 5C");
 				Assert.True(app.WaitForText("Question 2 of 3"), app.Screen);
 				app.Command("back");
 				app.Command("back");
 				Assert.True(app.WaitFor(() => app.Current is QuizRoundIntro && app.Screen.Contains("Button START")), app.Screen);
-				app.Tap("Button START");
-				Assert.True(app.WaitFor(() => app.Current is QuizIntroVideo), app.Screen);
-				app.Tap("Button NEXT");
-				app.Tap("Button NEXT");
-				Assert.True(app.WaitFor(() => app.Current is QuizSurveyQuestion && app.Screen.Contains("Question 2 of 3")), app.Screen);
+				StartRound(app, 2);
 				app.Tap("20 seconds");
 				Assert.True(app.WaitForText("Question 3 of 3"), app.Screen);
 				app.Tap("Red");
