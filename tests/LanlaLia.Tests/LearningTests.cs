@@ -8,7 +8,7 @@ namespace LanlaLia.Tests
 {
 	public class LearningTests
 	{
-		static AppHarness SignedIn(string user, string password)
+		internal static AppHarness SignedIn(string user, string password)
 		{
 			var app = new AppHarness();
 			app.SignIn(user, password);
@@ -16,7 +16,7 @@ namespace LanlaLia.Tests
 			return app;
 		}
 
-		static void OpenTile(AppHarness app, string tile)
+		internal static void OpenTile(AppHarness app, string tile)
 		{
 			Assert.True(app.WaitForText("Tap: " + tile), app.Screen);
 			app.WaitFor(() => false, 1);

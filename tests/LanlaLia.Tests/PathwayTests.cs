@@ -3,26 +3,12 @@ using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell;
 using Xamarin.Forms;
 using Xunit;
+using static LanlaLia.Tests.LearningTests;
 
 namespace LanlaLia.Tests
 {
 	public class PathwayTests
 	{
-		static AppHarness SignedIn(string user, string password)
-		{
-			var app = new AppHarness();
-			app.SignIn(user, password);
-			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
-			return app;
-		}
-
-		static void OpenTile(AppHarness app, string tile)
-		{
-			Assert.True(app.WaitForText("Tap: " + tile), app.Screen);
-			app.WaitFor(() => false, 1);
-			app.Tap("Tap: " + tile);
-		}
-
 		/// <summary>
 		/// Taps the first numbered element at or after the line showing the text (a tile's tappable box follows its label)
 		/// </summary>
