@@ -167,7 +167,7 @@ namespace LanlaLia.Host
 			switch (element)
 			{
 				case Label label:
-					var labelText = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+					var labelText = ShownText(label);
 					if (!string.IsNullOrWhiteSpace(labelText))
 						lines.Add(pad + labelText.Trim());
 					return;
@@ -260,13 +260,18 @@ namespace LanlaLia.Host
 					yield return inner;
 		}
 
+		/// <summary>
+		/// What a label shows: its formatted text's spans, else its text
+		/// </summary>
+		static string ShownText(Label label) => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+
 		static IEnumerable<string> Texts(Element element)
 		{
 			if (element is VisualElement visual && !visual.IsVisible)
 				yield break;
 			if (element is Label label)
 			{
-				var labelText = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+				var labelText = ShownText(label);
 				if (!string.IsNullOrWhiteSpace(labelText))
 					yield return labelText.Trim();
 			}
