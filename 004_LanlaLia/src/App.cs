@@ -46,7 +46,7 @@ namespace LanlaLia
             else
             {
                 var pg = MainPage as Login;
-				Bravatec.Xamarin.Forms.Menu.Menu menu = null;
+				Bravatec.Xamarin.Forms.Menu.Menu menu = (MainPage as NavigationPage)?.RootPage as Bravatec.Xamarin.Forms.Menu.Menu;
 
 				if (pg != null && pg.Navigation.ModalStack.Count > 0)
 				{

@@ -75,7 +75,12 @@ namespace LanlaLia.Host
 
 		public string LoadPassword(string Username) => Load("password:" + Username);
 
-		public string InternetConnectionStatus() => "wifi";
+		/// <summary>
+		/// The device's connection as the Android head reported it: "no connection", "wifi" or "cellular"
+		/// </summary>
+		public string Connection = "wifi";
+
+		public string InternetConnectionStatus() => Connection;
 
 		public void SetSleepMode(bool On)
 		{

@@ -151,17 +151,19 @@ namespace LanlaLia.Host
 			var tap = element is View view ? view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() : null;
 			if (tap != null)
 			{
-				var text = element is Bravatec.Xamarin.Forms.Controls.Checkbox box ? "Checkbox " + (box.IsChecked ? "on" : "off") : string.Join(" ", Texts(element).Take(4));
 				// a picker that is also tapped (to explain why it is disabled) can still be picked from
 				var tappedPicker = element as Picker;
-				Add(lines, pad + "Tap: " + (text == "" ? element.GetType().Name : text) + (tappedPicker != null ? " {" + string.Join(" | ", tappedPicker.Items) + "}" : ""), () => tap.SendTapped((View)element),
+				Add(lines, pad + "Tap: " + TapText((View)element) + Disabled((View)element) + (tappedPicker != null ? " {" + string.Join(" | ", tappedPicker.Items) + "}" : ""), () => tap.SendTapped((View)element),
 					tappedPicker == null ? null : t => tappedPicker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : tappedPicker.Items.IndexOf(t));
-				// what can be tapped inside it on its own (a check box in a tappable row)
-				foreach (var inner in element.LogicalChildren.SelectMany(Descendants).OfType<View>().Where(v => v.IsVisible && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
-					Add(lines, pad + " Tap: " + (string.Join(" ", Texts(inner).Take(4)) is string t && t != "" ? t : inner.GetType().Name), () => inner.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(inner), null);
-				// and what can be typed or picked inside it (an entry takes its own touches; a picker once its dialog is open)
-				foreach (var input in element.LogicalChildren.SelectMany(Descendants).Where(e => e is InputView || e is Picker || e is DatePicker || e is TimePicker))
-					Walk(input, lines, depth + 1);
+				// what takes its own touches inside it, in its order: a check box or button in a tappable row, an entry,
+				// a picker once its dialog is open
+				foreach (var inner in element.LogicalChildren.SelectMany(Descendants))
+				{
+					if (inner is Button || inner is InputView || inner is Picker || inner is DatePicker || inner is TimePicker)
+						Walk(inner, lines, depth + 1);
+					else if (inner is View innerView && innerView.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+						Add(lines, pad + " Tap: " + TapText(innerView) + Disabled(innerView), () => innerView.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(innerView), null);
+				}
 				return;
 			}
 			switch (element)
@@ -172,31 +174,32 @@ namespace LanlaLia.Host
 						lines.Add(pad + labelText.Trim());
 					return;
 				case Button button:
-					Add(lines, pad + "Button " + button.Text, () => button.SendClicked(), null);
+					Add(lines, pad + "Button " + button.Text + Disabled(button), () => button.SendClicked(), null);
 					return;
 				case Entry entry:
-					Add(lines, pad + "Entry " + entry.Placeholder + ": " + entry.Text, null, t => { entry.Focus(); entry.Text = t; entry.SendCompleted(); entry.Unfocus(); });
+					Add(lines, pad + "Entry " + entry.Placeholder + ": " + entry.Text + Disabled(entry), null, t => { if (entry.Focus()) { entry.Text = t; entry.SendCompleted(); entry.Unfocus(); } });
 					return;
 				case Editor editor:
-					Add(lines, pad + "Editor " + editor.Placeholder + ": " + editor.Text, null, t => editor.Text = t);
+					Add(lines, pad + "Editor " + editor.Placeholder + ": " + editor.Text + Disabled(editor), null, t => { if (editor.IsEnabled) editor.Text = t; });
 					return;
 				case Picker picker:
-					Add(lines, pad + "Picker " + picker.Title + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + " {" + string.Join(" | ", picker.Items) + "}", null,
-						t => { picker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : picker.Items.IndexOf(t); picker.Unfocus(); });
+					Add(lines, pad + "Picker " + picker.Title + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + " {" + string.Join(" | ", picker.Items) + "}" + Disabled(picker), null,
+						t => { if (!picker.IsEnabled) return; picker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : picker.Items.IndexOf(t); picker.Unfocus(); });
 					return;
 				case DatePicker date:
-					Add(lines, pad + "Date " + date.Date.ToString("yyyy-MM-dd"), null, t => { date.Date = DateTime.Parse(t); date.Unfocus(); });
+					Add(lines, pad + "Date " + date.Date.ToString("yyyy-MM-dd") + Disabled(date), null, t => { if (!date.IsEnabled || !DateTime.TryParse(t, out var day)) return; date.Date = day; date.Unfocus(); });
 					return;
 				case TimePicker time:
-					Add(lines, pad + "Time " + time.Time, null, t => { time.Time = TimeSpan.Parse(t); time.Unfocus(); });
+					Add(lines, pad + "Time " + time.Time + Disabled(time), null, t => { if (!time.IsEnabled || !TimeSpan.TryParse(t, out var clock)) return; time.Time = clock; time.Unfocus(); });
 					return;
 				case Switch toggle:
-					Add(lines, pad + "Switch " + (toggle.IsToggled ? "on" : "off"), () => toggle.IsToggled = !toggle.IsToggled, null);
+					Add(lines, pad + "Switch " + (toggle.IsToggled ? "on" : "off") + Disabled(toggle), () => { if (toggle.IsEnabled) toggle.IsToggled = !toggle.IsToggled; }, null);
 					return;
 				case WebView web:
 					shownWebView = web;
 					var url = (web.Source as UrlWebViewSource)?.Url;
-					if (url != null && new Uri(url).Host.StartsWith("account"))
+					// an address typed with a slip is not absolute: the page shows it, as a phone shows its error page
+					if (Uri.TryCreate(url, UriKind.Absolute, out var address) && address.Host.StartsWith("account"))
 						Add(lines, pad + "Account page " + url + " (type the form's fields, e.g. username password)", null, t => SubmitAccountPage(web, url, t));
 					else
 						Add(lines, pad + "Web page " + (url ?? "(html)"), null, t => web.NavigateTo(t));
@@ -210,7 +213,10 @@ namespace LanlaLia.Host
 						Add(lines, pad + "Item " + (text == "" ? item?.ToString() : text), () => list.SendItemTapped(item), null);
 						// a switch in the row is flipped on its own, as on a phone (a disabled one does not move)
 						foreach (var toggle in cell is ViewCell viewCell && viewCell.View != null ? Descendants(viewCell.View).OfType<Switch>().Where(w => w.IsVisible) : Enumerable.Empty<Switch>())
-							Add(lines, pad + " Switch " + (toggle.IsToggled ? "on" : "off") + (toggle.IsEnabled ? "" : " (disabled)"), () => { if (toggle.IsEnabled) toggle.IsToggled = !toggle.IsToggled; }, null);
+							Add(lines, pad + " Switch " + (toggle.IsToggled ? "on" : "off") + Disabled(toggle), () => { if (toggle.IsEnabled) toggle.IsToggled = !toggle.IsToggled; }, null);
+						// and so is its check box, with all that its tap does
+						foreach (var box in cell is ViewCell boxCell && boxCell.View != null ? Descendants(boxCell.View).OfType<Bravatec.Xamarin.Forms.Controls.Checkbox>().Where(w => w.IsVisible) : Enumerable.Empty<Bravatec.Xamarin.Forms.Controls.Checkbox>())
+							Add(lines, pad + " " + TapText(box) + Disabled(box), () => { foreach (var boxTap in box.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) boxTap.SendTapped(box); }, null);
 						// a long press on the row shows its context actions; here they are listed under it
 						foreach (var menuItem in cell.ContextActions)
 							Add(lines, pad + " Action " + menuItem.Text, () => menuItem.Activate(), null);
@@ -252,6 +258,9 @@ namespace LanlaLia.Host
 
 		static IEnumerable<Element> Descendants(Element element)
 		{
+			// what is hidden is not on the screen (a hidden picker that has focus shows its dialog)
+			if (element is VisualElement visual && !visual.IsVisible && !visual.IsFocused)
+				yield break;
 			yield return element;
 			if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
 				yield break;
@@ -259,6 +268,22 @@ namespace LanlaLia.Host
 				foreach (var inner in Descendants(child))
 					yield return inner;
 		}
+
+		/// <summary>
+		/// What a tappable view shows: a check box its state, else its first texts, else its kind
+		/// </summary>
+		static string TapText(View view)
+		{
+			if (view is Bravatec.Xamarin.Forms.Controls.Checkbox box)
+				return "Checkbox " + (box.IsChecked ? "on" : "off");
+			var text = string.Join(" ", Texts(view).Take(4));
+			return text == "" ? view.GetType().Name : text;
+		}
+
+		/// <summary>
+		/// A disabled control is greyed on a phone; here it says so
+		/// </summary>
+		static string Disabled(VisualElement element) => element.IsEnabled ? "" : " (disabled)";
 
 		/// <summary>
 		/// What a label shows: its formatted text's spans, else its text
@@ -294,7 +319,7 @@ namespace LanlaLia.Host
 		};
 
 		/// <summary>
-		/// A number taps; a number and text types or picks; back; open URL; sleep; resume
+		/// A number taps; a number and text types or picks; back; open URL; sleep; resume; offline; online
 		/// </summary>
 		public static void Command(string line)
 		{
@@ -308,18 +333,17 @@ namespace LanlaLia.Host
 			{
 				if (shownWebView != null)
 					shownWebView.NavigateTo(parts[1]);
+				else if (Uri.TryCreate(parts[1], UriKind.Absolute, out var uri))
+					Device.OpenUri(uri);
 				else
-					Device.OpenUri(new Uri(parts[1]));
+					Console.WriteLine("(not an address: " + parts[1] + ")");
 			}
 			else if (parts[0] == "sleep")
 				Application.Current.SendSleep();
 			else if (parts[0] == "resume")
-			{
 				Application.Current.SendResume();
-				// As the Android head did: a push notification tapped while asleep opens its page
-				if (Bravatec.Xamarin.Forms.Menu.Menu.DataManager is Bravatec.Xamarin.Shell.DataManager dataManager)
-					dataManager.HandlePushNotificationSuppliedInfo();
-			}
+			else if (parts[0] == "offline" || parts[0] == "online" && (parts.Length == 1 || parts[1] == "wifi" || parts[1] == "cellular"))
+				Connect(parts[0] == "offline" ? "no connection" : parts.Length == 2 ? parts[1] : "wifi");
 			else if (parts[0] == "push" && parts.Length == 2 && parts[1].Split(' ') is var push && push.Length == 2 && PushKeys.ContainsKey(push[0]))
 				DependencyService.Get<ISettingsManager>().Save(PushKeys[push[0]], push[1]);
 			else if (int.TryParse(parts[0], out int n) && n >= 1 && n <= actions.Count)
@@ -333,7 +357,19 @@ namespace LanlaLia.Host
 					action.type("");
 			}
 			else
-				Console.WriteLine("(commands: a number taps, a number and text types or picks, back, open URL, sleep, push message|news|upload|approved ID, resume, quit)");
+				Console.WriteLine("(commands: a number taps, a number and text types or picks, back, open URL, sleep, push message|news|upload|approved ID, resume, offline, online [wifi|cellular], quit)");
+		}
+
+		/// <summary>
+		/// The device loses or finds its connection: what the Android head's connectivity receiver did
+		/// </summary>
+		static void Connect(string status)
+		{
+			var settings = (SettingsManager)DependencyService.Get<ISettingsManager>();
+			var old = settings.Connection;
+			settings.Connection = status;
+			if (old != status && Bravatec.Xamarin.Forms.Menu.Menu.DataManager is Bravatec.Xamarin.Shell.DataManager dataManager)
+				dataManager.NetworkManager.OnNetworkStatusChange(settings, new NetworkStatusChangeEventArgs { OldStatus = old, NewStatus = status });
 		}
 	}
 }

@@ -24,7 +24,14 @@ namespace LanlaLia.Tests
 				Assert.Contains("Tap: Messages 1", app.Screen);
 				Assert.Contains("Summer rota published", app.Screen);
 				app.Tap("Tap: Stats");
+				// Home shown again counts its bubbles again: each badge is shown once, on its tile and in the sidebar
+				Assert.True(app.WaitFor(() => app.Current is Stats), app.Screen);
+				app.Command("back");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				app.Settle();
+				Assert.Contains("Tap: Messages 1\n", app.Screen + "\n");
 				app.Tap("Toolbar");
+				Assert.Contains("Item Messages 1\n", app.Screen + "\n");
 				app.Tap("Item Help");
 				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Activity_Log WHERE User_Id = 200001 AND Description IN ('Menu Button - Stats', 'Menu Button - Help')") == 2));
 			}

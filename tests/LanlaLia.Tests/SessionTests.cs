@@ -30,9 +30,31 @@ namespace LanlaLia.Tests
 				app.SignIn("learner", "learner1");
 				Assert.True(app.WaitForMenu());
 				app.Command("sleep");
-				app.Command("push message 1");
+				app.Command("push message 701");
 				app.Command("resume");
-				Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen);
+				// App.OnResume finds the menu and opens the message itself: the host only resumes the app
+				Assert.True(app.WaitFor(() => app.Current is MessagesView), app.Screen);
+				Assert.True(app.WaitForText("03 May 14:15"), app.Screen);
+			}
+		}
+
+		[Fact]
+		public void ALostConnection_Warns_AndAFoundOne_LeadsBackToSignIn()
+		{
+			using (var app = new AppHarness())
+			{
+				app.SignIn("learner", "learner1");
+				Assert.True(app.WaitForMenu());
+				app.Settle();
+				app.Command("offline");
+				Assert.True(app.WaitFor(() => app.Alerts.Exists(a => a.StartsWith("Connection changed"))), string.Join("\n", app.Alerts));
+				// the app asks the device: a page that needs the server is not opened
+				app.Tap("Tap: Profile");
+				Assert.True(app.WaitFor(() => app.Alerts.Exists(a => a.StartsWith("No internet connection available"))), string.Join("\n", app.Alerts));
+				Assert.True(app.Current is Bravatec.Xamarin.Forms.Menu.Menu, app.Screen);
+				app.Command("online");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains(app.Alerts, a => a.StartsWith("Connection found"));
 			}
 		}
 	}

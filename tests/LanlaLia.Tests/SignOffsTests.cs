@@ -95,7 +95,14 @@ namespace LanlaLia.Tests
 				SignInToMenu(app, "learner", "learner1");
 				OpenMyGroup(app, "Kitchen Induction");
 
-				// Fire exits shown: its comments icon, then sign-off, then not applicable
+				// Fire exits shown: its comments icon opens the comment, saved once something is typed
+				TapAfter(app, "Kitchen Induction", "CachedImageExtended");
+				Assert.True(app.WaitForText("Button Save (disabled)"), app.Screen);
+				app.Tap("Editor", "Shown on day one");
+				app.Tap("Button Save");
+				Assert.True(app.WaitFor(() => (string)Query(db, "SELECT EmployeeComments FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8001") == "Shown on day one"), app.Screen);
+
+				// then sign-off, then not applicable
 				TapAfter(app, "Kitchen Induction", "Checkbox", 1);
 				Assert.True(app.WaitFor(() => Query(db, "SELECT SelfAuthDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8001") is string), app.Screen);
 				TapAfter(app, "Kitchen Induction", "Checkbox", 2);
@@ -145,6 +152,17 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => (long?)Query(db, "SELECT AuthorisedById FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8011") == 200002), app.Screen);
 				TapAfter(app, "Fire exits shown", "Checkbox");
 				Assert.True(app.WaitFor(() => Query(db, "SELECT AuthorisedById FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8011") == null), app.Screen);
+
+				// the nested group's item takes the manager's comment
+				app.Tap("Tap: Authorise Group Opening Checks");
+				Assert.True(app.WaitForText("Fridge temperatures logged"), app.Screen);
+				TapAfter(app, "Fridge temperatures logged", "CachedImageExtended");
+				Assert.True(app.WaitForText("Button Save (disabled)"), app.Screen);
+				app.Tap("Editor", "Logged at seven");
+				app.Tap("Button Save");
+				Assert.True(app.WaitFor(() => (string)Query(db, "SELECT Comments FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8014") == "Logged at seven"), app.Screen);
+				app.Command("back");
+				Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
 
 				// the nested group at once
 				TapAfter(app, "Authorise Group Opening Checks", "Checkbox");

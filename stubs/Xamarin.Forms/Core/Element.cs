@@ -201,6 +201,9 @@ namespace Xamarin.Forms
 
         internal void ChildAdded(Element child)
         {
+            // a view added to another layout leaves the one that held it, as on a phone
+            if (child.Parent is Layout old && old != this && child is View view)
+                old.ChildViews?.Remove(view);
             child.Parent = this;
             var v = child as VisualElement;
             if (v != null)
@@ -258,6 +261,9 @@ namespace Xamarin.Forms
 
         protected override void InsertItem(int index, T item)
         {
+            // a layout holds a view once: adding one it holds leaves it where it is
+            if (Contains(item))
+                return;
             base.InsertItem(index, item);
             var e = item as Element;
             if (e != null)

@@ -95,8 +95,9 @@ namespace Xamarin.Forms
         {
             get
             {
+                // a content taken into another layout is shown there, not here
                 var c = Content;
-                return c == null ? base.LogicalChildren : new Element[] { c }.Concat(base.LogicalChildren);
+                return c == null || c.Parent != this ? base.LogicalChildren : new Element[] { c }.Concat(base.LogicalChildren);
             }
         }
     }
@@ -181,8 +182,9 @@ namespace Xamarin.Forms
         {
             get
             {
+                // a content taken into another layout is shown there, not here
                 var c = Content;
-                return c == null ? base.LogicalChildren : new Element[] { c }.Concat(base.LogicalChildren);
+                return c == null || c.Parent != this ? base.LogicalChildren : new Element[] { c }.Concat(base.LogicalChildren);
             }
         }
 

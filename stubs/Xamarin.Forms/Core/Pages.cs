@@ -202,6 +202,11 @@ namespace Xamarin.Forms
             get { return stack.Count == 0 ? null : stack[stack.Count - 1]; }
         }
 
+        public Page RootPage
+        {
+            get { return stack.Count == 0 ? null : stack[0]; }
+        }
+
         internal IReadOnlyList<Page> Stack
         {
             get { return stack.AsReadOnly(); }
