@@ -105,8 +105,6 @@ namespace LanlaLia.Host
 				{
 					if (page is NavigationPage nav && nav.CurrentPage != null)
 						page = nav.CurrentPage;
-					else if (page is MultiPage<Page> multi && multi.CurrentPage != null)
-						page = multi.CurrentPage;
 					else
 						return page;
 				}
@@ -153,7 +151,7 @@ namespace LanlaLia.Host
 			{
 				// a picker that is also tapped (to explain why it is disabled) can still be picked from
 				var tappedPicker = element as Picker;
-				Add(lines, pad + "Tap: " + TapText((View)element) + Disabled((View)element) + (tappedPicker != null ? " {" + string.Join(" | ", tappedPicker.Items) + "}" : ""), () => tap.SendTapped((View)element),
+				Add(lines, pad + "Tap: " + TapText((View)element) + Disabled((View)element) + (tappedPicker != null ? " {" + string.Join(" | ", tappedPicker.Items) + "}" : ""), () => TapAll((View)element),
 					tappedPicker == null ? null : t => tappedPicker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : tappedPicker.Items.IndexOf(t));
 				// what takes its own touches inside it, in its order: a check box or button in a tappable row, an entry,
 				// a picker once its dialog is open
@@ -162,7 +160,7 @@ namespace LanlaLia.Host
 					if (inner is Button || inner is InputView || inner is Picker || inner is DatePicker || inner is TimePicker)
 						Walk(inner, lines, depth + 1);
 					else if (inner is View innerView && innerView.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-						Add(lines, pad + " Tap: " + TapText(innerView) + Disabled(innerView), () => innerView.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(innerView), null);
+						Add(lines, pad + " Tap: " + TapText(innerView) + Disabled(innerView), () => TapAll(innerView), null);
 				}
 				return;
 			}
@@ -216,14 +214,15 @@ namespace LanlaLia.Host
 							Add(lines, pad + " Switch " + (toggle.IsToggled ? "on" : "off") + Disabled(toggle), () => { if (toggle.IsEnabled) toggle.IsToggled = !toggle.IsToggled; }, null);
 						// and so is its check box, with all that its tap does
 						foreach (var box in cell is ViewCell boxCell && boxCell.View != null ? Descendants(boxCell.View).OfType<Bravatec.Xamarin.Forms.Controls.Checkbox>().Where(w => w.IsVisible) : Enumerable.Empty<Bravatec.Xamarin.Forms.Controls.Checkbox>())
-							Add(lines, pad + " " + TapText(box) + Disabled(box), () => { foreach (var boxTap in box.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) boxTap.SendTapped(box); }, null);
+							Add(lines, pad + " " + TapText(box) + Disabled(box), () => TapAll(box), null);
 						// a long press on the row shows its context actions; here they are listed under it
 						foreach (var menuItem in cell.ContextActions)
 							Add(lines, pad + " Action " + menuItem.Text, () => menuItem.Activate(), null);
 					}
 					return;
 			}
-			foreach (var child in element.LogicalChildren)
+			// of a carousel only its current page shows
+			foreach (var child in element is CarouselPage carousel ? carousel.Children.Where(c => c == carousel.CurrentPage) : element.LogicalChildren)
 				Walk(child, lines, depth + 1);
 		}
 
@@ -267,6 +266,15 @@ namespace LanlaLia.Host
 			foreach (var child in element.LogicalChildren)
 				foreach (var inner in Descendants(child))
 					yield return inner;
+		}
+
+		/// <summary>
+		/// A tap on a view fires each of its tap recognizers, as on a phone
+		/// </summary>
+		static void TapAll(View view)
+		{
+			foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+				tap.SendTapped(view);
 		}
 
 		/// <summary>
@@ -319,7 +327,7 @@ namespace LanlaLia.Host
 		};
 
 		/// <summary>
-		/// A number taps; a number and text types or picks; back; open URL; sleep; resume; offline; online
+		/// A number taps; a number and text types or picks; back; open URL; swipe; sleep; resume; offline; online
 		/// </summary>
 		public static void Command(string line)
 		{
@@ -337,6 +345,13 @@ namespace LanlaLia.Host
 					Device.OpenUri(uri);
 				else
 					Console.WriteLine("(not an address: " + parts[1] + ")");
+			}
+			else if ((line == "swipe left" || line == "swipe right") && CurrentPage is CarouselPage carousel)
+			{
+				// a carousel's next (left) or previous (right) page
+				var i = carousel.Children.IndexOf(carousel.CurrentPage) + (line == "swipe left" ? 1 : -1);
+				if (i >= 0 && i < carousel.Children.Count)
+					carousel.CurrentPage = carousel.Children[i];
 			}
 			else if (parts[0] == "sleep")
 				Application.Current.SendSleep();
@@ -357,7 +372,7 @@ namespace LanlaLia.Host
 					action.type("");
 			}
 			else
-				Console.WriteLine("(commands: a number taps, a number and text types or picks, back, open URL, sleep, push message|news|upload|approved ID, resume, offline, online [wifi|cellular], quit)");
+				Console.WriteLine("(commands: a number taps, a number and text types or picks, back, open URL, swipe left|right, sleep, push message|news|upload|approved ID, resume, offline, online [wifi|cellular], quit)");
 		}
 
 		/// <summary>

@@ -137,7 +137,9 @@ namespace LanlaLia.Tests
 				OpenQuiz(app, "manager", "manager1");
 				Assert.True(app.WaitForText("You are a Team Leader!"), app.Screen);
 				app.Settle();
-				app.Tap("Riverside Rockets");
+				// as the banner says, a tap on the team icon (the second picture; its first recognizer is the pictures' own) opens the team
+				var icon = app.Screen.Split('\n').Where(l => l.Contains("Tap: ImageCircle")).ElementAt(1);
+				app.Command(icon.Substring(1, icon.IndexOf(']') - 1));
 				Assert.True(app.WaitFor(() => app.Current is QuizTeamDetails && app.Screen.Contains("Item Sam Staff")), app.Screen);
 				app.Tap("Manage team members");
 				Assert.True(app.WaitFor(() => app.Current is QuizTeam && app.Screen.Contains("Tom Trainer")), app.Screen);

@@ -35,8 +35,7 @@ namespace LanlaLia.Tests
 		}
 
 		/// <summary>
-		/// Signs in and lets the menu settle. Until the news procedures are in (another issue), the menu's news
-		/// widget throws on a news row without an image address; that is not this area's concern
+		/// Signs in and lets the menu settle
 		/// </summary>
 		internal static void SignInToMenu(AppHarness app, string user, string password)
 		{
@@ -48,15 +47,7 @@ namespace LanlaLia.Tests
 		internal static void Settle(AppHarness app, int seconds = 1)
 		{
 			for (int i = 0; i < seconds; i++)
-			{
-				try
-				{
-					app.WaitFor(() => false, 1);
-				}
-				catch (UriFormatException)
-				{
-				}
-			}
+				app.WaitFor(() => false, 1);
 		}
 
 		static void OpenMyGroup(AppHarness app, string group)
@@ -141,7 +132,13 @@ namespace LanlaLia.Tests
 			{
 				SignInToMenu(app, "manager", "manager1");
 				app.Tap("Tap: Authorisations");
+				Assert.True(app.WaitForText("MY AUTHORISATIONS"), app.Screen);
+				Assert.DoesNotContain("Sam Staff", app.Screen);
+
+				// the staff page is the carousel's second: a manager who is no sign-off admin has no tab to it and swipes
+				app.Command("swipe left");
 				Assert.True(app.WaitForText("Sam Staff"), app.Screen);
+				Assert.Single(app.Screen.Split('\n'), l => l.Contains("Tap: Home"));
 				app.Tap("Sam Staff");
 				Assert.True(app.WaitForText("Kitchen Induction"), app.Screen);
 				app.Tap("Kitchen Induction");
