@@ -78,7 +78,7 @@ namespace Bravatec.Xamarin.Shell
 
         public void PrepareOpen()
         {
-            if (State == State.Attempting || State == State.Failed)
+            if (State == State.Unloaded || State == State.Attempting || State == State.Failed)
             {
                 Load(PrepareOpen);
                 this.State = State.Attempting;

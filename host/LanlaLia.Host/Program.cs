@@ -198,6 +198,8 @@ namespace LanlaLia.Host
 					var url = (web.Source as UrlWebViewSource)?.Url;
 					if (url != null && new Uri(url).Host.StartsWith("account"))
 						Add(lines, pad + "Account page " + url + " (type the form's fields, e.g. username password)", null, t => SubmitAccountPage(web, url, t));
+					else if (url != null && url.Contains("/xconsole/Certificate.ashx"))
+						lines.Add(pad + "Certificate page: " + CertificateText(url));
 					else
 						Add(lines, pad + "Web page " + (url ?? "(html)"), null, t => web.NavigateTo(t));
 					return;
@@ -248,6 +250,24 @@ namespace LanlaLia.Host
 				else
 					Console.WriteLine("(the page says: " + Regex.Replace(response.Content.ReadAsStringAsync().Result, "<[^>]*>|\\s+", " ").Trim() + ")");
 			}
+		}
+
+		static string certificateUrl, certificateText;
+
+		/// <summary>
+		/// The learning portal's certificate handler (a fixed address in the app, also inside the document viewer's address)
+		/// is answered by the server stand-in, as the account pages are: the text of the certificate it serves
+		/// </summary>
+		static string CertificateText(string url)
+		{
+			if (url != certificateUrl)
+			{
+				using (var http = new HttpClient())
+				using (var response = http.GetAsync(new Uri(new Uri(server), url.Substring(url.IndexOf("/xconsole/")))).Result)
+					certificateText = response.IsSuccessStatusCode ? Regex.Replace(Regex.Replace(response.Content.ReadAsStringAsync().Result, "<head>.*</head>|<[^>]*>", " "), "\\s+", " ").Trim() : "(not found)";
+				certificateUrl = url;
+			}
+			return certificateText;
 		}
 
 		static IEnumerable<Element> Descendants(Element element)

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
@@ -24,6 +26,7 @@ namespace BravatecServices
 
         readonly string _connectionString;
         readonly object _gate = new object();
+        readonly byte[] _storageKey = RandomNumberGenerator.GetBytes(32);
 
         public string FilePath { get; }
         public int SessionMinutes { get; }
@@ -68,6 +71,8 @@ namespace BravatecServices
                     connection.Open();
                     // the uploads' base64 parts become bytes in SQL: unhex(group_concat(hex(base64_decode(part)), ''))
                     connection.CreateFunction("base64_decode", (string text) => text == null ? null : Convert.FromBase64String(text));
+                    // the access query of a stored file's address: storage_signature(container, file, expiry)
+                    connection.CreateFunction("storage_signature", (string container, string file, string expires) => StorageSignature(container, file, expires));
                     using (var transaction = connection.BeginTransaction())
                     using (var command = connection.CreateCommand())
                     {
@@ -114,6 +119,15 @@ namespace BravatecServices
                         return last;
                     }
                 }
+            }
+        }
+
+        /// <summary>The signature of read access to a stored file until a time (the key is this server's own, made at start).</summary>
+        public string StorageSignature(string container, string file, string expires)
+        {
+            using (var hmac = new HMACSHA256(_storageKey))
+            {
+                return Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes(container + "\n" + file + "\n" + expires))).ToLowerInvariant();
             }
         }
 

@@ -82,6 +82,7 @@ namespace BravatecServices
 
             app.MapGet("/blob/{container}/{**file}", (HttpContext context, string container, string file) => files.Blob(context, container, file));
             app.MapGet("/news/{id:long}", (HttpContext context, long id) => files.NewsArticle(context, id));
+            app.MapGet("/xconsole/Certificate.ashx", (HttpContext context) => files.Certificate(context));
 
             return app;
         }

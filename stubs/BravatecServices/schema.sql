@@ -1365,3 +1365,40 @@ CREATE TABLE Generic_Achievement_Earned (
 	Announced INTEGER NOT NULL DEFAULT 0,
 	Create_Date TEXT NOT NULL
 );
+
+-- issue 20: the event courses an organisation expects its people to attend (NULL site, position, division: any; a user: only them),
+-- whole-number configuration values, and the courses a single user (no organisation) may take with how far they got.
+CREATE TABLE EventConfig (
+	EventConfigId INTEGER PRIMARY KEY,
+	MultiId INTEGER NOT NULL,
+	EventCourseNameId INTEGER NOT NULL REFERENCES EventCourseNames(EventCourseNamesId),
+	PositionId INTEGER,
+	DivisionId INTEGER,
+	SiteId INTEGER,
+	MultiUserId INTEGER,
+	PrereqCourseNameId INTEGER,
+	CompletionOrder INTEGER,
+	AlternativeCourseNameId INTEGER,
+	Description TEXT,
+	Region TEXT
+);
+
+CREATE TABLE Generic_Int (
+	Id INTEGER PRIMARY KEY,
+	Parent_Id INTEGER NOT NULL,
+	Generic_Configuration_Table_Id INTEGER NOT NULL,
+	Generic_Configuration_Key_Id INTEGER NOT NULL,
+	Value INTEGER NOT NULL,
+	Create_Id INTEGER NOT NULL DEFAULT 0,
+	Create_Date TEXT NOT NULL,
+	Amend_Id INTEGER NOT NULL DEFAULT 0,
+	Amend_Date TEXT NOT NULL
+);
+
+CREATE TABLE Single_Products (
+	SingleId INTEGER NOT NULL REFERENCES Singles(SingleId),
+	ProductId INTEGER NOT NULL REFERENCES Products(ProductId),
+	Status TEXT, -- Passed, Failed, In Progress; NULL: not started
+	Percentage_Complete INTEGER,
+	PRIMARY KEY (SingleId, ProductId)
+);

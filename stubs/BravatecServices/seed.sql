@@ -699,3 +699,102 @@ INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Id, Create_Date, Amend_Id) VALUES
 	(13433, 17, 200002, 2, 1026, 200002, '2024-01-01T00:00:00', 200002),
 	(13433, 17, 200003, 2, 1026, 200002, '2024-01-01T00:00:00', 200002);
+
+-- issue 20: the files of the learner's seeded documents (the First Aid evidence and the food-hygiene certificate).
+INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
+	('documents', '8801_first-aid-certificate.pdf', 'application/pdf', CAST('%PDF-1.4
+1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj
+2 0 obj << /Type /Pages /Kids [3 0 R] /Count 1 >> endobj
+3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >> endobj
+4 0 obj << /Length 47 >> stream
+BT /F1 12 Tf 10 50 Td (First Aid at Work) Tj ET
+endstream endobj
+5 0 obj << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> endobj
+trailer << /Root 1 0 R >>
+%%EOF
+' AS BLOB)),
+	('documents', '8802_food-hygiene-certificate.pdf', 'application/pdf', CAST('%PDF-1.4
+1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj
+2 0 obj << /Type /Pages /Kids [3 0 R] /Count 1 >> endobj
+3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >> endobj
+4 0 obj << /Length 50 >> stream
+BT /F1 12 Tf 10 50 Td (Food Hygiene Level 2) Tj ET
+endstream endobj
+5 0 obj << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> endobj
+trailer << /Root 1 0 R >>
+%%EOF
+' AS BLOB));
+
+-- issue 20: the terms ask to read the staff handbook first ("Read Me").
+INSERT INTO Resources (ResourceId, MultiId, BrandingId, ResourceType, FileName, Description, Active, ResourceCategoryId, Hosting_Type, CreateDate) VALUES
+	(9005, 109897, NULL, 'PDF', 'Staff Handbook.pdf', 'Staff Handbook', 1, NULL, 'Azure Storage', '2022-01-01T00:00:00');
+INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
+	('resources', '9005_Staff Handbook.pdf', 'application/pdf', CAST('%PDF-1.4
+1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj
+2 0 obj << /Type /Pages /Kids [3 0 R] /Count 1 >> endobj
+3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >> endobj
+4 0 obj << /Length 44 >> stream
+BT /F1 12 Tf 10 50 Td (Staff Handbook) Tj ET
+endstream endobj
+5 0 obj << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> endobj
+trailer << /Root 1 0 R >>
+%%EOF
+' AS BLOB));
+UPDATE Terms SET ResourceId = 9005 WHERE Id = 1;
+
+-- issue 20: a single user's course (Health and Safety, not started yet).
+INSERT INTO Single_Products (SingleId, ProductId, Status, Percentage_Complete) VALUES
+	(300001, 3002, NULL, 0);
+
+-- issue 20: events. Team members (position 11) are expected at the Food Safety Workshop; their requests for a place go to a
+-- site manager (key 797 links positions), looked for up to two levels above them (organisation key 1400); site managers hold
+-- the role (260) the event pages take line managers from. Sam's request came with a note (table 117); Sam also was on the
+-- past workshop; the reasons the register offers when someone did not attend (table 107, key 768).
+INSERT INTO EventConfig (EventConfigId, MultiId, EventCourseNameId, PositionId, CompletionOrder, Description) VALUES
+	(1, 109897, 11, 11, 1, 'Team members attend the Food Safety Workshop');
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(11, 43, 12, 43, 797, 'Team members ask site managers', '2024-01-01T00:00:00');
+INSERT INTO Generic_Int (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Create_Date, Amend_Date) VALUES
+	(109897, 1, 1400, 2, '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+INSERT INTO Roles (RoleId, MultiId, Description, Colour) VALUES
+	(260, 109897, 'Line Manager', '#1565C0');
+INSERT INTO MultiUser_Roles (RoleId, MultiUserId) VALUES
+	(260, 200002);
+INSERT INTO Generic_Notes (Parent_Id, Table_Id, Note, Amend_Id, Amend_Date) VALUES
+	(601, 117, 'Left-handed: needs a left-handed knife', 200003, date('now', '-1 days') || 'T08:00:00');
+INSERT INTO EventBookings (EventBookingId, EventCourseId, MultiUserId, Attended, BookingDate, CreateId, CreateDate, AttendanceConfirmed) VALUES
+	(505, 405, 200003, NULL, date('now', '-20 days') || 'T09:00:00', 200006, date('now', '-20 days') || 'T09:00:00', 1);
+INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
+	(0, 107, 768, 'Illness', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(0, 107, 768, 'Rota clash', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(0, 107, 768, 'No show', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+
+-- issue 20: the Kitchen Team also attends the Food Safety Workshop (area Workshops) and agrees the annual review (area Reviews).
+INSERT INTO Pathway_Folders (Id, Pathway_Group_Id, Parent_Id, Icon_Id, Description, Order_Index) VALUES
+	(513, 411, 501, 4101, 'Workshops', 3),
+	(514, 411, 501, 4101, 'Reviews', 4);
+INSERT INTO Pathway_Items (Id, Pathway_Group_Id, Parent_Id, Category_Id, Order_Index, GroupOrder, Icon_Id, Description, Action, Action_Data, Action_Data_2) VALUES
+	(604, 411, 513, NULL, 1, 1, 4102, 'Attend the Food Safety Workshop', 'Event', '11', NULL),
+	(605, 411, 514, NULL, 1, 1, 4102, 'Agree your annual review', 'Appraisals', '501', NULL);
+
+-- issue 20: news. Site managers (position 12, key 658) post articles, besides the admins.
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(109897, 1, 12, 43, 658, 'Site managers post news', '2024-01-01T00:00:00');
+
+-- issue 20: a coffee chat the manager had with the learner last week (accepted and completed).
+INSERT INTO Coffee_Chats (Id, MultiId, RequesterId, TopicId, Location, StartTime, EndTime, Note, Completed, CreateDate) VALUES
+	(502, 109897, 200002, 2, 'Head Office', strftime('%Y-%m-%dT14:00:00', 'now', '-7 days'), strftime('%Y-%m-%dT14:30:00', 'now', '-7 days'),
+		'How the allergen course went', 1, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-10 days'));
+INSERT INTO Coffee_Chat_Recipients (CoffeeChatId, MultiUserId, Accepted) VALUES (502, 200001, 1);
+
+-- issue 20: a probation review the learner sends to a manager she picks (sign-off process, key 616: employee, then manager, then line manager).
+INSERT INTO Appraisals (AppraisalId, MultiId, Title, Introduction, AppraisalTerm, EndDate) VALUES
+	(502, 109897, 'Probation Review', '<p>How your first months went.</p>', 'Probation', '2099-12-31T00:00:00');
+INSERT INTO Appraisal_Sections (AppraisalSectionId, AppraisalId, Name, Title, Introduction, SectionOrder) VALUES
+	(603, 502, 'Review', 'Your first months', '', 1);
+INSERT INTO Appraisal_Questions (AppraisalQuestionId, AppraisalSectionId, Name, Title, Description, QuestionType, QuestionParameters, Target, Mandatory, QuestionOrder) VALUES
+	(704, 603, 'Settled', 'How have you settled in?', NULL, 'TextNoComments', '', 'Employee', NULL, 1);
+INSERT INTO Appraisal_Assigns (AppraisalAssignId, AppraisalId, EmployeeMultiUserId, ManagerMultiUserId, AppraisalStatus, AssignDate) VALUES
+	(804, 502, 200001, 0, 'Awaiting Employee', '2024-06-01T09:00:00');
+INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
+	(502, 54, 1, 72, 616, 'Emp - Select Man - Select Line Man', '2024-01-01T00:00:00');

@@ -104,6 +104,35 @@ namespace LanlaLia.Tests
 		}
 
 		/// <summary>
+		/// An appraisal whose employee picks the manager: the nearest one above is offered, and it goes to them
+		/// </summary>
+		[Fact]
+		public void J53_WithoutAManager_GoesToTheManagerPicked()
+		{
+			using (var app = new AppHarness())
+			{
+				SignOffsTests.SignInToMenu(app, "learner", "learner1");
+				app.Tap("Tap: Appraisals");
+				Assert.True(app.WaitForText("Item Probation Review"), app.Screen);
+				app.Tap("Item Probation Review");
+				Assert.True(app.WaitFor(() => app.Current is AppraisalsContent && app.Screen.Contains("Button Select Manager")), app.Screen);
+				string offered = null;
+				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) => Task.FromResult((offered = string.Join(", ", buttons)) == "" ? cancel : buttons[0]);
+				try
+				{
+					app.Tap("Button Select Manager");
+					Assert.True(app.WaitFor(() => app.Alerts.Contains("Submitted: Appraisal submitted")), string.Join("\n", app.Alerts));
+				}
+				finally
+				{
+					Page.ActionSheetHandler = null;
+				}
+				Assert.Equal("Mark Manager", offered);
+				Assert.Equal(200002L, app.Scalar("SELECT ManagerMultiUserId FROM Appraisal_Assigns WHERE AppraisalAssignId = 804"));
+			}
+		}
+
+		/// <summary>
 		/// A mandatory question left empty stops the submission, and nothing is sent
 		/// </summary>
 		[Fact]

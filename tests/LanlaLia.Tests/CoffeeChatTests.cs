@@ -39,6 +39,17 @@ namespace LanlaLia.Tests
 					var url = (string)app.Scalar("SELECT d.DocumentId || '_' || d.FileName FROM Documents d WHERE d.DocumentType = 'CoffeeChat'");
 					using (var http = new System.Net.Http.HttpClient())
 						Assert.Equal(File.ReadAllBytes(notes), http.GetByteArrayAsync(app.ServerUrl + "/blob/documents/" + url.Replace(" ", "%20")).Result);
+
+					// the chat that ended last week is archived, then reactivated from the archive
+					Program.Command("back");
+					Assert.True(app.WaitFor(() => app.Current is CoffeeChat && app.Screen.Contains("Item Training Completed")), app.Screen);
+					Screens.TapNth(app, "Action Archive", 1);
+					Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Coffee_Chat_Archived WHERE CoffeeChatId = 502 AND MultiUserId = 200001") == 1),
+						app.Screen + string.Join("\n", app.Alerts));
+					app.Tap("Tap: ARCHIVED");
+					Assert.True(app.WaitForText("Action Reactivate"), app.Screen);
+					app.Tap("Action Reactivate");
+					Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Coffee_Chat_Archived") == 0), app.Screen + string.Join("\n", app.Alerts));
 				}
 				finally
 				{
@@ -78,7 +89,7 @@ namespace LanlaLia.Tests
 				app.Tap("Button Send Request");
 				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Conflict Found"))), app.Screen + string.Join("\n", app.Alerts));
 				app.Settle();
-				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM Coffee_Chats"));
+				Assert.Equal(0L, app.Scalar("SELECT count(*) FROM Coffee_Chats WHERE RequesterId = 200001"));
 
 				// "Send Anyway" books it, and the manager is asked
 				app.AcceptAlerts = false;

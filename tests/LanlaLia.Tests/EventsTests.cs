@@ -70,6 +70,8 @@ namespace LanlaLia.Tests
 				app.Tap("Button Request a place");
 				Assert.True(app.WaitFor(() => app.Current is GenericPopUp), app.Screen);
 				Assert.True(app.WaitForText("Entry Search Manager"), app.Screen);
+				// a team member's request goes to a site manager above them: the form offers the one it finds
+				Assert.True(app.WaitForText("Line Manager: Mark Manager"), app.Screen);
 				app.Tap("Entry Search Manager", "Mark");
 				Assert.True(app.WaitForText("Item Mr Mark Manager"), app.Screen);
 				app.Tap("Item Mr Mark Manager");
@@ -78,6 +80,25 @@ namespace LanlaLia.Tests
 				OpenEvent(app, "Food Safety Workshop");
 				Assert.True(app.WaitForText("Request Submitted"), app.Screen);
 				Assert.DoesNotContain("Button Request a place", app.Screen);
+			}
+		}
+
+		[Fact]
+		public void RequestAPlace_WhenRequestsGoToTheLineManagers_OffersThoseOfTheSite()
+		{
+			// key 317 of the organisation, in the test's own database: every place is requested from a line manager (role 260)
+			using (var app = new AppHarness())
+			{
+				app.Scalar("INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) " +
+					"VALUES (109897, 1, 317, 'Pending System Only', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00')");
+				Screens.OpenTile(app, "trainer", "trainer1", "Events");
+				OpenEvent(app, "First Aid Refresher");
+				app.Tap("Button Request a place");
+				Assert.True(app.WaitFor(() => app.Current is GenericPopUp && app.Screen.Contains("Picker : -- Please Select -- {-- Please Select -- | Mark Manager}")), app.Screen);
+				app.Tap("Picker :", "Mark Manager");
+				app.Tap("Button Submit");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Request sent: Your request has gone to your line manager")), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Equal(200002L, app.Scalar("SELECT ManagerMultiUserId FROM EventBookingPending WHERE EventCourseId = 402 AND MultiUserId = 200005"));
 			}
 		}
 
@@ -127,6 +148,13 @@ namespace LanlaLia.Tests
 				app.Tap("Action Approve");
 				Assert.True(app.WaitForText("Action Cancel"), app.Screen);
 				Assert.DoesNotContain("Action Approve", app.Screen);
+
+				// opened again, the approved request is listed once
+				Assert.True(app.WaitFor(() => app.Scalar("SELECT ManagerApprovedDate FROM EventBookingPending WHERE Id = 601") != null));
+				OpenRequestsAgain(app);
+				Assert.True(app.WaitForText("Item Sam Staff Food Safety Workshop"), app.Screen);
+				Assert.Single(app.Screen.Split('\n'), l => l.Contains("Item Sam Staff Food Safety Workshop"));
+				Assert.Contains("Action Cancel", app.Screen);
 			}
 		}
 
@@ -141,7 +169,24 @@ namespace LanlaLia.Tests
 				app.Tap("Action Decline");
 				Assert.True(app.WaitFor(() => !app.Screen.Contains("Action Approve")), app.Screen);
 				Assert.DoesNotContain("Action Cancel", app.Screen);
+
+				// opened again, the declined request is not listed
+				Assert.True(app.WaitFor(() => app.Scalar("SELECT ManagerRejectedDate FROM EventBookingPending WHERE Id = 601") != null));
+				OpenRequestsAgain(app);
+				Assert.True(app.WaitForText("No Event to be Approved"), app.Screen);
 			}
+		}
+
+		/// <summary>
+		/// Back to the menu and into the events' REQUESTS tab again, as read from the server
+		/// </summary>
+		static void OpenRequestsAgain(AppHarness app)
+		{
+			LanlaLia.Host.Program.Command("back");
+			Assert.True(app.WaitForMenu(), app.Screen);
+			app.Tap("Tap: Events");
+			ShowEventsList(app, "Food Safety Workshop");
+			app.Tap("Tap: REQUESTS");
 		}
 
 		[Fact]
@@ -155,16 +200,24 @@ namespace LanlaLia.Tests
 				app.Tap("Item 10:00 Food Safety Workshop");
 				Assert.True(app.WaitFor(() => app.Current is EventRegister), app.Screen);
 				Assert.True(app.WaitForText("Tap: Checkbox"), app.Screen);
-				// Lucy Learner attended: Attended on, Not Attended off, then Pass and Fail
+				// Lucy Learner attended, Sam Staff is not marked yet: Attended and Not Attended of each, then Lucy's Pass and Fail
 				var boxes = app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ToList();
 				Assert.Contains("Checkbox on", boxes[0]);
-				Assert.Contains("Checkbox off", boxes[2]);
-				app.Command(Regex.Match(boxes[2], @"^\[(\d+)\]").Groups[1].Value);
+				Assert.Contains("Checkbox off", boxes[3]);
+				Assert.Contains("Checkbox off", boxes[4]);
+				// Sam did not come: the reason is one of the organisation's
+				app.Command(Regex.Match(boxes[3], @"^\[(\d+)\]").Groups[1].Value);
+				Assert.True(app.WaitForText("Picker Please give a Reason"), app.Screen);
+				Assert.True(app.WaitFor(() => app.Scalar("SELECT Attended FROM EventBookings WHERE EventBookingId = 505") is long attended && attended == 0), app.Screen);
+				app.Tap("Picker Please give a Reason", "Rota clash");
+				Assert.True(app.WaitFor(() => (app.Scalar("SELECT NotAttendingReason FROM EventBookings WHERE EventBookingId = 505") as string) == "Rota clash"), app.Screen);
+				boxes = app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ToList();
+				app.Command(Regex.Match(boxes[4], @"^\[(\d+)\]").Groups[1].Value);
 				// the register opened again reads the bookings back: only once the server has stored the tick
 				Assert.True(app.WaitFor(() => app.Scalar("SELECT Passed FROM EventBookings WHERE EventBookingId = 504") is long passed && passed == 1), app.Screen);
 				app.Command("back");
 				app.Tap("Item 10:00 Food Safety Workshop");
-				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ElementAtOrDefault(2)?.Contains("Checkbox on") == true), app.Screen);
+				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Where(l => l.Contains("Tap: Checkbox")).ElementAtOrDefault(4)?.Contains("Checkbox on") == true), app.Screen);
 			}
 		}
 
@@ -198,7 +251,7 @@ namespace LanlaLia.Tests
 		/// <summary>
 		/// As a manager, with key 317 of the organisation set: requests go through the pending system with its booking form,
 		/// and managers may book their staff. Set in the test's own database only: the seed keeps plain requests (J33).
-		/// Picks the staff member on "Book My Staff" and submits
+		/// Picks the staff member on "Book My Staff" and lets the form fill in from their earlier requests
 		/// </summary>
 		static AppHarness BookMyStaff(string eventName, string search, string staffItem)
 		{
@@ -224,7 +277,7 @@ namespace LanlaLia.Tests
 			Assert.True(app.WaitForText(staffItem), app.Screen);
 			app.Tap(staffItem);
 			Assert.True(app.WaitForText("Staff Member: " + search), app.Screen);
-			app.Tap("Button Submit");
+			app.Settle();
 			return app;
 		}
 
@@ -233,8 +286,13 @@ namespace LanlaLia.Tests
 		{
 			using (var app = BookMyStaff("First Aid Refresher", "Sam", "Item Mr Sam Staff"))
 			{
+				// Sam's additional needs, from his earlier request, come with his booking
+				Assert.Contains("Editor : Left-handed: needs a left-handed knife", app.Screen);
+				app.Tap("Button Submit");
 				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("This booking has been made"))), app.Screen);
 				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM EventBookings WHERE EventCourseId = 402 AND MultiUserId = 200003"));
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Generic_Notes n JOIN EventBookings b ON b.EventBookingId = n.Parent_Id " +
+					"WHERE n.Table_Id = 25 AND b.EventCourseId = 402 AND n.Amend_Id = 200003 AND n.Note LIKE 'Left-handed%'") == 1));
 			}
 		}
 
@@ -244,6 +302,8 @@ namespace LanlaLia.Tests
 			// Sophie Staff is already on the Fire Marshal Training
 			using (var app = BookMyStaff("Fire Marshal Training", "Sophie", "Item Ms Sophie Staff"))
 			{
+				Assert.DoesNotContain("Left-handed", app.Screen);
+				app.Tap("Button Submit");
 				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("already been booked"))), app.Screen);
 				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM EventBookings WHERE EventCourseId = 403 AND MultiUserId = 200004"));
 			}

@@ -23,6 +23,12 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("Tap: Manage account") && app.WaitForText("Tap: Profile"), app.Screen);
 				Assert.Contains("Tap: Messages 1", app.Screen);
 				Assert.Contains("Summer rota published", app.Screen);
+
+				// the activity page marks what it shows seen: back on the menu, the bubble is gone
+				app.Tap("Tap: Activity");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Item New post") && (long)app.Scalar("SELECT count(*) FROM ActivityCentre_Feed WHERE User_Id = 200001 AND Seen = 0") == 0), app.Screen);
+				LanlaLia.Host.Program.Command("back");
+				Assert.True(app.WaitFor(() => app.Current is Bravatec.Xamarin.Forms.Menu.Menu && Regex.IsMatch(app.Screen, @"Tap: Messages\s*$", RegexOptions.Multiline)), app.Screen);
 				app.Tap("Tap: Stats");
 				app.Tap("Toolbar");
 				app.Tap("Item Help");
@@ -67,6 +73,11 @@ namespace LanlaLia.Tests
 			{
 				app.SignIn("staff2", "staff2pw");
 				Assert.True(app.WaitFor(() => app.Current is Welcome), app.Screen);
+				// the terms ask to read the staff handbook first
+				int opened = Xamarin.Essentials.Launcher.Opened.Count;
+				app.Tap("Tap: Read Me");
+				Assert.True(app.WaitFor(() => Xamarin.Essentials.Launcher.Opened.Count > opened), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains("Staff Handbook", new System.Net.Http.HttpClient().GetStringAsync(Xamarin.Essentials.Launcher.Opened.Last().AbsoluteUri).Result);
 				app.Tap("Button Continue");
 				Assert.True(app.WaitForMenu(), app.Screen);
 				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Terms_Agreed WHERE MultiUserId = 200004") == 1));

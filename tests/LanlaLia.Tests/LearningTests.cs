@@ -69,7 +69,7 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: Allergen Guide");
 				Assert.True(app.WaitFor(() => Xamarin.Essentials.Launcher.Opened.Count > opened), app.Screen);
 				var pdf = Xamarin.Essentials.Launcher.Opened.Last().AbsoluteUri;
-				Assert.EndsWith("/blob/resources/9001_Allergen%20Guide.pdf", pdf);
+				Assert.Contains("/blob/resources/9001_Allergen%20Guide.pdf?", pdf);
 				Assert.StartsWith("%PDF", new System.Net.Http.HttpClient().GetStringAsync(pdf).Result);
 
 				app.Tap("Entry Search", "fire");
@@ -90,7 +90,7 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is VideoPlayer), app.Screen);
 				var player = (VideoPlayer)app.Current;
 				var video = (UrlWebViewSource)((WebView)player.Content).Source;
-				Assert.EndsWith("/blob/resources/9201_Knife%20Skills.mp4", video.Url);
+				Assert.Contains("/blob/resources/9201_Knife%20Skills.mp4?", video.Url);
 				Back(app);
 				Assert.True(app.WaitFor(() => app.Current is Videos), app.Screen);
 				Assert.Null(player.Content);

@@ -103,6 +103,27 @@ namespace LanlaLia.Tests
 				app.Tap("Cover on Saturday");
 				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("Can you cover my shift?")), app.Screen);
 				Assert.Contains("Lucy Learner", app.Screen);
+
+				// Sam forwards it to his manager, picked among everyone of the organisation; the manager, who never had it, reads it under Sam's note
+				var forward = Screens.Tree(app.Current).OfType<Frame>().First(f => f.ClassId == "Forward");
+				forward.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(forward);
+				Assert.True(app.WaitFor(() => app.Current is MessagesCompose && app.Screen.Contains("Tap: Frame")), app.Screen);
+				app.Tap("Tap: Frame");
+				Assert.True(app.WaitFor(() => app.Current is RecipientPicker && app.Screen.Contains("Item Mark Manager")), app.Screen + string.Join("\n", app.Alerts));
+				app.Tap("Entry Search", "mark");
+				app.Tap("Item Mark Manager");
+				app.Tap("Button Confirm");
+				Assert.True(app.WaitFor(() => app.Current is MessagesCompose), app.Screen);
+				app.Tap("Editor Your message", "Can anyone cover for Lucy?");
+				app.Tap("Button Send");
+				Assert.True(app.WaitFor(() => app.Alerts.Count(a => a == "Success: Message sent") == 2), app.Screen + string.Join("\n", app.Alerts));
+				Screens.LogOut(app);
+
+				Screens.OpenTile(app, "manager", "manager1", "Messages");
+				Assert.True(app.WaitForText("FW: Cover on Saturday"), app.Screen);
+				app.Tap("FW: Cover on Saturday");
+				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("Can anyone cover for Lucy?")), app.Screen);
+				Assert.Contains("<div class=\"Reply_From\">Lucy Learner</div><p>Can you cover my shift?</p>", Screens.Html(app.Current));
 			}
 		}
 			[Fact]

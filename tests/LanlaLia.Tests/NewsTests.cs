@@ -94,26 +94,44 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J43_UpdateNews_FromAUserWhoIsNoAdmin_ChangesNothing()
+		public void J43_UpdateNews_IsTakenOnlyFromThoseOfferedToStartAnArticle()
 		{
 			using (var app = new AppHarness())
 			{
-				app.SignIn("learner", "learner1");
-				Assert.True(app.WaitForMenu());
-				var dm = Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
-				string answer = null;
-				dm.DataAccess.CallProcedure(dm.SessionId, "UpdateNews", new System.Collections.Generic.List<Bravatec.Xamarin.Forms.Param>
-				{
-					new Bravatec.Xamarin.Forms.Param("Id", 18), new Bravatec.Xamarin.Forms.Param("NewsTitle", "Hacked"),
-					new Bravatec.Xamarin.Forms.Param("NewsType", "Text"), new Bravatec.Xamarin.Forms.Param("NewsContent", "x"),
-					new Bravatec.Xamarin.Forms.Param("Caption", ""), new Bravatec.Xamarin.Forms.Param("Active", 0),
-					new Bravatec.Xamarin.Forms.Param("AllowComments", 1)
-				}, r => answer = dm.DataAccess.GetObject<Bravatec.Xamarin.Forms.StringResult>(r).Value);
-				Assert.True(app.WaitFor(() => answer != null));
-				Assert.Equal("[]", answer);
+				// only site managers post besides the admins (key 658): the learner is not offered to start an article
+				Screens.OpenTile(app, "learner", "learner1", "News");
+				Assert.True(app.WaitFor(() => app.Current is NewsPage && Screens.Tree(app.Current).Any(e => e.ClassId == "Emotions")), app.Screen);
+				app.Settle();
+				Assert.DoesNotContain("Start an Article", app.Screen);
+				Assert.Equal("[]", UpdateNews(app, 18, "Hacked", 0));
 				Assert.Equal(1L, app.Scalar("SELECT Active FROM News WHERE NewsId = 18"));
 				Assert.Equal("Kitchen refit at Riverside", app.Scalar("SELECT NewsTitle FROM News WHERE NewsId = 18"));
+
+				// a site manager is offered it, and the server takes the article
+				Screens.LogOut(app);
+				Screens.OpenTile(app, "manager", "manager1", "News");
+				Assert.True(app.WaitForText("Tap: Start an Article"), app.Screen);
+				Assert.NotEqual("[]", UpdateNews(app, null, "Rota swaps", 1));
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM News WHERE NewsTitle = 'Rota swaps' AND CreateId = 200002 AND Active = 1"));
 			}
+		}
+
+		/// <summary>
+		/// UpdateNews as the signed-in user calls it, and the server's answer
+		/// </summary>
+		static string UpdateNews(AppHarness app, int? id, string title, int active)
+		{
+			var dm = Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
+			string answer = null;
+			dm.DataAccess.CallProcedure(dm.SessionId, "UpdateNews", new System.Collections.Generic.List<Bravatec.Xamarin.Forms.Param>
+			{
+				new Bravatec.Xamarin.Forms.Param("Id", id), new Bravatec.Xamarin.Forms.Param("NewsTitle", title),
+				new Bravatec.Xamarin.Forms.Param("NewsType", "Text"), new Bravatec.Xamarin.Forms.Param("NewsContent", "x"),
+				new Bravatec.Xamarin.Forms.Param("Caption", ""), new Bravatec.Xamarin.Forms.Param("Active", active),
+				new Bravatec.Xamarin.Forms.Param("AllowComments", 1)
+			}, r => answer = dm.DataAccess.GetObject<Bravatec.Xamarin.Forms.StringResult>(r).Value);
+			Assert.True(app.WaitFor(() => answer != null));
+			return answer;
 		}
 	}
 }

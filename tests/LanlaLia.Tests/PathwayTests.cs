@@ -90,6 +90,12 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: KNIFE SKILLS");
 				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Watch Knife Skills")), app.Screen + string.Join("\n", app.Alerts));
 				Assert.Single(app.Alerts, a => a.StartsWith("Locked"));
+
+				// the video plays from the address the storage gave, as it gave it
+				app.Tap("Tap: Watch Knife Skills");
+				Assert.True(app.WaitFor(() => app.Current.Title == "Knife Skills" && app.Screen.Contains("Web page")), app.Screen);
+				var video = (UrlWebViewSource)Screens.Tree(app.Current).OfType<WebView>().First().Source;
+				Assert.Equal(32, new System.Net.Http.HttpClient().GetByteArrayAsync(video.Url).Result.Length);
 			}
 		}
 
@@ -98,8 +104,9 @@ namespace LanlaLia.Tests
 		{
 			using (var app = new AppHarness())
 			{
-				// Yesterday the learner read the Food Safety guide and finished the Kitchen Team phase
+				// Yesterday the learner read the Food Safety guide and finished the Kitchen Team phase; the workshop was passed earlier
 				app.Scalar("INSERT INTO Resource_Views (MultiUserId, ResourceId, Viewed_Date) VALUES (200001, 9001, '2026-01-01T09:00:00');" +
+					"UPDATE EventBookings SET Passed = 1 WHERE EventBookingId = 504;" +
 					"INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Date) " +
 					"VALUES (411, 32, 200001, 2, 458, '2026-01-01T09:00:00')");
 				app.SignIn("learner", "learner1");
@@ -118,6 +125,17 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: FOOD SAFETY");
 				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Read the Allergen Guide")), app.Screen);
 				Assert.False(app.WaitFor(() => app.Current is Congratulations, 4), app.Screen);
+
+				// the areas' other items: the workshop, with dates to come, opens the events; the review is the learner's own
+				Back(app);
+				app.Tap("Tap: WORKSHOPS");
+				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Tap: Attend the Food Safety Workshop")), app.Screen);
+				app.Tap("Tap: Attend the Food Safety Workshop");
+				Assert.True(app.WaitFor(() => app.Current is Events), app.Screen + string.Join("\n", app.Alerts));
+				Back(app);
+				Back(app);
+				app.Tap("Tap: REVIEWS");
+				Assert.True(app.WaitForText("Tap: Annual Review 2024 - Awaiting Employee"), app.Screen + string.Join("\n", app.Alerts));
 			}
 		}
 

@@ -40,6 +40,14 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: Grid");
 				Assert.True(app.WaitFor(() => app.Current is PointProfile && app.Screen.Contains("Lucy Learner")), app.Screen);
 				Assert.Contains("Riverside", app.Screen);
+
+				// looking a colleague up among the organisation's people
+				Assert.True(app.WaitForText("Button SEARCH USERS"), app.Screen);
+				app.Tap("Button SEARCH USERS");
+				Assert.True(app.WaitFor(() => app.Current is RecipientPicker && app.Screen.Contains("Item Mark Manager")), app.Screen + string.Join("\n", app.Alerts));
+				app.Tap("Entry Search", "sam");
+				Assert.True(app.WaitFor(() => !app.Screen.Contains("Item Mark Manager")), app.Screen);
+				Assert.Contains("Item Sam Staff", app.Screen);
 			}
 		}
 

@@ -113,6 +113,8 @@ namespace LanlaLia.Tests
 				app.AcceptAlerts = false;
 				app.Tap("Item Food Hygiene");
 				Assert.True(app.WaitFor(() => app.Current is ViewCertificate && app.Screen.Contains("Button Share")), Shown(app));
+				// the portal's certificate handler, answered by the server stand-in
+				Assert.Contains("Certificate page: Certificate This is to certify that Lucy Learner has passed Food Hygiene on 10 April 2024", app.Screen);
 				var console = Console.Out;
 				var shared = new StringWriter();
 				Console.SetOut(shared);
@@ -127,6 +129,9 @@ namespace LanlaLia.Tests
 				var guid = Regex.Match(shared.ToString(), @"\(shared: http://www\.learning-portal\.example/xconsole/Certificate\.ashx\?SessionId=([0-9a-f-]{36})&Share=true\)").Groups[1].Value;
 				Assert.True(guid != "", shared.ToString());
 				Assert.Equal("0-200001-3001", app.Scalar("SELECT Key FROM SSO WHERE Session_Guid = '" + guid + "'"));
+				using (var http = new HttpClient())
+					Assert.Contains("<h2>Lucy Learner</h2><p>has passed</p><h2>Food Hygiene</h2>",
+						http.GetStringAsync(app.ServerUrl + "/xconsole/Certificate.ashx?SessionId=" + guid + "&Share=true").Result);
 			}
 		}
 
@@ -166,12 +171,18 @@ namespace LanlaLia.Tests
 					Assert.True(app.WaitForText("Button Documents"), Shown(app));
 					app.Tap("Button Documents");
 					Assert.True(app.WaitFor(() => app.Current is DocumentsList && app.Screen.Contains("Tap: food-hygiene-certificate.pdf")), Shown(app));
+					int opened = Device.OpenedUris.Count;
+					app.Tap("Tap: food-hygiene-certificate.pdf");
+					Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
+					using (var http = new HttpClient())
+						Assert.Contains("Food Hygiene Level 2", http.GetStringAsync(Device.OpenedUris.Last()).Result);
+					Assert.True(app.WaitFor(() => app.Current is DocumentsList), Shown(app));
 					app.Tap("Button Add Document");
 					Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Attached"), 60), Shown(app));
 					Assert.Equal(File.ReadAllBytes(file), Stored(app, "d.MultiUserId = 200001 AND d.DocumentType = 'Attachment' AND d.FileName = 'payslip.pdf'"));
 					Assert.True(app.WaitForText("Tap: payslip.pdf"), Shown(app));
 
-					int opened = Device.OpenedUris.Count;
+					opened = Device.OpenedUris.Count;
 					app.Tap("Tap: payslip.pdf");
 					Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
 					using (var http = new HttpClient())

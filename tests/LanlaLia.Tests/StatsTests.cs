@@ -81,6 +81,7 @@ namespace LanlaLia.Tests
 		public void Timeline_ShowsMyCoursesNewsAndExternalTraining()
 		{
 			using (var app = new AppHarness())
+			using (var http = new System.Net.Http.HttpClient())
 			{
 				OpenStats(app, "learner", "learner1");
 				Assert.True(app.WaitForText("TIMELINE"), app.Screen);
@@ -89,6 +90,21 @@ namespace LanlaLia.Tests
 				Assert.Contains("Health and Safety e-Learning, Fail", app.Screen);
 				Assert.Contains("Welcome to the new learning app Read", app.Screen);
 				Assert.DoesNotContain("Barista Basics", app.Screen);
+
+				// a resource viewed, the news read and the external training's evidence open from it (one tap in eight seconds)
+				int opened = Xamarin.Forms.Device.OpenedUris.Count;
+				app.Tap("Item Fire Safety Checklist Resource Viewed");
+				Assert.True(app.WaitFor(() => Xamarin.Forms.Device.OpenedUris.Count > opened), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.Contains("Fire Safety Checklist", http.GetStringAsync(Xamarin.Forms.Device.OpenedUris.Last()).Result);
+				app.WaitFor(() => false, 8);
+				app.Tap("Item Welcome to the new learning app Read");
+				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("Everything you need for your training")), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				LanlaLia.Host.Program.Command("back");
+				app.WaitFor(() => false, 8);
+				opened = Xamarin.Forms.Device.OpenedUris.Count;
+				app.Tap("Item First Aid at Work");
+				Assert.True(app.WaitFor(() => Xamarin.Forms.Device.OpenedUris.Count > opened), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.Contains("First Aid at Work", http.GetStringAsync(Xamarin.Forms.Device.OpenedUris.Last()).Result);
 			}
 		}
 	}

@@ -1,6 +1,6 @@
 -- A user's training timeline: the courses of the organisation the user has started (Supplier *BRAVATEC e-Learning, or
--- *BRAVATEC e-Learning Custom with the custom course id), the news the user read, and the user's active external training
--- records (ProductId = TrainingRecordId). Dates in MIRIVO's form (yyyyMMdd).
+-- *BRAVATEC e-Learning Custom with the custom course id), the news the user read, the resources the user viewed (ProductId =
+-- ResourceId, first and last view) and the user's active external training records (ProductId = TrainingRecordId). Dates in MIRIVO's form (yyyyMMdd).
 SELECT r.MultiUserId, CASE WHEN p.CustomCourseId > 0 THEN p.CustomCourseId ELSE p.ProductId END AS ProductId,
 	p.Title AS Description,
 	CASE r.Status WHEN 'Passed' THEN 'Pass' WHEN 'Failed' THEN 'Fail' ELSE 'Part Complete' END AS Outcome,
@@ -18,6 +18,13 @@ SELECT nr.MultiUserId, n.NewsId, n.NewsTitle, 'Read', '*BRAVATEC e-Learning News
 FROM News_Read nr
 JOIN News n ON n.NewsId = nr.NewsId
 WHERE nr.MultiUserId = @MultiUserId
+UNION ALL
+SELECT v.MultiUserId, v.ResourceId, r.Description, 'Viewed', '*BRAVATEC e-Learning Resource',
+	strftime('%Y%m%d', min(v.Viewed_Date)), strftime('%Y%m%d', max(v.Viewed_Date))
+FROM Resource_Views v
+JOIN Resources r ON r.ResourceId = v.ResourceId
+WHERE v.MultiUserId = @MultiUserId
+GROUP BY v.MultiUserId, v.ResourceId
 UNION ALL
 SELECT t.MultiUserId, t.TrainingRecordId, t.Description, t.Outcome, t.Supplier,
 	strftime('%Y%m%d', t.StartDate), strftime('%Y%m%d', t.EndDate)

@@ -1,4 +1,4 @@
--- Booking requests the user made or that wait for the user as manager, with both names.
+-- Booking requests the user made (whatever their answer) and those still waiting for the user as manager, with both names.
 SELECT p.Id, COALESCE((SELECT b.EventBookingId FROM EventBookings b WHERE b.EventCourseId = p.EventCourseId AND b.MultiUserId = p.MultiUserId), 0) AS BookingId,
 	p.EventCourseId, p.MultiUserId, p.ManagerMultiUserId,
 	e.Firstname AS EmployeeFirstname, e.Surname AS EmployeeSurname, m.Firstname AS ManagerFirstname, m.Surname AS ManagerSurname,
@@ -6,5 +6,6 @@ SELECT p.Id, COALESCE((SELECT b.EventBookingId FROM EventBookings b WHERE b.Even
 FROM EventBookingPending p
 LEFT JOIN MultiUsers e ON e.MultiUserId = p.MultiUserId
 LEFT JOIN MultiUsers m ON m.MultiUserId = p.ManagerMultiUserId
-WHERE p.MultiUserId = @MultiUserId OR p.ManagerMultiUserId = @MultiUserId
+WHERE p.MultiUserId = @MultiUserId
+	OR (p.ManagerMultiUserId = @MultiUserId AND p.ManagerApprovedDate IS NULL AND p.ManagerRejectedDate IS NULL AND p.OrganiserRejectedDate IS NULL)
 ORDER BY p.Id;

@@ -1,4 +1,4 @@
--- Booking requests of a user (or all the requests of an event).
+-- Booking requests of the users listed (MultiUserIds), with both names.
 SELECT p.Id, COALESCE((SELECT b.EventBookingId FROM EventBookings b WHERE b.EventCourseId = p.EventCourseId AND b.MultiUserId = p.MultiUserId), 0) AS BookingId,
 	p.EventCourseId, p.MultiUserId, p.ManagerMultiUserId,
 	e.Firstname AS EmployeeFirstname, e.Surname AS EmployeeSurname, m.Firstname AS ManagerFirstname, m.Surname AS ManagerSurname,
@@ -6,6 +6,5 @@ SELECT p.Id, COALESCE((SELECT b.EventBookingId FROM EventBookings b WHERE b.Even
 FROM EventBookingPending p
 LEFT JOIN MultiUsers e ON e.MultiUserId = p.MultiUserId
 LEFT JOIN MultiUsers m ON m.MultiUserId = p.ManagerMultiUserId
-WHERE (@MultiUserId IS NULL OR p.MultiUserId = @MultiUserId)
-	AND (@EventCourseId IS NULL OR p.EventCourseId = @EventCourseId)
+WHERE p.MultiUserId IN (SELECT value FROM json_each(coalesce(@MultiUserIds, '[]')))
 ORDER BY p.Id;
