@@ -24,11 +24,6 @@ namespace LanlaLia.Tests
 				Assert.Contains("Tap: Messages 1", app.Screen);
 				Assert.Contains("Summer rota published", app.Screen);
 
-				// the activity page marks what it shows seen: back on the menu, the bubble is gone
-				app.Tap("Tap: Activity");
-				Assert.True(app.WaitFor(() => app.Screen.Contains("Item New post") && (long)app.Scalar("SELECT count(*) FROM ActivityCentre_Feed WHERE User_Id = 200001 AND Seen = 0") == 0), app.Screen);
-				LanlaLia.Host.Program.Command("back");
-				Assert.True(app.WaitFor(() => app.Current is Bravatec.Xamarin.Forms.Menu.Menu && Regex.IsMatch(app.Screen, @"Tap: Messages\s*$", RegexOptions.Multiline)), app.Screen);
 				app.Tap("Tap: Stats");
 				// Home shown again counts its bubbles again: each badge is shown once, on its tile and in the sidebar
 				Assert.True(app.WaitFor(() => app.Current is Stats), app.Screen);
@@ -38,6 +33,11 @@ namespace LanlaLia.Tests
 				Assert.Contains("Tap: Messages 1\n", app.Screen + "\n");
 				app.Tap("Toolbar");
 				Assert.Contains("Item Messages 1\n", app.Screen + "\n");
+				// the activity page marks what it shows seen: back on the menu, the bubble is gone
+				app.Tap("Tap: Activity");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Item New post") && (long)app.Scalar("SELECT count(*) FROM ActivityCentre_Feed WHERE User_Id = 200001 AND Seen = 0") == 0), app.Screen);
+				LanlaLia.Host.Program.Command("back");
+				Assert.True(app.WaitFor(() => app.Current is Bravatec.Xamarin.Forms.Menu.Menu && Regex.IsMatch(app.Screen, @"Tap: Messages\s*$", RegexOptions.Multiline)), app.Screen);
 				app.Tap("Item Help");
 				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Activity_Log WHERE User_Id = 200001 AND Description IN ('Menu Button - Stats', 'Menu Button - Help')") == 2));
 			}
