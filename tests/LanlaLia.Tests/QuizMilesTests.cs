@@ -48,6 +48,8 @@ namespace LanlaLia.Tests
 				app.Tap("Entry Search", "sam");
 				Assert.True(app.WaitFor(() => !app.Screen.Contains("Item Mark Manager")), app.Screen);
 				Assert.Contains("Item Sam Staff", app.Screen);
+				app.Tap("Item Sam Staff");
+				Assert.True(app.WaitFor(() => app.Current is PointProfile && app.Screen.Contains("Sam Staff")), app.Screen + string.Join("\n", app.Alerts));
 			}
 		}
 

@@ -274,7 +274,8 @@ namespace Xamarin.Forms
                 page.SendDisappearing();
                 CurrentPage.SendAppearing();
             }
-            ChildRemoved(page);
+            // as on a phone, the page leaves once its pop has run: a push it asks for right after goes to this stack
+            Device.BeginInvokeOnMainThread(() => { if (!stack.Contains(page)) ChildRemoved(page); });
             OnPropertyChanged(nameof(CurrentPage));
             Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
