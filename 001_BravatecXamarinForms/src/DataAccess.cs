@@ -828,7 +828,7 @@ namespace Bravatec.Xamarin.Forms
 			return response.IsSuccessStatusCode;
 		}
 
-		public async Task<bool> IsApiEnabled()
+		public async Task<bool> IsApiEnabled(Action logout = null)
 		{
 			var apiToken = SettingsManager.DecryptToken(SettingsManager.Load("ApiAuthToken"), CrossDeviceInfo.Current.Id);
 
@@ -837,7 +837,7 @@ namespace Bravatec.Xamarin.Forms
 				return false;
 			}
 
-			return await CallApiNoContentAsync("/v1/account/token/validate", RequestMethod.GET);
+			return await CallApiNoContentAsync("/v1/account/token/validate", RequestMethod.GET, null, logout);
 		}
 
 		/// <summary>

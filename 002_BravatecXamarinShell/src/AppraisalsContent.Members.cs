@@ -183,7 +183,7 @@ namespace Bravatec.Xamarin.Shell
 			AppraisalQuestions aq = l_AppraisalQuestions?.FirstOrDefault(f => f.AppraisalQuestionId.ToString() == ((Element)sender).ClassId);
 			if (aq != null)
 			{
-				Navigation.PushAsync(new GenericPopUp(DataManager, null, "Description", aq.Description, 1, false));
+				Navigation.PushAsync(new GenericPopUp(DataManager, null, "Description", aq.Description));
 			}
 		}
 

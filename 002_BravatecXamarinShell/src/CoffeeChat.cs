@@ -836,6 +836,7 @@ namespace Bravatec.Xamarin.Shell
         {
             var requestedTab = this.CurrentTab;
 
+            AllCoffeeChats = null;
             ArchivedCoffeeChats = null;
             RequestedCoffeeChats = null;
             RecipientCoffeeChats = null;

@@ -514,7 +514,7 @@ namespace Bravatec.Xamarin.Shell
             Text = "Register as a new user",
             TextColor = options.ButtonText,
             Margin = new Thickness(10, 0, 10, 0),
-            IsVisible = false
+            IsVisible = btn_Register?.IsVisible == true
          };
 
          btn_Register.Clicked += (sender, e) =>

@@ -4,7 +4,7 @@ namespace Bravatec.Xamarin.Shell
 {
 	/// <summary>
 	/// ViewCell for a live social learning post (SocialLearningListViewItem): the post as in ListViewRowIconCommentsNoAction,
-	/// where tapping the like and dislike icons likes or dislikes the post. Its context action removes the post.
+	/// where tapping the like and dislike icons likes or dislikes the post. Its context action removes the post, on the user's own posts.
 	/// </summary>
 	public class ListViewRowWithIconAndComments : ListViewRowIconCommentsNoAction
 	{
@@ -17,10 +17,17 @@ namespace Bravatec.Xamarin.Shell
 			var dislikeTap = new TapGestureRecognizer();
 			dislikeTap.SetBinding(TapGestureRecognizer.CommandProperty, "DislikeItem");
 			DislikeIcon.GestureRecognizers.Add(dislikeTap);
+		}
 
-			var removeItem = new MenuItem { Text = "Remove", IsDestructive = true };
-			removeItem.SetBinding(MenuItem.CommandProperty, "ArchiveItem");
-			ContextActions.Add(removeItem);
+		protected override void OnBindingContextChanged()
+		{
+			base.OnBindingContextChanged();
+
+			ContextActions.Clear();
+
+			var item = BindingContext as SocialLearningListViewItem;
+			if (item != null && item.MultiUserId == item.DataManager.MultiUser.MultiUserId)
+				ContextActions.Add(new MenuItem { Text = "Remove", IsDestructive = true, Command = item.ArchiveItem });
 		}
 	}
 }

@@ -11,8 +11,8 @@ namespace Bravatec.Xamarin.Shell
     /// <summary>
     /// Writes a news article of the type picked in NewsCreate (Text, Image, Video or GIF).
     /// An image or video is uploaded to the "news" storage container and its URL is the article's content.
-    /// The article is stored with UpdateNews (no Id: a new article, as DrawNews removes one with Active 0),
-    /// then the news page is refreshed.
+    /// The article is stored with UpdateNews (no Id: a new article, as DrawNews removes one with Active 0)
+    /// with the users chosen as its recipients (none: everyone), then the news page is refreshed.
     /// </summary>
     public class NewsCreateItem : Xamarin.Forms.Menu.MenuContainerPage
     {
@@ -323,7 +323,8 @@ namespace Bravatec.Xamarin.Shell
                 new Param("NewsContent", NewsContent),
                 new Param("Caption", Caption),
                 new Param("Active", 1),
-                new Param("AllowComments", sw_AllowComments.IsToggled ? 1 : 0)
+                new Param("AllowComments", sw_AllowComments.IsToggled ? 1 : 0),
+                new Param("MultiUserIds", "idlist", l_Recipients.Select(s => (object)s.Id).ToArray(), "Input")
             }, CreateNewsCompleted);
         }
 

@@ -87,7 +87,7 @@ namespace  Bravatec.Xamarin.Shell
                         l_pathwayitems = DataManager.l_PathwayItems.Where(f => !f.Action.StartsWith("Resource Category") && f.Pathway_Category_Id == i_PathwayCategoryId).ToList();
                     }
                     else
-                        l_pathwayitems = DataManager.l_PathwayItems.Where(f => !f.Action.StartsWith("Resource Category")).ToList();
+                        l_pathwayitems = DataManager.l_PathwayItems.Where(f => !f.Action.StartsWith("Resource Category") && f.Pathway_Group_Id == pc.pf_CurrentFolder.Pathway_Group_Id && f.Parent_Id == pc.pf_CurrentFolder.Id).ToList();
                 }
             }
 

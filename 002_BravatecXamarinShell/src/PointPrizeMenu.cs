@@ -362,7 +362,7 @@ namespace Bravatec.Xamarin.Shell
             if (PointsHub.l_MyBreakdown.Count(c => c.Generic_Configuration_Table_Id == 17) > 0)
             {
                 s_Prize = w.Key.Value.Substring(w.Key.Value.IndexOf(";") + 1);
-                if (PointsHub.l_MyBreakdown.FirstOrDefault(f => f.Notes == s_Prize) != null)
+                if (PointsHub.l_MyBreakdown.FirstOrDefault(f => f.Notes?.Substring(f.Notes.IndexOf(";") + 1) == s_Prize) != null)
                 {
                     DisplayAlert("Redeemed!", "You have already claimed this prize", "OK");
                     return;

@@ -1145,6 +1145,7 @@ namespace Bravatec.Xamarin.Shell
 
             if (cp_IndividualTournament.SelectedIndex == 0)
             {
+                cp_IndividualRounds.SelectedIndexChanged -= Cp_IndividualRounds_SelectedIndexChanged;
                 cp_IndividualRounds.SelectedItem = null;
                 l_Charts.Clear();
                 lv_Leaders.ItemsSource = null;

@@ -177,11 +177,11 @@ namespace Bravatec.Xamarin.Shell
                         StatsNavButtons np = g_Main.Children[0] as StatsNavButtons;
                         if (np != null)
                         {
-                            Label lbl_Firstname = (Label)(((Grid)((ScrollView)((Grid)base.Content).Children[0]).Content).Children.FirstOrDefault(f => f is Label));
+                            Label lbl_Firstname = (Label)(((Grid)((StackLayout)((ScrollView)((Grid)base.Content).Children[0]).Content).Children[0]).Children.FirstOrDefault(f => f is Label));
 
                             if (lbl_Firstname != null)
                             {
-                                Title = lbl_Firstname.Text + "'s  Training Record";
+                                Title = lbl_Firstname.Text.Split(' ')[0] + "'s  Training Record";
                             }
                         }
                     }

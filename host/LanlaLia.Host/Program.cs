@@ -20,6 +20,7 @@ namespace LanlaLia.Host
 		static List<(string text, Action tap, Action<string> type)> actions = new List<(string, Action, Action<string>)>();
 		static WebView shownWebView;
 		static string server;
+		static bool asked;
 
 		public static int Main(string[] args)
 		{
@@ -36,7 +37,10 @@ namespace LanlaLia.Host
 				if (line == null || line.Trim() == "quit")
 					return 0;
 				Device.BeginInvokeOnMainThread(() => Command(line.Trim()));
-				Device.RunUntil(() => false, TimeSpan.FromSeconds(1.5));
+				// after an alert answered at the prompt the app goes on as after a command (e.g. a list reloads)
+				asked = false;
+				while (Device.RunUntil(() => asked, TimeSpan.FromSeconds(1.5)))
+					asked = false;
 			}
 		}
 
@@ -90,6 +94,7 @@ namespace LanlaLia.Host
 		public static string Ask(string question)
 		{
 			Console.Write(question + " ? ");
+			asked = true;
 			return input.ReadLine()?.Trim() ?? "";
 		}
 

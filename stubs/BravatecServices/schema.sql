@@ -420,6 +420,13 @@ CREATE TABLE News_Read (
 	PRIMARY KEY (NewsId, MultiUserId)
 );
 
+-- The users an article is meant for, as chosen when it was posted; an article with none is for everyone.
+CREATE TABLE News_Recipients (
+	NewsId INTEGER NOT NULL REFERENCES News(NewsId),
+	MultiUserId INTEGER NOT NULL,
+	PRIMARY KEY (NewsId, MultiUserId)
+);
+
 -- Surveys of an organisation (Display_Type 27: the pop-up survey on the home screen) and their assignment to users.
 CREATE TABLE Generic_Survey (
 	SurveyId INTEGER PRIMARY KEY,

@@ -43,6 +43,10 @@ namespace LanlaLia.Tests
 					Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) => Task.FromResult("Files");
 					app.Tap("Button Next Section");
 					Assert.True(app.WaitForText("What went well this year?"), app.Screen);
+					app.Tap("Tap: Description");
+					Assert.True(app.WaitFor(() => app.Current is GenericPopUp && Screens.Html(app.Current).Contains("Think of your main achievements.")), app.Screen);
+					app.Command("back");
+					Assert.True(app.WaitFor(() => app.Current is AppraisalsContent), app.Screen);
 					app.Tap("Editor", "Opened the terrace");
 					app.Tap("Button Save");
 					Assert.True(app.WaitFor(() => app.Alerts.Contains("Saved: Answers saved")), string.Join("\n", app.Alerts));

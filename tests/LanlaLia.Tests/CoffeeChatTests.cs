@@ -39,6 +39,17 @@ namespace LanlaLia.Tests
 					var url = (string)app.Scalar("SELECT d.DocumentId || '_' || d.FileName FROM Documents d WHERE d.DocumentType = 'CoffeeChat'");
 					using (var http = new System.Net.Http.HttpClient())
 						Assert.Equal(File.ReadAllBytes(notes), http.GetByteArrayAsync(app.ServerUrl + "/blob/documents/" + url.Replace(" ", "%20")).Result);
+
+					// accepted from the chats asked of me, it is no longer waiting in ALL either
+					Program.Command("back");
+					Assert.True(app.WaitFor(() => app.Current is CoffeeChat && app.Screen.Contains("Item Career development Waiting")), app.Screen);
+					app.Tap("Tap: MY COFFEE CHATS");
+					app.Settle();
+					app.Tap("Action Accept");
+					Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT Accepted FROM Coffee_Chat_Recipients WHERE CoffeeChatId = 501") == 1), app.Screen);
+					app.Settle();
+					app.Tap("Tap: ALL");
+					Assert.True(app.WaitFor(() => app.Screen.Contains("Item Career development Accepted")), app.Screen);
 				}
 				finally
 				{

@@ -59,6 +59,12 @@ namespace LanlaLia.Tests
 			{
 				Assert.True(app.WaitForText("Register as a new user"));
 				app.Settle();
+				// Features and back Home: the server's answer still offers it
+				app.Tap("Tap: Features");
+				Assert.True(app.WaitFor(() => !app.Screen.Contains("Register as a new user")), app.Screen);
+				app.Settle();
+				app.Tap("Tap: Home");
+				Assert.True(app.WaitForText("Register as a new user"), app.Screen);
 				app.AcceptAlerts = false; // not an employee
 				app.Tap("Register as a new user");
 				Assert.True(app.WaitFor(() => app.Current is RegistrationPage && app.Alerts.Count == 1), app.Screen);

@@ -20,6 +20,13 @@ namespace LanlaLia.Tests
 		{
 			using (var app = new AppHarness())
 			{
+				// two articles posted for chosen users: one for the learner, one for Sophie
+				foreach (var (id, title, recipient) in new[] { (91, "Your first-aid refresher", 200001), (92, "Sophie's rota swap", 200004) })
+				{
+					app.Scalar("INSERT INTO News (NewsId, MultiId, NewsTitle, NewsType, NewsContent, Caption, Author, CreateId, CreateDate) " +
+						$"VALUES ({id}, 109897, '{title.Replace("'", "''")}', 'Text', 'Details', '', 'Ada Admin', 200006, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 hours'))");
+					app.Scalar($"INSERT INTO News_Recipients (NewsId, MultiUserId) VALUES ({id}, {recipient})");
+				}
 				Screens.OpenTile(app, "learner", "learner1", "News");
 				Assert.True(app.WaitFor(() => app.Current is NewsPage && Screens.Tree(app.Current).Any(e => e.ClassId == "Emotions")), app.Screen);
 				var text = AllText(app.Current);
@@ -27,6 +34,8 @@ namespace LanlaLia.Tests
 				Assert.Contains("Summer rota published", text);
 				Assert.Contains("Welcome to the new learning app", text);
 				Assert.DoesNotContain("Old announcement", text);
+				Assert.Contains("Your first-aid refresher", text);
+				Assert.DoesNotContain("Sophie's rota swap", text);
 			}
 		}
 
@@ -75,10 +84,23 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is NewsCreateItem), app.Screen);
 				app.Tap("Entry Title", "Fire drill on Monday");
 				app.Tap("Editor Article", "Please meet at the car park at 10.");
+				// for Sophie only: every division, site and position, then her
+				app.Tap("Button Select Recipients");
+				foreach (var list in new[] { "Item Kitchens", "Item Riverside", "Item Team Member" })
+				{
+					Assert.True(app.WaitForText(list), app.Screen);
+					app.Tap("Item Select All");
+					app.Tap("Button Next");
+				}
+				Assert.True(app.WaitForText("Item Sophie Staff"), app.Screen);
+				app.Tap("Item Sophie Staff");
+				app.Tap("Button Next");
+				Assert.True(app.WaitFor(() => app.Current is NewsCreateItem && app.Screen.Contains("Sophie Staff")), app.Screen);
 				app.Tap("Button Post");
 				Assert.True(app.WaitFor(() => app.Current is NewsPage && AllText(app.Current).Contains("Fire drill on Monday")),
 					app.Screen + string.Join("\n", app.Alerts));
 				var id = (long)app.Scalar("SELECT NewsId FROM News WHERE NewsTitle = 'Fire drill on Monday' AND Active = 1 AND CreateId = 200006");
+				Assert.Equal("200004", app.Scalar("SELECT group_concat(MultiUserId) FROM News_Recipients WHERE NewsId = " + id));
 
 				// the author removes it: it leaves the list and the server keeps it inactive
 				var item = Screens.Tree(app.Current).OfType<Grid>().First(g => g.ClassId == id.ToString());

@@ -53,6 +53,9 @@ namespace LanlaLia.Tests
 				OpenKitchenTeam(app);
 				app.Tap("Tap: FOOD SAFETY");
 				Assert.True(app.WaitFor(() => app.Current is PathwayCarousel && app.Screen.Contains("Read the Allergen Guide")), app.Screen);
+				// only the folder's own item, not those of Knife Skills or the Head Chef's Menu Planning
+				Assert.DoesNotContain("Watch Knife Skills", app.Screen);
+				Assert.DoesNotContain("Watch Hand Washing", app.Screen);
 
 				int opened = Device.OpenedUris.Count;
 				app.Tap("Tap: Read the Allergen Guide");

@@ -131,6 +131,13 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: Home");
 				OpenMilesFromMenu(app);
 				Assert.True(ShowsMiles(app, 55), app.Screen);
+
+				// a prize is redeemed once
+				app.Tap("Tap: PRIZES");
+				Assert.True(app.WaitForText("50 miles"), app.Screen);
+				app.Tap("50 miles");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Redeemed!: You have already claimed this prize")), app.Screen + "\n" + string.Join("\n", app.Alerts));
+				Assert.IsType<PointPrizeMenu>(app.Current);
 			}
 		}
 

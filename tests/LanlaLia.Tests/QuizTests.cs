@@ -126,6 +126,16 @@ namespace LanlaLia.Tests
 				app.Command("2");
 				Assert.True(app.WaitFor(() => app.Screen.Contains("Item 1 Lucy Learner Riverside 107")), app.Screen);
 				Assert.Contains("Item 2 Sam Staff Riverside", app.Screen);
+
+				// the quiz's own board, then All Points again: only the two players' totals
+				app.Tap("Tap: --All Points--");
+				app.Tap("Picker --All Points--", "Food Safety Quiz");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Item 1 Lucy Learner Riverside 2")), app.Screen);
+				app.Tap("Tap: Food Safety Quiz");
+				app.Tap("Picker", "All Points");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Item 1 Lucy Learner Riverside 107")), app.Screen);
+				app.Settle();
+				Assert.Equal(2, app.Screen.Split('\n').Count(l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\[\d+\]\s+Item ")));
 			}
 		}
 

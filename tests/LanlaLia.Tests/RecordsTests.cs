@@ -101,6 +101,35 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void TrainingRecord_OfAColleague_IsAddedUnderTheirFirstName()
+		{
+			using (var app = new AppHarness())
+			{
+				SignInToMenu(app, "manager", "manager1");
+				app.Tap("Tap: Stats");
+				Assert.True(app.WaitForText("EMPLOYEES"), Shown(app));
+				app.Tap("EMPLOYEES");
+				Assert.True(app.WaitForText("Sam Staff"), Shown(app));
+				// the manager's own timeline, loading since Stats opened, is in before Sam's is asked for
+				app.Settle();
+				After(app, "Sam Staff");
+				Assert.True(app.WaitForText("SAM STAFF"), Shown(app));
+				app.Tap("TIMELINE");
+				Assert.True(app.WaitForText("Item Food Hygiene e-Learning"), Shown(app));
+				app.Tap("Button Add Training Record");
+				Assert.True(app.WaitFor(() => app.Current is TrainingRecordHistory), Shown(app));
+				Assert.Equal("SAM's  Training Record", app.Current.Title);
+				app.Tap("Button Add new");
+				Assert.True(app.WaitFor(() => app.Current is TrainingRecordAddEdit && app.Screen.Contains("Outcome")), Shown(app));
+				After(app, "Description (e.g.", "Allergen Awareness");
+				After(app, "Outcome (e.g.", "Passed");
+				app.Tap("Button Save");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Record saved successfully"), 60), Shown(app));
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM TrainingRecords WHERE MultiUserId = 200003 AND Description = 'Allergen Awareness' AND Active = 1"));
+			}
+		}
+
+		[Fact]
 		public void Certificates_ACoursePassed_IsViewedAndShared()
 		{
 			using (var app = new AppHarness())

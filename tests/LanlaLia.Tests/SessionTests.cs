@@ -23,6 +23,21 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void AnAccountTokenTheServerExpired_AtCoffeeChats_IsToldAndLeadsBackToSignIn()
+		{
+			using (var app = new AppHarness())
+			{
+				app.SignIn("learner", "learner1");
+				Assert.True(app.WaitForMenu());
+				app.Settle();
+				app.Scalar("UPDATE ApiTokens SET Expires = '2000-01-01T00:00:00'");
+				app.Tap("Tap: Coffee Chats");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains("Session timed out: Your session has expired, please login again", app.Alerts);
+			}
+		}
+
+		[Fact]
 		public void Resume_OpensThePageOfAPushNotificationTappedWhileAsleep()
 		{
 			using (var app = new AppHarness())

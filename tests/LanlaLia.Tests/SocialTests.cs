@@ -50,6 +50,8 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("Item Greeting guests"), app.Screen);
 				Assert.Contains("Item Labelling the fridge", app.Screen);
 				Assert.DoesNotContain("Closing checklist", app.Screen);
+				// other people's posts are not the learner's to remove
+				Assert.DoesNotContain("Action Remove", app.Screen);
 				app.Tap("Item Greeting guests");
 				Assert.True(app.WaitFor(() => app.Current is SocialLearningView && app.Screen.Contains("1 like")), app.Screen);
 				app.Tap("Button Like");
@@ -150,6 +152,14 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Alerts.Contains("Upload Complete: Your post has been submitted.")), app.Screen + string.Join("\n", app.Alerts));
 				Assert.True(app.WaitFor(() => app.Current is SocialLearning && app.Screen.Contains("Item Hot holding")), app.Screen);
 				Assert.Equal(1L, app.Scalar("SELECT Approved FROM User_Uploads WHERE Title = 'Hot holding' AND FileType = 'text'"));
+
+				// the author removes their own post
+				var lines = app.Screen.Split('\n').ToList();
+				Assert.Contains("Action Remove", lines[lines.FindIndex(l => l.Contains("Item Hot holding")) + 1]);
+				Assert.Single(lines, l => l.Contains("Action Remove"));
+				app.Tap("Action Remove");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Notice: Post has been removed successfully!")), string.Join("\n", app.Alerts));
+				Assert.Equal(1L, app.Scalar("SELECT Archived FROM User_Uploads WHERE Title = 'Hot holding'"));
 			}
 		}
 	}

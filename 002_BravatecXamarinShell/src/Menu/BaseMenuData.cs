@@ -249,7 +249,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                 GC.Collect();
                             }
 
-                            Device.BeginInvokeOnMainThread(() =>
+                            Device.BeginInvokeOnMainThread(async () =>
                             {
                                 string title = tileName;
                                 if (layout.DataManager.Options.PageTitles != null)
@@ -320,7 +320,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                         page = new StatsCertificates(layout.DataManager, null);
                                         break;
                                     case "Coffee Chats":
-                                        if (CheckIsApiEnabled(layout.DataManager))
+                                        if (await CheckIsApiEnabled(layout.DataManager))
                                         {
                                             page = new CoffeeChat(layout.DataManager);
                                         }
@@ -456,15 +456,15 @@ namespace Bravatec.Xamarin.Shell.Menu
             return test;
         }
 
-        private static bool CheckIsApiEnabled(DataManager dm)
+        private static async Task<bool> CheckIsApiEnabled(DataManager dm)
         {
             try
             {
-                if (System.Threading.Tasks.Task.Run(async () =>
+                if (await System.Threading.Tasks.Task.Run(async () =>
                 {
                     var api = new Classes.Api(dm);
                     return await api.IsApiEnabled();
-                }).Result)
+                }))
                 {
                     return true;
                 }

@@ -3,6 +3,7 @@
 -- The company news of the session user's organisation (and global news) that went live between From and To, newest first,
 -- with whether the user has read each item. For Image, Video and Audio items NewsContent is the address of the file.
 -- From and To may come either way round.
+-- An article posted for chosen users is only theirs (and its author's).
 SELECT n.NewsId, n.MultiId, n.NewsTitle, n.NewsType,
 	CASE WHEN n.NewsType IN ('Image', 'Video', 'Audio') THEN @BaseUrl || '/blob/news/' || replace(n.NewsContent, ' ', '%20') ELSE n.NewsContent END AS NewsContent,
 	n.Caption, n.Author, n.CreateDate, n.CreateId, n.Active,
@@ -21,6 +22,8 @@ LEFT JOIN MultiUsers author ON author.MultiUserId = n.CreateId
 LEFT JOIN Positions p ON p.PositionId = author.PositionId
 LEFT JOIN Sites si ON si.SiteId = author.SiteId
 WHERE s.Session_Guid = @Session
+	AND (n.CreateId = mu.MultiUserId OR NOT EXISTS (SELECT 1 FROM News_Recipients nr WHERE nr.NewsId = n.NewsId)
+		OR EXISTS (SELECT 1 FROM News_Recipients nr WHERE nr.NewsId = n.NewsId AND nr.MultiUserId = mu.MultiUserId))
 	AND coalesce(n.Live_Start_Date, n.CreateDate) BETWEEN min(@From, @To) AND max(@From, @To)
 	AND (n.Live_End_Date IS NULL OR n.Live_End_Date > @Now)
 ORDER BY coalesce(n.Live_Start_Date, n.CreateDate) DESC, n.NewsId DESC;

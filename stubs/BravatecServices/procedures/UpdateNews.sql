@@ -12,3 +12,6 @@ WHERE s.Session_Guid = @Session AND mu.Admin = 1
 ON CONFLICT (NewsId) DO UPDATE SET NewsTitle = excluded.NewsTitle, NewsType = excluded.NewsType, NewsContent = excluded.NewsContent,
 	Caption = excluded.Caption, Active = excluded.Active, AllowComments = excluded.AllowComments;
 SELECT NewsId AS NewId FROM News WHERE changes() = 1 AND NewsId = coalesce(@Id, last_insert_rowid());
+-- A new article keeps the users it was posted for (MultiUserIds, an id list; none: everyone).
+INSERT INTO News_Recipients (NewsId, MultiUserId)
+SELECT (SELECT max(NewsId) FROM News), value FROM json_each(coalesce(@MultiUserIds, '[]')) WHERE @Id IS NULL AND changes() = 1;
