@@ -50,6 +50,14 @@ namespace LanlaLia.Tests
 					Assert.True(app.WaitForText("Action Reactivate"), app.Screen);
 					app.Tap("Action Reactivate");
 					Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Coffee_Chat_Archived") == 0), app.Screen + string.Join("\n", app.Alerts));
+					// accepted from the chats asked of me, it is no longer waiting in ALL either
+					app.Tap("Tap: MY COFFEE CHATS");
+					app.Settle();
+					app.Tap("Action Accept");
+					Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT Accepted FROM Coffee_Chat_Recipients WHERE CoffeeChatId = 501") == 1), app.Screen);
+					app.Settle();
+					app.Tap("Tap: ALL");
+					Assert.True(app.WaitFor(() => app.Screen.Contains("Item Career development Accepted")), app.Screen);
 				}
 				finally
 				{
