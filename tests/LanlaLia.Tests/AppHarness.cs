@@ -129,6 +129,7 @@ namespace LanlaLia.Tests
 		public void Dispose()
 		{
 			server.StopAsync().Wait();
+			server.DisposeAsync().AsTask().Wait();
 			Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
 			File.Delete(database);
 		}
