@@ -288,9 +288,9 @@ namespace Bravatec.Xamarin.Shell
                 BackgroundColor = Color.FromHex("CCCCCC")
             };
 
-            ChatsContainer.ItemTapped += (sender, e) =>
+            ChatsContainer.ItemTapped += async (sender, e) =>
             {
-                if (this.CheckIsApiEnabled())
+                if (await this.CheckIsApiEnabled())
                 {
                     ChatsContainer.IsEnabled = false;
 
@@ -363,9 +363,9 @@ namespace Bravatec.Xamarin.Shell
             g_NewButton.Children.Add(img_NewButton);
             g_NewButton.GestureRecognizers.Add(new TapGestureRecognizer
             {
-                Command = new Command(() =>
+                Command = new Command(async () =>
                 {
-                    if (CheckIsApiEnabled())
+                    if (await CheckIsApiEnabled())
                     {
                         this.Navigation.PushAsync(new CoffeeChatCreate(dataManager));
                     }
@@ -700,9 +700,9 @@ namespace Bravatec.Xamarin.Shell
                 l_NoCount.IsVisible = false;
         }
 
-        private void SwitchTab(Tab switchTo, bool redrawList = false)
+        private async void SwitchTab(Tab switchTo, bool redrawList = false)
         {
-            if (this.CheckIsApiEnabled())
+            if (await this.CheckIsApiEnabled())
             {
                 CoffeeChatsLoading.IsRunning = true;
                 CoffeeChatsLoading.IsVisible = true;
@@ -844,16 +844,16 @@ namespace Bravatec.Xamarin.Shell
             SwitchTab(requestedTab, true);
         }
 
-        private bool CheckIsApiEnabled()
+        private async Task<bool> CheckIsApiEnabled()
         {
             try
             {
                 var dm = DataManager;
 
-                var isEnabled = Task.Run(async () =>
+                var isEnabled = await Task.Run(async () =>
                 {
                     return await new Api(dm).IsApiEnabled();
-                }).Result;
+                });
 
                 if (isEnabled)
                     return true;

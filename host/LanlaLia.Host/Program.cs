@@ -58,6 +58,7 @@ namespace LanlaLia.Host
 		public static LanlaLia.App Start(string server, string dataFolder)
 		{
 			Program.server = server;
+			Device.Reset();
 			Platform.Register(dataFolder);
 			Bravatec.Xamarin.Forms.Options.WebserviceUrl = server.TrimEnd('/') + "/MobileDataAccess/Service1.svc/";
 			Bravatec.Xamarin.Forms.Options.ForceCustomWebserviceInProduction = true;

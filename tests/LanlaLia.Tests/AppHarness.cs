@@ -65,7 +65,9 @@ namespace LanlaLia.Tests
 			var line = screen.Split('\n').FirstOrDefault(l => Regex.IsMatch(l, @"^\[\d+\]") && l.Contains(text));
 			Assert.True(line != null, "No \"" + text + "\" on the screen:\n" + screen);
 			var number = Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value;
-			Program.Command(typed == null ? number : number + " " + typed);
+			// on the main thread, as the host runs a command; then what it queued
+			Device.BeginInvokeOnMainThread(() => Program.Command(typed == null ? number : number + " " + typed));
+			Device.RunPending();
 			Device.RunPending();
 		}
 
@@ -75,7 +77,8 @@ namespace LanlaLia.Tests
 		public void Command(string line)
 		{
 			Program.Render();
-			Program.Command(line);
+			Device.BeginInvokeOnMainThread(() => Program.Command(line));
+			Device.RunPending();
 			Device.RunPending();
 		}
 

@@ -34,6 +34,19 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: Coffee Chats");
 				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen + string.Join("\n", app.Alerts));
 				Assert.Contains("Session timed out: Your session has expired, please login again", app.Alerts);
+
+				// and when it expires while the chats are open, at the next tab
+				app.Alerts.Clear();
+				app.SignIn("learner", "learner1");
+				Assert.True(app.WaitForMenu());
+				app.Settle();
+				app.Tap("Tap: Coffee Chats");
+				Assert.True(app.WaitFor(() => app.Current is CoffeeChat), app.Screen + string.Join("\n", app.Alerts));
+				app.Settle();
+				app.Scalar("UPDATE ApiTokens SET Expires = '2000-01-01T00:00:00'");
+				app.Tap("Tap: ARCHIVED");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains("Session timed out: Your session has expired, please login again", app.Alerts);
 			}
 		}
 

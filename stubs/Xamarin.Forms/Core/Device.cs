@@ -114,6 +114,18 @@ namespace Xamarin.Forms
         }
 
         /// <summary>
+        /// The app starts anew (a new process on a phone): what the last run left queued or timed is dropped.
+        /// </summary>
+        public static void Reset()
+        {
+            lock (gate)
+            {
+                queue.Clear();
+                timers.Clear();
+            }
+        }
+
+        /// <summary>
         /// Runs, on the calling thread (the main thread), the actions queued so far and the timers due now;
         /// awaits inside them come back to this queue. Returns how many ran. An exception from an action
         /// leaves the rest queued.
