@@ -335,7 +335,11 @@ namespace Bravatec.Xamarin.Shell
 				Margin = new Thickness(5, 15, 5, 2)
 			});
 
-            if(OutcomeHardcoded.Length > 0)
+            if(tr_TrainingRecordId != null)
+            {
+				e_Outcome = new AutoCompletePickerAmended(DataManager.Options, true, tr.Outcome);
+				e_Outcome.Text = tr.Outcome;
+			} else if(OutcomeHardcoded.Length > 0)
             {
 				e_Outcome = new AutoCompletePickerAmended(DataManager.Options, true, OutcomeHardcoded);
 				e_Outcome.Text = OutcomeHardcoded;
@@ -936,6 +940,7 @@ namespace Bravatec.Xamarin.Shell
 				new Param("EndDate","datetime",dp_EndDate.Date, "Input"),
                 new Param("Outcome", e_Outcome.Text),
                 new Param("Supplier", e_Supplier.Text),
+                new Param("Department", e_Department.Text),
                 new Param("Location", e_Location.Text),
                 new Param("Active", 1),
 				new Param("CreateId", tri.HasValue ? tr_TrainingRecordId.CreateId : DataManager.MultiUser.MultiUserId),
@@ -1562,7 +1567,7 @@ namespace Bravatec.Xamarin.Shell
 
 			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "InsertDocument", new List<Param>
 			{
-				new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+				new Param("MultiUserId", i_CurrentMultiUserId),
 				new Param("DocumentType", "TrainingRecord"),
 				new Param("FileName", _currentFileUpload.FileName + "." + _currentFileUpload.FileExtention),
 				new Param("CreateId", DataManager.MultiUser.MultiUserId),

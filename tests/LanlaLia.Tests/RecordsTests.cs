@@ -68,22 +68,25 @@ namespace LanlaLia.Tests
 					app.Tap("Item Passed");
 					After(app, "Start Date", DateTime.Today.AddDays(-9).ToString("yyyy-MM-dd"));
 					After(app, "End Date", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
+					After(app, "Department (e.g.", "Maintenance");
 					app.Tap("Tap: DOCUMENTS");
 					app.Tap("Button Attach Document");
 					Assert.True(app.WaitForText("Tap: CachedImageExtended"), Shown(app));
 					app.Tap("Button Save");
 					Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Record saved successfully"), 60), Shown(app));
-					var id = app.Scalar("SELECT TrainingRecordId FROM TrainingRecords WHERE MultiUserId = 200001 AND Description = 'Food Safety Level 3' AND Outcome = 'Passed' AND Active = 1");
+					var id = app.Scalar("SELECT TrainingRecordId FROM TrainingRecords WHERE MultiUserId = 200001 AND Description = 'Food Safety Level 3' AND Outcome = 'Passed' AND Department = 'Maintenance' AND Active = 1");
 					Assert.NotNull(id);
 					Assert.Equal(File.ReadAllBytes(photo), Stored(app, "d.DocumentType = 'TrainingRecord' AND d.ItemId = " + id));
 
-					// opened again, it shows its evidence
+					// opened again, it shows its outcome and evidence, and saved again keeps its outcome
 					Assert.True(app.WaitFor(() => app.Current is TrainingRecordHistory && app.Screen.Contains("Item Food Safety Level 3")), Shown(app));
 					app.Tap("Item Food Safety Level 3");
 					Assert.True(app.WaitFor(() => app.Current is TrainingRecordAddEdit && app.Screen.Contains("Tap: DOCUMENTS")), Shown(app));
 					app.Tap("Tap: DOCUMENTS");
 					Assert.True(app.WaitForText("certificate.jpg"), Shown(app));
-					LanlaLia.Host.Program.Command("back");
+					app.Tap("Button Save");
+					Assert.True(app.WaitFor(() => app.Alerts.Count(a => a == "Success: Record saved successfully") == 2, 60), Shown(app));
+					Assert.Equal("Passed", app.Scalar("SELECT Outcome FROM TrainingRecords WHERE TrainingRecordId = " + id));
 
 					// the older record archived
 					Assert.True(app.WaitFor(() => app.Current is TrainingRecordHistory), Shown(app));
@@ -123,9 +126,31 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is TrainingRecordAddEdit && app.Screen.Contains("Outcome")), Shown(app));
 				After(app, "Description (e.g.", "Allergen Awareness");
 				After(app, "Outcome (e.g.", "Passed");
+				var photo = Path.Combine(app.DataFolder, "allergen.jpg");
+				File.WriteAllBytes(photo, Enumerable.Range(0, 40000).Select(i => (byte)(i * 11)).ToArray());
+				Plugin.Media.CrossMedia.ChooseFile = _ => photo;
+				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) => Task.FromResult(buttons.Contains("Gallery") ? "Gallery" : cancel);
+				app.Tap("Tap: DOCUMENTS");
+				app.Tap("Button Attach Document");
+				Assert.True(app.WaitForText("Tap: CachedImageExtended"), Shown(app));
+				Plugin.Media.CrossMedia.ChooseFile = null;
+				Page.ActionSheetHandler = null;
 				app.Tap("Button Save");
 				Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Record saved successfully"), 60), Shown(app));
 				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM TrainingRecords WHERE MultiUserId = 200003 AND Description = 'Allergen Awareness' AND Active = 1"));
+
+				// Sam opens the evidence his manager attached from his own timeline
+				Screens.LogOut(app);
+				SignInToMenu(app, "staff1", "staff1pw");
+				app.Tap("Tap: Stats");
+				Assert.True(app.WaitForText("TIMELINE"), Shown(app));
+				app.Tap("TIMELINE");
+				Assert.True(app.WaitForText("Item Allergen Awareness"), Shown(app));
+				int opened = Device.OpenedUris.Count;
+				app.Tap("Item Allergen Awareness");
+				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
+				using (var http = new HttpClient())
+					Assert.Equal(File.ReadAllBytes(photo), http.GetByteArrayAsync(Device.OpenedUris.Last()).Result);
 			}
 		}
 
