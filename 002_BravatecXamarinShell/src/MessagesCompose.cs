@@ -1062,6 +1062,7 @@ namespace Bravatec.Xamarin.Shell
 
             if (ism.InternetConnectionStatus() == "no connection")
             {
+                this.btn_Send.IsEnabled = true;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     this.DisplayAlert(HelperMethods.GetTranslationText("Oops", DataManager), HelperMethods.GetTranslationText("You must have an internet connection to Send messages", DataManager), "OK");

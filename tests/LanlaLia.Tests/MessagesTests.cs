@@ -94,6 +94,14 @@ namespace LanlaLia.Tests
 				app.Tap("Sam Staff - (Riverside)");
 				app.Tap("Entry Subject", "Cover on Saturday");
 				app.Tap("Editor Your message", "Can you cover my shift?");
+				// refused with no connection; once it is back (the offer to sign in again ignored), Send sends it
+				app.Command("offline");
+				app.Tap("Button Send");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Oops: You must have an internet connection to Send messages") && app.Alerts.Any(a => a.StartsWith("Connection changed"))), app.Screen);
+				app.AcceptAlerts = false;
+				app.Command("online");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Connection found"))), app.Screen);
+				app.AcceptAlerts = true;
 				app.Tap("Button Send");
 				Assert.True(app.WaitFor(() => app.Current is MessagesPage), app.Screen + string.Join("\n", app.Alerts));
 				Screens.LogOut(app);
