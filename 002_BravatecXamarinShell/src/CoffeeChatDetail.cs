@@ -8,7 +8,7 @@ using Xamarin.Forms;
 namespace Bravatec.Xamarin.Shell
 {
     /// <summary>
-    /// One coffee chat: its topic, time, people and status (GET /v1/coffeechat/{id}) and its attachments
+    /// One coffee chat: its topic, time, people, status, location and notes (GET /v1/coffeechat/{id}) and its attachments
     /// (GET /v1/coffeechat/{id}/attachments), which the Attachments page lists and adds to
     /// </summary>
     public class CoffeeChatDetail : MenuContainerPage
@@ -20,7 +20,7 @@ namespace Bravatec.Xamarin.Shell
         public List<CoffeeChatAttachment> l_Attachments;
 
         BoxView bv_TopicColour;
-        Label lbl_Topic, lbl_Date, lbl_Time, lbl_Requester, lbl_Recipients, lbl_Status;
+        Label lbl_Topic, lbl_Date, lbl_Time, lbl_Requester, lbl_Recipients, lbl_Status, lbl_Location, lbl_Notes;
         Button btn_Attachments;
         ActivityIndicator ai_Loading;
 
@@ -50,6 +50,8 @@ namespace Bravatec.Xamarin.Shell
             lbl_Requester = AddDetail(sl_Details, "Requested by");
             lbl_Recipients = AddDetail(sl_Details, "With");
             lbl_Status = AddDetail(sl_Details, "Status");
+            lbl_Location = AddDetail(sl_Details, "Location");
+            lbl_Notes = AddDetail(sl_Details, "Notes");
 
             btn_Attachments = new Button
             {
@@ -125,6 +127,8 @@ namespace Bravatec.Xamarin.Shell
             lbl_Requester.Text = chat.IsYours ? "You" : chat.RequesterName;
             lbl_Recipients.Text = chat.RecipientNames != null ? string.Join(", ", chat.RecipientNames) : "";
             lbl_Status.Text = chat.Status.ToString() + (chat.Archived ? " (Archived)" : "");
+            lbl_Location.Text = chat.Location;
+            lbl_Notes.Text = chat.Note;
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace BravatecServices
             "(SELECT json_group_array(m.Firstname || ' ' || m.Surname) FROM Coffee_Chat_Recipients r JOIN MultiUsers m ON m.MultiUserId = r.MultiUserId WHERE r.CoffeeChatId = c.Id) AS RecipientNames, " +
             "q.Firstname || ' ' || q.Surname AS RequesterName, " +
             "CASE WHEN c.Completed = 1 THEN 2 WHEN NOT EXISTS (SELECT 1 FROM Coffee_Chat_Recipients r WHERE r.CoffeeChatId = c.Id AND r.Accepted = 0) THEN 1 ELSE 0 END AS Status, " +
-            "CASE WHEN c.TopicOther IS NOT NULL AND c.TopicOther <> '' THEN c.TopicOther ELSE t.Label END AS Topic, t.Colour AS TopicColour, " +
+            "CASE WHEN c.TopicOther IS NOT NULL AND c.TopicOther <> '' THEN c.TopicOther ELSE t.Label END AS Topic, t.Colour AS TopicColour, c.Location, c.Note, " +
             "EXISTS (SELECT 1 FROM Coffee_Chat_Archived a WHERE a.CoffeeChatId = c.Id AND a.MultiUserId = @Me) AS Archived, " +
             "c.RequesterId = @Me AS IsYours " +
             "FROM Coffee_Chats c JOIN MultiUsers q ON q.MultiUserId = c.RequesterId LEFT JOIN Coffee_Chat_Topics t ON t.Id = c.TopicId ";

@@ -27,6 +27,7 @@ namespace LanlaLia.Tests
 					app.Tap("Mark Manager");
 					Assert.True(app.WaitFor(() => app.Current is CoffeeChatDetail && app.Screen.Contains("Career development")), app.Screen);
 					Assert.Contains("Waiting", app.Screen);
+					Assert.Matches(@"Location:\s+Riverside café\s+Notes:\s+Your next steps", app.Screen);
 					Assert.True(app.WaitForText("Button Attachments (0)"), app.Screen);
 					app.Tap("Button Attachments");
 					Assert.True(app.WaitForText("Button New Attachment"), app.Screen);

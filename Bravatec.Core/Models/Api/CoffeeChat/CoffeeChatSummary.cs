@@ -16,6 +16,8 @@ namespace Bravatec.Core.Models.Api.CoffeeChat
 		public CoffeeChatStatus Status { get; set; }
 		public string Topic { get; set; }
 		public string TopicColour { get; set; }
+		public string Location { get; set; }
+		public string Note { get; set; }
 		public bool Archived { get; set; }
 		public bool IsYours { get; set; }
 	}
