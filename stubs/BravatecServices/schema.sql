@@ -623,21 +623,22 @@ CREATE TABLE Upload_Parts (
 	PRIMARY KEY (Container, Id, ChunkNo)
 );
 
--- An assignment with its checklist item, group, user and the manager who signed it off.
+-- An assignment with its checklist item, group, user, the manager who signed it off and the one who commented.
 CREATE VIEW AuthorisationsAssign_View AS
 SELECT aa.AuthorisationAssignId, aa.AuthorisationId, ai.AuthorisationGroupId, aa.MultiUserId,
 	coalesce(s.Manager_MultiUserId, ps.Manager_MultiUserId) AS ManagerMultiUserId,
 	ai.Description AS AuthorisationDescription, ag.Description AS AuthorisationGroup, ag.DisplayOrder AS GroupDisplayOrder,
 	ai.DisplayOrder AS AuthDisplayOrder, ai.AllowComments, aa.AuthorisedById, aa.AuthorisedDate, aa.SelfAuthDate,
 	au.Firstname AS AuthoriserFirstname, au.Surname AS AuthoriserSurname, aa.CommentDate, aa.Comments, aa.EmployeeComments,
-	mu.Firstname, mu.Surname, aa.NA, ai.ShowNAOption, ag.MultiId
+	mu.Firstname, mu.Surname, aa.NA, ai.ShowNAOption, ag.MultiId, cu.Firstname || ' ' || cu.Surname AS Commentor
 FROM Authorisation_Assigns aa
 JOIN Authorisation_Items ai ON ai.AuthorisationId = aa.AuthorisationId
 JOIN Authorisation_Groups ag ON ag.AuthorisationGroupId = ai.AuthorisationGroupId
 JOIN MultiUsers mu ON mu.MultiUserId = aa.MultiUserId
 LEFT JOIN Sites s ON s.SiteId = mu.SiteId
 LEFT JOIN Sites ps ON ps.SiteId = s.Parent_SiteId
-LEFT JOIN MultiUsers au ON au.MultiUserId = aa.AuthorisedById;
+LEFT JOIN MultiUsers au ON au.MultiUserId = aa.AuthorisedById
+LEFT JOIN MultiUsers cu ON cu.MultiUserId = aa.CommentorId;
 
 -- issue-12: the sections and questions of surveys and the answers given in an assignment.
 CREATE TABLE Generic_SurveySection (

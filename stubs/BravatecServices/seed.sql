@@ -749,7 +749,9 @@ INSERT INTO Single_Products (SingleId, ProductId, Status, Percentage_Complete) V
 -- issue 20: events. Team members (position 11) are expected at the Food Safety Workshop; their requests for a place go to a
 -- site manager (key 797 links positions), looked for up to two levels above them (organisation key 1400); site managers hold
 -- the role (260) the event pages take line managers from. Sam's request came with a note (table 117); Sam also was on the
--- past workshop; the reasons the register offers when someone did not attend (table 107, key 768).
+-- past workshop; the reasons the register offers when someone did not attend (table 107, key 768). Managers book their staff
+-- (organisation key 317: the pending system's "Book My Staff" button, shown to managers only; without "booking form" in it the
+-- others request a place and confirm it as before).
 INSERT INTO EventConfig (EventConfigId, MultiId, EventCourseNameId, PositionId, CompletionOrder, Description) VALUES
 	(1, 109897, 11, 11, 1, 'Team members attend the Food Safety Workshop');
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
@@ -767,7 +769,8 @@ INSERT INTO EventBookings (EventBookingId, EventCourseId, MultiUserId, Attended,
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(0, 107, 768, 'Illness', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
 	(0, 107, 768, 'Rota clash', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
-	(0, 107, 768, 'No show', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
+	(0, 107, 768, 'No show', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
+	(109897, 1, 317, 'Pending System Book Staff Button', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
 
 -- issue 20: the Kitchen Team also attends the Food Safety Workshop (area Workshops) and agrees the annual review (area Reviews).
 INSERT INTO Pathway_Folders (Id, Pathway_Group_Id, Parent_Id, Icon_Id, Description, Order_Index) VALUES

@@ -89,8 +89,7 @@ namespace LanlaLia.Tests
 			// key 317 of the organisation, in the test's own database: every place is requested from a line manager (role 260)
 			using (var app = new AppHarness())
 			{
-				app.Scalar("INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) " +
-					"VALUES (109897, 1, 317, 'Pending System Only', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00')");
+				app.Scalar("UPDATE Generic_Configuration SET Value = 'Pending System Only' WHERE Parent_Id = 109897 AND Generic_Configuration_Table_Id = 1 AND Generic_Configuration_Key_Id = 317");
 				Screens.OpenTile(app, "trainer", "trainer1", "Events");
 				OpenEvent(app, "First Aid Refresher");
 				app.Tap("Button Request a place");
@@ -249,19 +248,11 @@ namespace LanlaLia.Tests
 		}
 
 		/// <summary>
-		/// As a manager, with key 317 of the organisation set: requests go through the pending system with its booking form,
-		/// and managers may book their staff. Set in the test's own database only: the seed keeps plain requests (J33).
+		/// As a manager, with the seed's key 317 of the organisation: managers may book their staff.
 		/// Picks the staff member on "Book My Staff" and lets the form fill in from their earlier requests
 		/// </summary>
-		static AppHarness BookMyStaff(string eventName, string search, string staffItem)
+		static void BookMyStaff(AppHarness app, string eventName, string search, string staffItem)
 		{
-			var app = new AppHarness();
-			app.Scalar("INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) " +
-				"VALUES (109897, 1, 317, 'Pending System Booking Form Book Staff Button', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00')");
-			app.SignIn("manager", "manager1");
-			Assert.True(app.WaitForMenu(), app.Screen + "\n" + string.Join("\n", app.Alerts));
-			Assert.True(app.WaitForText("Tap: Events"), app.Screen);
-			app.Tap("Tap: Events");
 			OpenEvent(app, eventName);
 			// the list may be drawn before the page has read key 317; a user who opened the event that soon goes back and opens it again
 			if (!app.WaitForText("Button Book My Staff", 5))
@@ -278,21 +269,25 @@ namespace LanlaLia.Tests
 			app.Tap(staffItem);
 			Assert.True(app.WaitForText("Staff Member: " + search), app.Screen);
 			app.Settle();
-			return app;
 		}
 
 		[Fact]
 		public void BookMyStaff_WhenTheOrganisationAllowsIt_BooksTheChosenStaffMember()
 		{
-			using (var app = BookMyStaff("First Aid Refresher", "Sam", "Item Mr Sam Staff"))
+			using (var app = SignInAndOpen("manager", "manager1", "Events"))
 			{
-				// Sam's additional needs, from his earlier request, come with his booking
+				BookMyStaff(app, "First Aid Refresher", "Sam", "Item Mr Sam Staff");
+				// Sam's additional needs, from his earlier request, come with his booking; the manager writes them his own way
 				Assert.Contains("Editor : Left-handed: needs a left-handed knife", app.Screen);
+				app.Tap("Editor", "Left-handed: bring his own knife");
 				app.Tap("Button Submit");
 				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("This booking has been made"))), app.Screen);
 				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM EventBookings WHERE EventCourseId = 402 AND MultiUserId = 200003"));
 				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Generic_Notes n JOIN EventBookings b ON b.EventBookingId = n.Parent_Id " +
-					"WHERE n.Table_Id = 25 AND b.EventCourseId = 402 AND n.Amend_Id = 200003 AND n.Note LIKE 'Left-handed%'") == 1));
+					"WHERE n.Table_Id = 25 AND b.EventCourseId = 402 AND n.Amend_Id = 200003 AND n.Note = 'Left-handed: bring his own knife'") == 1));
+				// his next booking starts from the latest of his notes
+				BookMyStaff(app, "Fire Marshal Training", "Sam", "Item Mr Sam Staff");
+				Assert.Contains("Editor : Left-handed: bring his own knife", app.Screen);
 			}
 		}
 
@@ -300,8 +295,9 @@ namespace LanlaLia.Tests
 		public void BookMyStaff_AStaffMemberAlreadyBooked_IsNotBookedAgain()
 		{
 			// Sophie Staff is already on the Fire Marshal Training
-			using (var app = BookMyStaff("Fire Marshal Training", "Sophie", "Item Ms Sophie Staff"))
+			using (var app = SignInAndOpen("manager", "manager1", "Events"))
 			{
+				BookMyStaff(app, "Fire Marshal Training", "Sophie", "Item Ms Sophie Staff");
 				Assert.DoesNotContain("Left-handed", app.Screen);
 				app.Tap("Button Submit");
 				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("already been booked"))), app.Screen);

@@ -106,6 +106,9 @@ namespace LanlaLia.Tests
 				var stored = (byte[])Query(db, "SELECT b.Content FROM Generic_Link l JOIN Documents d ON d.DocumentId = l.Link_Id " +
 					"JOIN Blobs b ON b.Container = 'documents' AND b.File_Name = d.DocumentId || '_' || d.FileName WHERE l.Object_Id = 8002");
 				Assert.Equal(File.ReadAllBytes(photo), stored);
+				// the nested group opens with its own item
+				app.Tap("Tap: Opening Checks");
+				Assert.True(app.WaitForText("Fridge temperatures logged"), app.Screen);
 				Plugin.Media.CrossMedia.ChooseFile = null;
 				Page.ActionSheetHandler = null;
 			}
@@ -125,24 +128,32 @@ namespace LanlaLia.Tests
 			}
 		}
 
+		/// <summary>
+		/// As the manager, from the menu to Sam Staff's Kitchen Induction
+		/// </summary>
+		static void OpenSamsKitchenInduction(AppHarness app)
+		{
+			app.Tap("Tap: Authorisations");
+			Assert.True(app.WaitForText("MY AUTHORISATIONS"), app.Screen);
+			Assert.DoesNotContain("Sam Staff", app.Screen);
+
+			// the staff page is the carousel's second: a manager who is no sign-off admin has no tab to it and swipes
+			app.Command("swipe left");
+			Assert.True(app.WaitForText("Sam Staff"), app.Screen);
+			Assert.Single(app.Screen.Split('\n'), l => l.Contains("Tap: Home"));
+			app.Tap("Sam Staff");
+			Assert.True(app.WaitForText("Kitchen Induction"), app.Screen);
+			app.Tap("Kitchen Induction");
+			Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
+		}
+
 		[Fact]
 		public void StaffSignOffs_SingleGroupAndCancel_AreStored()
 		{
 			using (var app = Start(out var db))
 			{
 				SignInToMenu(app, "manager", "manager1");
-				app.Tap("Tap: Authorisations");
-				Assert.True(app.WaitForText("MY AUTHORISATIONS"), app.Screen);
-				Assert.DoesNotContain("Sam Staff", app.Screen);
-
-				// the staff page is the carousel's second: a manager who is no sign-off admin has no tab to it and swipes
-				app.Command("swipe left");
-				Assert.True(app.WaitForText("Sam Staff"), app.Screen);
-				Assert.Single(app.Screen.Split('\n'), l => l.Contains("Tap: Home"));
-				app.Tap("Sam Staff");
-				Assert.True(app.WaitForText("Kitchen Induction"), app.Screen);
-				app.Tap("Kitchen Induction");
-				Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
+				OpenSamsKitchenInduction(app);
 
 				// one item signed off, then taken back
 				TapAfter(app, "Fire exits shown", "Checkbox");
@@ -165,6 +176,15 @@ namespace LanlaLia.Tests
 				TapAfter(app, "Authorise Group Opening Checks", "Checkbox");
 				Assert.True(app.WaitFor(() => Query(db, "SELECT AuthorisedDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8014") is string), app.Screen);
 				Assert.Null(Query(db, "SELECT AuthorisedDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8013"));
+
+				// opened again from the menu, the comment says who made it
+				app.Tap("Tap: Home");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				OpenSamsKitchenInduction(app);
+				app.Tap("Tap: Authorise Group Opening Checks");
+				Assert.True(app.WaitForText("Fridge temperatures logged"), app.Screen);
+				TapAfter(app, "Fridge temperatures logged", "CachedImageExtended");
+				Assert.True(app.WaitForText("Mark Manager: Logged at seven"), app.Screen);
 			}
 		}
 	}

@@ -8,7 +8,7 @@ WITH RECURSIVE managed(SiteId, Level) AS (
 )
 SELECT v.AuthorisationAssignId, v.AuthorisationId, v.AuthorisationGroupId, v.MultiUserId, v.ManagerMultiUserId, v.AuthorisationDescription,
 	v.AuthorisationGroup, v.GroupDisplayOrder, v.AuthDisplayOrder, v.AllowComments, v.AuthorisedById, v.AuthorisedDate, v.SelfAuthDate,
-	v.AuthoriserFirstname, v.AuthoriserSurname, v.CommentDate, v.Comments, v.EmployeeComments, v.Firstname, v.Surname, v.NA, v.ShowNAOption
+	v.AuthoriserFirstname, v.AuthoriserSurname, v.CommentDate, v.Commentor, v.Comments, v.EmployeeComments, v.Firstname, v.Surname, v.NA, v.ShowNAOption
 FROM AuthorisationsAssign_View v
 JOIN MultiUsers mu ON mu.MultiUserId = v.MultiUserId
 WHERE mu.SiteId IN (SELECT SiteId FROM managed) AND mu.MultiUserId <> @MultiUserId AND mu.Active = 1
