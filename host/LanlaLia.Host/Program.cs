@@ -21,6 +21,7 @@ namespace LanlaLia.Host
 		static WebView shownWebView;
 		static string server;
 		static bool asked;
+		static Task<string> reading;
 
 		public static int Main(string[] args)
 		{
@@ -33,7 +34,14 @@ namespace LanlaLia.Host
 			{
 				Console.WriteLine(Render());
 				Console.Write("> ");
-				var line = input.ReadLine();
+				// the app runs on while the user reads and types, as on a phone: what comes due (timers, queued work) runs
+				// before the command acts; an alert shown meanwhile takes the line typed, and the screen is shown again
+				reading = Task.Run(() => input.ReadLine());
+				Device.RunUntil(() => reading == null || reading.IsCompleted, Timeout.InfiniteTimeSpan);
+				if (reading == null)
+					continue;
+				var line = reading.Result;
+				reading = null;
 				if (line == null || line.Trim() == "quit")
 					return 0;
 				Device.BeginInvokeOnMainThread(() => Command(line.Trim()));
@@ -96,7 +104,10 @@ namespace LanlaLia.Host
 		{
 			Console.Write(question + " ? ");
 			asked = true;
-			return input.ReadLine()?.Trim() ?? "";
+			// the line the host was already waiting for, if any, is the answer
+			var answer = reading != null ? reading.Result : input.ReadLine();
+			reading = null;
+			return answer?.Trim() ?? "";
 		}
 
 		/// <summary>
@@ -191,7 +202,7 @@ namespace LanlaLia.Host
 						t => { if (!picker.IsEnabled) return; picker.SelectedIndex = int.TryParse(t, out int n) ? n - 1 : picker.Items.IndexOf(t); picker.Unfocus(); });
 					return;
 				case DatePicker date:
-					Add(lines, pad + "Date " + date.Date.ToString("yyyy-MM-dd") + Disabled(date), null, t => { if (!date.IsEnabled || !DateTime.TryParse(t, out var day)) return; date.Date = day; date.Unfocus(); });
+					Add(lines, pad + "Date " + date.Date.ToString("yyyy-MM-dd") + Disabled(date), null, t => { if (!DateTime.TryParse(t, out var day) || !date.Focus()) return; date.Date = day; date.Unfocus(); });
 					return;
 				case TimePicker time:
 					Add(lines, pad + "Time " + time.Time + Disabled(time), null, t => { if (!time.IsEnabled || !TimeSpan.TryParse(t, out var clock)) return; time.Time = clock; time.Unfocus(); });

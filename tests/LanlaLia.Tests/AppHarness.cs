@@ -61,6 +61,8 @@ namespace LanlaLia.Tests
 		/// </summary>
 		public void Tap(string text, string typed = null)
 		{
+			// what came due while the user read the screen runs first, as the host runs it before a typed command
+			Device.RunPending();
 			var screen = Program.Render();
 			var line = screen.Split('\n').FirstOrDefault(l => Regex.IsMatch(l, @"^\[\d+\]") && l.Contains(text));
 			Assert.True(line != null, "No \"" + text + "\" on the screen:\n" + screen);
@@ -76,6 +78,7 @@ namespace LanlaLia.Tests
 		/// </summary>
 		public void Command(string line)
 		{
+			Device.RunPending();
 			Program.Render();
 			Device.BeginInvokeOnMainThread(() => Program.Command(line));
 			Device.RunPending();

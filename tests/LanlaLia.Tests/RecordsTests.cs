@@ -73,6 +73,8 @@ namespace LanlaLia.Tests
 					Assert.True(app.WaitForText("Tap: CachedImageExtended"), Shown(app));
 					app.Tap("Button Save");
 					Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Record saved successfully"), 60), Shown(app));
+					// the dates were picked, so no warning that both are today's
+					Assert.DoesNotContain(app.Alerts, a => a.Contains("set to today's date"));
 					var id = app.Scalar("SELECT TrainingRecordId FROM TrainingRecords WHERE MultiUserId = 200001 AND Description = 'Food Safety Level 3' AND Outcome = 'Passed' AND Active = 1");
 					Assert.NotNull(id);
 					Assert.Equal(File.ReadAllBytes(photo), Stored(app, "d.DocumentType = 'TrainingRecord' AND d.ItemId = " + id));

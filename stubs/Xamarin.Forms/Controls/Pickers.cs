@@ -159,8 +159,11 @@ namespace Xamarin.Forms
             set { SetValue(DateProperty, value); }
         }
 
-        public DateTime MinimumDate { get; set; } = new DateTime(1900, 1, 1);
-        public DateTime MaximumDate { get; set; } = new DateTime(2100, 12, 31);
+        DateTime minimumDate = new DateTime(1900, 1, 1), maximumDate = new DateTime(2100, 12, 31);
+
+        // as in Xamarin.Forms, a new minimum or maximum brings Date within it
+        public DateTime MinimumDate { get { return minimumDate; } set { minimumDate = value.Date; Date = Date; } }
+        public DateTime MaximumDate { get { return maximumDate; } set { maximumDate = value.Date; Date = Date; } }
         public string Format { get; set; } = "d";
         public Color TextColor { get; set; } = Color.Default;
         public double FontSize { get; set; } = 14.0;
