@@ -1093,7 +1093,7 @@ namespace Bravatec.Xamarin.Shell
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetDocuments",
            new List<Param>
            {
-                        new Param("MultiUserId",DataManager.MultiUser.MultiUserId),
+                        new Param("MultiUserId",i_CurrentMultiUserId),
                         new Param("DocumentType",TrainingRecordDocument.DocumentType),
                         new Param("ItemId",TrainingRecordDocument.TrainingRecordId)
                     }, ar3 =>

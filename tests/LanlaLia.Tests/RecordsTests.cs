@@ -140,6 +140,15 @@ namespace LanlaLia.Tests
 				app.Tap("Button Save");
 				Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Record saved successfully"), 60), Shown(app));
 				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM TrainingRecords WHERE MultiUserId = 200003 AND Description = 'Allergen Awareness' AND Active = 1"));
+				// the manager opens it from Sam's timeline, Sam picked again
+				app.Command("back");
+				app.Tap("EMPLOYEES");
+				After(app, "Sam Staff");
+				app.Tap("TIMELINE");
+				Assert.True(app.WaitForText("Item Allergen Awareness"), Shown(app));
+				int opened = Device.OpenedUris.Count;
+				app.Tap("Item Allergen Awareness");
+				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened && app.Current is Stats), Shown(app));
 
 				// Sam opens the evidence his manager attached from his own timeline
 				Screens.LogOut(app);
@@ -148,7 +157,7 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("TIMELINE"), Shown(app));
 				app.Tap("TIMELINE");
 				Assert.True(app.WaitForText("Item Allergen Awareness"), Shown(app));
-				int opened = Device.OpenedUris.Count;
+				opened = Device.OpenedUris.Count;
 				app.Tap("Item Allergen Awareness");
 				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
 				using (var http = new HttpClient())
