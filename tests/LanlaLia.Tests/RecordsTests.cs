@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Bravatec.Xamarin.Shell;
@@ -37,6 +38,18 @@ namespace LanlaLia.Tests
 
 		static byte[] Stored(AppHarness app, string documentsWhere) =>
 			(byte[])app.Scalar("SELECT b.Content FROM Documents d JOIN Blobs b ON b.Container = 'documents' AND b.File_Name = d.DocumentId || '_' || d.FileName WHERE " + documentsWhere);
+
+		/// <summary>
+		/// Taps a file's row and gives what the address the app opened serves
+		/// </summary>
+		static byte[] Opened(AppHarness app, string row)
+		{
+			int opened = Device.OpenedUris.Count;
+			app.Tap(row);
+			Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
+			using (var http = new HttpClient())
+				return http.GetByteArrayAsync(Device.OpenedUris.Last()).Result;
+		}
 
 		[Fact]
 		public void TrainingRecord_AddedWithEvidence_OpensAgainWithIt_AndOneIsArchived()
@@ -146,9 +159,8 @@ namespace LanlaLia.Tests
 				After(app, "Sam Staff");
 				app.Tap("TIMELINE");
 				Assert.True(app.WaitForText("Item Allergen Awareness"), Shown(app));
-				int opened = Device.OpenedUris.Count;
-				app.Tap("Item Allergen Awareness");
-				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened && app.Current is Stats), Shown(app));
+				Assert.Equal(File.ReadAllBytes(photo), Opened(app, "Item Allergen Awareness"));
+				Assert.True(app.WaitFor(() => app.Current is Stats), Shown(app));
 
 				// Sam opens the evidence his manager attached from his own timeline
 				Screens.LogOut(app);
@@ -157,11 +169,7 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("TIMELINE"), Shown(app));
 				app.Tap("TIMELINE");
 				Assert.True(app.WaitForText("Item Allergen Awareness"), Shown(app));
-				opened = Device.OpenedUris.Count;
-				app.Tap("Item Allergen Awareness");
-				Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
-				using (var http = new HttpClient())
-					Assert.Equal(File.ReadAllBytes(photo), http.GetByteArrayAsync(Device.OpenedUris.Last()).Result);
+				Assert.Equal(File.ReadAllBytes(photo), Opened(app, "Item Allergen Awareness"));
 			}
 		}
 
@@ -236,22 +244,14 @@ namespace LanlaLia.Tests
 					Assert.True(app.WaitForText("Button Documents"), Shown(app));
 					app.Tap("Button Documents");
 					Assert.True(app.WaitFor(() => app.Current is DocumentsList && app.Screen.Contains("Tap: food-hygiene-certificate.pdf")), Shown(app));
-					int opened = Device.OpenedUris.Count;
-					app.Tap("Tap: food-hygiene-certificate.pdf");
-					Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
-					using (var http = new HttpClient())
-						Assert.Contains("Food Hygiene Level 2", http.GetStringAsync(Device.OpenedUris.Last()).Result);
+					Assert.Contains("Food Hygiene Level 2", Encoding.UTF8.GetString(Opened(app, "Tap: food-hygiene-certificate.pdf")));
 					Assert.True(app.WaitFor(() => app.Current is DocumentsList), Shown(app));
 					app.Tap("Button Add Document");
 					Assert.True(app.WaitFor(() => app.Alerts.Contains("Success: Attached"), 60), Shown(app));
 					Assert.Equal(File.ReadAllBytes(file), Stored(app, "d.MultiUserId = 200001 AND d.DocumentType = 'Attachment' AND d.FileName = 'payslip.pdf'"));
 					Assert.True(app.WaitForText("Tap: payslip.pdf"), Shown(app));
 
-					opened = Device.OpenedUris.Count;
-					app.Tap("Tap: payslip.pdf");
-					Assert.True(app.WaitFor(() => Device.OpenedUris.Count > opened), Shown(app));
-					using (var http = new HttpClient())
-						Assert.Equal(File.ReadAllBytes(file), http.GetByteArrayAsync(Device.OpenedUris.Last()).Result);
+					Assert.Equal(File.ReadAllBytes(file), Opened(app, "Tap: payslip.pdf"));
 				}
 				finally
 				{
