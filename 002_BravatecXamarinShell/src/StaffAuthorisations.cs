@@ -675,7 +675,7 @@ namespace Bravatec.Xamarin.Shell
                                     {
                                         s_Comments += av.EmployeeComments.ConvertUnicode();
                                     }
-                                    s_EmpComments = av.Commentor + av.Comments.ConvertUnicode();
+                                    s_EmpComments = av.Commentor + ": " + av.Comments.ConvertUnicode();
 
                                     if (av.CommentDate.HasValue)
                                     {

@@ -929,17 +929,7 @@ CREATE TABLE IF NOT EXISTS Generic_Notes (
 	Amend_Date TEXT NOT NULL
 );
 
--- Messages the events pages send (SendMessage) and mail queued for sending (Send_Mail).
-CREATE TABLE IF NOT EXISTS Event_Messages (
-	Id INTEGER PRIMARY KEY,
-	FromMultiUserId INTEGER NOT NULL,
-	ToMultiUserId INTEGER NOT NULL,
-	Title TEXT,
-	Body TEXT,
-	MessageLink TEXT,
-	Sent_Date TEXT NOT NULL
-);
-
+-- Mail queued for sending (Send_Mail).
 CREATE TABLE IF NOT EXISTS Mail_Queue (
 	Id INTEGER PRIMARY KEY,
 	Profile_Id INTEGER,

@@ -76,10 +76,17 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("Item Mr Mark Manager"), app.Screen);
 				app.Tap("Item Mr Mark Manager");
 				Assert.True(app.WaitForText("Line Manager: Mark Manager"), app.Screen);
+				app.Tap("Editor", "Vegetarian lunch please");
 				app.Tap("Button Submit");
 				OpenEvent(app, "Food Safety Workshop");
 				Assert.True(app.WaitForText("Request Submitted"), app.Screen);
 				Assert.DoesNotContain("Button Request a place", app.Screen);
+				// the manager is told, with the note, in his Messages
+				Screens.LogOut(app);
+				Screens.OpenTile(app, "manager", "manager1", "Messages");
+				Assert.True(app.WaitForText("Food Safety Workshop (ID:401)"), app.Screen);
+				app.Tap("Food Safety Workshop (ID:401)");
+				Assert.True(app.WaitFor(() => Screens.Html(app.Current).Contains("additional needs: Vegetarian lunch please")), app.Screen);
 			}
 		}
 
@@ -288,6 +295,10 @@ namespace LanlaLia.Tests
 				// his next booking starts from the latest of his notes
 				BookMyStaff(app, "Fire Marshal Training", "Sam", "Item Mr Sam Staff");
 				Assert.Contains("Editor : Left-handed: bring his own knife", app.Screen);
+				// Sam is told in his Messages
+				Screens.LogOut(app);
+				Screens.OpenTile(app, "staff1", "staff1pw", "Messages");
+				Assert.True(app.WaitForText("Event Booking - First Aid Refresher"), app.Screen);
 			}
 		}
 

@@ -129,22 +129,22 @@ namespace LanlaLia.Tests
 		}
 
 		/// <summary>
-		/// As the manager, from the menu to Sam Staff's Kitchen Induction
+		/// As the manager, from the menu to a staff member's group of sign-offs (Sam Staff's Kitchen Induction unless named)
 		/// </summary>
-		static void OpenSamsKitchenInduction(AppHarness app)
+		static void OpenSamsKitchenInduction(AppHarness app, string person = "Sam Staff", string group = "Kitchen Induction", string item = "Authorise Group Opening Checks")
 		{
 			app.Tap("Tap: Authorisations");
 			Assert.True(app.WaitForText("MY AUTHORISATIONS"), app.Screen);
-			Assert.DoesNotContain("Sam Staff", app.Screen);
+			Assert.DoesNotContain(person, app.Screen);
 
 			// the staff page is the carousel's second: a manager who is no sign-off admin has no tab to it and swipes
 			app.Command("swipe left");
-			Assert.True(app.WaitForText("Sam Staff"), app.Screen);
+			Assert.True(app.WaitForText(person), app.Screen);
 			Assert.Single(app.Screen.Split('\n'), l => l.Contains("Tap: Home"));
-			app.Tap("Sam Staff");
-			Assert.True(app.WaitForText("Kitchen Induction"), app.Screen);
-			app.Tap("Kitchen Induction");
-			Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
+			app.Tap(person);
+			Assert.True(app.WaitForText(group), app.Screen);
+			app.Tap(group);
+			Assert.True(app.WaitForText(item), app.Screen);
 		}
 
 		[Fact]
@@ -185,6 +185,25 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("Fridge temperatures logged"), app.Screen);
 				TapAfter(app, "Fridge temperatures logged", "CachedImageExtended");
 				Assert.True(app.WaitForText("Mark Manager: Logged at seven"), app.Screen);
+
+				// an item that takes both comments: the manager's, once signed off, says who made it too
+				app.Command("back");
+				Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
+				app.Tap("Tap: Home");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				OpenSamsKitchenInduction(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
+				TapAfter(app, "Greeting customers", "CachedImageExtended");
+				Assert.True(app.WaitForText("Button Save (disabled)"), app.Screen);
+				app.Tap("Editor", "Handled the rush well");
+				app.Tap("Button Save");
+				Assert.True(app.WaitFor(() => (string)Query(db, "SELECT Comments FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8021") == "Handled the rush well"), app.Screen);
+				TapAfter(app, "Greeting customers", "Checkbox");
+				Assert.True(app.WaitFor(() => Query(db, "SELECT AuthorisedDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8021") is string), app.Screen);
+				app.Tap("Tap: Home");
+				Assert.True(app.WaitForMenu(), app.Screen);
+				OpenSamsKitchenInduction(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
+				TapAfter(app, "Greeting customers", "CachedImageExtended");
+				Assert.True(app.WaitForText("Mark Manager: Handled the rush well"), app.Screen);
 			}
 		}
 	}

@@ -34,12 +34,20 @@ namespace LanlaLia.Tests
 			}
 		}
 
-		static void OpenTeamMember(AppHarness app, string name)
+		static void OpenTeamMember(AppHarness app, string name, string search = null)
 		{
 			OpenStats(app, "manager", "manager1");
 			Assert.True(app.WaitForText("DESCENDANTS"), app.Screen);
 			app.Tap("DESCENDANTS");
 			Assert.True(app.WaitForText(name), app.Screen + "\n" + string.Join("\n", app.Alerts));
+			if (search != null)
+			{
+				// the search button is the frame beside the entry
+				app.Tap("Entry Search (by name or position)", search);
+				app.Tap("Tap: Frame");
+				Assert.True(app.WaitFor(() => !app.Screen.Contains("Item Mark Manager")), app.Screen);
+				Assert.Contains(name, app.Screen);
+			}
 			app.Tap(name);
 			Assert.True(app.WaitFor(() => app.Current is StatsIndividual && app.Current.Title == name), app.Screen);
 		}
@@ -49,7 +57,7 @@ namespace LanlaLia.Tests
 		{
 			using (var app = new AppHarness())
 			{
-				OpenTeamMember(app, "Sophie Staff");
+				OpenTeamMember(app, "Sophie Staff", "Team Member");
 				Assert.True(app.WaitForText("Tap: Fire Safety Reset"), app.Screen + "\n" + string.Join("\n", app.Alerts));
 				Assert.Contains("Tap: Health and Safety 100%", app.Screen);
 				Assert.DoesNotContain("Food Hygiene", app.Screen);

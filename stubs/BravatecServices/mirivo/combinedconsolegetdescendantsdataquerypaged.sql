@@ -1,4 +1,4 @@
--- One page (RowFrom..RowTo, counted in users, the user first, then by surname; Filter: part of a name) of a user and
+-- One page (RowFrom..RowTo, counted in users, the user first, then by surname; Filter: part of a name or position) of a user and
 -- everyone below, with each one's status on every course of the organisation: CurrentStatus -1 passed, -2 failed,
 -- -3 not started, else the percentage of pages done. RecordType 1 course, 2 custom course (ProductId = custom course id).
 WITH RECURSIVE managed(SiteId) AS (
@@ -11,7 +11,8 @@ people AS (
 		row_number() OVER (ORDER BY mu.MultiUserId <> @MultiUserId, mu.Surname, mu.Firstname, mu.MultiUserId) AS RowNo
 	FROM MultiUsers mu
 	WHERE mu.Active = 1 AND (mu.MultiUserId = @MultiUserId OR mu.SiteId IN (SELECT SiteId FROM managed))
-		AND (@Filter IS NULL OR @Filter = '' OR (mu.Firstname || ' ' || mu.Surname) LIKE '%' || @Filter || '%')
+		AND (@Filter IS NULL OR @Filter = '' OR (mu.Firstname || ' ' || mu.Surname) LIKE '%' || @Filter || '%'
+			OR (SELECT p.Description FROM Positions p WHERE p.PositionId = mu.PositionId) LIKE '%' || @Filter || '%')
 )
 SELECT pe.MultiUserId, pe.MultiId,
 	CASE WHEN p.CustomCourseId > 0 THEN 2 ELSE 1 END AS RecordType,
