@@ -221,7 +221,7 @@ namespace Bravatec.Xamarin.Shell
             Content = grd_MainCtrls;
 
         }
-        internal void AttemptTokenLogin()
+        internal async void AttemptTokenLogin()
         {
             var api = new Api(null, null);
 
@@ -231,7 +231,7 @@ namespace Bravatec.Xamarin.Shell
                 var deviceType = Device.RuntimePlatform;
 
                 var decryptedToken = SettingsManager.DecryptToken(SettingsManager.Load("ApiAuthToken"), deviceId);
-                var (success, result) = Task.Run(async () => await api.CallApiAsync<Bravatec.Core.Models.Sql.LookupResult>("/v1/account/user/sso?url=http%3A%2F%2F" + DependencyService.Get<Bravatec.Xamarin.Forms.Classes.Interfaces.IDeviceInfo>().GetBundleIdentifier(), RequestMethod.GET)).Result;
+                var (success, result) = await Task.Run(async () => await api.CallApiAsync<Bravatec.Core.Models.Sql.LookupResult>("/v1/account/user/sso?url=http%3A%2F%2F" + DependencyService.Get<Bravatec.Xamarin.Forms.Classes.Interfaces.IDeviceInfo>().GetBundleIdentifier(), RequestMethod.GET));
 
                 if (!success)
                 {

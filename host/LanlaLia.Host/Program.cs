@@ -30,6 +30,9 @@ namespace LanlaLia.Host
 			Start(server, data);
 
 			Device.RunUntil(() => false, TimeSpan.FromSeconds(2));
+			// an alert answered at the start (an expired saved token) is followed as one answered after a command
+			while (Device.RunUntil(() => asked, TimeSpan.FromSeconds(1.5)))
+				asked = false;
 			while (true)
 			{
 				Console.WriteLine(Render());

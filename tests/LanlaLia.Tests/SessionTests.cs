@@ -47,6 +47,19 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: ARCHIVED");
 				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen + string.Join("\n", app.Alerts));
 				Assert.Contains("Session timed out: Your session has expired, please login again", app.Alerts);
+
+				// and when the session has run out too under "remember me": the sign-in again meets the expired token
+				app.Alerts.Clear();
+				app.SignIn("learner", "learner1", rememberMe: true);
+				Assert.True(app.WaitForMenu());
+				app.Settle();
+				app.ExpireSessions();
+				app.Scalar("UPDATE ApiTokens SET Expires = '2000-01-01T00:00:00'");
+				app.Tap("Tap: Messages");
+				Assert.True(app.WaitForText("Account page"), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains("Session timed out: Your session has expired, please login again", app.Alerts);
+				app.Tap("Account page", "learner learner1 true");
+				Assert.True(app.WaitForMenu(), app.Screen + string.Join("\n", app.Alerts));
 			}
 		}
 
