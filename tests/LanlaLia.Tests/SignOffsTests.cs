@@ -129,9 +129,9 @@ namespace LanlaLia.Tests
 		}
 
 		/// <summary>
-		/// As the manager, from the menu to a staff member's group of sign-offs (Sam Staff's Kitchen Induction unless named)
+		/// As the manager, from the menu to a staff member's group of sign-offs, until the item shows
 		/// </summary>
-		static void OpenSamsKitchenInduction(AppHarness app, string person = "Sam Staff", string group = "Kitchen Induction", string item = "Authorise Group Opening Checks")
+		static void OpenStaffGroup(AppHarness app, string person, string group, string item)
 		{
 			app.Tap("Tap: Authorisations");
 			Assert.True(app.WaitForText("MY AUTHORISATIONS"), app.Screen);
@@ -153,7 +153,7 @@ namespace LanlaLia.Tests
 			using (var app = Start(out var db))
 			{
 				SignInToMenu(app, "manager", "manager1");
-				OpenSamsKitchenInduction(app);
+				OpenStaffGroup(app, "Sam Staff", "Kitchen Induction", "Authorise Group Opening Checks");
 
 				// one item signed off, then taken back
 				TapAfter(app, "Fire exits shown", "Checkbox");
@@ -180,7 +180,7 @@ namespace LanlaLia.Tests
 				// opened again from the menu, the comment says who made it
 				app.Tap("Tap: Home");
 				Assert.True(app.WaitForMenu(), app.Screen);
-				OpenSamsKitchenInduction(app);
+				OpenStaffGroup(app, "Sam Staff", "Kitchen Induction", "Authorise Group Opening Checks");
 				app.Tap("Tap: Authorise Group Opening Checks");
 				Assert.True(app.WaitForText("Fridge temperatures logged"), app.Screen);
 				TapAfter(app, "Fridge temperatures logged", "CachedImageExtended");
@@ -191,7 +191,7 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
 				app.Tap("Tap: Home");
 				Assert.True(app.WaitForMenu(), app.Screen);
-				OpenSamsKitchenInduction(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
+				OpenStaffGroup(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
 				TapAfter(app, "Greeting customers", "CachedImageExtended");
 				Assert.True(app.WaitForText("Button Save (disabled)"), app.Screen);
 				app.Tap("Editor", "Handled the rush well");
@@ -201,7 +201,7 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => Query(db, "SELECT AuthorisedDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8021") is string), app.Screen);
 				app.Tap("Tap: Home");
 				Assert.True(app.WaitForMenu(), app.Screen);
-				OpenSamsKitchenInduction(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
+				OpenStaffGroup(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
 				TapAfter(app, "Greeting customers", "CachedImageExtended");
 				Assert.True(app.WaitForText("Mark Manager: Handled the rush well"), app.Screen);
 			}
