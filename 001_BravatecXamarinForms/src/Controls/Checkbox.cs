@@ -16,7 +16,12 @@ namespace Bravatec.Xamarin.Forms.Controls
         private readonly ImageSource UncheckedImageSource = ImageSource.FromResource("Bravatec.Xamarin.Forms.Images.uncheckedCheckbox.png");
 
         public static BindableProperty IsCheckedProperty =
-            BindableProperty.Create("IsChecked", typeof(bool), typeof(Checkbox), false, BindingMode.TwoWay);
+            BindableProperty.Create("IsChecked", typeof(bool), typeof(Checkbox), false, BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) =>
+                {
+                    var checkbox = (Checkbox)bindable;
+                    checkbox.Source = (bool)newValue ? checkbox.CheckedImageSource : checkbox.UncheckedImageSource;
+                });
 
         public static BindableProperty CheckedCommandProperty =
             BindableProperty.Create("CheckedCommand", typeof(System.Windows.Input.ICommand), typeof(Checkbox), null, BindingMode.OneWay);
@@ -55,6 +60,9 @@ namespace Bravatec.Xamarin.Forms.Controls
         {
             if (OnCheckChanged != null)
                 OnCheckChanged(this, new CheckChangedArgs { IsChecked = this.IsChecked });
+            var command = CheckedCommand;
+            if (command != null && command.CanExecute(CheckedCommandParameter))
+                command.Execute(CheckedCommandParameter);
         }
 
         
