@@ -579,7 +579,7 @@ namespace Bravatec.Xamarin.Forms
 
 
 					//deserialize to ListResult so we can pass back a list of deserialised objects to activity
-					l_DeserialisedResult = JsonConvert.DeserializeObject<ListResult>(s_ResultToDeserialise);
+					l_DeserialisedResult = JsonConvert.DeserializeObject<ListResult>(JsonStringData ? s_ResultToDeserialise : responseData);
 
 					//only return the objects in this list which are not null
 					List<T> l_Result = new List<T>();
@@ -751,13 +751,14 @@ namespace Bravatec.Xamarin.Forms
 			var response = await client.SendAsync(httpRequestMessage);
 
 			// Let the user know that their session is timed out
-			if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && response.Headers != null && response.Headers.Contains("Token_Expired") && response.Headers.GetValues("Token_Expired").FirstOrDefault() == "true")
+			var tokenExpired = response.StatusCode == System.Net.HttpStatusCode.Unauthorized && response.Headers != null && response.Headers.Contains("Token_Expired") && response.Headers.GetValues("Token_Expired").FirstOrDefault() == "true";
+			if (tokenExpired)
 			{
 				await Application.Current.MainPage.DisplayAlert("Session timed out", "Your session has expired, please login again", "OK");
 				logout?.Invoke();
 			}
 
-			if (!response.IsSuccessStatusCode)
+			if (!response.IsSuccessStatusCode && (throwExceptions || tokenExpired))
 			{
 				var errorResult = await response?.Content?.ReadAsStringAsync();
 
