@@ -64,7 +64,7 @@ namespace Bravatec.Xamarin.Forms
                         return "";
                     }
                 }
-                catch (AggregateException)
+                catch (Exception)
                 {
                 }
             }
@@ -245,6 +245,8 @@ namespace Bravatec.Xamarin.Forms
 			foreach (var labelText in split)
 			{
 				var displayText = labelText;
+
+				displayText = System.Text.RegularExpressions.Regex.Replace(displayText, "^\\s*=[^>]*>", "");
 
 				displayText = displayText.Replace("<br>", "\n<br>");
 				displayText = displayText.Replace("<br ", "\n<br ");
