@@ -93,6 +93,10 @@ namespace Bravatec.Xamarin.Forms
 
                 if (newValue is View)
                 {
+                    if (oldValue is View && cell.RowStack.Children.Contains((View)oldValue))
+                    {
+                        cell.RowStack.Children.Remove((View)oldValue);
+                    }
                     cell.RowStack.Children.Add((View)newValue);
                     return;
                 }
