@@ -198,6 +198,16 @@ namespace Bravatec.Xamarin.Forms.Menu
 
             menuData.TilesToRender = menuTiles;
 
+            if (menuData.SidebarData == null)
+            {
+                if (page is MenuContainerPage sidebarlessPage)
+                {
+                    sidebarlessPage._menuData = menuData;
+                }
+
+                return;
+            }
+
             menuData.SidebarData.ItemsToRender = hasSidebar ? menuSidebarItems : null;
 
             menuData.SidebarData.HasHeader = true;
