@@ -73,6 +73,8 @@ namespace Bravatec.Xamarin.Forms.Menu
                 Margin = new Thickness(15, 0, 15, Device.RuntimePlatform == "iOS" ? 50 : 50)
             };
 
+            PreRender?.Invoke(this, SidebarEventArgs);
+
             //big menu to render
             CreateHeader(menuNavigation);
             CreateSidebarItems();
@@ -82,6 +84,8 @@ namespace Bravatec.Xamarin.Forms.Menu
             menuNavigation.Children.Add(menuNavigationContainer, 0, sidebarData.HasHeader ? 1 : 0);
             frame.Content = menuNavigation;
             Content = frame;
+
+            RenderComplete?.Invoke(this, SidebarEventArgs);
         }
     }
 }
