@@ -59,6 +59,7 @@ namespace Bravatec.Xamarin.Forms.Menu
             if (sidebarData.View != null)
             {
                 menuNavigationContainer.Children.Add(sidebarData.View, 0, menuNavigationContainer.RowDefinitions.Count - 1);
+                menuNavigationContainer.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             }
 
             menuListView = new ListView
