@@ -76,10 +76,14 @@ namespace Bravatec.Xamarin.Shell
 					{
 						if (l_DifferentActivityEvents.Count > 0)
 						{ 
-							dm.l_ActivityEvents = l_NewActivityEvents.Where(w => w.Id != 0).ToList();
+							var l_NewIds = l_NewActivityEvents.Select(s => s.Id).ToList();
+							dm.l_ActivityEvents = l_NewActivityEvents.Where(w => w.Id != 0).Concat(dm.l_ActivityEvents.Where(w => w.Id != 0 && !l_NewIds.Contains(w.Id))).ToList();
 							dm.av_SummaryCount = l_NewActivityEvents.LastOrDefault(l => l.Id == 0);
 							l_Activity = new List<ActivityListItem>();
-							DrawItems(i_Skip);
+							for (int k = 0; k <= i_Skip; k++)
+							{
+								DrawItems(k);
+							}
 							lv_List.IsRefreshing = false;
 						}
 						else
@@ -365,11 +369,14 @@ namespace Bravatec.Xamarin.Shell
 							}, resAppraisals =>
 							{
 								var a1 = dm.DataAccess.GetList<AppraisalAssignView>(resAppraisals).LastOrDefault(l => l.AppraisalAssignId == l_Action.Id);
-								if (a1 != null)
+								Device.BeginInvokeOnMainThread(() => 
 								{
-									Navigation.PushAsync(new AppraisalsContent(dm, a1.EmployeeMultiUserId, "Employee", a1));
-								}
-								OverlayController.HideOverlay();
+									if (a1 != null)
+									{
+										Navigation.PushAsync(new AppraisalsContent(dm, a1.EmployeeMultiUserId, "Employee", a1));
+									}
+									OverlayController.HideOverlay();
+								});
 							});
 							break;
 						case 44:
@@ -396,21 +403,24 @@ namespace Bravatec.Xamarin.Shell
 							}, surveystatus =>
 							{
 								var thesurvey = dm.DataAccess.GetList<SurveyList>(surveystatus).LastOrDefault(l => l.SurveyAssignId == l_Action.Id);
-								if (thesurvey != null)
+								Device.BeginInvokeOnMainThread(() => 
 								{
-									if (thesurvey.Status == "Complete" || (thesurvey.Status == "Submitted" && thesurvey.Display_Type != 20))
+									if (thesurvey != null)
 									{
-										Navigation.PushAsync(new SurveySummary(dm, thesurvey));
-										OverlayController.HideOverlay();
-										return;
+										if (thesurvey.Status == "Complete" || (thesurvey.Status == "Submitted" && thesurvey.Display_Type != 20))
+										{
+											Navigation.PushAsync(new SurveySummary(dm, thesurvey));
+											OverlayController.HideOverlay();
+											return;
+										}
+										else
+										{
+											var surveys = new Surveys(dm, false);
+											Navigation.PushAsync(new SurveyInfo(dm, surveys, thesurvey));
+										}
 									}
-									else
-									{
-										var surveys = new Surveys(dm, false);
-										Navigation.PushAsync(new SurveyInfo(dm, surveys, thesurvey));
-									}
-								}
-								OverlayController.HideOverlay();
+									OverlayController.HideOverlay();
+								});
 							});
 							break;
 						case 90:
