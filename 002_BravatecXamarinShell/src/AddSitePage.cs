@@ -145,14 +145,20 @@ namespace Bravatec.Xamarin.Shell
 
                     if (string.IsNullOrWhiteSpace(rString) || !Int32.TryParse(rString, out _newSiteMultiId))
                     {
-                        DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
-                        _submitButton.IsEnabled = true;
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
+                            _submitButton.IsEnabled = true;
+                        });
                     }
                 }
                 else
                 {
-                    DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
-                    _submitButton.IsEnabled = true;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
+                        _submitButton.IsEnabled = true;
+                    });
                 }
             }
             catch (Exception)
