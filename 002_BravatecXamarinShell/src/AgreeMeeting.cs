@@ -15,6 +15,7 @@ namespace Bravatec.Xamarin.Shell
         DataManager data;
         DateTime dt_Meet;
         ActivityIndicator ai_Loader;
+        Button btn_Agree;
 
         public AgreeMeeting(DataManager dm, AppraisalAssignView aav)
         {
@@ -127,6 +128,7 @@ namespace Bravatec.Xamarin.Shell
             };
 
             grid.Children.Add(btn, 0, 1);
+            btn_Agree = btn;
 
             btn.Clicked += async (sender, e) =>
             {
@@ -162,7 +164,20 @@ namespace Bravatec.Xamarin.Shell
 
         void AmendMeetingTime(IAsyncResult res)
         {
-            var str = data.DataAccess.GetObject<StringResult>(res);
+            try
+            {
+                var str = data.DataAccess.GetObject<StringResult>(res);
+            }
+            catch (Exception ex)
+            {
+                Device.BeginInvokeOnMainThread(() => {
+                    ai_Loader.IsRunning = false;
+                    ai_Loader.IsVisible = false;
+                    btn_Agree.IsEnabled = true;
+                });
+                data.GenericFaultHandling(ex);
+                return;
+            }
             Device.BeginInvokeOnMainThread(async () => {
                 await DisplayAlert("Meeting Agreed", "Set for "+dt_Meet.ToString("dd/MM HH:mm")+" at "+e_Location.Text, "OK");
                 await Navigation.PopToRootAsync();
