@@ -128,7 +128,7 @@ namespace Bravatec.Xamarin.Shell
                             ManagerComments = null,
                             CompletionType = null,
                             TargetCompletionDate = null,
-                            MultiUserId = DataManager.MultiUser.MultiUserId,
+                            MultiUserId = aav.EmployeeMultiUserId,
                         };
                         ac_Parent.l_AppraisalObjectives.Add(obj);
 
