@@ -289,6 +289,7 @@ namespace Bravatec.Xamarin.Shell
                 AppraisalAnswers questionAnswer_Objective = null;
                 questionAnswer_Objective = l_AppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == aq.AppraisalQuestionId
                 && f.MultiUserId == aav_Assign.ManagerAnswerMuid);
+                radioButtonOptions = "Yes;No";
                 grid.Children.Add(new RadioButtons(DataManager, this, radioButtonOptions, true, aq, questionAnswer_Objective, ao_Obj, false, b_EmployeeEdit, b_ManagerEdit), 1, 0);
 
                 grid.Children.Add(s_ManagerLabelControlGroup);
@@ -458,8 +459,10 @@ namespace Bravatec.Xamarin.Shell
             if (ao_ObjectiveData.ObjectiveType.StartsWith("CDG - Capability", StringComparison.Ordinal))
             {
                 stl_ObjectivePanel.Children.Add(g_CompletionDate);
-                stl_ObjectivePanel.Children.Add(g_TargetCompletionDate);
-                stl_ObjectivePanel.Children.Add(g_ActualCompletionDate);
+                if (!stl_ObjectivePanel.Children.Contains(g_TargetCompletionDate))
+                    stl_ObjectivePanel.Children.Add(g_TargetCompletionDate);
+                if (!stl_ObjectivePanel.Children.Contains(g_ActualCompletionDate))
+                    stl_ObjectivePanel.Children.Add(g_ActualCompletionDate);
 
                 stl_ObjectiveCommentsPanel.Children.Remove(g_EmpObjComments);
                 stl_ObjectiveCommentsPanel.Children.Remove(g_ManObjComments);
