@@ -101,7 +101,7 @@ namespace Bravatec.Xamarin.Shell
                 l_AppraisalObjectives.Remove(ao_ToDelete);
                 l_UpdatedAppraisalObjectives.Remove(ao_ToDelete);
             };
-            ((StackLayout)removeObjectiveBtn.Parent).Children.Add(removeObjectiveBtn);
+            stl_ObjectivePanel.Children.Add(removeObjectiveBtn);
         }
 
         void DeactivateAppraisalObjectiveCompleted(IAsyncResult result)
@@ -178,7 +178,14 @@ namespace Bravatec.Xamarin.Shell
                             switch (optionType)
                             {
                                 case "Content":
-                                    string content = optionValue.Substring(0, optionValue.IndexOf(",", StringComparison.Ordinal));
+                                case "Option:Content":
+                                    int commaIndex = optionValue.IndexOf(",", StringComparison.Ordinal);
+                                    string content = commaIndex >= 0 ? optionValue.Substring(0, commaIndex) : optionValue;
+                                    if (content == erBtn && optionValue.Contains("Desc="))
+                                    {
+                                        string desc = optionValue.Substring(optionValue.IndexOf("Desc=", StringComparison.Ordinal) + 5);
+                                        lbl_EmpNumberDesc.Text = desc.Contains(",") ? desc.Substring(0, desc.IndexOf(",", StringComparison.Ordinal)) : desc;
+                                    }
                                     break;
                             }
                         }
@@ -199,7 +206,14 @@ namespace Bravatec.Xamarin.Shell
                             switch (optionType)
                             {
                                 case "Content":
-                                    string content = optionValue.Substring(0, optionValue.IndexOf(",", StringComparison.Ordinal));
+                                case "Option:Content":
+                                    int commaIndex = optionValue.IndexOf(",", StringComparison.Ordinal);
+                                    string content = commaIndex >= 0 ? optionValue.Substring(0, commaIndex) : optionValue;
+                                    if (content == mrBtn && optionValue.Contains("Desc="))
+                                    {
+                                        string desc = optionValue.Substring(optionValue.IndexOf("Desc=", StringComparison.Ordinal) + 5);
+                                        lbl_ManNumberDesc.Text = desc.Contains(",") ? desc.Substring(0, desc.IndexOf(",", StringComparison.Ordinal)) : desc;
+                                    }
                                     break;
                             }
                         }
