@@ -192,7 +192,7 @@ namespace Bravatec.Xamarin.Shell
 
 			if (l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAveragePercentage") && c.AppraisalSectionId == aq.AppraisalSectionId) > 0)
 			{
-				AppraisalQuestions aq_Average = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage"));
+				AppraisalQuestions aq_Average = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == aq.AppraisalSectionId);
 				UpdateStarRatingAveragePercentage(aq_Average, aa_Employee, aa_Manager);
 			}
 
