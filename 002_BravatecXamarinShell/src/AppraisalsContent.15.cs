@@ -132,7 +132,7 @@ namespace Bravatec.Xamarin.Shell
 
                 if (l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAveragePercentage") && c.AppraisalSectionId == aq.AppraisalSectionId) > 0)
                 {
-                    var l = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage"));
+                    var l = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == aq.AppraisalSectionId);
 
                     UpdateStarRatingAveragePercentage(l, aa_Employee, aa_Manager);
                 }
