@@ -44,6 +44,10 @@ namespace Bravatec.Xamarin.Shell
                 {
                     cju.aa_Employee.AnswerOveridden = 1;
                 }
+                else
+                {
+                    cju.aa_Employee.AnswerOveridden = 0;
+                }
                 if (page.b_EmployeeEdit)
                 {
                     page.AddToUpdateAppraisalAnswersList(cju.aa_Employee);
@@ -83,6 +87,10 @@ namespace Bravatec.Xamarin.Shell
                 if (page.d_ManValSlider.ToString() != d_Value.ToString())
                 {
                     cju.aa_Manager.AnswerOveridden = 1;
+                }
+                else
+                {
+                    cju.aa_Manager.AnswerOveridden = 0;
                 }
                 if (page.b_ManagerEdit)
                 {
