@@ -101,7 +101,7 @@ namespace Bravatec.Xamarin.Shell
                             //Label change
                             Label lb_ = (Label)((StackLayout)ly_Holder.Parent).Children.First(f => f.GetType().ToString().EndsWith("Label", StringComparison.Ordinal));
                             lb_.Text = NumberDescription;
-                            if (aa_Employee == null)
+                            if (aa_Employee == null || aa_Employee.AppraisalQuestionId != aq.AppraisalQuestionId || aa_Employee.MultiUserId != this.aav_Assign.EmployeeMultiUserId)
                             {
                                 aa_Employee = this.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == this.aav_Assign.EmployeeMultiUserId);
                                 if (aa_Employee == null)
@@ -122,7 +122,7 @@ namespace Bravatec.Xamarin.Shell
                                     };
                                 }
                             }
-                            aa_Employee.AnswerValue = btn_EmpNum.ClassId.Substring(btn_EmpNum.ClassId.IndexOf("_", StringComparison.Ordinal) + 1); ;
+                            aa_Employee.AnswerValue = btn_EmpNum.Text;
                             this.AddToUpdateAppraisalAnswersList(aa_Employee);
                             AppraisalQuestions aq_Avg = this.l_AppraisalQuestions.FirstOrDefault(c => c.QuestionType.Contains("NumberRatingAverage") && c.QuestionParameters.Contains(aq.AppraisalQuestionId.ToString()) && c.Target.Contains("Employee") && c.AppraisalSectionId == aq.AppraisalSectionId);
                             if (aq_Avg != null)
@@ -249,7 +249,7 @@ namespace Bravatec.Xamarin.Shell
                             //Label change
                             Label lb_ = (Label)((StackLayout)ly_Holder.Parent).Children.First(f => f is Label);
                             lb_.Text = NumberDescription;
-                            if (this.aa_Manager == null)
+                            if (this.aa_Manager == null || this.aa_Manager.AppraisalQuestionId != aq.AppraisalQuestionId || this.aa_Manager.MultiUserId != this.aav_Assign.ManagerAnswerMuid)
                             {
                                 aa_Manager = this.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == this.aav_Assign.ManagerAnswerMuid);
                                 if (aa_Manager == null)
@@ -270,7 +270,7 @@ namespace Bravatec.Xamarin.Shell
                                     };
                                 }
                             }
-                            aa_Manager.AnswerValue = btn_ManNum.ClassId.Substring(btn_ManNum.ClassId.IndexOf("_", StringComparison.Ordinal) + 1); ;
+                            aa_Manager.AnswerValue = btn_ManNum.Text;
                             this.AddToUpdateAppraisalAnswersList(aa_Manager);
                             foreach (AppraisalQuestions aq_Avg in this.l_AppraisalQuestions.Where(c => c.QuestionType.Contains("NumberRatingAverage") && c.QuestionParameters.Contains(aq.AppraisalQuestionId.ToString()) && c.Target.Contains("Manager") && c.AppraisalSectionId == aq.AppraisalSectionId))
                             {
