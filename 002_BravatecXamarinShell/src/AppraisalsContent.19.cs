@@ -115,6 +115,11 @@ namespace Bravatec.Xamarin.Shell
 
         private async void AppraisalCompleteSwitch_Toggled(QuestionAnswerState c_State, string[] sa_Parameters, global::Xamarin.Forms.Switch sw, ToggledEventArgs e)
         {
+            if (!e.Value)
+            {
+                return;
+            }
+
             var answer = await this.DisplayActionSheet(sa_Parameters[1], null, null, "Yes", "No");
 
             if(answer == "Yes")
@@ -201,12 +206,12 @@ namespace Bravatec.Xamarin.Shell
 
                 if (l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAveragePercentage") && c.AppraisalSectionId == i_Section) > 0)
                 {
-                    AppraisalQuestions c_AppraisalQuestion = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage"));
+                    AppraisalQuestions c_AppraisalQuestion = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == i_Section);
                     UpdateStarRatingAveragePercentage(c_AppraisalQuestion, c_State.aa_Employee, c_State.aa_Manager);
                 }
-                if (l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAverage") && c.AppraisalSectionId == i_Section) > 0)
+                if (l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAverage") && !c.QuestionType.Contains("StarRatingAveragePercentage") && c.AppraisalSectionId == i_Section) > 0)
                 {
-                    AppraisalQuestions c_AppraisalQuestion = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAverage"));
+                    AppraisalQuestions c_AppraisalQuestion = l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAverage") && !f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == i_Section);
                     UpdateStarRatingAverage(c_AppraisalQuestion, c_State.aa_Employee, c_State.aa_Manager);
                 }
                 CheckTalentRatingParamsAndUpdate();
