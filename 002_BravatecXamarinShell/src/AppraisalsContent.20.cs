@@ -47,11 +47,11 @@ namespace Bravatec.Xamarin.Shell
                 // check if there is a star average to update
                 if (cfh.cdy.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAveragePercentage") && c.AppraisalSectionId == cfh.i_Section) > 0)
                 {
-                    cfh.cdy.UpdateStarRatingAveragePercentage(cfh.cdy.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage")), aa_Employee, aa_Manager);
+                    cfh.cdy.UpdateStarRatingAveragePercentage(cfh.cdy.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == cfh.i_Section), aa_Employee, aa_Manager);
                 }
                 else if (cfh.cdy.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAverage") && c.AppraisalSectionId == cfh.i_Section) > 0)
                 {
-                    cfh.cdy.UpdateStarRatingAverage(cfh.cdy.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAverage")), aa_Employee, aa_Manager);
+                    cfh.cdy.UpdateStarRatingAverage(cfh.cdy.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAverage") && f.AppraisalSectionId == cfh.i_Section), aa_Employee, aa_Manager);
                 }
 
                 cfh.cdy.CheckTalentRatingParamsAndUpdate();
@@ -127,6 +127,11 @@ namespace Bravatec.Xamarin.Shell
                     aa_Employee = cfh.cdy.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId).First();
                     aa_Employee.Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
                 }
+                else if (cfh.cdy.l_AppraisalAnswers.Any(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId))
+                {
+                    aa_Employee = cfh.cdy.l_AppraisalAnswers.First(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                    aa_Employee.Comments = s_ExistingComments + DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
+                }
                 else
                 {
                     aa_Employee = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = cfh.cdy.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = cfh.cdy.aav_Assign.EmployeeMultiUserId, Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~", AnswerValue = "", AnswerOveridden = 0 };
@@ -148,6 +153,11 @@ namespace Bravatec.Xamarin.Shell
                 {
                     aa_Manager = cfh.cdy.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid).First();
                     aa_Manager.Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
+                }
+                else if (cfh.cdy.l_AppraisalAnswers.Any(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid))
+                {
+                    aa_Manager = cfh.cdy.l_AppraisalAnswers.First(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid);
+                    aa_Manager.Comments = s_ExistingManComments + DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
                 }
                 else
                 {
