@@ -518,7 +518,6 @@ namespace Bravatec.Xamarin.Shell
                    EnableOrDisableSubmitButton(a_Section.AppraisalSectionId);
                };
                 gr_Intro.Children.Add(btn_NextSection, 0, 1);
-                sl_AppraisalQuestions.Children.Add(gr_Intro);
                 #endregion
 
                 if (Device.RuntimePlatform == "Android")
