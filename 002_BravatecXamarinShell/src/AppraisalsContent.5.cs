@@ -164,14 +164,14 @@ namespace Bravatec.Xamarin.Shell
 							}
 							l_EmployeeAnswers.Add(i_AnswerVal);
 						}
-						else if (aa_Existing_Employee.AnswerValue.Contains("¬"))
+						else if (aa_Existing_Employee != null && aa_Existing_Employee.AnswerValue.Contains("¬"))
 						{
 							int.TryParse(aa_Existing_Employee.AnswerValue.Substring(0, aa_Existing_Employee.AnswerValue.IndexOf('¬')), out i_AnswerVal);
 							l_EmployeeAnswers.Add(i_AnswerVal);
 						}
 						else
 						{
-							int.TryParse(aa_Existing_Employee.AnswerValue, out i_AnswerVal);
+							int.TryParse(aa_Existing_Employee?.AnswerValue, out i_AnswerVal);
 							l_EmployeeAnswers.Add(i_AnswerVal);
 						}
 
