@@ -30,6 +30,7 @@ namespace Bravatec.Xamarin.Shell
                 }
             }
             else {
+                l_UpdatedAppraisalAnswers = new List<AppraisalAnswers>();
                 l_UpdatedAppraisalAnswers.Add(aa_Update);
             }
 
