@@ -279,13 +279,13 @@ namespace Bravatec.Xamarin.Shell
 										if (aav_Assign.ManagerMultiUserId != 0)
 										{
 											aav_Assign.LineManager = v_name;
-											aav_Assign.LineManagerMultiUserId = l_PotentialManagers.First(w => (w.Firstname + " " + w.Surname) == v_name).Multiuserid;
+											aav_Assign.LineManagerMultiUserId = l_PotentialManagers.First(w => ((string.IsNullOrWhiteSpace(w.Firstname) ? "" : w.Firstname) + " " + (string.IsNullOrWhiteSpace(w.Surname) ? "" : w.Surname)).Trim() == v_name).Multiuserid;
 											UpdateManagerMultiUserId(aav_Assign.LineManagerMultiUserId);
                                         }
                                         else
                                         {
 											aav_Assign.Manager = v_name;
-											aav_Assign.ManagerMultiUserId = l_PotentialManagers.First(w => (w.Firstname + " " + w.Surname) == v_name).Multiuserid;
+											aav_Assign.ManagerMultiUserId = l_PotentialManagers.First(w => ((string.IsNullOrWhiteSpace(w.Firstname) ? "" : w.Firstname) + " " + (string.IsNullOrWhiteSpace(w.Surname) ? "" : w.Surname)).Trim() == v_name).Multiuserid;
 											UpdateManagerMultiUserId(null);
 										}
 										break;
