@@ -637,6 +637,11 @@ namespace Bravatec.Xamarin.Shell
 					// IMPORTANT! Need to remove so next one can query the list and not cuase problem when more than one resource requested
 					l_ResourceIds.Remove(Convert.ToInt32(l_RL[0].ResourceId));
 				}
+				else
+				{
+					l_ResourceIds.RemoveAt(0);
+					i_Count--;
+				}
 				// Get next resource
 				if (l_ResourcesConfig.Count < i_Count)
 				{
@@ -1463,7 +1468,7 @@ namespace Bravatec.Xamarin.Shell
 						}
 					}
 
-					Grid gr_Col = (Grid)((StackLayout)((Element)g).Parent).Children.LastOrDefault(l => l is Grid);
+					Grid gr_Col = (Grid)(((Element)g).Parent as StackLayout)?.Children.LastOrDefault(l => l is Grid);
 					if (gr_Col != null)
 					{
 						Bravatec.Xamarin.Forms.Controls.Checkbox sw_FinalSignOff = (Bravatec.Xamarin.Forms.Controls.Checkbox)gr_Col.Children.FirstOrDefault(f => f is Bravatec.Xamarin.Forms.Controls.Checkbox && ((Element)f).ClassId.Contains(aa_FinalSignOff.AuthorisationAssignId.ToString()));
