@@ -77,7 +77,7 @@ namespace Bravatec.Xamarin.Shell
         {
             DataManager = dataManager;
 
-            bool MyProfile = ((MultiUser)dataManager.MultiUser).MultiId == 692;
+            bool MyProfile = ((MultiUser)dataManager.MultiUser)?.MultiId == 692;
 
             if (AuthGroupID > 0)
             {
@@ -107,7 +107,7 @@ namespace Bravatec.Xamarin.Shell
             NavigationPage.SetHasBackButton(this, DataManager.Options.ShowNavbarButtons);
             NavigationPage.SetHasNavigationBar(this, DataManager.Options.ShowNavBarMenu);
 
-            if (!MyProfile)
+            if (!MyProfile && DataManager.MultiUser != null)
             {
                 p_UserAuths = new AuthsV2User(DataManager, this, s_AuthGroupId, ((MultiUser)DataManager.MultiUser).Firstname + " " + ((MultiUser)DataManager.MultiUser).Surname, AuthGroupID);
                 Children.Add(p_UserAuths);

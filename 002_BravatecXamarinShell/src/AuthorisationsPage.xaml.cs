@@ -45,7 +45,7 @@ namespace Bravatec.Xamarin.Shell
         {
             this.DataManager = dataManager;
 
-            bool IsAdminUser = ((MultiUser)dataManager.MultiUser).MultiId == 692;
+            bool IsAdminUser = ((MultiUser)dataManager.MultiUser)?.MultiId == 692;
 
             if (AuthGroupID > 0)
             {
@@ -80,7 +80,7 @@ namespace Bravatec.Xamarin.Shell
             NavigationPage.SetHasBackButton(this, DataManager.Options.ShowNavbarButtons);
             NavigationPage.SetHasNavigationBar(this, DataManager.Options.ShowNavBarMenu);
 
-            if (!IsAdminUser)
+            if (!IsAdminUser && DataManager.MultiUser != null)
             {
                 p_UserAuths = new UserAuthorisations(DataManager, this, s_AuthGroupId, ((MultiUser)DataManager.MultiUser).Firstname + " " + ((MultiUser)DataManager.MultiUser).Surname, AuthGroupID);
                 Children.Add(p_UserAuths);
