@@ -155,6 +155,11 @@ namespace Bravatec.Xamarin.Shell
 
                     l_ResourceIds.Remove(Convert.ToInt32(Resources[0].ResourceId));
                 }
+                else
+                {
+                    l_ResourceIds.RemoveAt(0);
+                    i_Count--;
+                }
 
                 if (l_ResourcesConfig.Count < i_Count)
                 {
