@@ -362,6 +362,8 @@ namespace Bravatec.Xamarin.Shell
                                 new AsyncCallback((ar) =>
                                 {
 
+                                    try
+                                    {
                                     StringResult sr_Result = DataManager.DataAccess.GetObject<StringResult>(ar);
 
                                     foreach (AuthorisationsAssign_View aavs in l_GroupAssigns)
@@ -377,11 +379,19 @@ namespace Bravatec.Xamarin.Shell
                                             DataManager.l_DescendantAssigns.FirstOrDefault(f => f.AuthorisationAssignId == aavs.AuthorisationAssignId).AuthorisedById = null;
                                         }
                                     }
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        DataManager.GenericFaultHandling(ex);
+                                    }
+                                    finally
+                                    {
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
                                         ai_Loading.IsVisible = false;
                                         ai_Loading.IsRunning = false;
                                     });
+                                    }
                                 }));
 
 
@@ -399,18 +409,15 @@ namespace Bravatec.Xamarin.Shell
                         {
                             i_Remaining = l_AuthorisationsList.Count(l => l.AuthorisationGroupId == aav.AuthorisationGroupId && l.AuthorisedDate == null);
 
-                            while (DataManager.l_MultiAuthGroups.Count(c => c.ParentGroupId == authorisationGroup_Authorisations.AuthorisationGroupId) != 0)
+                            List<AuthorisationGroups> l_Pending = new List<AuthorisationGroups>() { authorisationGroup_Authorisations };
+                            while (l_Pending.Count != 0)
                             {
-                                foreach (AuthorisationGroups ag_Nest in DataManager.l_MultiAuthGroups.Where(c => c.ParentGroupId == authorisationGroup_Authorisations.AuthorisationGroupId).ToList())
+                                AuthorisationGroups ag_Current = l_Pending[0];
+                                l_Pending.RemoveAt(0);
+                                foreach (AuthorisationGroups ag_Nest in DataManager.l_MultiAuthGroups.Where(c => c.ParentGroupId == ag_Current.AuthorisationGroupId).ToList())
                                 {
-                                    if (l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null) > 0)
-                                    {
-                                        authorisationGroup_Authorisations = ag_Nest;
-                                        i_Remaining += l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null);
-                                        break;
-                                    }
-                                    else
-                                        authorisationGroup_Authorisations = ag_Nest;
+                                    i_Remaining += l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null);
+                                    l_Pending.Add(ag_Nest);
                                 }
 
                             }
