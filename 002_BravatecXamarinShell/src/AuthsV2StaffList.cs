@@ -205,7 +205,15 @@ namespace Bravatec.Xamarin.Shell
 		{
 			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links", new List<Param> { new Param("MultiUserId", i_StaffMuid) }, (res2) =>
 			{
-				s_ParentPage.l_StaffAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2, true);
+				try
+				{
+					s_ParentPage.l_StaffAuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2, true);
+				}
+				catch (Exception ex)
+				{
+					DataManager.GenericFaultHandling(ex);
+					return;
+				}
 
 				Device.BeginInvokeOnMainThread(() =>
 				{
@@ -620,23 +628,8 @@ namespace Bravatec.Xamarin.Shell
 							//Count the unauthorised amount for children
 							i_UnauthorisedCount = l_AuthorisationsList.Count(c => c.AuthorisationGroupId == aav.AuthorisationGroupId && c.AuthorisedDate == null);
 
-							while (DataManager.l_MultiAuthGroups.Count(w => w.ParentGroupId == ag_Child.AuthorisationGroupId) != 0)
-							{
-								//Check for more levels
-								foreach (AuthorisationGroups ag_Nest in DataManager.l_MultiAuthGroups.Where(w => w.ParentGroupId == ag_Child.AuthorisationGroupId).ToList())
-								{
-									if (l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null) > 0)
-									{
-										ag_Child = ag_Nest;
-										i_UnauthorisedCount += l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null);
-										break;
-									}
-									else
-									{
-										ag_Child = ag_Nest;
-									}
-								}
-							}
+							//Check for more levels
+							i_UnauthorisedCount += CountUnauthorisedDescendants(ag_Child, l_AuthorisationsList);
 
 							if (!AuthoriseGroupText)
 							{
@@ -774,7 +767,7 @@ namespace Bravatec.Xamarin.Shell
 
 					if (aav.AuthorisedById.HasValue && s_Parent != "Root" && aav.AuthorisationId != 0)
 					{
-						FontLabel fl_AuthorisedBy = new FontLabel { AutomationId = "ShowAll", Text = "Authorised by " + aav.AuthoriserFirstname + " " + aav.AuthoriserSurname + " - " + aav.AuthorisedDate.Value.ToString("dd/MM/yyyy"), FontSize = 12, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Start, LineBreakMode = LineBreakMode.WordWrap, FontFamily = DataManager.Options.TextFamilyLight };
+						FontLabel fl_AuthorisedBy = new FontLabel { AutomationId = "ShowAll", Text = "Authorised by " + aav.AuthoriserFirstname + " " + aav.AuthoriserSurname + (aav.AuthorisedDate.HasValue ? " - " + aav.AuthorisedDate.Value.ToString("dd/MM/yyyy") : ""), FontSize = 12, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Start, LineBreakMode = LineBreakMode.WordWrap, FontFamily = DataManager.Options.TextFamilyLight };
 						sl_Text.Children.Add(fl_AuthorisedBy);
 					}
 
@@ -821,6 +814,17 @@ namespace Bravatec.Xamarin.Shell
 				ai_Loading.IsVisible = false;
 				ai_Loading.IsRunning = false;
 			});
+		}
+
+		private int CountUnauthorisedDescendants(AuthorisationGroups ag_Parent, List<AuthorisationsAssign_View> l_AuthorisationsList)
+		{
+			int i_Count = 0;
+			foreach (AuthorisationGroups ag_Nest in DataManager.l_MultiAuthGroups.Where(w => w.ParentGroupId == ag_Parent.AuthorisationGroupId).ToList())
+			{
+				i_Count += l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null);
+				i_Count += CountUnauthorisedDescendants(ag_Nest, l_AuthorisationsList);
+			}
+			return i_Count;
 		}
 
 		Grid DrawBreadCrumbs(List<AuthorisationsAssign_View> l_AuthorisationsList, StackLayout sl_Authorisations)
