@@ -62,8 +62,8 @@ namespace Bravatec.Xamarin.Shell
                 ColumnSpacing = 0,
                 RowDefinitions =
                 {
-                    new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
                     new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) },
+                    new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
                 }
             };
 
@@ -112,7 +112,7 @@ namespace Bravatec.Xamarin.Shell
             };
 
 
-            authResultsGrid.Children.Add(sView, 0, 1);
+            authResultsGrid.Children.Add(sView, 0, 0);
 
             ai_Loading =
                                 new ActivityIndicator

@@ -51,8 +51,8 @@ namespace Bravatec.Xamarin.Shell
             NavigationPage.SetHasNavigationBar(this, this.DataManager.Options.ShowNavBarMenu);
 
             Grid mainGrid = new Grid() { RowSpacing = 0, ColumnSpacing = 0, BackgroundColor = this.DataManager.Options.PageBackground, Padding = 0 };
-            mainGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
             mainGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
+            mainGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
 
             if (DataManager.MultiUser != null)
             {
@@ -145,7 +145,7 @@ namespace Bravatec.Xamarin.Shell
                     Padding = new Thickness(0, 1)
                 };
 
-                authGrid.Children.Add(authScroll, 0, 1);
+                authGrid.Children.Add(authScroll, 0, 0);
 
                 this.ai_Loading = new ActivityIndicator() { Color = this.DataManager.Options.ActivityIndicatorColor, IsVisible = true, IsRunning = true, WidthRequest = 30, HeightRequest = 30, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
                 mainGrid.Children.Add(this.ai_Loading, 0, 1);
