@@ -97,6 +97,7 @@ namespace Bravatec.Xamarin.Shell
                                     g_Body.RowDefinitions.Clear();
 
                                     int parentElement = -1;
+                                    int placedTiles = 0;
 
                                     if (l_ParentFolders.Count > 0)
                                     {
@@ -141,7 +142,7 @@ namespace Bravatec.Xamarin.Shell
                                             {
                                                 Command = new Command(() => Device.BeginInvokeOnMainThread(() => LoadTiles(int.Parse(mt_Tile.ClassId))))
                                             });
-                                            if (iTiles % 2 == 0)
+                                            if (placedTiles++ % 2 == 0)
                                             {
                                                 g_Body.RowDefinitions.Add(new RowDefinition { Height = new GridLength(i_Tileheight, GridUnitType.Absolute) });
                                                 parentElement += 1;
