@@ -1072,6 +1072,10 @@ namespace Bravatec.Xamarin.Shell
                     else
                     ItemClickedProgress(rc);
                 }
+                else
+                {
+                    Interlocked.Exchange(ref _isNavigating, 0);
+                }
             }
             else
             {
@@ -1136,6 +1140,7 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception ex)
             {
+                Interlocked.Exchange(ref _isNavigating, 0);
                 DataManager.GenericFaultHandling(ex);
             }
         }
@@ -1150,6 +1155,7 @@ namespace Bravatec.Xamarin.Shell
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         DisplayAlert("Oops!", "No Url found", "OK");
+                        Interlocked.Exchange(ref _isNavigating, 0);
                     });
                 }
                 else
@@ -1159,6 +1165,7 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception ex)
             {
+                Interlocked.Exchange(ref _isNavigating, 0);
                 DataManager.GenericFaultHandling(ex);
             }
         }
@@ -1423,6 +1430,7 @@ namespace Bravatec.Xamarin.Shell
 			}
 			catch (Exception ex)
 			{
+				b_SearchQueryRunning = false;
 				DataManager.GenericFaultHandling(ex);
 			}
 		}
