@@ -146,9 +146,9 @@ namespace Bravatec.Xamarin.Shell
 
             this.DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetUserUploadCategories", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, result =>
             {
-                try
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    Device.BeginInvokeOnMainThread(() =>
+                    try
                     {
                         l_Categories = this.DataManager.DataAccess.GetList<CategoryString>(result);
 
@@ -159,15 +159,12 @@ namespace Bravatec.Xamarin.Shell
                         {
                             p_Category.Items.Add(item.Category);
                         }
-                    });
-                }
-                catch (Exception ex2)
-                {
-                    Device.BeginInvokeOnMainThread(() =>
+                    }
+                    catch (Exception ex2)
                     {
                         DisplayAlert("Error", ex2.Message, "OK");
-                    });
-                }
+                    }
+                });
             });
 
 
@@ -211,8 +208,15 @@ namespace Bravatec.Xamarin.Shell
 
                     var data = DependencyService.Get<IFileStorage>().ReadAllBytes(photo.Item2.Path);
 
-                    var exif = ExifLib.ExifReader.ReadJpeg(new MemoryStream(data));
-                    ExifLib.ExifOrientation orientation = exif.Orientation;
+                    ExifLib.ExifOrientation orientation = ExifLib.ExifOrientation.TopLeft;
+                    try
+                    {
+                        var exif = ExifLib.ExifReader.ReadJpeg(new MemoryStream(data));
+                        orientation = exif.Orientation;
+                    }
+                    catch (Exception)
+                    {
+                    }
                     var bytes = new byte[0];
 
                     switch (orientation)
@@ -463,6 +467,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        RestoreAfterUpload();
                         Navigation.PopAsync();
                         DisplayAlert("Error", "Error starting upload", "OK");
                     });
@@ -472,10 +477,17 @@ namespace Bravatec.Xamarin.Shell
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    RestoreAfterUpload();
                     Navigation.PopAsync();
                     DisplayAlert("Error", ex.Message, "OK");
                 });
             }
+        }
+
+        private void RestoreAfterUpload()
+        {
+            OverlayController.HideOverlay();
+            DependencyService.Get<ISettingsManager>().SetSleepMode(true);
         }
 
         private void UploadNextChunk()
@@ -538,6 +550,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            RestoreAfterUpload();
                             Navigation.PopAsync();
                             DisplayAlert("Oops", "The file has failed to upload. Please try again", "OK");
                         });
@@ -547,6 +560,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        RestoreAfterUpload();
                         Navigation.PopAsync();
                         DisplayAlert("Upload Failed", "Unknown Error", "OK");
                     });
@@ -556,6 +570,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    RestoreAfterUpload();
                     Navigation.PopAsync();
                     DisplayAlert("Upload Failed", "The file has failed to upload. Please try again", "OK");
                 });
@@ -603,11 +618,21 @@ namespace Bravatec.Xamarin.Shell
                         DisplayAlert("Upload Complete", message, "OK");
                     });
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        RestoreAfterUpload();
+                        Navigation.PopAsync();
+                        DisplayAlert("Upload Failed", "The file has failed to upload. Please try again", "OK");
+                    });
+                }
             }
             catch (Exception ex)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    RestoreAfterUpload();
                     Navigation.PopAsync();
                     DisplayAlert("Error", ex.Message, "OK");
                 });
