@@ -93,7 +93,7 @@ namespace Bravatec.Xamarin.Shell
 
             public bool Navigating { get; set; }
 
-            private void ExecuteArchiveItem()
+            private async void ExecuteArchiveItem()
             {
                 try
                 {
@@ -108,13 +108,22 @@ namespace Bravatec.Xamarin.Shell
                     {
                         if (this.EndTime.Date < DateTime.Now.Date)
                         {
-                            Task.Run(async () =>
+                            var (archived, _) = await Task.Run(async () =>
                             {
                                 return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/archive", RequestMethod.Post, l_ChatIds);
                             });
 
+                            if (!archived)
+                            {
+                                this_CC.SomethingWentWrong();
+                                Navigating = false;
+                                return;
+                            }
+
                             this_CC.AllCoffeeChats.RemoveAll(r => r.Id == Id);
                             this_CC.ArchivedCoffeeChats = null;
+                            this_CC.RecipientCoffeeChats = null;
+                            this_CC.RequestedCoffeeChats = null;
                         }
                         else
                             this_CC.DisplayAlert("Something went wrong", "This chat has not passed their End Time therefore cannot be Archived at this time", "OK");
@@ -156,7 +165,7 @@ namespace Bravatec.Xamarin.Shell
                 }
             }
 
-            private void ExecuteMarkCompleteItem()
+            private async void ExecuteMarkCompleteItem()
             {
                 try
                 {
@@ -167,7 +176,7 @@ namespace Bravatec.Xamarin.Shell
 
                     var l_ChatIds = new List<int>() { Id };
 
-                    Task.Run(async () =>
+                    await Task.Run(async () =>
                     {
                         return await this_CC.Api.CallApiAsync<int>("/v1/coffeechat/complete", RequestMethod.Put, l_ChatIds);
                     });
@@ -704,12 +713,12 @@ namespace Bravatec.Xamarin.Shell
         {
             if (await this.CheckIsApiEnabled())
             {
+                if (CurrentTab == switchTo && !redrawList)
+                    return;
+
                 CoffeeChatsLoading.IsRunning = true;
                 CoffeeChatsLoading.IsVisible = true;
                 CoffeeChatsLoading.IsEnabled = true;
-
-                if (CurrentTab == switchTo && !redrawList)
-                    return;
 
                 switch (switchTo)
                 {
