@@ -137,6 +137,8 @@ namespace Bravatec.Xamarin.Shell
 
 
 
+            if (string.IsNullOrEmpty(uri))
+                return;
             pageName = new ContentPage { Content = new WebView { Source = new Uri(uri) } };
             this.Navigation.PushAsync(pageName);
         }
