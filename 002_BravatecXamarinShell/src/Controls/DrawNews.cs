@@ -370,7 +370,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 
 				l_News = l_News.Where(w => !l_NewsIds.Contains(w.NewsId)).ToList();
 
-                foreach (var news in l_News.Where(w => (w.Active.HasValue && w.Active.Value == 1 && w.NewsTitle.ToLower().Contains(s_SearchText.ToLower())) || w.NewsContent.ToLower().Contains(s_SearchText.ToLower()) || w.Caption.ToLower().Contains(s_SearchText.ToLower())).OrderBy(o => o.Priority ?? int.MaxValue))
+                foreach (var news in l_News.Where(w => w.Active.HasValue && w.Active.Value == 1 && (w.NewsTitle.ToLower().Contains(s_SearchText.ToLower()) || w.NewsContent.ToLower().Contains(s_SearchText.ToLower()) || w.Caption.ToLower().Contains(s_SearchText.ToLower()))).OrderBy(o => o.Priority ?? int.MaxValue))
                 {
                     l_DrawnNews.Add(news);
                     var liv = new NewsListViewItem(this.DataManager.Options)
@@ -420,7 +420,7 @@ namespace Bravatec.Xamarin.Shell.Controls
                         liv.CommentsVisible = true;
                     }
                     string[] names = news.Author.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    liv.UserInitials = names[0].Substring(0, 1);
+                    liv.UserInitials = names.Length > 0 ? names[0].Substring(0, 1) : "";
                     if (names.Length > 1)
                     {
                         liv.UserInitials += names[1].Substring(0, 1);
@@ -453,6 +453,11 @@ namespace Bravatec.Xamarin.Shell.Controls
 			catch (Exception e)
 			{
 				var s = e.ToString();
+				this.DataManager.GenericFaultHandling(e);
+				if (OverlayController != null && OverlayController.IsOverlayVisible())
+				{
+					OverlayController.HideOverlay();
+				}
 			}
 		}
 
@@ -930,7 +935,16 @@ namespace Bravatec.Xamarin.Shell.Controls
 			lbl_NoNews.IsVisible = false;
 			l_DrawnNews = new List<NewsWithReadFlag>();
 			l_ItemsToDraw.Clear();
-			DataManager.DataAccess.GetData("GetAzureNews", new List<Param>() { new Param("Session", this.DataManager.SessionId) }, GetNewsCompleted);
+			if (!this.DataManager.Options.RollingNewsCutOffDays.HasValue)
+			{
+				DataManager.DataAccess.GetData("GetAzureNews", new List<Param>() { new Param("Session", this.DataManager.SessionId) }, GetNewsCompleted);
+			}
+			else
+			{
+				DateTime dt_ExpireDate = DateTime.Now;
+				DateTime dt_RollingDate = dt_ExpireDate - TimeSpan.FromDays(this.DataManager.Options.RollingNewsCutOffDays.Value);
+				this.DataManager.DataAccess.GetData("GetAzureNewsDateRange", new List<Param>() { new Param("Session", this.DataManager.SessionId), new Param("To", dt_ExpireDate), new Param("From", dt_RollingDate) }, GetNewsCompleted);
+			}
 		}
 
 		
