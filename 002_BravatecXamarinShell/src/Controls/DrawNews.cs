@@ -303,7 +303,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 
 			Label l_LikesImage = (Label)sl_Emotions.Children.FirstOrDefault(w => w is Label && w.ClassId == "LikesNumber");
 
-            if (nlvi.HasLiked == 0)
+            if (nlvi.HasLiked != 1)
             {
 				nlvi.Navigating = true;
 				nlvi.HasLiked = 1;

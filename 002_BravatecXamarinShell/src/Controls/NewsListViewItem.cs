@@ -596,7 +596,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 			if (Navigating) return;
 			if (PlaceholderMuId) return;
 
-			if(HasLiked == 0) {
+			if(HasLiked != 1) {
 				Navigating = true;
 				HasLiked = 1;
 				Likes = Likes = Likes == null ? 1 : Likes + 1;
@@ -730,7 +730,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 						null, 
 						links.ToArray()
 					);
-					if (action != null && action != "Cancel")
+					if (action != null && action != HelperMethods.GetTranslationText ("Cancel", DataManager))
 					{			
 						Bravatec.Xamarin.Forms.HelperMethods.OpenLinkInNewPage(action);
 					}
@@ -765,7 +765,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 						null,
 						links.ToArray()
 					);
-					if (action != null && action != "Cancel")
+					if (action != null && action != HelperMethods.GetTranslationText("Cancel", DataManager))
 					{
 						OpenContentLink(action);
 					}
@@ -938,7 +938,7 @@ namespace Bravatec.Xamarin.Shell.Controls
 							HelperMethods.GetTranslationText("Cancel", DataManager),
 							null,
 							links.Select(c => c.Key).ToArray());
-						linkUrl = action != "Cancel" && action != null ? links[action] : null;
+						linkUrl = action != null && links.ContainsKey(action) ? links[action] : null;
 					}
 
 					if (linkUrl != null)
