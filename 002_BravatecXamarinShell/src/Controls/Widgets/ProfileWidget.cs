@@ -262,7 +262,8 @@ namespace Bravatec.Xamarin.Shell.Controls.Widgets
         {
             List<MIRIVONextGenStatsSummary> mirivoStats = dataManager.DataAccess.GetList<MIRIVONextGenStatsSummary>(result, true, null);
 
-            mirivo_StatsSummary = mirivoStats[0];
+            if (mirivoStats.Count > 0)
+                mirivo_StatsSummary = mirivoStats[0];
 
             dataManager.DataAccess.CallProcedure(dataManager.SessionId, "GetSiteMulti", new List<Param>() { new Param("MultiUserId", ((MultiUser)dataManager.MultiUser).MultiUserId) }, siteRes =>
             {
