@@ -179,7 +179,6 @@ namespace Bravatec.Xamarin.Shell
                 if (sl_FilterList.Children.FirstOrDefault(f => f is FontLabel && f.ClassId == ss) == null)
                 {
                     var fl_Filter = new FontLabel { Text = ss.ToUpper(), TextColor = ss == defaultFilter ? DataManager.Options.Primary : DataManager.Options.Secondary, FontFamily = DataManager.Options.TextFamilyLight, FontSize = 15, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center, ClassId = ss };
-                    sl_FilterList.Children.Add(fl_Filter);
                     fl_Filter.GestureRecognizers.Add(new TapGestureRecognizer
                     {
                         Command = new Command(() =>
@@ -329,23 +328,11 @@ namespace Bravatec.Xamarin.Shell
                                                 }
                                             }
                                         }
-                                        CheckGroupedCoures();
-                                    }
-                                    else
-                                    {
-                                        CheckGroupedCoures();
                                     }
                                 }
-                                else
-                                {
-                                    CheckGroupedCoures();
-                                }
-                            }
-                            else
-                            {
-                                CheckGroupedCoures();
                             }
                         }
+                        CheckGroupedCoures();
                     }
                     else
                     {
