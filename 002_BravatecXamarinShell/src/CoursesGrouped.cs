@@ -438,7 +438,7 @@ namespace Bravatec.Xamarin.Shell
             DataManager.l_ValidProducts.Clear();
             foreach (var vp in l_list)
             {
-                DataManager.l_ValidProducts.Add(new ValidProduct { ProductId = vp.ProductId, CurrentStatus = vp.CurrentStatus, CustomCourseId = vp.CustomCourseId });
+                DataManager.l_ValidProducts.Add(vp);
             }
 
             DrawChildCourses(parentProduct);
