@@ -280,7 +280,6 @@ namespace Bravatec.Xamarin.Shell
             // Show how many Recipients are already selected
             lbl_Recipeints.Text = l_SelectedRecipients.Count > 0 ? l_SelectedRecipients.Count + " " + HelperMethods.GetTranslationText("Recipients Selected", DataManager) : "";
 
-            GetDivisions();
         }
         #endregion
 
@@ -310,6 +309,7 @@ namespace Bravatec.Xamarin.Shell
                 // We now need to filter the found links down to one that we will be using
                 foreach (GenericLink link in l_Links)
                 {
+                    if (RestrictionLink != null) break;
                     switch (link.Link_Generic_Configuration_Table_Id)
                     {
                         case 1: // MultiID
@@ -351,8 +351,17 @@ namespace Bravatec.Xamarin.Shell
                     {
                         List<GenericLink> l_PostLinks = DataManager.DataAccess.GetList<GenericLink>(result, true);
                         PostRestriction = l_PostLinks.Count > 0 ? l_PostLinks[0] : null;
+                        Device.BeginInvokeOnMainThread(GetDivisions);
                     });
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(GetDivisions);
+                }
+            }
+            else
+            {
+                Device.BeginInvokeOnMainThread(GetDivisions);
             }
         }
 
@@ -909,7 +918,7 @@ namespace Bravatec.Xamarin.Shell
                         }
                         else
                         {
-                            l_SiteUsers = l_Users.Where(t => l_FilteredSites.Any(w => w.Id == t.SiteId)
+                            l_SiteUsers = l_Users.Where(t => (SelectAllSites || l_FilteredSites.Any(w => w.Id == t.SiteId))
                                                     &&
                                                     l_FilteredDivisions.Any(w => w.Id == t.DivisionId)).ToList();
                         }
