@@ -362,7 +362,7 @@ namespace Bravatec.Xamarin.Shell
                 DataAccess = new DataAccess();
             }
 
-            if (ResourceId > 0)
+            if (ResourceId > 0 && MultiUser != null)
             {
                 DataAccess.CallProcedure(SessionId, "MarkResourceViewed",
                  new List<Param>
