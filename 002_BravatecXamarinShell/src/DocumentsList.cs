@@ -610,7 +610,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 AddRowToList(fileUploads.Last());
 
-                if (OverlayController != null || OverlayController.IsOverlayVisible())
+                if (OverlayController != null && OverlayController.IsOverlayVisible())
                 {
                     OverlayController.HideOverlay();
                 }
@@ -673,6 +673,10 @@ namespace Bravatec.Xamarin.Shell
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             isUploading = false;
+                            if (OverlayController != null && OverlayController.IsOverlayVisible())
+                            {
+                                OverlayController.HideOverlay();
+                            }
                             DisplayAlert(
                                HelperMethods.GetTranslationText("Upload Failed", DataManager),
                                 HelperMethods.GetTranslationText("Failed to upload documents to this message, details below", DataManager) + ":\n\n" + sr.Value,
@@ -686,6 +690,10 @@ namespace Bravatec.Xamarin.Shell
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         isUploading = false;
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
+                        {
+                            OverlayController.HideOverlay();
+                        }
                         DisplayAlert(
                        HelperMethods.GetTranslationText("Upload Failed", DataManager),
                         HelperMethods.GetTranslationText("An unknown error occured while uploading documents to this message, sorry about that", DataManager),
@@ -703,7 +711,7 @@ namespace Bravatec.Xamarin.Shell
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (OverlayController != null || !OverlayController.IsOverlayVisible())
+                if (OverlayController != null && !OverlayController.IsOverlayVisible())
                 {
                     OverlayController.ChangeOverlayText("Uploading...");
                     OverlayController.ShowOverlay();
@@ -754,7 +762,17 @@ namespace Bravatec.Xamarin.Shell
                 {
                     // Insert of new document failed
 
-                    CompleteMessageSend();
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
+                        {
+                            OverlayController.HideOverlay();
+                        }
+                        DisplayAlert(
+                            HelperMethods.GetTranslationText("Upload Failed", DataManager),
+                            HelperMethods.GetTranslationText("An unknown error occured while uploading documents to this message, sorry about that", DataManager),
+                            "OK");
+                    });
                 }
                 else
                 {

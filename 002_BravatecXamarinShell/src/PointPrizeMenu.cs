@@ -117,7 +117,7 @@ namespace Bravatec.Xamarin.Shell
             l_PrizesRedeemed = PointData.l_MyPoints.Where(w => w.Total_Points < 0).ToList();
             if (Device.RuntimePlatform == "iOS")
             {
-                if (OverlayController != null || !OverlayController.IsOverlayVisible())
+                if (OverlayController != null && !OverlayController.IsOverlayVisible())
                 {
                     OverlayController.ShowOverlay();
                     OverlayController.ChangeOverlayText("Loading Prizes. Please wait...");
@@ -154,7 +154,7 @@ namespace Bravatec.Xamarin.Shell
                     l_config = dataManager.DataAccess.GetList<Generic_Configuration>(r);
                     if (Device.RuntimePlatform == "iOS")
                     {
-                        if (OverlayController != null || !OverlayController.IsOverlayVisible())
+                        if (OverlayController != null && !OverlayController.IsOverlayVisible())
                         {
                             OverlayController.ShowOverlay();
                             OverlayController.ChangeOverlayText("Loading Prizes. Nearly there...");
@@ -177,7 +177,7 @@ namespace Bravatec.Xamarin.Shell
                     DisplayAlert("Warning", "Couldn't load prizes at this time. Please try again", "OK");
                     if (Device.RuntimePlatform == "iOS")
                     {
-                        if (OverlayController != null || OverlayController.IsOverlayVisible())
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
                         {
                             OverlayController.HideOverlay();
                         }
@@ -202,7 +202,7 @@ namespace Bravatec.Xamarin.Shell
                     DisplayAlert("Warning", "Couldn't display prizes at this time. Please try again", "OK");
                     if (Device.RuntimePlatform == "iOS")
                     {
-                        if (OverlayController != null || OverlayController.IsOverlayVisible())
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
                         {
                             OverlayController.HideOverlay();
                         }
@@ -242,7 +242,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         if (Device.RuntimePlatform == "iOS")
                         {
-                            if (OverlayController != null || !OverlayController.IsOverlayVisible())
+                            if (OverlayController != null && !OverlayController.IsOverlayVisible())
                             {
                                 OverlayController.ShowOverlay();
                             }
@@ -256,7 +256,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         if (Device.RuntimePlatform == "iOS")
                         {
-                            if (OverlayController != null || OverlayController.IsOverlayVisible())
+                            if (OverlayController != null && OverlayController.IsOverlayVisible())
                             {
                                 OverlayController.HideOverlay();
                                 OverlayController.ChangeOverlayText("");
@@ -272,7 +272,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     if (Device.RuntimePlatform == "iOS")
                     {
-                        if (OverlayController != null || OverlayController.IsOverlayVisible())
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
                         {
                             OverlayController.HideOverlay();
                         }

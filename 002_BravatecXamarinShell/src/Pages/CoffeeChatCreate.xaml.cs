@@ -613,7 +613,7 @@ namespace Bravatec.Xamarin.Shell.Pages
 
         void ShowOverlay()
         {
-            if (OverlayController != null || !OverlayController.IsOverlayVisible())
+            if (OverlayController != null && !OverlayController.IsOverlayVisible())
             {
                 OverlayController.ShowOverlay();
                 OverlayController.ChangeOverlayText("Please wait...");
