@@ -112,7 +112,7 @@ namespace Bravatec.Xamarin.Shell
             using (var client = new HttpClient())
             {
 
-                using (var response = client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead).Result)
+                using (var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                 {
                     response.EnsureSuccessStatusCode();
 
