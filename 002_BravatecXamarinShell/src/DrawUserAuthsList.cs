@@ -244,7 +244,7 @@ namespace Bravatec.Xamarin.Shell
 							{
 								Command = new Command(x =>
 								{
-									sw_Picker = g_App.Children.FirstOrDefault(f => f is Checkbox && f.ClassId == img_Resource.ClassId) as Checkbox;
+									sw_Picker = g_App.Children.FirstOrDefault(f => f is Checkbox && f.ClassId.Replace("FinalSignOffNotMet", "").Replace("ViewResourceNotMet", "") == img_Resource.ClassId) as Checkbox;
 
 									List<string> l_Buttons = new List<string>();
 
@@ -380,7 +380,7 @@ namespace Bravatec.Xamarin.Shell
 								HeightRequest = 30
 							};
 
-							g_App.Children.Add(img_Comments, 3, 0);
+							g_App.Children.Add(img_Comments, b_Image ? 3 : 2, 0);
 
 							img_Comments.GestureRecognizers.Add(new TapGestureRecognizer()
 							{
@@ -894,6 +894,7 @@ namespace Bravatec.Xamarin.Shell
 				};
 
 				l_BytesToUpload = md.ToArray().ToList();
+				i_CurrentChunkNo = 0;
 
 				fileUploads.Add(fileUpload);
 
@@ -907,7 +908,7 @@ namespace Bravatec.Xamarin.Shell
 				Device.BeginInvokeOnMainThread(() =>
 				{
 					// running on MainThread
-					if (OverlayController != null || OverlayController.IsOverlayVisible())
+					if (OverlayController != null && !OverlayController.IsOverlayVisible())
 					{
 						OverlayController.ShowOverlay();
 					}
@@ -1070,7 +1071,7 @@ namespace Bravatec.Xamarin.Shell
 
 				if (aa_Toggled.AllowComments.HasValue && new List<int> {2, 3}.Contains(aa_Toggled.AllowComments.Value))
 				{
-					s_Comments = ((g_Row.Children.FirstOrDefault(f => f is StackLayout && f.ClassId == s_ClassId) as StackLayout).Children.FirstOrDefault(f => f is EditorAutoHeight && f.ClassId == s_ClassId) as EditorAutoHeight).Text;
+					s_Comments = ((g_Row.Children.FirstOrDefault(f => f is StackLayout && f.ClassId == s_ClassId) as StackLayout).Children.FirstOrDefault(f => f is EditorAutoHeight && f.ClassId == s_ClassId) as EditorAutoHeight)?.Text;
 				}
 
 				//Either selfauthorise or uncheck it
@@ -1270,6 +1271,7 @@ namespace Bravatec.Xamarin.Shell
 			else
 			{
 				//End the upload
+				_currentFileUpload.BytesToUpload.Clear();
 				dm.DataAccess.GetData("EndDocumentUpload", new List<Param> {new Param("Session", dm.SessionId), new Param("Id", _currentFileUpload.UploadId), new Param("FileExtension", _currentFileUpload.FileExtention)}, EndDocumentUploadCompleted);
 			}
 		}
@@ -1278,9 +1280,12 @@ namespace Bravatec.Xamarin.Shell
 		{
 			try
 			{
+				bool b_FirstEvidence = false;
+
 				if (!String.IsNullOrWhiteSpace(dm.DataAccess.GetObject<StringResult>(result).Value))
 				{
 					//All Done
+					b_FirstEvidence = s_ParentPage.l_AuthEvidence.Count(c => c.Object_Generic_Configuration_Table_Id == 76 && c.Object_Id == aav_Picked.AuthorisationAssignId) == 0;
 
 					s_ParentPage.l_AuthEvidence.Add(new GenericLink
 					{
@@ -1305,6 +1310,11 @@ namespace Bravatec.Xamarin.Shell
 					if (sw_Picker != null && sw_Picker.IsEnabled == false)
 					{
 						sw_Picker.IsEnabled = true;
+					}
+
+					if (b_FirstEvidence && sw_Picker != null && sw_Picker.ClassId.Contains("ViewResourceNotMet"))
+					{
+						sw_Picker.ClassId = sw_Picker.ClassId.Remove(sw_Picker.ClassId.LastIndexOf("ViewResourceNotMet"), "ViewResourceNotMet".Length);
 					}
 				});
 			}
