@@ -450,6 +450,8 @@ namespace Bravatec.Xamarin.Shell
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
+                        try
+                        {
                         var selectedCalendarName = await DisplayActionSheet("Select Calendar", "Cancel", null, newCalendar.calendarNames.ToArray());
                         Plugin.Calendars.Abstractions.Calendar selectedCalendar = null;
                         if (selectedCalendarName != null)
@@ -465,6 +467,11 @@ namespace Bravatec.Xamarin.Shell
                         {
                             await CrossCalendars.Current.AddOrUpdateEventAsync(selectedCalendar, newCalendar.calendarEvent);
                             await DisplayAlert("Event Created", "The Event has been added to your calender", "OK");
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            await DisplayAlert("Something went wrong", "An error occurred when adding the event to your calendar, sorry for the inconvinence", "OK");
                         }
                     });
                 }
