@@ -784,6 +784,9 @@ namespace Bravatec.Xamarin.Shell
 
             g_Body.Children.Remove(ai_Loading);
 
+            if (g_Body.Children.Contains(g_Register))
+                return;
+
             g_Body.Children.Add(g_Register, 0, 0);
             g_Body.Children.Add(new BoxView { HeightRequest = 1, BackgroundColor = Color.DarkGray }, 0, 1);
             g_Body.Children.Add(sv_Register, 0, 2);
@@ -955,7 +958,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 Grid parent = (Grid)cb_Sender.Parent;
 
-                Checkbox other = (Checkbox)parent.Children.First(f => f is Checkbox && f.ClassId.Contains(s_Names[1]) && f.ClassId != cb_Sender.ClassId);
+                Checkbox other = (Checkbox)parent.Children.First(f => f is Checkbox && f.ClassId.EndsWith("-" + s_Names[1]) && f.ClassId != cb_Sender.ClassId);
                 PickerExtended pe_NotAttending = (PickerExtended)parent.Children.First(f => f is PickerExtended && f.ClassId == s_Names[1]);
 
                 switch (s_Names[0])
