@@ -572,6 +572,7 @@ namespace Bravatec.Xamarin.Shell
 
 
             g_FilterBody.Children.Add(fr_CloseIcon);
+            TapGestureRecognizer tap_CloseScreen = new TapGestureRecognizer();
             fr_CloseIcon.GestureRecognizers.Add(tap_CloseScreen);
             tap_CloseScreen.Tapped += (sender, e) =>
             {
@@ -778,6 +779,7 @@ namespace Bravatec.Xamarin.Shell
 
                 fr_FilterScreen.IsVisible = false;
                 fr_FilterScreen.Opacity = 1;
+                g_Body.Children.Remove(fr_FilterScreen);
                 return false;
             });
 
@@ -1293,6 +1295,9 @@ namespace Bravatec.Xamarin.Shell
                 if (ev_EventApproval.MaxAttendees != null && (ev_EventApproval.MaxAttendees - ev_EventApproval.Attendees) < 1)
                 {
                     DisplayAlert("Warning", ev_EventApproval.CourseName + " is now fully booked on this date", "OK");
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                    lv_ApprovalList.IsEnabled = true;
 
                     return;
                 }
