@@ -280,7 +280,7 @@ namespace Bravatec.Xamarin.Shell
             this.btn_Submit.IsEnabled = false;
             List<SurveyAnswers> answers = new List<SurveyAnswers>();
 
-            foreach (var p in this.sl_Container.Children.Where(w => w.ClassId != null))
+            foreach (var p in this.sl_Container.Children.SelectMany(c => c is Grid ? (IEnumerable<View>)((Grid)c).Children : new View[] { c }).Where(w => w.ClassId != null))
             {
                 if (p is Entry)
                 {
@@ -431,6 +431,8 @@ namespace Bravatec.Xamarin.Shell
         }
         void TrueYes_Clicked(object sender, EventArgs e)
         {
+            this.btn_Answer1 = (Button)sender;
+            this.btn_Answer2 = (Button)((Grid)this.btn_Answer1.Parent).Children[1];
             if (this.btn_Answer1.BackgroundColor == Color.White)
             {
                 this.b_TrueYes = true;
@@ -447,6 +449,8 @@ namespace Bravatec.Xamarin.Shell
         }
        void FalseNo_Clicked(object sender, EventArgs e)
         {
+            this.btn_Answer2 = (Button)sender;
+            this.btn_Answer1 = (Button)((Grid)this.btn_Answer2.Parent).Children[0];
             if (this.btn_Answer2.BackgroundColor == Color.White)
             {
                 this.b_TrueYes = false;
