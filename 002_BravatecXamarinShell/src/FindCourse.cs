@@ -231,6 +231,12 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception ex)
             {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    e_Search.IsEnabled = true;
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                });
                 DataManager.GenericFaultHandling(ex);
             }
         }
