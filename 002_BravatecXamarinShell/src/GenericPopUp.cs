@@ -839,8 +839,9 @@ namespace Bravatec.Xamarin.Shell
                         },
                         ar2 =>
                         {
-                            MultiUser emailTo = ed_Parent.l_SiteManagers.FirstOrDefault(f => f.MultiUserId == kvp_Manager.Key);
-                            if (emailTo == null) emailTo = ed_Parent.l_HOManagers.FirstOrDefault(f => f.MultiUserId == kvp_Manager.Key);
+                            int i_ToManagerId = mus_StaffDescendant != null ? mus_StaffDescendant.MultiUserId : kvp_Manager.Key;
+                            MultiUser emailTo = ed_Parent.l_SiteManagers.FirstOrDefault(f => f.MultiUserId == i_ToManagerId);
+                            if (emailTo == null) emailTo = ed_Parent.l_HOManagers.FirstOrDefault(f => f.MultiUserId == i_ToManagerId);
                             if (emailTo != null && !string.IsNullOrWhiteSpace(emailTo.Email))
                             {
                                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Send_Mail",
@@ -940,7 +941,7 @@ namespace Bravatec.Xamarin.Shell
                         {8}
                         <br/>Organiser: {9}
                         {10}",
-                           DataManager.MultiUser.Firstname, DataManager.MultiUser.Surname, DataManager.Options.EventLabelText, ed_Parent.ev.CourseName.ConvertUnicode(), ed_Parent.ev.EventCourseId, ed_Parent.ev.VenueName, ed_Parent.ev.EventDate.Value.ToString("d MMMM yyyy"), eventTime,
+                           DataManager.MultiUser.Firstname, DataManager.MultiUser.Surname, DataManager.Options.EventLabelText, ed_Parent.ev.CourseName.ConvertUnicode(), ed_Parent.ev.EventCourseId, ed_Parent.ev.VenueName, ed_Parent.ev.EventDate != null ? ed_Parent.ev.EventDate.Value.ToString("d MMMM yyyy") : "(Date to be Set)", eventTime,
                            !string.IsNullOrWhiteSpace(e_AdditionalNeeds.Text) && e_AdditionalNeeds.Text != ADDITIONAL_NOTES_GENERIC_TEXT ? "<br/>Additional needs: " + e_AdditionalNeeds.Text : "",
                            ed_Parent.ev.Organiser, trainerStatement);
                     DataManager.DataAccess.CallProcedure(DataManager.SessionId, "SendMessage",
