@@ -111,25 +111,25 @@ namespace Bravatec.Xamarin.Shell
                             switch (fl_Filter.ClassId)
                             {
                                 case "ABOUT":
-                                    g_Body.Children.Add(sv_AboutScroller, 0, 1);
+                                    if (!g_Body.Children.Contains(sv_AboutScroller)) g_Body.Children.Add(sv_AboutScroller, 0, 1);
                                     g_Body.Children.Remove(g_Contact);
                                     g_Body.Children.Remove(sv_FAQScroller);
                                     break;
                                 case "FAQS":
-                                    g_Body.Children.Add(sv_FAQScroller, 0, 1);
+                                    if (!g_Body.Children.Contains(sv_FAQScroller)) g_Body.Children.Add(sv_FAQScroller, 0, 1);
                                     g_Body.Children.Remove(sv_AboutScroller);
                                     g_Body.Children.Remove(g_Contact);
                                     break;
                                 case "CONTACT":
                                     g_Body.Children.Remove(sv_AboutScroller);
-                                    g_Body.Children.Add(g_Contact, 0, 1);
+                                    if (!g_Body.Children.Contains(g_Contact)) g_Body.Children.Add(g_Contact, 0, 1);
                                     g_Body.Children.Remove(sv_FAQScroller);
                                     break;
                             }
                         }
                     })
                 });
-                sl_FilterList.Children.Add(fl_Filter);
+                if (!sl_FilterList.Children.Contains(fl_Filter)) sl_FilterList.Children.Add(fl_Filter);
             }
 
             // BEGIN ABOUT & FAQ PAGE
