@@ -93,7 +93,7 @@ namespace Bravatec.Xamarin.Shell
                     headerGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                     headerGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
                     var authorSplit = n.Author.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    var userAvatar = authorSplit[0].Substring(0, 1);
+                    var userAvatar = authorSplit.Length > 0 ? authorSplit[0].Substring(0, 1) : "";
                     if (authorSplit.Length > 1)
                     {
                         userAvatar += authorSplit[1].Substring(0, 1);
