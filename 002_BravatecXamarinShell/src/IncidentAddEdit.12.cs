@@ -756,24 +756,28 @@ namespace Bravatec.Xamarin.Shell
                             i.GuestContacted = null;
                         }
 
-                        if (txt_GuestPartyAdult.Text.Length > 0)
+                        int partyAdults;
+                        if (txt_GuestPartyAdult.Text.Length > 0 && int.TryParse(txt_GuestPartyAdult.Text, out partyAdults))
                         {
-                            i.PartyAdults = Convert.ToInt32(txt_GuestPartyAdult.Text);
+                            i.PartyAdults = partyAdults;
                         }
 
-                        if (txt_GuestPartyChild.Text.Length > 0)
+                        int partyChildren;
+                        if (txt_GuestPartyChild.Text.Length > 0 && int.TryParse(txt_GuestPartyChild.Text, out partyChildren))
                         {
-                            i.PartyChildren = Convert.ToInt32(txt_GuestPartyChild.Text);
+                            i.PartyChildren = partyChildren;
                         }
 
-                        if (txt_GuestIllAdult.Text.Length > 0)
+                        int illAdults;
+                        if (txt_GuestIllAdult.Text.Length > 0 && int.TryParse(txt_GuestIllAdult.Text, out illAdults))
                         {
-                            i.IllAdults = Convert.ToInt32(txt_GuestIllAdult.Text);
+                            i.IllAdults = illAdults;
                         }
 
-                        if (txt_GuestIllChild.Text.Length > 0)
+                        int illChildren;
+                        if (txt_GuestIllChild.Text.Length > 0 && int.TryParse(txt_GuestIllChild.Text, out illChildren))
                         {
-                            i.IllChildren = Convert.ToInt32(txt_GuestIllChild.Text);
+                            i.IllChildren = illChildren;
                         }
 
                         if (l_IncidentExtraFields.Count(c =>
@@ -1030,9 +1034,10 @@ namespace Bravatec.Xamarin.Shell
 
                         i.PubTeamIllnessDesc = txt_Illness.Text;
 
-                        if (txt_SimilarMeals.Text.Length > 0)
+                        int mealsSold;
+                        if (txt_SimilarMeals.Text.Length > 0 && int.TryParse(txt_SimilarMeals.Text, out mealsSold))
                         {
-                            i.MealsSold = Convert.ToInt32(txt_SimilarMeals.Text);
+                            i.MealsSold = mealsSold;
                         }
 
                         if (rb_EHO.SelectedIndex == 1)
