@@ -107,8 +107,8 @@ namespace Bravatec.Xamarin.Shell
             if (l_IncidentExtraFields.Count(c => c.IncidentId == i.IncidentId && c.Reference == "HaveSamplesBeenTakenAwayForAnalysis") == 1)
             {
                 var ie = l_IncidentExtraFields.Single(s => s.IncidentId == i.IncidentId && s.Reference == "HaveSamplesBeenTakenAwayForAnalysis");
-                if (rb_SampleAnalysis.SelectedIndex == 2) { ie.Value = "Yes"; }
-                else if (rb_SampleAnalysis.SelectedIndex == 1) { ie.Value = "No"; }
+                if (rb_SampleAnalysis.SelectedIndex == 1) { ie.Value = "Yes"; }
+                else if (rb_SampleAnalysis.SelectedIndex == 2) { ie.Value = "No"; }
                 else { ie.Value = null; }
                 ie.AmendId = DataManager.MultiUser.MultiUserId;
                 ie.AmendDate = DateTime.Now;
