@@ -40,6 +40,15 @@ namespace Bravatec.Xamarin.Shell
                         this.DrawDocs();
                     });
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        this.btn_Upload.IsEnabled = true;
+                        this.DrawDocs();
+                        this.DisplayAlert("Upload Failed", "Unknown Error", "OK");
+                    });
+                }
             }
             catch (Exception ex)
             {
