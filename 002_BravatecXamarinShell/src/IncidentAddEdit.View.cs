@@ -284,7 +284,7 @@ namespace Bravatec.Xamarin.Shell
                 Content = sl_Other,
                 Orientation = ScrollOrientation.Vertical,
                 Padding = 0,
-            }, SelectedTab == Tabs.Documents);
+            }, SelectedTab == Tabs.Other);
             BuildOtherTab();
             #endregion
         }
