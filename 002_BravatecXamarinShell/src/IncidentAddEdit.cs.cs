@@ -494,6 +494,8 @@ namespace Bravatec.Xamarin.Shell
             {
                 var list = DataManager.DataAccess.GetList<NewIdObj>(result);
 
+                i_UploadId = 0;
+
                 if (list.Count == 1)
                 {
                     i_UploadId = list[0].NewId;

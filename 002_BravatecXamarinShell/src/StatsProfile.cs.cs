@@ -643,6 +643,7 @@ namespace Bravatec.Xamarin.Shell
 
                 //Get New Id From Database
                 List<NewIdObj> NewId = DataManager.DataAccess.GetList<NewIdObj> (result, true, null);
+                i_UploadId = 0;
                 if (NewId.Count == 1) {
 
                     i_UploadId = NewId[0].NewId;
