@@ -74,7 +74,8 @@ namespace Bravatec.Xamarin.Shell
                                                         .BindingTextColour(nameof(Marker.TextColour))
                                                         .WhenBindingContextChanged((sender, e) => {
                                                             Label lbl = (Label)sender;
-                                                            if (string.IsNullOrEmpty(lbl.Text) || ((Label)sender).ClassId == "MODIFIED_TEXT")
+                                                            lbl.SetBinding(Label.TextProperty, nameof(Marker.RowTopText));
+                                                            if (string.IsNullOrEmpty(lbl.Text))
                                                                 return;
                                                             var txt = lbl.Text;
                                                             var maxChar = 20;
@@ -94,7 +95,8 @@ namespace Bravatec.Xamarin.Shell
                                                         .BindingText(nameof(Marker.RowBottomText))
                                                         .WhenBindingContextChanged((sender, e) => {
                                                             Label lbl = (Label) sender;
-                                                            if (string.IsNullOrEmpty(lbl.Text) || ((Label)sender).ClassId == "MODIFIED_TEXT")
+                                                            lbl.SetBinding(Label.TextProperty, nameof(Marker.RowBottomText));
+                                                            if (string.IsNullOrEmpty(lbl.Text))
                                                                 return;
                                                             var txt = lbl.Text;
                                                             var maxChar = 64;
