@@ -96,7 +96,7 @@ namespace Bravatec.Xamarin.Shell
             
             Grid rg_grid_title = new Grid
             {
-                Children = { rg_frame_title, label_Title },
+                Children = { rg_frame_title },
             };
             Switch tmSwitch = new Switch
             {
