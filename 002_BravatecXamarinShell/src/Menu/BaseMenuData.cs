@@ -60,7 +60,7 @@ namespace Bravatec.Xamarin.Shell.Menu
             PreRenderEventHandlers = new List<EventHandler<MenuEventArgs>>() { (object sender, MenuEventArgs e) =>
             {
                 if (RenderOnCreation || e.Menu == null) return;
-                if (Options.RequestEmails && dataManager != null && IsMultiUser())
+                if (Options.RequestEmails && DataManager != null && IsMultiUser())
                 {
                     CheckAccountInfo(e);
                 }
@@ -703,6 +703,9 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                      i_TypesCalled++;
                                                                                      break;
                                                                                  case "AuthorisationGroups":
+                                                                                     i_TypesCalled++;
+                                                                                     break;
+                                                                                 default:
                                                                                      i_TypesCalled++;
                                                                                      break;
                                                                              }
