@@ -433,7 +433,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                     ((NavigationPage)Application.Current.MainPage).BarBackgroundColor = DataManager.Options.NavBarBackground;
                 }
 
-                if (options.ApplicationId == 11 && !FenberenSocialsAdded)
+                if (options.ApplicationId == 11 && !FenberenSocialsAdded && DataManager.MultiUser != null)
                 {
                     DataManager.MultiUser.GenericConfigMultiLevel.Add(new Generic_Configuration()
                     {
