@@ -402,8 +402,8 @@ namespace Bravatec.Xamarin.Shell.Menu
             header = GenerateHeader();
             footer = GenerateFooter(DataManager);
 
-            if(Application.Current.MainPage != null)
-                Application.Current.MainPage.BarBackgroundColor = DataManager.Options.NavBarBackground;
+            if(Application.Current.MainPage is NavigationPage navPage)
+                navPage.BarBackgroundColor = DataManager.Options.NavBarBackground;
 
             MenuEventHandler h = new MenuEventHandler((sender, e) =>
             {
@@ -458,7 +458,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                     {
                         Device.BeginInvokeOnMainThread(async () =>
                         {
-                            if (ea.Agreed == true)
+                            if (ea.Agreed == false)
                             {
                                 await Application.Current.MainPage.DisplayAlert("Login Failed", "Please accept our terms and conditions to continue!", "OK");
                                 DataManager.Logout(this);
@@ -475,7 +475,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                     (Application.Current.MainPage as NavigationPage).BarBackgroundColor = DataManager.Options.NavBarBackground;
                 }
 
-                if (options.ApplicationId == 11 && !FenberenSocialsAdded)
+                if (options.ApplicationId == 11 && !FenberenSocialsAdded && DataManager.MultiUser != null)
                 {
                     DataManager.MultiUser.GenericConfigMultiLevel.Add(new Generic_Configuration() { Generic_Configuration_Key_Id = 406, Parent_Id = DataManager.MultiUser.MultiId, Generic_Configuration_Table_Id = 1, Value = "https://www.facebook.com/ExampleOrg" });
                     DataManager.MultiUser.GenericConfigMultiLevel.Add(new Generic_Configuration() { Generic_Configuration_Key_Id = 407, Parent_Id = DataManager.MultiUser.MultiId, Generic_Configuration_Table_Id = 1, Value = "https://twitter.com/exampleorg" });
