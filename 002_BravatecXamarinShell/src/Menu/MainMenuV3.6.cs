@@ -148,7 +148,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                     (Application.Current.MainPage as NavigationPage).BarBackgroundColor = DataManager.Options.NavBarBackground;
                 }
 
-                if (Options.ApplicationId == 11 && !ElfySocialsAdded)
+                if (Options.ApplicationId == 11 && !ElfySocialsAdded && DataManager.MultiUser != null)
                 {
                     DataManager.MultiUser.GenericConfigMultiLevel.Add(new Generic_Configuration() { Generic_Configuration_Key_Id = 406, Parent_Id = DataManager.MultiUser.MultiId, Generic_Configuration_Table_Id = 1, Value = "https://www.facebook.com/ExampleOrg" });
                     DataManager.MultiUser.GenericConfigMultiLevel.Add(new Generic_Configuration() { Generic_Configuration_Key_Id = 407, Parent_Id = DataManager.MultiUser.MultiId, Generic_Configuration_Table_Id = 1, Value = "https://twitter.com/exampleorg" });
