@@ -917,6 +917,10 @@ namespace Bravatec.Xamarin.Shell
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             this.isUploading = false;
+                            if (this.OverlayController != null && this.OverlayController.IsOverlayVisible())
+                            {
+                                this.OverlayController.HideOverlay();
+                            }
                             this.DisplayAlert(HelperMethods.GetTranslationText("Upload Failed", DataManager), HelperMethods.GetTranslationText("Failed to upload documents to this message, details below", DataManager) + ":\n\n" + sr.Value, "OK");
                         });
                     }
@@ -926,6 +930,10 @@ namespace Bravatec.Xamarin.Shell
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         this.isUploading = false;
+                        if (this.OverlayController != null && this.OverlayController.IsOverlayVisible())
+                        {
+                            this.OverlayController.HideOverlay();
+                        }
                         this.DisplayAlert(HelperMethods.GetTranslationText("Upload Failed", DataManager), HelperMethods.GetTranslationText("An unknown error occured while uploading documents to this message, sorry about that", DataManager), "OK");
                     });
                 }
@@ -1108,7 +1116,7 @@ namespace Bravatec.Xamarin.Shell
             this._messageBodyContent = "<Section xml:space=\"preserve\" HasTrailingParagraphBreakOnPaste=\"False\" " +
                 "xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">" +
                 "<Paragraph FontSize=\"12\" FontFamily=\"Verdana\" Foreground=\"#FF242424\" FontWeight=\"Normal\" FontStyle=\"Normal\" FontStretch=\"Normal\" TextAlignment=\"Left\">" +
-                        "<Run>" + this.e_Body.Text.Replace("\n", "</Run><LineBreak/><Run>").Replace("\r", "</Run><LineBreak/><Run>").Replace("\r\n", "</Run><LineBreak/><Run>") +
+                        "<Run>" + System.Security.SecurityElement.Escape(this.e_Body.Text).Replace("\n", "</Run><LineBreak/><Run>").Replace("\r", "</Run><LineBreak/><Run>").Replace("\r\n", "</Run><LineBreak/><Run>") +
                              "</Run></Paragraph></Section>";
 
             this.SendMessageAdvanced();
@@ -1222,6 +1230,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         //FALL BACK function
                         await DisplayAlert(HelperMethods.GetTranslationText("Notice", DataManager), HelperMethods.GetTranslationText("Error Sending Message", DataManager), "OK");
+                        this.btn_Send.IsEnabled = true;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             if (this.OverlayController != null && this.OverlayController.IsOverlayVisible())
@@ -1238,6 +1247,7 @@ namespace Bravatec.Xamarin.Shell
                 DataManager.GenericFaultHandling(ex);
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    this.btn_Send.IsEnabled = true;
                     if (this.OverlayController != null && this.OverlayController.IsOverlayVisible())
                     {
                         this.OverlayController.HideOverlay();
