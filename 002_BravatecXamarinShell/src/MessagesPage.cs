@@ -830,6 +830,10 @@ namespace Bravatec.Xamarin.Shell
                                  lv_Inbox.ItemsSource = lv_Inbox.ItemsSource.Cast<MessageListViewItem>().Where(m => !archivedMessages.Contains(m.MessageId));
                              }
                              MessagesToArchive.Remove(message);
+                             l.Remove(message);
+                             l_InboxMessages.RemoveAll(r => r.MessageId == message.MessageId);
+                             l_SentMessages.RemoveAll(r => r.MessageId == message.MessageId);
+                             l_SearchMessages.RemoveAll(r => r.MessageId == message.MessageId);
                          });
                      }
                      catch (System.Exception)
@@ -869,6 +873,13 @@ namespace Bravatec.Xamarin.Shell
                                      foreach (var m in MessagesToArchive)
                                      {
                                          ((ObservableCollection<MessageListViewItem>)(ObservableCollection<MessageListViewItem>)messageList.ItemsSource).Remove(m);
+                                     }
+                                     l_InboxMessages.RemoveAll(r => archivedMessages.Contains(r.MessageId));
+                                     l_SentMessages.RemoveAll(r => archivedMessages.Contains(r.MessageId));
+                                     l_SearchMessages.RemoveAll(r => archivedMessages.Contains(r.MessageId));
+                                     foreach (var a in l.Where(w => archivedMessages.Contains(w.MessageId)).ToList())
+                                     {
+                                         l.Remove(a);
                                      }
                                      MessagesToArchive.Clear();
                                      btn_DeleteSelected.IsVisible = false;
