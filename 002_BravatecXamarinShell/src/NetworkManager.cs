@@ -90,6 +90,7 @@ namespace Bravatec.Xamarin.Shell
                         }
                     }
                 }
+                _attemptingLoginShowing = false;
             });
         }
     }
