@@ -515,6 +515,8 @@ namespace Bravatec.Xamarin.Shell
                             },
                             result =>
                             {
+                                try
+                                {
                                 List<IdObj> l_Id = DataManager.DataAccess.GetList<IdObj>(result);
 
                                 if (l_Id.Count > 0)
@@ -531,6 +533,14 @@ namespace Bravatec.Xamarin.Shell
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
                                         DisplayAlert(HelperMethods.GetTranslationText("Oops", DataManager) + "!", HelperMethods.GetTranslationText("Something went wrong. Please try again", DataManager), "OK");
+                                    });
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        DisplayAlert(HelperMethods.GetTranslationText("Error", DataManager), ex.Message, "OK");
                                     });
                                 }
                             });
