@@ -288,6 +288,21 @@ namespace Bravatec.Xamarin.Shell
 
         void CompleteUploadCompleted(IAsyncResult result)
         {
+            try
+            {
+                var stored = DataManager.DataAccess.GetObject<Newtonsoft.Json.Linq.JObject>(result);
+                if (stored == null || stored["FileName"] == null)
+                {
+                    PostFailed(null);
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                PostFailed(null);
+                DataManager.GenericFaultHandling(ex);
+                return;
+            }
             DataManager.DataAccess.GetData("GetAzureStorageUrl", new List<Param>
             {
                 new Param("Session", DataManager.SessionId),
