@@ -1535,7 +1535,7 @@ namespace Bravatec.Xamarin.Shell
             }
             set
             {
-                this._hideNavBarButtons = value;
+                this._hideNavBarButtons = !value;
             }
         }
 
