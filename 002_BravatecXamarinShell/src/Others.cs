@@ -160,7 +160,6 @@ namespace Bravatec.Xamarin.Shell
                 Children =
                 {
                     stl_Content,
-                    g_Container,
                 },
             };
 
