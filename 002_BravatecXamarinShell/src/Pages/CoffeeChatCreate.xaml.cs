@@ -293,7 +293,7 @@ namespace Bravatec.Xamarin.Shell.Pages
             Form.Children.Add(startTimeField, 0, 1);
             Form.Children.Add(endTimeField, 0, 2);
             Form.Children.Add(topicField, 0, 3);
-            Form.Children.Add(new StackLayout() { Children = { topicField, TopicOther }, Spacing = 0 }, 0, 4);
+            Form.Children.Add(new StackLayout() { Children = { TopicOther }, Spacing = 0 }, 0, 4);
             Form.Children.Add(ai_Topic, 0, 4);
             Form.Children.Add(locationField, 0, 5);
             Form.Children.Add(recipientField, 0, 6);
@@ -761,7 +761,7 @@ namespace Bravatec.Xamarin.Shell.Pages
             }
 
             ActivityIndicator.IsRunning = true;
-            var x = Task.Run(async () => await Api.CallApiAsync<Bravatec.Core.Models.Api.CoffeeChat.CoffeeChat>("/v1/coffeechat?forceExecute=" + ForceExecute.ToString(), RequestMethod.POST, coffeeChatRequest)).Result;
+            var x = await Api.CallApiAsync<Bravatec.Core.Models.Api.CoffeeChat.CoffeeChat>("/v1/coffeechat?forceExecute=" + ForceExecute.ToString(), RequestMethod.POST, coffeeChatRequest);
             var success = x.Item1;
             var coffeeChat = x.Item2;
             if (!success)
