@@ -55,7 +55,7 @@ namespace Bravatec.Xamarin.Shell
                 }
             }
 
-            products.AddRange(DataManager.l_PathwayValidProducts.Where(w => w.Order == 0).OrderBy(o => o.Order));
+            products.AddRange(DataManager.l_PathwayValidProducts.Where(w => w.Order != 0).OrderBy(o => o.Order));
             foreach (var vp in products.Where(w => w.Order != 0).OrderBy(o => o.Order))
             {
                 ProductsUsed pu = DataManager.l_ProductsUsed.FirstOrDefault(f =>
