@@ -44,9 +44,9 @@ namespace Bravatec.Xamarin.Shell
                         DataManager.l_PathwayValidProducts.Add(vp_add);
                     }
 
-                    if (DataManager.l_PathwayValidProducts.Count(c => c.ProductId == vp.CustomCoursesId && c.PercentageComplete != (int)vp.PercentageComplete) == 1)
+                    if (DataManager.l_PathwayValidProducts.Count(c => c.CustomCourseId == vp.CustomCoursesId && c.PercentageComplete != (int)vp.PercentageComplete) == 1)
                     {
-                        DataManager.l_PathwayValidProducts.First(f => f.ProductId == vp.CustomCoursesId).PercentageComplete = Convert.ToInt32(vp.PercentageComplete);
+                        DataManager.l_PathwayValidProducts.First(f => f.CustomCourseId == vp.CustomCoursesId).PercentageComplete = Convert.ToInt32(vp.PercentageComplete);
                     }
                 }
 
@@ -98,7 +98,7 @@ namespace Bravatec.Xamarin.Shell
                 }
             }
 
-            products.AddRange(DataManager.l_PathwayValidProducts.Where(w => w.Order == 0).OrderBy(o => o.Order));
+            products.AddRange(DataManager.l_PathwayValidProducts.Where(w => w.Order != 0).OrderBy(o => o.Order));
             foreach (var vp in products.Where(w => w.Order != 0).OrderBy(o => o.Order))
             {
                 ProductsUsed pu = DataManager.l_ProductsUsed.FirstOrDefault(f =>
