@@ -348,7 +348,7 @@ namespace Bravatec.Xamarin.Shell
 			act_tap.Tapped += (sender, e) =>
 					  {
 
-						  string[] s_ClassId = ((BoxView)sender).ClassId.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+						  string[] s_ClassId = ((BoxView)sender).ClassId.Split(new char[] { '_' }, StringSplitOptions.None);
 						  String s_Action = s_ClassId[0];
 						  String s_Data = s_ClassId[1];
 						  int i_Data = 0;
