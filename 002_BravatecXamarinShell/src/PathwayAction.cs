@@ -226,12 +226,23 @@ namespace Bravatec.Xamarin.Shell
                     {
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationGroupsByMultiId", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, ar =>
                         {
-                            DataManager.l_MultiAuthGroups = DataManager.DataAccess.GetList<AuthorisationGroups>(ar);
+                            try
+                            {
+                                DataManager.l_MultiAuthGroups = DataManager.DataAccess.GetList<AuthorisationGroups>(ar);
 
-                            Device.BeginInvokeOnMainThread(() => {
-                                g_Main.Children.Add(ai_Loading, 0, 1);
-                                DrawAuthorisations();
-                            });
+                                Device.BeginInvokeOnMainThread(() => {
+                                    g_Main.Children.Add(ai_Loading, 0, 1);
+                                    DrawAuthorisations();
+                                });
+                            }
+                            catch (Exception ex)
+                            {
+                                Device.BeginInvokeOnMainThread(() => {
+                                    ai_Loading.IsRunning = false;
+                                    ai_Loading.IsVisible = false;
+                                    Application.Current.MainPage.DisplayAlert("Error whilst appearing", ex.Message + "\nst: " + ex.StackTrace, "Close");
+                                });
+                            }
                         });
                     }
                     else
