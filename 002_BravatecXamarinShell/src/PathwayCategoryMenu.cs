@@ -438,7 +438,7 @@ namespace Bravatec.Xamarin.Shell
                     // Skip the first page of the navigation stack so it is never popped
                     navigatedPages.RemoveAt(0);
                     // For each page, check if it's the MenuInstance. If it's not, it's a different menu or a story, so remove.
-                    foreach (var pg in navigatedPages)
+                    foreach (var pg in Enumerable.Reverse(navigatedPages))
                     {
                         if (MenuInstance != null && pg == MenuInstance)
                             break;
