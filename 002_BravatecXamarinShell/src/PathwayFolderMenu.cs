@@ -278,6 +278,7 @@ namespace Bravatec.Xamarin.Shell
                         i_TypesCalled++;
                         break;
                     default:
+                        i_TypesCalled++;
                         break;
                 }
             }
@@ -509,7 +510,7 @@ namespace Bravatec.Xamarin.Shell
                             }
                             break;
                         case "Event":
-                            if (dm.l_EventCourseNamesPassed.FirstOrDefault(f => f.EventCourseNamesId.ToString() == items.Action_Data) != null)
+                            if (dm.l_EventCourseNamesPassed.FirstOrDefault(f => f.EventCourseNamesId.ToString() == items.Action_Data) != null && l_CurrentEventConfig.Count(c => (c.EventCourseNameId.ToString() == items.Action_Data.ToString()) && ((c.SiteId == 0 || (dm.MultiUser.SiteId != null && c.SiteId == dm.MultiUser.SiteId)) && (c.PositionId == 0 || (dm.MultiUser.PositionId != null && c.PositionId == dm.MultiUser.PositionId)) && (c.DivisionId == 0 || (dm.MultiUser.DivisionId != null && c.DivisionId == dm.MultiUser.DivisionId)))) > 0)
                             {
                                 passCount++;
                             }
@@ -584,7 +585,7 @@ namespace Bravatec.Xamarin.Shell
                     if (navigationStack.Count > 1)
                     {
                         navigationStack.RemoveAt(0);
-                        foreach (var entry in navigationStack)
+                        foreach (var entry in Enumerable.Reverse(navigationStack))
                         {
                             if (MenuInstance != null && entry == (Page)MenuInstance)
                                 break;

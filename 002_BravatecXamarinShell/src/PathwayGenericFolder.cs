@@ -997,7 +997,7 @@ namespace Bravatec.Xamarin.Shell
                             }
                             break;
                         case "Event":
-                            if (dm.l_EventCourseNamesPassed.FirstOrDefault(f => f.EventCourseNamesId.ToString() == items.Action_Data) != null)
+                            if (dm.l_EventCourseNamesPassed.FirstOrDefault(f => f.EventCourseNamesId.ToString() == items.Action_Data) != null && l_CurrentEventConfig.Count(c => c.EventCourseNameId.ToString() == items.Action_Data.ToString() && (c.SiteId == 0 || (dm.MultiUser.SiteId != null && c.SiteId == dm.MultiUser.SiteId.Value)) && (c.PositionId == 0 || (dm.MultiUser.PositionId != null && c.PositionId == dm.MultiUser.PositionId.Value)) && (c.DivisionId == 0 || (dm.MultiUser.DivisionId != null && c.DivisionId == dm.MultiUser.DivisionId.Value))) > 0)
                             {
                                 percentage_Complete++;
                             }
@@ -1120,7 +1120,7 @@ namespace Bravatec.Xamarin.Shell
                 if (pages.Count > 1)
                 {
                     pages.RemoveAt(0);
-                    foreach (Page p in pages)
+                    foreach (Page p in Enumerable.Reverse(pages))
                     {
                         if (MenuInstance != null && p == MenuInstance)
                         {
@@ -1249,7 +1249,7 @@ namespace Bravatec.Xamarin.Shell
                         }
                         break;
                     case "Event":
-                        if (dm.l_EventCourseNamesPassed.FirstOrDefault(f => f.EventCourseNamesId.ToString() == items.Action_Data) != null)
+                        if (dm.l_EventCourseNamesPassed.FirstOrDefault(f => f.EventCourseNamesId.ToString() == items.Action_Data) != null && l_CurrentEventConfig.Count(c => c.EventCourseNameId.ToString() == items.Action_Data.ToString() && (c.SiteId == 0 || (dm.MultiUser.SiteId != null && c.SiteId == dm.MultiUser.SiteId.Value)) && (c.PositionId == 0 || (dm.MultiUser.PositionId != null && c.PositionId == dm.MultiUser.PositionId.Value)) && (c.DivisionId == 0 || (dm.MultiUser.DivisionId != null && c.DivisionId == dm.MultiUser.DivisionId.Value))) > 0)
                         {
                             percentage_Complete++;
                         }
