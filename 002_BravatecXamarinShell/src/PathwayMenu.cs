@@ -404,6 +404,9 @@ namespace Bravatec.Xamarin.Shell {
                                                                                 case "AuthorisationGroups":
                                                                                     i_TypesCalled++;
                                                                                     break;
+                                                                                default:
+                                                                                    i_TypesCalled++;
+                                                                                    break;
                                                                             }
                                                                         }
 
