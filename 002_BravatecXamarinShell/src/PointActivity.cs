@@ -269,6 +269,16 @@ namespace Bravatec.Xamarin.Shell
             catch (Exception e)
             {
                 var yu = e.ToString();
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    if (OverlayController != null && OverlayController.IsOverlayVisible())
+                    {
+                        OverlayController.HideOverlay();
+                    }
+                    ai_Loader.IsVisible = false;
+                    ai_Loader.IsRunning = false;
+                    DisplayAlert("Warning", "Unable to retrieve Activity Data", "OK");
+                });
             }
         }
 
@@ -397,8 +407,7 @@ namespace Bravatec.Xamarin.Shell
                                 var gc_ProfileUser = l_ProfileIds.FirstOrDefault(f => f.Id.ToString() == kvdo.Key.Replace(".jpg", ""));
                                 if (gc_ProfileUser != null)
                                 {
-                                    var o = l_Everyones.FirstOrDefault(f => f.MuId == gc_ProfileUser.Parent_Id);
-                                    if (o != null)
+                                    foreach (var o in l_Everyones.Where(f => f.MuId == gc_ProfileUser.Parent_Id).ToList())
                                     {
                                         o.ProfilePic = kvdo.Value;
                                     }
