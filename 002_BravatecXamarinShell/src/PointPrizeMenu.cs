@@ -149,9 +149,9 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                l_config = dataManager.DataAccess.GetList<Generic_Configuration>(r);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_config = dataManager.DataAccess.GetList<Generic_Configuration>(r);
                     if (Device.RuntimePlatform == "iOS")
                     {
                         if (OverlayController != null && !OverlayController.IsOverlayVisible())
@@ -291,6 +291,7 @@ namespace Bravatec.Xamarin.Shell
             i_columnsNeeded = 2;
             i_rowsNeeded = Math.Round(i_prizeCount / 2, MidpointRounding.AwayFromZero);
             g_buttons.RowDefinitions.Clear();
+            g_buttons.Children.Clear();
             g_buttons.RowDefinitions.Add(new RowDefinition { Height = new GridLength(d_DeviceWidth / 2, GridUnitType.Absolute) });
             int i_column = 0;
             for (var i = 0; i < l_PrizeURLS.Count; i++)
