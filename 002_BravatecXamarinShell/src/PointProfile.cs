@@ -58,7 +58,7 @@ namespace Bravatec.Xamarin.Shell
                 };
 
                 i_ViewedMUID = mu_CurrentUser.MultiUserId;
-                i_ViewedSiteID = mu_CurrentUser.SiteId.Value;
+                i_ViewedSiteID = mu_CurrentUser.SiteId.GetValueOrDefault();
             }
 
             int? i_Position = null;
@@ -372,7 +372,7 @@ namespace Bravatec.Xamarin.Shell
         private void GetMonthlyPointAllocationCompleted(IAsyncResult r)
         {
             var lst_GenericLeague = dataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.GenericLeaguePointTable>(r);
-            i_PointsRemaining = Convert.ToInt32(gc.Value);
+            i_PointsRemaining = Convert.ToInt32(gc?.Value);
 
             if (!NoLimitPerMonth)
             {
@@ -468,7 +468,7 @@ namespace Bravatec.Xamarin.Shell
 
         async void Btn_SendGift_Clicked(object sender, EventArgs e)
         {
-            if (i_PointsRemaining < Convert.ToInt32(gc.Value))
+            if (!NoLimitPerMonth && i_PointsRemaining <= 0)
             {
                 await DisplayAlert("Warning", "Unfortunately, you don't have enough miles to send a gift this month", "OK");
                 return;
