@@ -102,6 +102,8 @@ namespace Bravatec.Xamarin.Shell
                     p_reason.SelectedItem = null;
                     lbl_points.Text = "";
                     btn_send.IsEnabled = false;
+                    b_NameSelected = false;
+                    b_ReasonSelected = false;
 
                     GetSiteMultiUsers(i_SiteId);
                 }
@@ -172,7 +174,7 @@ namespace Bravatec.Xamarin.Shell
 
             e_ReviewReason.TextChanged += (sender, e) =>
             {
-                btn_send.IsEnabled = true;
+                btn_send.IsEnabled = b_NameSelected && !string.IsNullOrWhiteSpace(e_ReviewReason.Text);
             };
 
             btn_send.Clicked += Btn_Send_Clicked;
@@ -210,6 +212,11 @@ namespace Bravatec.Xamarin.Shell
             }
             else
             {
+                foreach (Site_View sv in dataManager.l_Sites)
+                {
+                    p_site.Items.Add(sv.SiteName);
+                    SiteLink.Add(new KeyValuePair<int?, string>(sv.SiteId, sv.SiteName));
+                }
                 PopulateFields();
             }
         }
@@ -261,6 +268,24 @@ namespace Bravatec.Xamarin.Shell
                                 });
                             }
 
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                if (dataManager.MultiUser.SiteId.HasValue && dataManager.MultiUser.SiteId == 0 && !UserManagedMiles)
+                                {
+
+                                    p_site.IsVisible = true;
+                                    p_name.IsEnabled = false;
+                                }
+                                else
+                                {
+                                    foreach (MultiUser mu in PointsHub.l_SiteUsers.Where(w => w.MultiUserId != dataManager.MultiUser.MultiUserId && w.Firstname.ToLower() != "virtual").OrderBy(o => o.Firstname))
+                                    {
+                                        p_name.Items.Add(mu.Firstname + " " + mu.Surname);
+                                        UserLink.Add(new KeyValuePair<KeyValuePair<int, int?>, string>(new KeyValuePair<int, int?>(mu.MultiUserId, (int?)mu.SiteId.Value), mu.Firstname + " " + mu.Surname));
+                                    }
+                                }
+                            });
+
                             //Calls to the DB to get the parameters for the couple rewards we get...
                             List<Generic_Configuration> l_OnTheSpot = dataManager.MultiUser.GenericConfigMultiLevel.Where(w => w.Generic_Configuration_Key_Id == 250).ToList();
                             dataManager.DataAccess.CallProcedure(dataManager.SessionId, "Get_Generic_Configuration",
@@ -306,24 +331,6 @@ namespace Bravatec.Xamarin.Shell
                                 });
                             });
                         });
-
-            Device.BeginInvokeOnMainThread(() =>
-            {
-                if (dataManager.MultiUser.SiteId.HasValue && dataManager.MultiUser.SiteId == 0 && !UserManagedMiles)
-                {
-
-                    p_site.IsVisible = true;
-                    p_name.IsEnabled = false;
-                }
-                else
-                {
-                    foreach (MultiUser mu in PointsHub.l_SiteUsers.Where(w => w.MultiUserId != dataManager.MultiUser.MultiUserId && w.Firstname.ToLower() != "virtual").OrderBy(o => o.Firstname))
-                    {
-                        p_name.Items.Add(mu.Firstname + " " + mu.Surname);
-                        UserLink.Add(new KeyValuePair<KeyValuePair<int, int?>, string>(new KeyValuePair<int, int?>(mu.MultiUserId, (int?)mu.SiteId.Value), mu.Firstname + " " + mu.Surname));
-                    }
-                }
-            });
         }
 
         void GetSiteMultiUsers(int? siteid)
@@ -466,7 +473,7 @@ namespace Bravatec.Xamarin.Shell
                     }
 
                     //Get the number of points that have been awarded in that timeframe
-                    foreach (GenericLeaguePointTable p in MonthlyPoints.Where(w => w.Create_Date.Date > DateTime.Now.Date.AddDays(i_GoBackDays)))
+                    foreach (GenericLeaguePointTable p in MonthlyPoints.Where(w => w.Create_Date.Date >= DateTime.Now.Date.AddDays(i_GoBackDays)))
                     {
                         //Check if points have been assigned for that specific reward
                         if (lbl_review.Text == p.Notes || lbl_review.Text == p.Parent_Information)
@@ -622,8 +629,8 @@ namespace Bravatec.Xamarin.Shell
 
                     if (gc_Value.Value.ToLower().Contains("x"))
                     {
-                        int.TryParse(gc_Value.Value.Substring(0, gc_Value.Value.IndexOf("x")), out PointsPerWeek);
-                        lbl_points.Text = gc_Value.Value.Substring(gc_Value.Value.IndexOf("x") + 1);
+                        int.TryParse(gc_Value.Value.Substring(0, gc_Value.Value.ToLower().IndexOf("x")), out PointsPerWeek);
+                        lbl_points.Text = gc_Value.Value.Substring(gc_Value.Value.ToLower().IndexOf("x") + 1);
                     }
                     else
                     {
@@ -633,7 +640,7 @@ namespace Bravatec.Xamarin.Shell
 
                     lbl_review.IsVisible = (s_reason == "User to User Gift")? false : true;
                     e_ReviewReason.IsVisible = (s_reason == "User to User Gift") ? true : false;
-                    btn_send.IsEnabled = (s_reason == "User to User Gift") ? false : true;
+                    btn_send.IsEnabled = (s_reason == "User to User Gift") ? false : b_NameSelected;
                     
                 }
             }
