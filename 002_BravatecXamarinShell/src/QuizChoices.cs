@@ -783,10 +783,10 @@ namespace Bravatec.Xamarin.Shell {
                         }
                     }
                 }
-                if (tempIndividualSurveys.Count > 0) {
+                if (!Team && tempIndividualSurveys.Count > 0) {
                     tempIndividualSurveys.RemoveAt(0);
                 }
-                if (tempIndividualSurveys.Count > 0) {
+                if (!Team && tempIndividualSurveys.Count > 0) {
                     CallRoundOrShowLock(tempIndividualSurveys.First());
                 }
             });
