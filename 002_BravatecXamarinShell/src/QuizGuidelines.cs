@@ -21,6 +21,7 @@ namespace Bravatec.Xamarin.Shell
 
         ActivityIndicator ai_Loader;
         Options Options;
+        Bravatec.Xamarin.Forms.Documents currentDoc;
 
         public QuizGuidelines(DataManager dm) : base(false)
         {
@@ -108,6 +109,7 @@ namespace Bravatec.Xamarin.Shell
 
         void GetAzureUrls(Bravatec.Xamarin.Forms.Documents doc)
         {
+            currentDoc = doc;
             dataManager.DataAccess.GetData("GetAzureStorageUrl",
                         new List<Param>
                             {
@@ -121,12 +123,12 @@ namespace Bravatec.Xamarin.Shell
             try
             {
                 string returnVal = dataManager.DataAccess.GetObject<StringResult>(result).Value;
-                Bravatec.Xamarin.Forms.Documents docUrl = l_HelpImages.FirstOrDefault(f => String.IsNullOrWhiteSpace(f.AzureUrl));
+                Bravatec.Xamarin.Forms.Documents docUrl = currentDoc;
                 if (docUrl != null)
                 {
                     docUrl.AzureUrl = returnVal;
                 }
-                Bravatec.Xamarin.Forms.Documents otherUrl = l_HelpImages.FirstOrDefault(f => String.IsNullOrWhiteSpace(f.AzureUrl));
+                Bravatec.Xamarin.Forms.Documents otherUrl = l_HelpImages.Skip(l_HelpImages.IndexOf(currentDoc) + 1).FirstOrDefault(f => String.IsNullOrWhiteSpace(f.AzureUrl));
                 if (otherUrl != null)
                 {
                     GetAzureUrls(otherUrl);
