@@ -302,7 +302,7 @@ namespace Bravatec.Xamarin.Shell
                 UserPoints = t.UserPoints;
 
                 QuizAndRoundString = cp_IndividualTournament?.SelectedItem?.ToString() ?? "Quiz performance";
-                if (cp_IndividualRounds.SelectedIndex > 0) QuizAndRoundString = $"{QuizAndRoundString} - {cp_IndividualRounds.SelectedItem}";
+                if (cp_IndividualRounds?.SelectedIndex > 0) QuizAndRoundString = $"{QuizAndRoundString} - {cp_IndividualRounds.SelectedItem}";
 
                 Navigation.PushAsync(new UserProfile(dm, t.MultiUserId, (object)false));
             }
@@ -532,7 +532,7 @@ namespace Bravatec.Xamarin.Shell
                 l_TeamPoints = l_TeamPoints.OrderByDescending(o => o.Total_Points).ToList();
                 CalculateRoundScores(survey, sections);
             });
-            b_DataReturned = true;
+            b_DataReturned = false;
         }
 
         /// <summary>
@@ -919,7 +919,7 @@ namespace Bravatec.Xamarin.Shell
             cp_Tournament.SelectedIndexChanged += (sender, e) =>
             {
                 cp_Rounds.IsEnabled = false;
-                currentQuizAndRound = new KeyValuePair<bool, KeyValuePair<string, string>>(true, new KeyValuePair<string, string>(cp_Tournament.SelectedItem.ToString(), ""));
+                currentQuizAndRound = new KeyValuePair<bool, KeyValuePair<string, string>>(true, new KeyValuePair<string, string>(cp_Tournament.SelectedItem.ToString(), currentQuizAndRound.Key && currentQuizAndRound.Value.Key == cp_Tournament.SelectedItem.ToString() ? currentQuizAndRound.Value.Value : ""));
 
                 if (cp_Tournament.SelectedIndex == 0)
                 {
@@ -971,7 +971,8 @@ namespace Bravatec.Xamarin.Shell
                             }
                         }
 
-                        DrawTeamLeaderboard(sd_Current, l_SurveySections);
+                        if (cp_Rounds.SelectedIndex == -1)
+                            DrawTeamLeaderboard(sd_Current, l_SurveySections);
                         //Now if we opt back to team we want to bring the leaderboard back to default
                         currentQuizAndRound = new KeyValuePair<bool, KeyValuePair<string, string>>(false, new KeyValuePair<string, string>(null, null));
                     });
