@@ -214,7 +214,6 @@ namespace Bravatec.Xamarin.Shell
                 if (!l_Summary.Any())
                 { return; }
                 GetPointsForMultiUsersAtSite();
-                GetProfilePictures();
             });
         }
 
@@ -312,6 +311,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 l_AllPartOfATeam = dm.DataAccess.GetList<GenericLink>(results, true);
                 DrawListView();
+                GetProfilePictures();
             });
         }
 
@@ -361,9 +361,9 @@ namespace Bravatec.Xamarin.Shell
                 foreach (KeyValueDatabaseObject kvdo in dm.DataAccess.GetList<KeyValueDatabaseObject>(resDoc, true))
                 {
                     Generic_Configuration gc_ProfileUser = l_ProfileIds.FirstOrDefault(f => f.Id.ToString() == kvdo.Key.Replace(".jpg", ""));
-                    if (gc_ProfileUser == null) { return; }
-                    var tm = l_FilterMembers.FirstOrDefault(f => f.MultiUserId == gc_ProfileUser.Parent_Id);
-                    if (tm == null) { return; }
+                    if (gc_ProfileUser == null) { continue; }
+                    var tm = l_TeamStaff.FirstOrDefault(f => f.MultiUserId == gc_ProfileUser.Parent_Id);
+                    if (tm == null) { continue; }
                     tm.ProfilePic = kvdo.Value;
                 }
             }
