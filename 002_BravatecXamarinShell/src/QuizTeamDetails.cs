@@ -683,6 +683,12 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception ex)
             {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    this.isUploading = false;
+                    this.ai_Loader.IsVisible = false;
+                    OverlayController.HideOverlay();
+                });
                 dm.GenericFaultHandling(ex);
             }
         }
@@ -705,11 +711,24 @@ namespace Bravatec.Xamarin.Shell
                         DisplayAlert("Notice", "Team picture has been updated successfully!", "Close");
                     });
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        isUploading = false;
+                        ai_Loader.IsVisible = false;
+                        OverlayController.HideOverlay();
+                        DisplayAlert("Upload Failed", "Unknown Error", "OK");
+                    });
+                }
             }
             catch (Exception ex)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    isUploading = false;
+                    ai_Loader.IsVisible = false;
+                    OverlayController.HideOverlay();
                     DisplayAlert("Error", ex.Message, "OK");
                 });
             }
