@@ -240,7 +240,7 @@ namespace Bravatec.Xamarin.Shell
                                             ((Label)l).TextColor = UnselectedColor;
                                             if (ao_Current == null)
                                             {
-                                                aa_CurrentAns.AnswerValue = aa_CurrentAns.AnswerValue.Replace(l.Text + ";", "");
+                                                aa_CurrentAns.AnswerValue = string.Concat(aa_CurrentAns.AnswerValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Where(v => v != l.Text).Select(v => v + ";"));
                                                 ac_Current.AddToUpdateAppraisalAnswersList(aa_CurrentAns);
                                             }
                                         }
