@@ -786,6 +786,7 @@ namespace Bravatec.Xamarin.Shell
                     }
                     break;
                 case Mode.Positions:
+                    if (l_Positions == null) break; //still loading
                     if (l_Positions.Count == 0) //no results
                     {
                         lbl_NoData.Text = HelperMethods.GetTranslationText("No results", this.DataManager);
@@ -1116,6 +1117,8 @@ namespace Bravatec.Xamarin.Shell
                 {
                     DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "Get_MultiUsersHierarchyInfoLite", new List<Param> { new Param("MultiId", this.DataManager.MultiUser.MultiId), new Param("MultiuserId", mums.ParentId) }, resDescendants =>
                     {
+                        try
+                        {
                         List<MultiUserSummary> l_DescendantUsers = DataManager.DataAccess.GetList<MultiUserSummary>(resDescendants, true);
                         l_DescendantUsers = l_DescendantUsers.Where(w => w.ParentId == mums.ParentId).ToList();
 
@@ -1123,6 +1126,11 @@ namespace Bravatec.Xamarin.Shell
                         l_AllUsers.AddRange(l_DescendantUsers);
                         
                         FilterUsersAndGetSite();
+                        }
+                        catch (Exception ex)
+                        {
+                            DataManager.GenericFaultHandling(ex);
+                        }
                     }); 
                 }
                 else
