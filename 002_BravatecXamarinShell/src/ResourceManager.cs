@@ -70,6 +70,7 @@ namespace Bravatec.Xamarin.Shell
                     }
                     catch (Exception ee)
                     {
+                        this.State = State.Failed;
                         _dataManager.GenericFaultHandling(ee);
                         OnResourceOpened(this, new EventArgs());
                     }
@@ -78,10 +79,13 @@ namespace Bravatec.Xamarin.Shell
 
         public void PrepareOpen()
         {
+            if (State == State.Attempting)
+                return;
+
             if (State == State.Unloaded || State == State.Attempting || State == State.Failed)
             {
-                Load(PrepareOpen);
                 this.State = State.Attempting;
+                Load(PrepareOpen);
                 return;
             }
 
