@@ -142,7 +142,7 @@ namespace Bravatec.Xamarin.Shell
                 //Get the photo now
                 if (((MultiUser)DataManager.MultiUser).RewardCardImage != null)
                 {
-                    img_Photo.Source = ImageSource.FromStream(() => new MemoryStream(((MultiUser)DataManager.MultiUser).RewardCardImage));
+                    Device.BeginInvokeOnMainThread(() => img_Photo.Source = ImageSource.FromStream(() => new MemoryStream(((MultiUser)DataManager.MultiUser).RewardCardImage)));
                     return;
                 }
                 else if(DataManager.rc_RewardCard != null)
