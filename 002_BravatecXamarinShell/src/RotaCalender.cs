@@ -84,7 +84,7 @@ namespace Bravatec.Xamarin.Shell
                 new Param("Session", DataManager.SessionId),
                 new Param("StartDate", DateTime.Parse(dt_ShiftStart.Date.ToString("yyyy-MM-dd"))),
                 new Param("EndDate", DateTime.Parse(dt_ShiftEnd.Date.ToString("yyyy-MM-dd"))),
-                new Param("Site_MultiId", DataManager.MultiUser.SiteId.Value)
+                new Param("Site_MultiId", DataManager.MultiUser.SiteId)
             }, ar =>
             {
                 List<RotaData> divisionCheck = DataManager.DataAccess.GetList<RotaData>(ar);
@@ -95,7 +95,7 @@ namespace Bravatec.Xamarin.Shell
                         .Select(s => s.First().Location_Object_Id).ToList();
 
                     if(this.l_LocationIds.Count > 1 || 
-                    (this.l_LocationIds.Count == 1 && this.l_LocationIds[0] != dataManager.MultiUser.SiteId.Value))
+                    (this.l_LocationIds.Count == 1 && this.l_LocationIds[0] != dataManager.MultiUser.SiteId))
                     {
                         this.doubleSiteShift = true;
                     }
@@ -148,7 +148,7 @@ namespace Bravatec.Xamarin.Shell
                                 {
                                     if (doubleSiteShift) {
                                         if(!this.l_LocationIds.Contains(sv.SiteId.Value) && 
-                                        dataManager.MultiUser.SiteId.Value != sv.SiteId)
+                                        dataManager.MultiUser.SiteId != sv.SiteId)
                                         {
                                             continue;
                                         }
@@ -162,7 +162,7 @@ namespace Bravatec.Xamarin.Shell
 
                                 if(this.doubleSiteShift){
                                     Site_View sv = DataManager.l_Sites.FirstOrDefault(f => f.SiteId == 
-                                    DataManager.MultiUser.SiteId.Value);
+                                    DataManager.MultiUser.SiteId);
 
                                     if(sv != null){
                                         this.p_SitePicker.Items.RemoveAt(0);
@@ -362,7 +362,8 @@ namespace Bravatec.Xamarin.Shell
                         DateTime.Now.DayOfWeek == DayOfWeek.Saturday ||
                         DateTime.Now.DayOfWeek == DayOfWeek.Sunday)
                     {
-                        g_Week.Children.Add(img_Next, 2, 0);
+                        if (!g_Week.Children.Contains(img_Next))
+                            g_Week.Children.Add(img_Next, 2, 0);
                     }
                 }
 
@@ -389,7 +390,7 @@ namespace Bravatec.Xamarin.Shell
                     new Param("Session", "string", DataManager.SessionId, "Input"),
                     new Param("StartDate", dt_ShiftStart.Date),
                     new Param("EndDate", dt_ShiftEnd.Date),
-                    new Param("Site_MultiId", "int", DataManager.MultiUser.SiteId.Value, "Input")
+                    new Param("Site_MultiId", "int", DataManager.MultiUser.SiteId, "Input")
                 }, GetRotaDataCompleted);
             }
         }
@@ -702,9 +703,9 @@ namespace Bravatec.Xamarin.Shell
                         {
                             if (rd.Shifts.Where(c => c.Start.ToString("dd/MM/yyyy") == dt_Mon.ToString("dd/MM/yyyy")).Count() > 0)
                             {
-                                if(rd.Division.Contains("FOH"))
+                                if(rd.Division?.Contains("FOH") == true)
                                     rd.Order = 1;
-                                else if(rd.Division.Contains("BOH"))
+                                else if(rd.Division?.Contains("BOH") == true)
                                     rd.Order = 2;
                             }
                         }
@@ -779,8 +780,6 @@ namespace Bravatec.Xamarin.Shell
                     BoxView bv_RowUpper3 = new BoxView { BackgroundColor = DataManager.Options.DarkGrey, HeightRequest = 1 };
 
                     sl_Users.Children.Add(bv_RowUpper3);
-
-                    g_Days.Children.Add(sl_Day);
 
                     sl_Day.GestureRecognizers.Add(tap);
 
