@@ -194,10 +194,9 @@ namespace Bravatec.Xamarin.Shell
                         Type="User",                                              
                         
                     },false);
-                }
 
-                
-                l_MuIdsOnList.Add(i_Add);
+                    l_MuIdsOnList.Add(i_Add);
+                }
             }
 
             DisplayAlert("Suucess", "User(s) added to call", "OK");
@@ -228,6 +227,8 @@ namespace Bravatec.Xamarin.Shell
         internal void DrawUsers(List<MultiUserSummary> l_MuIds)
         {
             sl_AppraiserList.Children.Clear();
+            l_MuIdsToAddToList.Clear();
+            btn_AddtoList.IsEnabled = false;
 
             if (l_MuIds.Count > 0 && !b_ClearSearch)
             {
