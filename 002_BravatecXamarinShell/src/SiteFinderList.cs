@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Bravatec.Xamarin.Forms;
 using System.Collections.Generic;
+using System.Globalization;
 using FFImageLoading.Forms;
 using Xamarin.Forms.Maps;
 using Position = Xamarin.Forms.Maps.Position;
@@ -205,7 +206,7 @@ namespace Bravatec.Xamarin.Shell
 				else if (Device.RuntimePlatform == Device.Android)
 					url = "https://maps.google.com/?daddr=";
 
-				Device.OpenUri(new Uri(url + mp_Chosen.Latitude + "," + mp_Chosen.Longitude));
+				Device.OpenUri(new Uri(url + Convert.ToString(mp_Chosen.Latitude, CultureInfo.InvariantCulture) + "," + Convert.ToString(mp_Chosen.Longitude, CultureInfo.InvariantCulture)));
 			};
 
 			btn_Feedback.Clicked += delegate
