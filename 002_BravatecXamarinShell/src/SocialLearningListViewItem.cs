@@ -249,6 +249,7 @@ namespace Bravatec.Xamarin.Shell
 						}
 						catch (Exception ex)
 						{
+							Navigating = false;
 							DataManager.GenericFaultHandling(ex);
 						}
 					});
@@ -273,6 +274,7 @@ namespace Bravatec.Xamarin.Shell
 						}
 						catch (Exception ex)
 						{
+							Navigating = false;
 							DataManager.GenericFaultHandling(ex);
 						}
 					});
@@ -310,6 +312,7 @@ namespace Bravatec.Xamarin.Shell
 						}
 						catch (Exception ex)
 						{
+							Navigating = false;
 							DataManager.GenericFaultHandling(ex);
 						}
 					});
@@ -335,6 +338,7 @@ namespace Bravatec.Xamarin.Shell
 						}
 						catch (Exception ex)
 						{
+							Navigating = false;
 							DataManager.GenericFaultHandling(ex);
 						}
 					});
@@ -449,6 +453,7 @@ namespace Bravatec.Xamarin.Shell
 						}
 						catch (Exception ex)
 						{
+							Navigating = false;
 							DataManager.GenericFaultHandling(ex);
 						}
 					});
@@ -462,7 +467,16 @@ namespace Bravatec.Xamarin.Shell
 
 			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "ApproveUserUpload", new List<Param>() { new Param("UserUploadId", Id), new Param("CheckedById", DataManager.MultiUser.MultiUserId) }, result =>
 				{
-					DataManager.DataAccess.GetObject<StringResult>(result);
+					try
+					{
+						DataManager.DataAccess.GetObject<StringResult>(result);
+					}
+					catch (Exception ex)
+					{
+						Navigating = false;
+						DataManager.GenericFaultHandling(ex);
+						return;
+					}
 					Device.BeginInvokeOnMainThread(() =>
 						{
 							var item = sl_SocialLearning.l_PendingItems.FirstOrDefault(f => f.Id == Id);
@@ -486,7 +500,16 @@ namespace Bravatec.Xamarin.Shell
 
 			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "RejectUserUpload", new List<Param>() { new Param("UserUploadId", Id), new Param("CheckedById", DataManager.MultiUser.MultiUserId) }, result =>
 				{
-					DataManager.DataAccess.GetObject<StringResult>(result);
+					try
+					{
+						DataManager.DataAccess.GetObject<StringResult>(result);
+					}
+					catch (Exception ex)
+					{
+						Navigating = false;
+						DataManager.GenericFaultHandling(ex);
+						return;
+					}
 					Device.BeginInvokeOnMainThread(() =>
 						{
 							var item = sl_SocialLearning.l_PendingItems.FirstOrDefault(f => f.Id == Id);
