@@ -212,7 +212,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 Grid g = new Grid();
                 g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                g.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Absolute) });
+                g.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
                 FontLabel l_Data = new FontLabel
                 {
                     Text = "Posted by " + u_ItemInfo.Author,
@@ -622,6 +622,7 @@ namespace Bravatec.Xamarin.Shell
                         if (userComment != null)
                         {
                             i_UserCommentId = userComment.Id;
+                            userComment = null;
                         }
 
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Create_UserUploadsComments", new List<Param>() { new Param("UserUploadId", u_ItemInfo.Id), new Param("Comment", "nvarchar", e_Comment.Text.ConvertUnicode(), "Input"), new Param("Amend_Id", DataManager.MultiUser.MultiUserId), new Param("Flagged_Id", null), new Param("Flagged_Date", null), new Param("Active", 1), new Param("Id", i_UserCommentId) }, r =>
@@ -629,8 +630,25 @@ namespace Bravatec.Xamarin.Shell
                             try
                             {
                                 List<IdObj> l_Id = DataManager.DataAccess.GetList<IdObj>(r, true);
+                                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetUserUploadsComments", new List<Param>() { new Param("UserUploadId", u_ItemInfo.Id) }, c =>
+                                {
+                                    try
+                                    {
+                                        var l_New = DataManager.DataAccess.GetList<UserUploadsComments_Extended>(c, true).Where(w => w.Active).ToList();
+                                        Device.BeginInvokeOnMainThread(() =>
+                                        {
+                                            l_Comments = l_New;
+                                            ClearCommentsAndReAdd();
+                                        });
+                                    }
+                                    catch (Exception exc)
+                                    {
+                                        DataManager.GenericFaultHandling(exc);
+                                    }
+                                });
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
+                                    e_Comment.Text = "";
                                     btn_Comment.IsEnabled = true;
                                 });
                             }
@@ -832,7 +850,7 @@ namespace Bravatec.Xamarin.Shell
         private void AddComment(string Commenter, DateTime CommentDate, string Comment, int i_MuId, int i_UserCommentId, DateTime? dt_AmendDate, bool AtTop = false)
         {
             // Add edit option if applicable
-            if (i_MuId == DataManager.MultiUser.MultiUserId || u_ItemInfo.Author.ToLower().Replace(" ", "") == DataManager.MultiUser.Firstname.ToLower().Replace(" ", "") + DataManager.MultiUser.Surname.ToLower().Replace(" ", ""))
+            if (i_MuId == DataManager.MultiUser.MultiUserId || u_ItemInfo.Author?.ToLower().Replace(" ", "") == DataManager.MultiUser.Firstname.ToLower().Replace(" ", "") + DataManager.MultiUser.Surname.ToLower().Replace(" ", ""))
             {
                 b_AbilityToDeleteComments = true;
             }
@@ -905,6 +923,10 @@ namespace Bravatec.Xamarin.Shell
                             if (await DisplayAlert(commentTitle, commentMessage, yes, no))
                             {
                                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Delete_UserUploadsComments", new List<Param>() { new Param("Id", i_UserCommentId) }, DeleteCommentCompleted);
+                            }
+                            else
+                            {
+                                userComment = null;
                             }
                             break;
                     }
@@ -1277,23 +1299,30 @@ namespace Bravatec.Xamarin.Shell
 
         private void DeleteCommentCompleted(IAsyncResult ar)
         {
-            var commentDeleted = DataManager.DataAccess.GetList<IdObj>(ar, true);
-            if (commentDeleted.Count > 0)
+            try
             {
-                l_Comments.Remove(userComment);
-                userComment = null;
-                Device.BeginInvokeOnMainThread(() =>
+                var commentDeleted = DataManager.DataAccess.GetList<IdObj>(ar, true);
+                if (commentDeleted.Count > 0)
                 {
-                    sl_ParentPage.ChildContextChanged = true;
-                    ClearCommentsAndReAdd();
-                });
+                    l_Comments.Remove(userComment);
+                    userComment = null;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        sl_ParentPage.ChildContextChanged = true;
+                        ClearCommentsAndReAdd();
+                    });
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DisplayAlert("Oops!", "Something went wrong. Please try again", "OK");
+                    });
+                }
             }
-            else
+            catch (Exception ex)
             {
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    DisplayAlert("Oops!", "Something went wrong. Please try again", "OK");
-                });
+                DataManager.GenericFaultHandling(ex);
             }
         }
     }
