@@ -910,7 +910,7 @@ namespace Bravatec.Xamarin.Shell
 
                 //Enable next button when a revisited question already has the maximum number of answers selected
 
-                if (i_MCQ_NumberOfAnswersAllowed > 0 && i_MCQ_NumberOfAnswersSelected > 0 && i_MCQ_NumberOfAnswersAllowed == i_MCQ_NumberOfAnswersSelected) { btn_Next.IsEnabled = true; }
+                if (current_SQA.currentQuestion.QuestionTypeId == 3 && i_MCQ_NumberOfAnswersAllowed > 0 && i_MCQ_NumberOfAnswersSelected > 0 && i_MCQ_NumberOfAnswersAllowed == i_MCQ_NumberOfAnswersSelected) { btn_Next.IsEnabled = true; }
 
 
 
