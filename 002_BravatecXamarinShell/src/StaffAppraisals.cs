@@ -122,9 +122,10 @@ namespace Bravatec.Xamarin.Shell
 
                         GetGenericLinkForSiteAssign();
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        DataManager.GenericFaultHandling(ex);
+                        DrawAppraisals(l_StaffAssigns, ActiveState);
                     }
                 }
             );
@@ -159,7 +160,7 @@ namespace Bravatec.Xamarin.Shell
             Device.BeginInvokeOnMainThread(() =>
             {
                 // Re-draw
-                DrawAppraisals(l_StaffAssigns, true);
+                DrawAppraisals(l_StaffAssigns, ActiveState);
             });
         }
 
