@@ -200,7 +200,7 @@ namespace Bravatec.Xamarin.Shell
             };
             g_Main.Children.Add(lbl_NoStaffAppraisalsMsg, 0, 2);
 
-            if (DataManager.MultiUser.MultiId == 93227)
+            if (DataManager.MultiUser?.MultiId == 93227)
             {
                 lbl_NoStaffAppraisalsMsg.Text = "No Staff Data";
             }
@@ -208,7 +208,7 @@ namespace Bravatec.Xamarin.Shell
             Content = g_Main;
 
 
-            if (s_ParentPage.l_Assigns == null)
+            if (s_ParentPage.l_Assigns == null && DataManager.MultiUser != null)
             {
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalAssignViewByAppraisalId", new List<Param>
                 {
@@ -219,6 +219,37 @@ namespace Bravatec.Xamarin.Shell
                 },
                 GetAppraisalsCompleted);
             }
+            else
+            {
+                ProcessAssigns();
+            }
+        }
+
+        private void ProcessAssigns()
+        {
+            l_Assigns = s_ParentPage.l_Assigns ?? new List<AppraisalAssignView>();
+
+            l_StaffAssigns = l_Assigns.Where(w => w.EmployeeMultiUserId != DataManager.MultiUser?.MultiUserId).ToList();
+
+            foreach (AppraisalAssignView aavDistinct in l_StaffAssigns)
+            {
+                ParentAppraisalAssigns ap = l_AllStaffNameAssigns.LastOrDefault(l => l.MultiUserId == aavDistinct.EmployeeMultiUserId);
+
+                if (ap != null)
+                {
+                    ap.AllAssigns.Add(aavDistinct);
+                }
+                else
+                {
+                    l_AllStaffNameAssigns.Add(new ParentAppraisalAssigns
+                    {
+                        MultiUserId = aavDistinct.EmployeeMultiUserId,
+                        Name = aavDistinct.Employee,
+                        AllAssigns = new List<AppraisalAssignView> { aavDistinct }
+                    });
+                }
+            }
+            DrawStaffAppraisals(l_AllStaffNameAssigns, true);
         }
 
         internal void ScrollNavButtonIntoView(double deviceWidth)
@@ -243,29 +274,7 @@ namespace Bravatec.Xamarin.Shell
                     !new[] { 1369, 1370, 1371, 1519, 1388 }.Contains(t.AppraisalId)).ToList();
                 }
 
-                l_Assigns = s_ParentPage.l_Assigns;
-
-                l_StaffAssigns = l_Assigns.Where(w => w.EmployeeMultiUserId != DataManager.MultiUser.MultiUserId).ToList();
-
-                foreach (AppraisalAssignView aavDistinct in l_StaffAssigns)
-                {
-                    ParentAppraisalAssigns ap = l_AllStaffNameAssigns.LastOrDefault(l => l.MultiUserId == aavDistinct.EmployeeMultiUserId);
-
-                    if (ap != null)
-                    {
-                        ap.AllAssigns.Add(aavDistinct);
-                    }
-                    else
-                    {
-                        l_AllStaffNameAssigns.Add(new ParentAppraisalAssigns
-                        {
-                            MultiUserId = aavDistinct.EmployeeMultiUserId,
-                            Name = aavDistinct.Employee,
-                            AllAssigns = new List<AppraisalAssignView> { aavDistinct }
-                        });
-                    }
-                }
-                DrawStaffAppraisals(l_AllStaffNameAssigns, true);
+                ProcessAssigns();
             }
             catch (Exception Fault)
             {
@@ -405,7 +414,7 @@ namespace Bravatec.Xamarin.Shell
 
                 g_Main.Children.Add(sl_Filter, 0, 1);
 
-                List<string> l_FilterStates = l_StaffAssigns.GroupBy(g => g.AppraisalStatus).Select(s => s.FirstOrDefault().AppraisalStatus).ToList();
+                List<string> l_FilterStates = (l_StaffAssigns ?? new List<AppraisalAssignView>()).GroupBy(g => g.AppraisalStatus).Select(s => s.FirstOrDefault().AppraisalStatus).ToList();
                 l_FilterStates.Sort();
 
                 StackLayout sl_Checboxes = new StackLayout();
