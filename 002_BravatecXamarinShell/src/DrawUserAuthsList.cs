@@ -521,9 +521,13 @@ namespace Bravatec.Xamarin.Shell
 								i_Remaining = l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag.AuthorisationGroupId && c.SelfAuthDate == null && (c.NA == null || (c.NA != null && c.NA.Value != 1)));
 							}
 
-							while (dm.l_MultiAuthGroups.Count(c => c.ParentGroupId == ag.AuthorisationGroupId) != 0)
+							List<AuthorisationGroups> l_PendingGroups = new List<AuthorisationGroups> { ag };
+							while (l_PendingGroups.Count != 0)
 							{
+								ag = l_PendingGroups[0];
+								l_PendingGroups.RemoveAt(0);
 								List<AuthorisationGroups> l_NestedGroups = dm.l_MultiAuthGroups.Where(c => c.ParentGroupId == ag.AuthorisationGroupId).ToList();
+								l_PendingGroups.AddRange(l_NestedGroups);
 
 								//Find out if all nested groups are complete
 								foreach (AuthorisationGroups ag_Nest in l_NestedGroups)

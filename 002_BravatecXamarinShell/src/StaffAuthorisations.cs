@@ -511,6 +511,8 @@ namespace Bravatec.Xamarin.Shell
                                                                     new Param("Unauthorise", b_Unauthorise),
                                         }, ar =>
                                         {
+                                            try
+                                            {
                                             StringResult sr = DataManager.DataAccess.GetObject<StringResult>(ar);
 
                                             foreach (AuthorisationsAssign_View aavs in l_GroupAssigns)
@@ -532,6 +534,12 @@ namespace Bravatec.Xamarin.Shell
                                                     DataManager.l_DescendantAssigns.FirstOrDefault(f =>
                                                        f.AuthorisationAssignId == aavs.AuthorisationAssignId).AuthorisedById = null;
                                                 }
+                                            }
+
+                                            }
+                                            catch (Exception r)
+                                            {
+                                                DataManager.GenericFaultHandling(r);
                                             }
 
                                             Device.BeginInvokeOnMainThread(() =>
@@ -559,23 +567,22 @@ namespace Bravatec.Xamarin.Shell
                             {
                                 iLeft = l_AuthorisationsList.Count(c => c.AuthorisationGroupId == av.AuthorisationGroupId && c.AuthorisedDate == null);
 
-                                while (DataManager.l_MultiAuthGroups.Count(c => c.ParentGroupId == ag.AuthorisationGroupId) != 0)
+                                List<AuthorisationGroups> l_PendingGroups = new List<AuthorisationGroups> { ag };
+                                while (l_PendingGroups.Count != 0)
                                 {
+                                    ag = l_PendingGroups[0];
+                                    l_PendingGroups.RemoveAt(0);
                                     foreach (AuthorisationGroups ag_Nest in DataManager.l_MultiAuthGroups.Where(w => w.ParentGroupId == ag.AuthorisationGroupId).ToList())
                                     {
-                                        //Move to the next group down if this group has all assigned done
+                                        //Queue every group down so all nested branches are counted
 
                                         if (l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null) > 0)
                                         {
-                                            //Move to the next iteration
-                                            ag = ag_Nest;
+                                            //Add what is left in this group
                                             iLeft = iLeft + l_AuthorisationsList.Count(c => c.AuthorisationGroupId == ag_Nest.AuthorisationGroupId && c.AuthorisedDate == null);
-                                            break;
                                         }
-                                        else
-                                        {
-                                            ag = ag_Nest;
-                                        }
+
+                                        l_PendingGroups.Add(ag_Nest);
 
                                     }
                                 }
@@ -823,7 +830,7 @@ namespace Bravatec.Xamarin.Shell
                             FontLabel fl_Authorised = new FontLabel()
                             {
                                 AutomationId = "ShowAll",
-                                Text = "Authorised by " + av.AuthoriserFirstname + " " + av.AuthoriserSurname + " - " + av.AuthorisedDate.Value.ToString("dd/MM/yyyy"),
+                                Text = "Authorised by " + av.AuthoriserFirstname + " " + av.AuthoriserSurname + (av.AuthorisedDate.HasValue ? " - " + av.AuthorisedDate.Value.ToString("dd/MM/yyyy") : ""),
                                 FontSize = 12,
                                 TextColor = DataManager.Options.DarkText,
                                 HorizontalOptions = LayoutOptions.Start,
