@@ -110,6 +110,14 @@ namespace Bravatec.Xamarin.Shell
             Content = g;
 
             // load staff
+            if (DataManager.MultiUser == null)
+            {
+                ai_Loading.IsVisible = false;
+                ai_Loading.IsRunning = false;
+                lbl_NoStaffAuthorisationsMsg.IsVisible = true;
+                return;
+            }
+
             int MaxAuthDepth = 4;
             var MaxAuthConfig = dataManager.MultiUser.GenericConfigMultiLevel.LastOrDefault(a => a.Generic_Configuration_Key_Id == 303);
 
@@ -294,7 +302,15 @@ namespace Bravatec.Xamarin.Shell
 
                 DrawStaffAuthorisations(l_StaffDescendants);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ai_Loading.IsVisible = false;
+                    ai_Loading.IsRunning = false;
+                });
+                DataManager.GenericFaultHandling(ex);
+            }
         }
     }
 }
