@@ -434,7 +434,8 @@ namespace Bravatec.Xamarin.Shell
                         }
 
                         lv_DescendantsList.ItemsSource = descendantsUsersSource;
-                        g_Main.Children.Add(lv_DescendantsList, 0, 2);
+                        if (!g_Main.Children.Contains(lv_DescendantsList))
+                            g_Main.Children.Add(lv_DescendantsList, 0, 2);
                     }
                     return false;
                 });
@@ -712,7 +713,7 @@ namespace Bravatec.Xamarin.Shell
         }
         internal async void DownloadCertificate(CertsListViewItem c, bool ShowShareIntent)
         {
-            if (!this.DataManager.MultiUser.ManagerOnlyCerts || this.DataManager.MultiUser.HasDescendants.HasValue && this.DataManager.MultiUser.HasDescendants.Value)
+            if (this.DataManager.MultiUser == null || !this.DataManager.MultiUser.ManagerOnlyCerts || this.DataManager.MultiUser.HasDescendants.HasValue && this.DataManager.MultiUser.HasDescendants.Value)
             {
                 if (c.FakedPass == 1)
                 {
