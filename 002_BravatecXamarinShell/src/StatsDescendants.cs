@@ -194,6 +194,7 @@ namespace Bravatec.Xamarin.Shell
                         b_QueryRunning = true;
                         sl_DescendantStats.Children.Clear();
                         sl_DescendantsNames.Children.Clear();
+                        l_AllParentRawData.Clear();
                         i_CurrentPageIndex = 0;
                         CombinedStatsProductsQuery();
                     }
@@ -233,6 +234,7 @@ namespace Bravatec.Xamarin.Shell
                     gr_Refresh.Opacity = 0.8;
                     sl_DescendantStats.Children.Clear();
                     sl_DescendantsNames.Children.Clear();
+                    l_AllParentRawData.Clear();
 
                     SearchCombinedStatsProductsQuery(e_Search.Text);
 
@@ -271,8 +273,8 @@ namespace Bravatec.Xamarin.Shell
                         ai_Loading.IsVisible = true;
                         ai_Loading.IsRunning = true;
                         b_QueryRunning = true;
-                        CombinedStatsProductsQuery();
                         i_CurrentPageIndex += 1;
+                        CombinedStatsProductsQuery();
                     }
 
                     if (sv_BodyDescendants.ScrollY > 170)
@@ -344,7 +346,7 @@ namespace Bravatec.Xamarin.Shell
                                 Children = { image }
                             });
 
-                            var mu_CurrentUser = l_ParentRawData.FirstOrDefault(fa => fa.MultiUserId == i_CurrentMultiUserId);
+                            var mu_CurrentUser = l_AllParentRawData.FirstOrDefault(fa => fa.MultiUserId == i_CurrentMultiUserId);
 
                             if (mu_CurrentUser != null)
                             {
@@ -419,7 +421,7 @@ namespace Bravatec.Xamarin.Shell
                                 }
                             }
 
-                            foreach (var d in l_ParentRawData.Where(w => w.MultiUserId != i_CurrentMultiUserId).OrderBy(o => o.Surname))
+                            foreach (var d in l_AllParentRawData.Where(w => w.MultiUserId != i_CurrentMultiUserId).OrderBy(o => o.Surname))
                             {
                                 StackLayout current_users_cell_stats = sl_DescendantStats.Children.FirstOrDefault(df => df.ClassId == d.MultiUserId.ToString()) as StackLayout;
 
@@ -719,7 +721,7 @@ namespace Bravatec.Xamarin.Shell
                             }
                         });
 
-                        foreach (var ppu in DataManager.l_ProductsUsed.OrderBy(o => { return o.CustomCourseId; }).ThenBy(t => { return t.ProductId; }).Skip(i_Skip).Take(i_Take))
+                        foreach (var ppu in DataManager.l_ProductsUsed.OrderBy(o => { return o.CustomCourseId; }).ThenBy(t => { return t.ProductId; }).Take(i_Skip + i_Take))
                         {
                             var product_result = hpc.l_ProductStatuses.FirstOrDefault(f => ((f.RecordType == 1 && f.ProductId == ppu.ProductId) || (f.RecordType == 2 && f.ProductId == ppu.CustomCourseId)));
 
