@@ -212,6 +212,7 @@ namespace Bravatec.Xamarin.Shell
                     ai_Loading.IsRunning = true;
                     b_QueryRunning = true;
                     gr_Refresh.Opacity = 0.8;
+                    i_CurrentPageIndex = 0;
                     SearchCombinedStatsProductsQuery(e_Search.Text);
 
                     await fr_Search.ScaleTo(0.8, 250);
@@ -692,7 +693,7 @@ namespace Bravatec.Xamarin.Shell
                 if (!l_ItemstoDraw.Any(a => (a.MultiUserId == parentStats.MultiUserId)))
                 {
                     DescStatsListItem newDescItem = new DescStatsListItem { NameText = parentStats.NameText, Position = parentStats.Position, Site = parentStats.Site, FontFamily = this.DataManager.Options.TextFamily, FontFamilyBold = this.DataManager.Options.TextFamilyBold, MultiUserId = parentStats.MultiUserId };
-                    if (parentStats.l_ProductStatuses.Count > 1)
+                    if (parentStats.l_ProductStatuses.Count > 0)
                     {
                         double IPercent = (Math.Round(Convert.ToDouble((parentStats.l_ProductStatuses.Count(c => c.CurrentStatus == "-2")) / (Convert.ToDouble(parentStats.l_ProductStatuses.Count))), 2)) * 100;
                         newDescItem.FailedCourseWidth = IPercent > 0 ? new GridLength(IPercent, GridUnitType.Star) : new GridLength(0, GridUnitType.Absolute);
