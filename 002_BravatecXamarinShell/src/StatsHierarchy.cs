@@ -165,9 +165,10 @@ namespace Bravatec.Xamarin.Shell
 
         internal void ScrollNavButtonIntoView(double deviceWidth)
         {
-            if (((Grid)Content).Children[0] is StatsNavButtons)
+            StatsNavButtons navButtons = ((Grid)Content).Children.OfType<StatsNavButtons>().FirstOrDefault();
+            if (navButtons != null)
             {
-                ((StatsNavButtons)((Grid)Content).Children[0]).DelayedScrollIntoView(deviceWidth); 
+                navButtons.DelayedScrollIntoView(deviceWidth); 
             }
         }
 
@@ -236,9 +237,9 @@ namespace Bravatec.Xamarin.Shell
 
         private void GetDirectDescendantsCompleted(IAsyncResult result)
         {
-            try
+            Device.BeginInvokeOnMainThread(() =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                try
                 {
                     //results
                     if (ai_Loading != null)
@@ -261,12 +262,12 @@ namespace Bravatec.Xamarin.Shell
                         }
                         sl_Users.FadeTo(1, 250);
                     }
-                });
-            }
-            catch (Exception e)
-            {
-                DataManager.GenericFaultHandling(e);
-            }
+                }
+                catch (Exception e)
+                {
+                    DataManager.GenericFaultHandling(e);
+                }
+            });
         }
 
         private void AddUserToStack(int MultiUserId, string Name, string Position, bool? HasDescendants, bool IncludeDescStatsColumn)
@@ -407,9 +408,10 @@ namespace Bravatec.Xamarin.Shell
                         DataManager.RecordActivity(Forms.DataEnums.Activities.UI_Action, "Stats - Hierarchy - Descendant Stats Button for MultiUserId:" + i_SelectedUserId);
                         s_ParentPage.SwitchPage(StatsPage.DescStats);
 
-                        if (((Grid)Content).Children[0] is StatsNavButtons)
+                        StatsNavButtons navButtons = ((Grid)Content).Children.OfType<StatsNavButtons>().FirstOrDefault();
+                        if (navButtons != null)
                         {
-                            ((StatsNavButtons)((Grid)Content).Children[0]).ChangeMyStatsLabel(Name);
+                            navButtons.ChangeMyStatsLabel(Name);
                         }
                     })
                 });
@@ -471,9 +473,10 @@ namespace Bravatec.Xamarin.Shell
 
             s_ParentPage.SwitchPage(StatsPage.MyStats);
 
-            if (((Grid)Content).Children[0] is StatsNavButtons)
+            StatsNavButtons navButtons = ((Grid)Content).Children.OfType<StatsNavButtons>().FirstOrDefault();
+            if (navButtons != null)
             {
-                ((StatsNavButtons)((Grid)Content).Children[0]).ChangeMyStatsLabel(Name);
+                navButtons.ChangeMyStatsLabel(Name);
             }
         }
     }
