@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Net.Http;
 using HtmlAgilityPack;
 using Xamarin.Forms;
@@ -105,7 +106,6 @@ namespace Bravatec.Xamarin.Shell
 			};
 
 			sl_FilterList.Children.Add(fl_FilterStats);
-			sl_FilterList.Children.Add(fl_FilterStats);
 
 			var fl_FilterAnswers = new FontLabel
 			{
@@ -162,8 +162,6 @@ namespace Bravatec.Xamarin.Shell
 					DrawAnswers();
 				});
 			}) });
-
-			sl_FilterList.Children.Add(fl_FilterAnswers);
 
 			g_Main.Children.Add(new BoxView
 			{
@@ -399,7 +397,7 @@ namespace Bravatec.Xamarin.Shell
 				string courseTime = "";
 				if (courseSummary != null)
 				{
-					courseTime = Math.Round(courseSummary.CourseTime, 2, MidpointRounding.AwayFromZero).ToString();
+					courseTime = Math.Round(courseSummary.CourseTime, 2, MidpointRounding.AwayFromZero).ToString("0.00", CultureInfo.InvariantCulture);
 
 					string t = courseTime.Substring(courseTime.LastIndexOf(".") + 1);
 
@@ -414,7 +412,7 @@ namespace Bravatec.Xamarin.Shell
 						{
 							dminutes = Math.Round(newMinutes * 60 / 100, 0, MidpointRounding.AwayFromZero);
 
-							courseTime = courseTime.Substring(0, courseTime.LastIndexOf(".")) + "." + dminutes;
+							courseTime = courseTime.Substring(0, courseTime.LastIndexOf(".")) + "." + dminutes.ToString("00");
 						}
 					}
 					else
@@ -470,7 +468,7 @@ namespace Bravatec.Xamarin.Shell
 
 				if (courseSummary != null)
 				{
-					examTime = Math.Round(courseSummary.ExamTime, 2, MidpointRounding.AwayFromZero).ToString();
+					examTime = Math.Round(courseSummary.ExamTime, 2, MidpointRounding.AwayFromZero).ToString("0.00", CultureInfo.InvariantCulture);
 
 					string t = examTime.Substring(examTime.LastIndexOf(".") + 1);
 
@@ -485,7 +483,7 @@ namespace Bravatec.Xamarin.Shell
 						{
 							dminutes = Math.Round(newMinutes * 60 / 100, 0, MidpointRounding.AwayFromZero);
 
-							examTime = examTime.Substring(0, examTime.LastIndexOf(".")) + "." + dminutes;
+							examTime = examTime.Substring(0, examTime.LastIndexOf(".")) + "." + dminutes.ToString("00");
 						}
 					}
 					else
@@ -507,7 +505,7 @@ namespace Bravatec.Xamarin.Shell
 				string companyCourseTime = "";
 				if (courseSummary != null)
 				{
-					companyCourseTime = Math.Round(courseSummary.CompanyCourseTime, 2, MidpointRounding.AwayFromZero).ToString();
+					companyCourseTime = Math.Round(courseSummary.CompanyCourseTime, 2, MidpointRounding.AwayFromZero).ToString("0.00", CultureInfo.InvariantCulture);
 
 					string t = companyCourseTime.Substring(companyCourseTime.LastIndexOf(".") + 1);
 
@@ -522,7 +520,7 @@ namespace Bravatec.Xamarin.Shell
 						{
 							dminutes = Math.Round(newMinutes * 60 / 100, 0, MidpointRounding.AwayFromZero);
 
-							companyCourseTime = companyCourseTime.Substring(0, companyCourseTime.LastIndexOf(".")) + "." + dminutes;
+							companyCourseTime = companyCourseTime.Substring(0, companyCourseTime.LastIndexOf(".")) + "." + dminutes.ToString("00");
 						}
 					}
 					else
@@ -577,7 +575,7 @@ namespace Bravatec.Xamarin.Shell
 
 				if(courseSummary != null)
 				{
-					companyExamTime = Math.Round(courseSummary.CompanyExamTime, 2, MidpointRounding.AwayFromZero).ToString();
+					companyExamTime = Math.Round(courseSummary.CompanyExamTime, 2, MidpointRounding.AwayFromZero).ToString("0.00", CultureInfo.InvariantCulture);
 
 					string t = companyExamTime.Substring(companyExamTime.LastIndexOf(".") +1);
 
@@ -592,7 +590,7 @@ namespace Bravatec.Xamarin.Shell
 						{
 							dminutes = Math.Round(newMinutes * 60 / 100, 0, MidpointRounding.AwayFromZero);
 
-							companyExamTime = companyExamTime.Substring(0, companyExamTime.LastIndexOf(".")) + "." + dminutes;
+							companyExamTime = companyExamTime.Substring(0, companyExamTime.LastIndexOf(".")) + "." + dminutes.ToString("00");
 						}
 					}
 					else
@@ -613,7 +611,7 @@ namespace Bravatec.Xamarin.Shell
 				string bravatecCourseTime = "";
 				if (courseSummary != null)
 				{
-					bravatecCourseTime = Math.Round(courseSummary.BravatecCourseTime, 2, MidpointRounding.AwayFromZero).ToString();
+					bravatecCourseTime = Math.Round(courseSummary.BravatecCourseTime, 2, MidpointRounding.AwayFromZero).ToString("0.00", CultureInfo.InvariantCulture);
 
 					string t = bravatecCourseTime.Substring(bravatecCourseTime.LastIndexOf(".") + 1);
 
@@ -628,7 +626,7 @@ namespace Bravatec.Xamarin.Shell
 						{
 							dminutes = Math.Round(newMinutes * 60 / 100, 0, MidpointRounding.AwayFromZero);
 
-							bravatecCourseTime = bravatecCourseTime.Substring(0, bravatecCourseTime.LastIndexOf(".")) + "." + dminutes;
+							bravatecCourseTime = bravatecCourseTime.Substring(0, bravatecCourseTime.LastIndexOf(".")) + "." + dminutes.ToString("00");
 						}
 					}
 					else
@@ -683,7 +681,7 @@ namespace Bravatec.Xamarin.Shell
 
 				if(courseSummary != null)
 				{
-					bravatecExamTime = Math.Round(courseSummary.BravatecExamTime, 2, MidpointRounding.AwayFromZero).ToString();
+					bravatecExamTime = Math.Round(courseSummary.BravatecExamTime, 2, MidpointRounding.AwayFromZero).ToString("0.00", CultureInfo.InvariantCulture);
 
 					string t = bravatecExamTime.Substring(bravatecExamTime.LastIndexOf(".") + 1);
 
@@ -698,7 +696,7 @@ namespace Bravatec.Xamarin.Shell
 						{
 							dminutes = Math.Round(newMinutes * 60 / 100, 0, MidpointRounding.AwayFromZero);
 
-							bravatecExamTime = bravatecExamTime.Substring(0, bravatecExamTime.LastIndexOf(".")) + "." + dminutes;
+							bravatecExamTime = bravatecExamTime.Substring(0, bravatecExamTime.LastIndexOf(".")) + "." + dminutes.ToString("00");
 						}
 					}
 					else
@@ -824,9 +822,9 @@ namespace Bravatec.Xamarin.Shell
 					});
 
 					sl_CurrentDetails.Children.Add(sl_Temp);
-
-					g_Stats.Children.Add(sl_CurrentDetails, 0, 1);
 				}
+
+				g_Stats.Children.Add(sl_CurrentDetails, 0, 1);
 				Device.StartTimer(TimeSpan.FromMilliseconds(500), () =>
 				{
 					if(maxValue > 0 && courseSummary!= null)
