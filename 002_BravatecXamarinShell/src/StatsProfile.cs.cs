@@ -148,11 +148,17 @@ namespace Bravatec.Xamarin.Shell
                     new Param ("ContainerName", "userprofilepics"),
                     new Param ("FileName", i_ProfilePicId.ToString () + ".jpg")
                 }, result => {
-                    var sr = DataManager.DataAccess.GetObject<StringResult> (result);
-                    if (sr != null && ! string.IsNullOrWhiteSpace (sr.Value)) {
-                        Device.BeginInvokeOnMainThread (() => {
-                            img_ProfilePic.Source = ImageSource.FromUri (new System.Uri (sr.Value));
-                        });
+                    try {
+                        var sr = DataManager.DataAccess.GetObject<StringResult> (result);
+                        if (sr != null && ! string.IsNullOrWhiteSpace (sr.Value)) {
+                            var picUri = new System.Uri (sr.Value);
+                            Device.BeginInvokeOnMainThread (() => {
+                                img_ProfilePic.Source = ImageSource.FromUri (picUri);
+                            });
+                        }
+                    }
+                    catch (Exception ex) {
+                        DataManager.GenericFaultHandling (ex);
                     }
                 });
             }
