@@ -149,7 +149,7 @@ namespace Bravatec.Xamarin.Shell
             tap_MoreOptions.Tapped += (sender, e) => { FilterScreen(); };
 
             //Show the add training record button and frame if the users has the right to add a training record
-            if (DataManager.MultiUser.TrainingRecordAdmin.HasValue && DataManager.MultiUser.TrainingRecordAdmin.Value == 1)
+            if (DataManager.MultiUser != null && DataManager.MultiUser.TrainingRecordAdmin.HasValue && DataManager.MultiUser.TrainingRecordAdmin.Value == 1)
             {
                 btn_AddTrainingRecord = new Button
                 {
