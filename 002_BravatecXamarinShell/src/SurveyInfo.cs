@@ -273,7 +273,7 @@ namespace Bravatec.Xamarin.Shell
 			Device.BeginInvokeOnMainThread(() =>
 						{
 							var SelectedSurvey = s_parent?.l_SurveyDescriptons?.FirstOrDefault(f => f.Id == surveylist.SurveyId);
-							htmlView.Text = SelectedSurvey.Description;
+							DescriptionText = SelectedSurvey != null ? SelectedSurvey.Description.ConvertUnicode() : "Feedback Survey";
                             UpdateHtmlView();
                         });
 
@@ -347,7 +347,7 @@ namespace Bravatec.Xamarin.Shell
                     StartSurveyFromFirstQuestion();
                 }
             }
-            else
+            else if (!b_ReviewSurvey)
             {
                 StartSurveyFromFirstQuestion();
             }
@@ -489,7 +489,7 @@ namespace Bravatec.Xamarin.Shell
             }
 			catch (Exception ex)
 			{
-				ex.ToString();
+				DataManager.GenericFaultHandling(ex);
 			}
         }
 
