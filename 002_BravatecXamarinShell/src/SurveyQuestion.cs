@@ -613,6 +613,7 @@ namespace Bravatec.Xamarin.Shell
                     if (sa_ans != null)
                     {
                         AllowSubmit();
+                        SingleSelectedAnswer = sa_ans;
                     }
                     else
                     {
@@ -1100,14 +1101,16 @@ namespace Bravatec.Xamarin.Shell
                 switch (sq.QuestionTypeId)
                 {
                     case 1: //FREETEXT
+                    case 11:
                         SubmittedAnswer = e_freetype.Text != null ? e_freetype.Text.Replace("Type here...", "") : "";
                         break;
                     case 4:
                     case 2:
-                    case 11: //MCQ
+                    case 12: //MCQ
                         SubmittedAnswer = SingleSelectedAnswer != null ? SingleSelectedAnswer : "";
                         break;
                     case 3: //MCQ MULTIPLE
+                        SubmittedAnswer = "";
                         foreach (string s in l_MCQ_Answers)
                         {
                             SubmittedAnswer += s + ";";
@@ -1381,8 +1384,9 @@ namespace Bravatec.Xamarin.Shell
             {
                 this.DataManager.DataAccess.GetObject<StringResult>(result);
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                this.DataManager.GenericFaultHandling(e);
             }
         }
 
