@@ -498,10 +498,17 @@ namespace Bravatec.Xamarin.Shell
 
         void GetSurveyAnswersCompleted(IAsyncResult result)
         {
-            l_SurveyAnswers = DataManager.DataAccess.GetList<SurveyAnswers>(result);
-            Device.BeginInvokeOnMainThread(() => {
-                DrawSurveyInfo();
-            });
+            try
+            {
+                l_SurveyAnswers = DataManager.DataAccess.GetList<SurveyAnswers>(result);
+                Device.BeginInvokeOnMainThread(() => {
+                    DrawSurveyInfo();
+                });
+            }
+            catch (Exception ex)
+            {
+                DataManager.GenericFaultHandling(ex);
+            }
         }
 
         internal List<SurveySectionList> l_SurveySectionsToDraw = new List<SurveySectionList>();

@@ -51,6 +51,7 @@ namespace Bravatec.Xamarin.Shell
 
         Bravatec.Xamarin.Forms.SurveyList surveylist;
         public int i_questionnumber = 0;
+        private bool b_answersCounted = false;
         Button btn_Start;
 
         internal List<SurveySectionList> l_SurveySections = new List<SurveySectionList>();
@@ -164,9 +165,10 @@ namespace Bravatec.Xamarin.Shell
 
         private void Btn_Start_Clicked(object sender, EventArgs e)
         {
-            if (l_SurveyAnswers != null)
+            if (l_SurveyAnswers != null && !b_answersCounted)
             {
                 i_questionnumber = i_questionnumber + l_SurveyAnswers.Count();
+                b_answersCounted = true;
             }
 
             NextUnansweredQuestion();
@@ -204,6 +206,8 @@ namespace Bravatec.Xamarin.Shell
 
         private void GetSurveyQuestionCompleted(IAsyncResult result)
         {
+            try
+            {
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Generic_SurveyAnswer", new List<Bravatec.Xamarin.Forms.Param>
                 {
                     new Bravatec.Xamarin.Forms.Param("Id ", null),
@@ -215,13 +219,28 @@ namespace Bravatec.Xamarin.Shell
             {
                 DrawSectionList();
             });
-
-            
+            }
+            catch (Exception ex)
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                });
+                DataManager.GenericFaultHandling(ex);
+            }
         }
 
         private void GetSurveyAnswersCompleted(IAsyncResult result)
         {
-            l_SurveyAnswers = this.DataManager.DataAccess.GetList<SurveyQuestionList>(result);
+            try
+            {
+                l_SurveyAnswers = this.DataManager.DataAccess.GetList<SurveyQuestionList>(result);
+            }
+            catch (Exception ex)
+            {
+                DataManager.GenericFaultHandling(ex);
+            }
         }
 
         private void DrawSectionList()
