@@ -647,7 +647,7 @@ namespace Bravatec.Xamarin.Shell
 
 			Device.StartTimer(TimeSpan.FromSeconds(1), () =>
 			{
-				if (t_Parent.OverlayController != null || t_Parent.OverlayController.IsOverlayVisible())
+				if (t_Parent.OverlayController != null && t_Parent.OverlayController.IsOverlayVisible())
 				{
 					t_Parent.OverlayController.HideOverlay();
 				}
@@ -919,7 +919,7 @@ namespace Bravatec.Xamarin.Shell
 			//Disable the button
 			btn_Save.IsEnabled = false;
 
-			if (OverlayController != null || !OverlayController.IsOverlayVisible())
+			if (OverlayController != null && !OverlayController.IsOverlayVisible())
 			{
 				OverlayController.ShowOverlay();
 				OverlayController.ChangeOverlayText("Adding Training Record");
@@ -978,6 +978,9 @@ namespace Bravatec.Xamarin.Shell
 							{
 								SuccessAndNavigateBack();
 							}
+						} else
+						{
+							FailedRecord();
 						}
 					} else
 					{
@@ -997,7 +1000,7 @@ namespace Bravatec.Xamarin.Shell
         {
 			Device.BeginInvokeOnMainThread(async () =>
 			{
-				if (OverlayController != null || OverlayController.IsOverlayVisible())
+				if (OverlayController != null && OverlayController.IsOverlayVisible())
 				{
 					OverlayController.HideOverlay();
 				}
@@ -1454,7 +1457,7 @@ namespace Bravatec.Xamarin.Shell
         {
 			Device.BeginInvokeOnMainThread(async () =>
 			{
-				if (OverlayController != null || OverlayController.IsOverlayVisible())
+				if (OverlayController != null && OverlayController.IsOverlayVisible())
 				{
 					OverlayController.HideOverlay();
 				}
@@ -1533,6 +1536,8 @@ namespace Bravatec.Xamarin.Shell
 						{
 							isUploading = false;
 
+							OverlayController?.HideOverlay();
+
 							DisplayAlert("Upload Failed".GetTranslationText(DataManager), "Failed to upload documents to this message, details below".GetTranslationText(DataManager) + ":\n\n" + sr.Value, "OK");
 						});
 					}
@@ -1542,6 +1547,8 @@ namespace Bravatec.Xamarin.Shell
 					Device.BeginInvokeOnMainThread(() =>
 					{
 						isUploading = false;
+
+						OverlayController?.HideOverlay();
 
 						DisplayAlert("Upload Failed".GetTranslationText(DataManager), "An unknown error occured while uploading documents to this message, sorry about that".GetTranslationText(DataManager), "OK");
 					});
