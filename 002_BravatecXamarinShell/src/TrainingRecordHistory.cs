@@ -157,7 +157,7 @@ namespace Bravatec.Xamarin.Shell
 				}
 
 				IsNavigating = true;
-				if(OverlayController != null || !OverlayController.IsOverlayVisible())
+				if(OverlayController != null && !OverlayController.IsOverlayVisible())
 				{
 					OverlayController.ShowOverlay();
 					OverlayController.ChangeOverlayText("Loading...");
@@ -200,7 +200,7 @@ namespace Bravatec.Xamarin.Shell
 			}
 
 			IsNavigating = true;
-			if (OverlayController != null || !OverlayController.IsOverlayVisible())
+			if (OverlayController != null && !OverlayController.IsOverlayVisible())
 			{
 				OverlayController.ShowOverlay();
 				OverlayController.ChangeOverlayText("Loading Training Record");
@@ -221,7 +221,17 @@ namespace Bravatec.Xamarin.Shell
 			try
 			{
 				l_TrainingRecords = DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.TrainingRecord>(result);
-				DrawListView(l_TrainingRecords);
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					try
+					{
+						DrawListView(l_TrainingRecords);
+					}
+					catch (Exception ex)
+					{
+						DataManager.GenericFaultHandling(ex);
+					}
+				});
 			}
 			catch (Exception ex)
 			{
@@ -376,17 +386,27 @@ namespace Bravatec.Xamarin.Shell
 				new Param("TrainingRecordId", TrainingRecordId)
 			}, ar =>
 			{
-				StringResult success = dm.DataAccess.GetObject<StringResult>(ar);
-				Active = 0;
-				OnPropertyChanged("ShowTrainingRecord");
-				var TrainingRecord = l_ParentRecords.FirstOrDefault(f => f.TrainingRecordId == this.TrainingRecordId);
-				TrainingRecord.Active = 0;
-				Device.BeginInvokeOnMainThread(() =>
+				try
 				{
-					tr_Parent.DrawListView(l_ParentRecords);
-					Application.Current.MainPage.DisplayAlert(HelperMethods.GetTranslationText("Removed", dm), HelperMethods.GetTranslationText("Training Record has been removed", dm), "OK");
-				});
-				Navigating = false;
+					StringResult success = dm.DataAccess.GetObject<StringResult>(ar);
+					Active = 0;
+					OnPropertyChanged("ShowTrainingRecord");
+					var TrainingRecord = l_ParentRecords.FirstOrDefault(f => f.TrainingRecordId == this.TrainingRecordId);
+					TrainingRecord.Active = 0;
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						tr_Parent.DrawListView(l_ParentRecords);
+						Application.Current.MainPage.DisplayAlert(HelperMethods.GetTranslationText("Removed", dm), HelperMethods.GetTranslationText("Training Record has been removed", dm), "OK");
+					});
+				}
+				catch (Exception ex)
+				{
+					dm.GenericFaultHandling(ex);
+				}
+				finally
+				{
+					Navigating = false;
+				}
 			});
 		}
 	}
