@@ -249,15 +249,16 @@ namespace Bravatec.Xamarin.Shell
             if (DoubleTap)
             {
                 DoubleTap = false;
-                if (this.Scale > 1)
+                View l_Image = (View)sender;
+                if (l_Image.Scale > 1)
                 {
-                    this.ScaleTo(1, 250, Easing.CubicInOut);
-                    this.TranslateTo(0, 0, 250, Easing.CubicInOut);
+                    l_Image.ScaleTo(1, 250, Easing.CubicInOut);
+                    l_Image.TranslateTo(0, 0, 250, Easing.CubicInOut);
                 }
                 else
                 {
-                    this.AnchorX = this.AnchorY = 0.5;
-                    this.ScaleTo(6, 250, Easing.CubicInOut);
+                    l_Image.AnchorX = l_Image.AnchorY = 0.5;
+                    l_Image.ScaleTo(6, 250, Easing.CubicInOut);
                 }
             }
             else
