@@ -928,7 +928,7 @@ namespace Bravatec.Xamarin.Shell
                             }
                         }
 
-                        alvi.AssignDateText = aav.AssignDate.Value.ToString("dd/MM/yyyy");
+                        alvi.AssignDateText = aav.AssignDate.HasValue ? aav.AssignDate.Value.ToString("dd/MM/yyyy") : "";
                         
                         l_ItemsToDraw.Add(alvi);
                     }
