@@ -695,7 +695,7 @@ namespace Bravatec.Xamarin.Shell
             if (BadgeLookupData.Parent_Id != 1)
             {
                 url = new Uri("https://cdn.portal.example/badges/" + BadgeLookupData.Parent_Id.ToString() + "/" + GetFileName);
-                if (!url.IsFile)
+                if (!url.IsWellFormedOriginalString())
                 {
                     url = new Uri("https://cdn.portal.example/badges/" + GetFileName);
                 }
