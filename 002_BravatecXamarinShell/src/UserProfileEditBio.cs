@@ -159,6 +159,7 @@ namespace Bravatec.Xamarin.Shell
         List<NewIdObj> newid = DataManager.DataAccess.GetList<NewIdObj>(result, true, null);
         if (newid != null && newid[0].NewId > 0)
         {
+          if (config == null) { config = new List<Generic_Configuration>(); }
           config.Add(new Generic_Configuration{
             Id = newid[0].NewId,
             Generic_Configuration_Key_Id = 221,
