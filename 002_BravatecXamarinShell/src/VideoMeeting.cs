@@ -358,13 +358,22 @@ namespace Bravatec.Xamarin.Shell
             {
                 var sensibleTimes = new List<int> { 0, 15, 30, 45 };
 
+                if (tp_VideoStartTime.Time > TimeSpan.FromMinutes(1425))
+                {
+                    tp_VideoStartTime.Time = TimeSpan.FromMinutes(1425);
+                    tp_VideoEndTime.Time = TimeSpan.FromMinutes(1425);
+                }
+
                 while (!sensibleTimes.Contains(tp_VideoStartTime.Time.Minutes))
                 {
                     tp_VideoStartTime.Time += TimeSpan.FromMinutes(1);
                     tp_VideoEndTime.Time += TimeSpan.FromMinutes(1);
                 }
 
-                tp_VideoEndTime.Time += TimeSpan.FromMinutes(15);
+                if (tp_VideoEndTime.Time < TimeSpan.FromMinutes(1425))
+                {
+                    tp_VideoEndTime.Time += TimeSpan.FromMinutes(15);
+                }
             }
 
             var fr_TimeEnd = new Frame
@@ -493,7 +502,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 if(await DisplayAlert($"{btn_Discard.Text} Video Meeting?", "Are you sure?", "Continue", "Cancel"))
                 {
-                    if (btn_Discard.Text == "Discard")
+                    if (NewCall)
                     {
                         await Navigation.PopAsync();
                     }
@@ -1031,6 +1040,8 @@ namespace Bravatec.Xamarin.Shell
 
                         Device.BeginInvokeOnMainThread(async () =>
                         {
+                          try
+                          {
                             var calendarNameChoice = await DisplayActionSheet("Select Calendar", "Cancel", null, calendarNames.ToArray());
 
                             Plugin.Calendars.Abstractions.Calendar foundCalendar = null;
@@ -1050,6 +1061,11 @@ namespace Bravatec.Xamarin.Shell
                                     await DisplayAlert("Meeting Created", "The meeting has been added to your calender", "OK");
                                 }
                             }
+                          }
+                          catch (Exception)
+                          {
+                            await DisplayAlert("Something went wrong", "An error occurred when adding the meeting to your calendar, sorry for the inconvinence", "OK");
+                          }
                         });
                     }
                     catch (Exception)
