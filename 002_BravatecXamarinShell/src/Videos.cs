@@ -398,7 +398,7 @@ namespace Bravatec.Xamarin.Shell
                         blnResCatParent = true;
                     }
                     // query to find the parent
-                    foreach (Forms.ResourceCategories rc in this.DataManager.l_ResourceCategories.Where(w => w.ParentCategoryId == i_ResCatId).ToList())
+                    foreach (Forms.ResourceCategories rc in list_Rc)
                     {
                         int i_Parent = rc.ParentCategoryId;
                         while (i_Parent != 0 && !blnResCatParent)
@@ -537,7 +537,7 @@ namespace Bravatec.Xamarin.Shell
                                 string[] optionsArray = { "Download", "Watch" };
                                 string action = await Application.Current.MainPage.DisplayActionSheet("What would you like to do?", "Cancel", null, optionsArray);
 
-                                if (action == "Cancel")
+                                if (action == "Cancel" || action == null)
                                 {
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
@@ -678,6 +678,11 @@ namespace Bravatec.Xamarin.Shell
                         await DisplayAlert("Storage Access Denied", "Operation cannot continue", "OK");
                         OverlayController.HideOverlay();
                         OverlayController.ChangeOverlayText("Please Wait...");
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ai_Loading.IsRunning = false;
+                            ai_Loading.IsVisible = false;
+                        });
                         return;
                     }
                 }
@@ -819,6 +824,19 @@ namespace Bravatec.Xamarin.Shell
                     CheckFileExistsAndPromt(s_Url);
 
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
+                        {
+                            OverlayController.HideOverlay();
+                            OverlayController.ChangeOverlayText("Please Wait...");
+                        }
+                        ai_Loading.IsRunning = false;
+                        ai_Loading.IsVisible = false;
+                    });
+                }
 
 
             }
@@ -832,6 +850,8 @@ namespace Bravatec.Xamarin.Shell
                         OverlayController.HideOverlay();
                         OverlayController.ChangeOverlayText("Please Wait...");
                     }
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
                 });
             }
         }
@@ -859,6 +879,16 @@ namespace Bravatec.Xamarin.Shell
             catch (Exception ex)
             {
                 this.DataManager.GenericFaultHandling(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                    if (OverlayController != null && OverlayController.IsOverlayVisible())
+                    {
+                        OverlayController.HideOverlay();
+                        OverlayController.ChangeOverlayText("Please Wait...");
+                    }
+                });
             }
         }
 

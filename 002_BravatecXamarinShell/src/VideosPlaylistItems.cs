@@ -249,7 +249,7 @@ namespace Bravatec.Xamarin.Shell
 								string[] actions = { "Download", "Watch" };
 
 								var action = await Application.Current.MainPage.DisplayActionSheet("What would you like to do?", "Cancel", null, actions);
-								if (action == "Cancel")
+								if (action == "Cancel" || action == null)
 								{
 									Device.BeginInvokeOnMainThread(() => 
 									{
