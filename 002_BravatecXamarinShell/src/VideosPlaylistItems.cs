@@ -376,6 +376,17 @@ namespace Bravatec.Xamarin.Shell
 				
 				if (s_Url != null)
 					CheckFileExistsAndPromt(s_Url);
+				else
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						ai_Loading.IsRunning = false;
+						ai_Loading.IsVisible = false;
+						if (OverlayController != null && OverlayController.IsOverlayVisible())
+						{
+							OverlayController.HideOverlay();
+							OverlayController.ChangeOverlayText("Please Wait...");
+						}
+					});
 			}
 			catch (Exception ex)
 			{
@@ -383,6 +394,8 @@ namespace Bravatec.Xamarin.Shell
 				DataManager.GenericFaultHandling(ex);
 				Device.BeginInvokeOnMainThread(() =>
 				{
+					ai_Loading.IsRunning = false;
+					ai_Loading.IsVisible = false;
 					if (OverlayController != null && OverlayController.IsOverlayVisible())
 					{
 						OverlayController.HideOverlay();
@@ -596,6 +609,16 @@ namespace Bravatec.Xamarin.Shell
 			{
 
 				DataManager.GenericFaultHandling(ex);
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					ai_Loading.IsRunning = false;
+					ai_Loading.IsVisible = false;
+					if (OverlayController != null && OverlayController.IsOverlayVisible())
+					{
+						OverlayController.HideOverlay();
+						OverlayController.ChangeOverlayText("Please Wait...");
+					}
+				});
 			}
 		}
 
