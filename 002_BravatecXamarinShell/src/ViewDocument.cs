@@ -98,6 +98,11 @@ namespace Bravatec.Xamarin.Shell
             }
             catch
             {
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    indicator.IsVisible = false;
+                    await DisplayAlert("Error", "Unable to load document", "Back");
+                });
             }
         }
 
