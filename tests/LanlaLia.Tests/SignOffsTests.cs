@@ -189,6 +189,8 @@ namespace LanlaLia.Tests
 				// an item that takes both comments: the manager's, once signed off, says who made it too
 				app.Command("back");
 				Assert.True(app.WaitForText("Authorise Group Opening Checks"), app.Screen);
+				// the footer takes no second tap within a quarter of a second of the last, as a user reading the page would not
+				Settle(app);
 				app.Tap("Tap: Home");
 				Assert.True(app.WaitForMenu(), app.Screen);
 				OpenStaffGroup(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
@@ -199,6 +201,7 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => (string)Query(db, "SELECT Comments FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8021") == "Handled the rush well"), app.Screen);
 				TapAfter(app, "Greeting customers", "Checkbox");
 				Assert.True(app.WaitFor(() => Query(db, "SELECT AuthorisedDate FROM Authorisation_Assigns WHERE AuthorisationAssignId = 8021") is string), app.Screen);
+				Settle(app);
 				app.Tap("Tap: Home");
 				Assert.True(app.WaitForMenu(), app.Screen);
 				OpenStaffGroup(app, "Sophie Staff", "Front of House", "Tap: Authorised by Sophie Greeting customers");
