@@ -11,13 +11,13 @@ namespace LanlaLia.Tests
 	public class SocialTests
 	{
 		/// <summary>
-		/// A photo the gallery stand-in hands back: JPEG start bytes and a body longer than one upload chunk
+		/// A photo the gallery stand-in hands back: JPEG start bytes (or the given ones) and a body longer than one upload chunk
 		/// </summary>
-		internal static byte[] PickPhoto(AppHarness app, string name)
+		internal static byte[] PickPhoto(AppHarness app, string name, params byte[] start)
 		{
 			var photo = Path.Combine(app.DataFolder, name);
 			Directory.CreateDirectory(app.DataFolder);
-			var bytes = new byte[] { 0xFF, 0xD8, 0xFF }.Concat(Enumerable.Range(0, 50000).Select(i => (byte)(i * 7))).ToArray();
+			var bytes = (start.Length > 0 ? start : new byte[] { 0xFF, 0xD8, 0xFF }).Concat(Enumerable.Range(0, 50000).Select(i => (byte)(i * 7))).ToArray();
 			File.WriteAllBytes(photo, bytes);
 			Plugin.Media.CrossMedia.ChooseFile = _ => photo;
 			Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) =>
@@ -61,6 +61,19 @@ namespace LanlaLia.Tests
 				app.Command(System.Text.RegularExpressions.Regex.Match(box, @"^\[(\d+)\]").Groups[1].Value + " Works every time");
 				app.Tap("Button Submit Comment");
 				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM User_Upload_Comments WHERE UserUploadId = 11702 AND Comment = 'Works every time' AND Create_Id = 200001") == 1));
+				// the comment shows under the post at once, and the box is empty for the next one
+				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Any(l => l.Trim() == "Works every time")), app.Screen);
+				Assert.EndsWith("Editor : ", app.Screen.Split('\n').Last(l => l.Contains("Editor : ")));
+				// the learner edits it (its options are the last tap), then adds another: that one is new and the edited one stays
+				Page.ActionSheetHandler = (page, title, cancel, destruction, buttons) => Task.FromResult("Edit Comment");
+				app.Command(System.Text.RegularExpressions.Regex.Match(app.Screen.Split('\n').Last(l => l.Contains("Tap: BoxView")), @"^\[(\d+)\]").Groups[1].Value);
+				app.Command(System.Text.RegularExpressions.Regex.Match(box, @"^\[(\d+)\]").Groups[1].Value + " Works every time, truly");
+				app.Tap("Button Submit Comment");
+				Assert.True(app.WaitFor(() => app.Screen.Split('\n').Any(l => l.Trim() == "Works every time, truly")), app.Screen);
+				app.Command(System.Text.RegularExpressions.Regex.Match(box, @"^\[(\d+)\]").Groups[1].Value + " Smiles too");
+				app.Tap("Button Submit Comment");
+				Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM User_Upload_Comments WHERE UserUploadId = 11702 AND Create_Id = 200001") == 2), app.Screen);
+				Assert.Equal(1L, app.Scalar("SELECT count(*) FROM User_Upload_Comments WHERE UserUploadId = 11702 AND Comment = 'Works every time, truly'"));
 
 				// the server kept the like and the comment: the post opened again shows them
 				Program.Command("back");
@@ -86,6 +99,13 @@ namespace LanlaLia.Tests
 				Assert.Equal(photo, (byte[])app.Scalar("SELECT Content FROM Blobs WHERE Container = 'social' AND File_Name = '" + id + ".jpg'"));
 				Assert.True(app.WaitFor(() => app.Current is SocialLearning), app.Screen);
 				Assert.DoesNotContain("Fridge temperatures", app.Screen);
+
+				// a PNG from the gallery has no EXIF orientation to read: it is posted as it is
+				var png = PickPhoto(app, "chart.png", 0x89, (byte)'P', (byte)'N', (byte)'G');
+				PostItem(app, "Fridge chart", null);
+				Assert.True(app.WaitFor(() => app.Alerts.Count(a => a == "Upload Complete: Your post has been submitted for approval.") == 2), app.Screen + string.Join("\n", app.Alerts));
+				id = (long)app.Scalar("SELECT Id FROM User_Uploads WHERE Title = 'Fridge chart' AND FileType = 'png' AND Approved = 0");
+				Assert.Equal(png, (byte[])app.Scalar("SELECT Content FROM Blobs WHERE Container = 'social' AND File_Name = '" + id + ".png'"));
 				Plugin.Media.CrossMedia.ChooseFile = null;
 			}
 		}
