@@ -78,6 +78,18 @@ namespace LanlaLia.Tests
 				// Sam had 60 from the manager and gave 5 to the learner
 				OpenMiles(app, "staff1", "staff1pw");
 				Assert.True(ShowsMiles(app, 60), app.Screen);
+
+				// the manager has given 160 of his 200 this month, and may still send a colleague a gift from their profile
+				Screens.LogOut(app);
+				OpenMiles(app, "manager", "manager1");
+				app.Tap("Tap: Grid");
+				Assert.True(app.WaitForText("Button SEARCH USERS"), app.Screen);
+				app.Tap("Button SEARCH USERS");
+				Assert.True(app.WaitFor(() => app.Current is RecipientPicker && app.Screen.Contains("Item Tom Trainer")), app.Screen);
+				app.Tap("Item Tom Trainer");
+				Assert.True(app.WaitFor(() => app.Current is PointProfile && app.Screen.Contains("miles remaining to gift this month")), app.Screen);
+				app.Tap("Button Send Gift");
+				Assert.True(app.WaitFor(() => app.Current is PointsGift), app.Screen + "\n" + string.Join("\n", app.Alerts));
 			}
 		}
 
