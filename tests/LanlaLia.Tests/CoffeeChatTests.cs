@@ -59,6 +59,16 @@ namespace LanlaLia.Tests
 					app.Settle();
 					app.Tap("Tap: ALL");
 					Assert.True(app.WaitFor(() => app.Screen.Contains("Item Career development Accepted")), app.Screen);
+
+					// archived from MY COFFEE CHATS, last week's chat leaves that tab's list too
+					app.Tap("Tap: MY COFFEE CHATS");
+					Assert.True(app.WaitFor(() => app.Screen.Contains("Item Training Completed")), app.Screen);
+					app.Settle();
+					Screens.TapNth(app, "Action Archive", 1);
+					Assert.True(app.WaitFor(() => (long)app.Scalar("SELECT count(*) FROM Coffee_Chat_Archived WHERE CoffeeChatId = 502 AND MultiUserId = 200001") == 1),
+						app.Screen + string.Join("\n", app.Alerts));
+					app.Settle();
+					Assert.DoesNotContain("Item Training Completed", app.Screen);
 				}
 				finally
 				{

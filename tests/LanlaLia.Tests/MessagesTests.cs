@@ -75,6 +75,16 @@ namespace LanlaLia.Tests
 				app.Tap("Tap: Messages");
 				Assert.True(app.WaitForText("Team meeting on Friday"), app.Screen);
 				Assert.DoesNotContain("New allergen training", app.Screen);
+
+				// the other deleted from the list itself: to the sent box and back, the inbox drawn again does not bring it back
+				app.Settle();
+				app.Tap("Action Delete");
+				Assert.True(app.WaitFor(() => app.Alerts.Contains("Notice: Team meeting on Friday message has been deleted")), app.Screen);
+				app.Tap("Tap: SENT");
+				Assert.True(app.WaitForText("No messages"), app.Screen);
+				app.Tap("Tap: INBOX");
+				app.Settle();
+				Assert.DoesNotContain("Team meeting on Friday", app.Screen);
 			}
 		}
 

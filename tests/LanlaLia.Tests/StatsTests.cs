@@ -28,6 +28,8 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is StatsIndividualDetail), app.Screen);
 				Assert.True(app.WaitForText("Company Average"), app.Screen);
 				Assert.Contains("55%", app.Screen);
+				// the company's average of 30 and 35 minutes, 32.5, shows as 32 minutes and 30 seconds
+				Assert.Contains("32.30", app.Screen);
 				app.Tap("ANSWERS");
 				Assert.True(app.WaitForText("Q3 - When may a fire door be wedged open?"), app.Screen);
 				Assert.Contains("Record it in the accident book", app.Screen);
