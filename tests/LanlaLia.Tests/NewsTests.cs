@@ -84,6 +84,20 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitFor(() => app.Current is NewsCreateItem), app.Screen);
 				app.Tap("Entry Title", "Fire drill on Monday");
 				app.Tap("Editor Article", "Please meet at the car park at 10.");
+				// one division and every site: the positions of that division's people are offered; then back out to the article
+				app.Tap("Button Select Recipients");
+				Assert.True(app.WaitForText("Item Kitchens"), app.Screen);
+				app.Tap("Item Kitchens");
+				app.Tap("Button Next");
+				Assert.True(app.WaitForText("Item Riverside"), app.Screen);
+				app.Tap("Item Select All");
+				app.Tap("Button Next");
+				Assert.True(app.WaitForText("Item Team Member"), app.Screen);
+				// Back from the positions, the sites and the divisions
+				for (int i = 0; i < 3; i++)
+					app.Tap("Button Back");
+				Assert.True(app.WaitFor(() => app.Current is NewsCreateItem), app.Screen);
+
 				// for Sophie only: every division, site and position, then her
 				app.Tap("Button Select Recipients");
 				foreach (var list in new[] { "Item Kitchens", "Item Riverside", "Item Team Member" })
