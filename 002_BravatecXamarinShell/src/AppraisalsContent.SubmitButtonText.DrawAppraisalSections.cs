@@ -1,4 +1,4 @@
-// Left out of the build (see README): the first commit's DrawAppraisalSections of AppraisalsContent.3.cs; AppraisalsContent.14.cs holds the one built
+// Left out of the build (see README): the first commit's DrawAppraisalSections of AppraisalsContent.SubmitButtonText.cs; AppraisalsContent.DrawAppraisalSections.cs holds the one built
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Menu;
 using System;

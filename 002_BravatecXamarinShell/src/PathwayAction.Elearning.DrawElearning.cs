@@ -1,4 +1,4 @@
-// Left out of the build (see README): the first commit's DrawElearning of PathwayAction.2.cs, whose course tile's tap command is from another version
+// Left out of the build (see README): the first commit's DrawElearning of PathwayAction.Elearning.cs, whose course tile's tap command is from another version
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Menu;
 using ExifLib;

@@ -1,4 +1,4 @@
-// Left out of the build (see README): the first commit's GenerateSidebar(bool) override of MainMenuV3.6.cs and its tap handlers, from another version
+// Left out of the build (see README): the first commit's GenerateSidebar(bool) override of MainMenuV3.RenderHandlers.cs and its tap handlers, from another version
 using System;
 using System.Collections.Generic;
 using System.Linq;
