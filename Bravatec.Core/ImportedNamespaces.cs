@@ -1,4 +1,4 @@
-// 002's ConnectWithUsPage.cs and NewsFullViewWebView.cs import these namespaces of Bravatec.Core
+// Bravatec.Xamarin.Shell's ConnectWithUsPage.cs and NewsFullViewWebView.cs import these namespaces of Bravatec.Core
 // but use none of their types. A namespace is only visible to another assembly when a type lives
 // in it, so each holds one internal marker and nothing else.
 

@@ -1,4 +1,4 @@
-// The platform services the missing Android head (003) registered, done on this machine for the host:
+// The platform services the missing Android head (LanlaLia.Droid) registered, done on this machine for the host:
 // settings in a file, files under a data folder, no screen, no cookies, no share sheet.
 using System;
 using System.Collections.Generic;
