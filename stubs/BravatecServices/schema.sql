@@ -461,7 +461,7 @@ CREATE TABLE Course_Results (
 	PRIMARY KEY (MultiUserId, ProductId)
 );
 
--- Issue 9 (progress and records): what the stats pages read about a course and an attempt.
+-- Progress and records: what the stats pages read about a course and an attempt.
 ALTER TABLE Products ADD COLUMN Total_Pages INTEGER NOT NULL DEFAULT 20;
 ALTER TABLE Products ADD COLUMN Total_Questions INTEGER NOT NULL DEFAULT 10;
 ALTER TABLE Products ADD COLUMN Pass_Percent REAL NOT NULL DEFAULT 80;
@@ -528,7 +528,7 @@ CREATE TABLE IF NOT EXISTS TrainingRecords (
 	AmendId INTEGER
 );
 
--- issue 8 (courses, library, videos, how-to uploads, career pathway)
+-- Courses, library, videos, how-to uploads, career pathway
 -- How far into a course a user is (percent), for the course lists.
 ALTER TABLE Course_Results ADD COLUMN Percentage_Complete INTEGER;
 
@@ -578,7 +578,7 @@ CREATE TABLE Pathways (
 	Active INTEGER NOT NULL DEFAULT 1
 );
 
--- issue-12: sign-offs (authorisation checklists of an organisation, nested groups), their assignment to users,
+-- Sign-offs (authorisation checklists of an organisation, nested groups), their assignment to users,
 -- uploaded documents (evidence photos) and the resources a user has viewed.
 CREATE TABLE Authorisation_Groups (
 	AuthorisationGroupId INTEGER PRIMARY KEY,
@@ -640,7 +640,7 @@ LEFT JOIN Sites ps ON ps.SiteId = s.Parent_SiteId
 LEFT JOIN MultiUsers au ON au.MultiUserId = aa.AuthorisedById
 LEFT JOIN MultiUsers cu ON cu.MultiUserId = aa.CommentorId;
 
--- issue-12: the sections and questions of surveys and the answers given in an assignment.
+-- The sections and questions of surveys and the answers given in an assignment.
 CREATE TABLE Generic_SurveySection (
 	Id INTEGER PRIMARY KEY,
 	SurveyId INTEGER NOT NULL REFERENCES Generic_Survey(SurveyId),
@@ -679,7 +679,7 @@ CREATE TABLE Generic_SurveyAnswer (
 ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Id INTEGER;
 ALTER TABLE Generic_SurveyAssign ADD COLUMN Submit_Date TEXT;
 
--- issue-12: incidents reported at a site (MultiUserId: the reporting user, or the site's own account for site incidents),
+-- Incidents reported at a site (MultiUserId: the reporting user, or the site's own account for site incidents),
 -- their extra fields and their documents; Site_MultiUserId is the site's own account.
 CREATE TABLE Incidents (
 	IncidentId INTEGER PRIMARY KEY,
@@ -826,7 +826,7 @@ CREATE TABLE Incident_Documents (
 
 ALTER TABLE Sites ADD COLUMN Site_MultiUserId INTEGER;
 
--- issue-10 (events): event types, venues, dated and undated events, bookings, booking requests, video meetings, notes, messages and mail sent.
+-- Events: event types, venues, dated and undated events, bookings, booking requests, video meetings, notes, messages and mail sent.
 CREATE TABLE EventCourseNames (
 	EventCourseNamesId INTEGER PRIMARY KEY,
 	MultiId INTEGER,
@@ -941,7 +941,7 @@ CREATE TABLE IF NOT EXISTS Mail_Queue (
 	Create_Date TEXT NOT NULL
 );
 
--- Issue 11 (messages, news likes and comments, documents, rotas, coffee chats).
+-- Messages, news likes and comments, documents, rotas, coffee chats.
 -- Messages: one row per message, one Message_Assign row per recipient (archived rows leave the inbox).
 CREATE TABLE Messages (
 	MessageId INTEGER PRIMARY KEY,
@@ -1039,7 +1039,7 @@ CREATE TABLE Profile_Audit_Trail (
 	ChangeDate TEXT NOT NULL
 );
 
--- Issue 13 (Miles): points given (Value, negative for a prize redeemed) under a period (table 47) or a prize (table 17),
+-- Miles: points given (Value, negative for a prize redeemed) under a period (table 47) or a prize (table 17),
 -- and who earns each one (table 2 = a user, table 50 = a site).
 CREATE TABLE Generic_League_Point (
 	Id INTEGER PRIMARY KEY,
@@ -1070,11 +1070,10 @@ CREATE TABLE Generic_Period (
 	End_Date TEXT NOT NULL
 );
 
--- issue 9 (session 2)
 -- Whether a course issues its certificate online (CheckCourseHasOnlineCertificate).
 ALTER TABLE Products ADD COLUMN Online_Certificate INTEGER NOT NULL DEFAULT 1;
 
--- issue 11 (session 2, issue-11b): social learning posts (a file, if any, in the blob container "social" as <Id>.<FileType>),
+-- Social learning posts (a file, if any, in the blob container "social" as <Id>.<FileType>),
 -- their reactions, ratings, views and comments. Categories are configuration rows (table 74, key 662, Create_Id = organisation,
 -- Value = category, Parent_Id = its icon document or 0).
 CREATE TABLE User_Uploads (
@@ -1138,7 +1137,7 @@ WHERE EXISTS (
 		AND (fa.PositionId IS NULL OR fa.PositionId = mu.PositionId)
 		AND (fa.MultiUserId IS NULL OR fa.MultiUserId = mu.MultiUserId));
 
--- issue 8 (session 2): the groups, folders, items, categories and icons of career pathways, who belongs to which group,
+-- The groups, folders, items, categories and icons of career pathways, who belongs to which group,
 -- what unlocks what (Generic_Dependency) and the messages shown as a user's progress through a pathway grows.
 CREATE TABLE Pathway_Groups (
 	Pathway_Group_Id INTEGER PRIMARY KEY,
@@ -1214,7 +1213,7 @@ CREATE TABLE Pathway_Progression (
 	Active INTEGER NOT NULL DEFAULT 1
 );
 
--- issue 11 (session 2): coffee chats. A chat is requested by a user of an organisation (Coffee_Chats) with one or more
+-- Coffee chats. A chat is requested by a user of an organisation (Coffee_Chats) with one or more
 -- recipients (Coffee_Chat_Recipients, Accepted when they accept); each person archives it for themselves (Coffee_Chat_Archived).
 -- Attachments are Documents of DocumentType 'CoffeeChat' (ItemId the chat).
 CREATE TABLE Coffee_Chat_Topics (
@@ -1251,7 +1250,7 @@ CREATE TABLE Coffee_Chat_Archived (
 	PRIMARY KEY (CoffeeChatId, MultiUserId)
 );
 
--- issue 12 (session 2): appraisals. An appraisal (form) has sections of questions; an assign gives it to an employee
+-- Appraisals. An appraisal (form) has sections of questions; an assign gives it to an employee
 -- with a manager; answers are per assign, question and user (employee or manager); objectives belong to the employee.
 CREATE TABLE Appraisals (
 	AppraisalId INTEGER PRIMARY KEY,
@@ -1358,7 +1357,7 @@ CREATE TABLE Appraisal_Objectives (
 	AmendDate TEXT
 );
 
--- issue 13 (session 2): achievements of an organisation (unlocked when the user's Measure reaches Target; Value: the
+-- Achievements of an organisation (unlocked when the user's Measure reaches Target; Value: the
 -- points they give) and the ones each user unlocked (Announced once Check_Generic_Achievement has told the user).
 CREATE TABLE Generic_Achievement (
 	Id INTEGER PRIMARY KEY,
@@ -1380,7 +1379,7 @@ CREATE TABLE Generic_Achievement_Earned (
 	Create_Date TEXT NOT NULL
 );
 
--- issue 20: the event courses an organisation expects its people to attend (NULL site, position, division: any; a user: only them),
+-- The event courses an organisation expects its people to attend (NULL site, position, division: any; a user: only them),
 -- whole-number configuration values, and the courses a single user (no organisation) may take with how far they got.
 CREATE TABLE EventConfig (
 	EventConfigId INTEGER PRIMARY KEY,

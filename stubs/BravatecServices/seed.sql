@@ -217,22 +217,22 @@ INSERT INTO Course_Results (MultiUserId, ProductId, Status, Score, Minutes_Spent
 	(200001, 3003, 'In Progress', NULL, 12, '2024-05-02T10:00:00'),
 	(200003, 3001, 'Passed', 80, 50, '2024-03-01T10:00:00');
 
--- issue 7: activity feed rows of the learner that link to a task (Action is JSON {Id, Type_Id} as ActivityCenter's JSONActions; Type_Id 19 = news item)
+-- Activity feed rows of the learner that link to a task (Action is JSON {Id, Type_Id} as ActivityCenter's JSONActions; Type_Id 19 = news item)
 INSERT INTO ActivityCentre_Feed (User_Id, User_Type_Id, UTC_Create_Date, Path, Text, Detail, Action, Seen, Acknowledged, Area) VALUES
 	(200001, 2, '2024-05-05T08:30:00', 'https://icons.example/activity/news.svg', 'News posted', 'Summer rota published', '{"Id":19,"Type_Id":19}', 0, 0, 'News');
 
--- issue 7: the help page's texts (table 79, for every application: Parent_Id -1): 1434 about "title|image|text", 1435 FAQ "question|answer", 1436 contact "title|text|phone|e-mail"
+-- The help page's texts (table 79, for every application: Parent_Id -1): 1434 about "title|image|text", 1435 FAQ "question|answer", 1436 contact "title|text|phone|e-mail"
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(-1, 79, 1434, 'About LanlaLia|https://icons.example/help/about.png|LanlaLia brings your training, library and news together in one app.', 'Help: about', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(-1, 79, 1435, 'How do I change my password?|Open Account in the menu and choose Change password.', 'Help: FAQ', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(-1, 79, 1436, 'Support|Our team answers on weekdays, 9am to 5pm.|01632 960123|support@lanlalia.example', 'Help: contact', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
 
--- issue 7: the organisation's social-media pages (table 1 of the organisation 109897): 406 Facebook, 407 Twitter, 1432 Instagram
+-- The organisation's social-media pages (table 1 of the organisation 109897): 406 Facebook, 407 Twitter, 1432 Instagram
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(109897, 1, 406, 'https://www.facebook.com/LanlaLiaExample', 'Facebook page', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(109897, 1, 407, 'https://twitter.com/lanlaliaexample', 'Twitter page', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(109897, 1, 1432, 'https://www.instagram.com/lanlaliaexample', 'Instagram page', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
--- Issue 9 (progress and records): attempts and answers behind the stats; the manager may reset failed attempts.
+-- Progress and records: attempts and answers behind the stats; the manager may reset failed attempts.
 UPDATE MultiUsers SET ResitAdmin = 1 WHERE MultiUserId = 200002;
 
 UPDATE Course_Results SET Attempts = 1, Pages_Complete = 20, Exam_Minutes = 10, First_Accessed = '2024-04-01T09:00:00' WHERE MultiUserId = 200001 AND ProductId = 3001;
@@ -252,7 +252,7 @@ INSERT INTO Course_Answers (MultiUserId, ProductId, Reference, Question, Value, 
 	(200001, 3002, 'Q3', 'When may a fire door be wedged open?', 'When it is hot', 0, '2024-04-20T09:35:00'),
 	(200004, 3003, 'Q1', 'What does a red fire extinguisher hold?', 'Foam', 0, '2024-04-22T09:50:00');
 
--- Issue 9: an external training record of the learner with its evidence, and an archived one.
+-- An external training record of the learner with its evidence, and an archived one.
 INSERT INTO TrainingRecords (TrainingRecordId, MultiUserId, Description, Outcome, Supplier, StartDate, EndDate, CreateDate, AmendDate, Location, Comments, Active, CreateId, AmendId) VALUES
 	(9901, 200001, 'First Aid at Work', 'Passed', 'St John Ambulance', '2023-11-06T09:00:00', '2023-11-08T17:00:00', '2023-11-09T10:00:00', '2023-11-09T10:00:00', 'Bristol', 'Three-day course', 1, 200001, 200001),
 	(9902, 200001, 'Barista Basics', 'Attended', 'Coffee Academy', '2022-05-10T09:00:00', '2022-05-10T16:00:00', '2022-05-11T10:00:00', '2022-05-11T10:00:00', 'Bath', NULL, 0, 200001, 200001);
@@ -261,7 +261,7 @@ INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, Defa
 	(8801, 200001, 9901, 1, '2023-11-09T10:05:00', 0, 200001, 'TrainingRecord', 'first-aid-certificate.pdf'),
 	(8802, 200001, 0, 1, '2024-01-15T12:00:00', 0, 200001, 'Attachment', 'food-hygiene-certificate.pdf');
 
--- issue 8: course progress, videos and a playlist of the demo organisation.
+-- Course progress, videos and a playlist of the demo organisation.
 UPDATE Course_Results SET Percentage_Complete = CASE WHEN Status = 'In Progress' THEN 40 ELSE 100 END;
 
 INSERT INTO ResourceCategories (ResourceCategoryId, Description) VALUES
@@ -288,7 +288,7 @@ INSERT INTO Resource_Views (MultiUserId, ResourceId, Viewed_Date) VALUES
 	(200002, 9001, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-40 days')),
 	(200001, 9003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-3 days'));
 
--- issue 8: a grouped course: the custom course "Kitchen Induction" (802) holds the custom course "House Rules" (801)
+-- A grouped course: the custom course "Kitchen Induction" (802) holds the custom course "House Rules" (801)
 -- (key 1488 links a parent course to a child course; table 68 = custom courses).
 INSERT INTO Products (ProductId, CustomCourseId, Title, Description, Colour, Icon_File, Image_File, HTML5Live, Active, Category) VALUES
 	(3006, 802, 'Kitchen Induction', 'Your first week in our kitchens', '#00838F', 'course.png', 'course.png', 1, 1, 'Food Safety'),
@@ -301,12 +301,12 @@ INSERT INTO Products_Used (MultiId, ProductId) VALUES
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
 	(802, 68, 801, 68, 1488, 'Kitchen Induction holds House Rules', '2024-01-01T00:00:00');
 
--- issue 8: the career pathways of the demo organisation.
+-- The career pathways of the demo organisation.
 INSERT INTO Pathways (Id, MultiId, Description, Active) VALUES
 	(41, 109897, 'Kitchen Team Pathway', 1),
 	(42, 109897, 'Front of House Pathway', 1);
 
--- issue-12: sign-offs. Kitchen Induction holds three checks and a nested group; reading the allergen guide needs the guide
+-- Sign-offs. Kitchen Induction holds three checks and a nested group; reading the allergen guide needs the guide
 -- viewed first (configuration table 45 = checklist items, key 455: a resource linked to an authorisation), the hand washing check needs an
 -- evidence photo (key 456). The learner and both staff have the checklists.
 INSERT INTO Authorisation_Groups (AuthorisationGroupId, MultiId, ParentGroupId, Description, DisplayOrder, Expired) VALUES
@@ -341,7 +341,7 @@ INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Ge
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(109897, 1, 143, '1', 'Authorise whole groups', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
 
--- issue-12: the learner's Staff Satisfaction survey has two sections; a Kitchen Feedback survey the learner has submitted.
+-- The learner's Staff Satisfaction survey has two sections; a Kitchen Feedback survey the learner has submitted.
 INSERT INTO Generic_Survey (SurveyId, MultiId, Title, Description, Display_Type, Active, LiveStartDate, LiveEndDate, CreateDate) VALUES
 	(502, 109897, 'Kitchen Feedback', 'How was the kitchen refit?', 0, 1, '2024-01-01T00:00:00', '2099-12-31T00:00:00', '2024-03-01T00:00:00');
 
@@ -361,7 +361,7 @@ INSERT INTO Generic_SurveyQuestion (Id, SectionId, QuestionTypeId, QuestionOrder
 INSERT INTO Generic_SurveyAnswer (Id, SurveyAssignId, SurveyQuestionId, Answer, Active, CreateId, AmendId, CreateDate, AmendDate) VALUES
 	(1, 602, 5211, 'Much more space to work in', 1, 200001, 200001, '2024-03-03T10:00:00', '2024-03-03T10:00:00');
 
--- issue-12: incidents. Key 435: the Stats page shows the Incidents button. Each site has its own account for site incidents.
+-- Incidents. Key 435: the Stats page shows the Incidents button. Each site has its own account for site incidents.
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(109897, 1, 435, '1', 'Incidents', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
 
@@ -371,7 +371,7 @@ INSERT INTO Incidents (IncidentId, MultiUserId, IncidentDate, IncidentTime, Inci
 	(4001, 900002, '2024-04-20T00:00:00', '14:30', 'Kitchen', 'Property Damage', 'Burst/Overflow', 'Dishwasher overflowed onto the kitchen floor', 'Sam Staff', 1, 200003, '2024-04-20T15:00:00'),
 	(4002, 900003, '2024-05-01T00:00:00', '19:10', 'Bar Area', 'Crime/Violence', 'Vandalism', 'Broken glass left on the bar', 'Sophie Staff', 1, 200004, '2024-05-01T19:30:00');
 
--- issue-10 (events). Table 1 key 10: bookings need the user's confirmation; key 198: booked users may cancel their attendance.
+-- Events. Table 1 key 10: bookings need the user's confirmation; key 198: booked users may cancel their attendance.
 INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(109897, 1, 10, '1', 'Event bookings need confirming', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(109897, 1, 198, '1', 'Booked users may cancel', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
@@ -412,7 +412,7 @@ INSERT INTO Meeting_Users (Meeting_Id, Object_Id, Type_Id) VALUES
 	(701, 200001, 2),
 	(701, 200002, 2);
 
--- issue-10 (video meetings): the organisation holds a video call provider (table 72), so its admins may set up meetings.
+-- Video meetings: the organisation holds a video call provider (table 72), so its admins may set up meetings.
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
 	(109897, 1, 1, 72, 582, 'Whereby', '2023-01-01T00:00:00');
 -- The invitees of the team catch-up as the app reads them: links of the meeting (table 17, key 1475) to users (table 2).
@@ -420,7 +420,7 @@ INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link
 	(701, 17, 200001, 2, 1475, 200006, '2023-01-01T00:00:00'),
 	(701, 17, 200002, 2, 1475, 200006, '2023-01-01T00:00:00');
 
--- Issue 11: messages. The manager wrote to the learner and the staff; head office wrote to the learner (unread).
+-- Messages. The manager wrote to the learner and the staff; head office wrote to the learner (unread).
 INSERT INTO Messages (MessageId, MultiId, MessageTitle, HtmlContent, MessageLink, Parent_Id, Active, CreateId, CreateDate) VALUES
 	(701, 109897, 'Team meeting on Friday', '<p>Please come to the team meeting on Friday at 9am in the Riverside kitchen.</p>', '', NULL, 1, 200002, '2024-05-03T14:15:00'),
 	(702, 109897, 'New allergen training', '<p>Everyone must complete the allergen course by the end of the month.</p>', '', NULL, 1, 200006, '2024-05-04T11:00:00');
@@ -441,21 +441,21 @@ INSERT INTO Roles (RoleId, MultiId, Description, Colour) VALUES
 INSERT INTO MultiUser_Roles (RoleId, MultiUserId) VALUES
 	(31, 200003);
 
--- Issue 11: the manager liked and commented on the kitchen news.
+-- The manager liked and commented on the kitchen news.
 INSERT INTO News_Likes (NewsId, MultiUserId, LikeDate) VALUES
 	(18, 200002, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-4 days'));
 
 INSERT INTO News_Comments (NewsId, MultiUserId, Comments, CommentDate, Active) VALUES
 	(18, 200002, 'Looking forward to cooking in it!', strftime('%Y-%m-%dT%H:%M:%S', 'now', '-4 days'), 1);
 
--- Issue 11: rota shifts around the day the server starts (Riverside: the learner and Sam; Head Office: the manager).
+-- Rota shifts around the day the server starts (Riverside: the learner and Sam; Head Office: the manager).
 INSERT INTO Rota_Shifts (MultiUserId, SiteId, Start, End) VALUES
 	(200001, 2, strftime('%Y-%m-%dT09:00:00', 'now'), strftime('%Y-%m-%dT13:00:00', 'now')),
 	(200001, 2, strftime('%Y-%m-%dT14:00:00', 'now', '+1 days'), strftime('%Y-%m-%dT20:00:00', 'now', '+1 days')),
 	(200003, 2, strftime('%Y-%m-%dT08:00:00', 'now'), strftime('%Y-%m-%dT16:00:00', 'now')),
 	(200002, 1, strftime('%Y-%m-%dT09:00:00', 'now', '+2 days'), strftime('%Y-%m-%dT17:00:00', 'now', '+2 days'));
 
--- Issue 11: two campus badges of the demo organisation; the learner earned the first. The learner moved site once.
+-- Two campus badges of the demo organisation; the learner earned the first. The learner moved site once.
 INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(90001, 109897, 1, 1420, 'Food Safety Star', 'Passed every food safety course', '2023-01-01T00:00:00', '2023-01-01T00:00:00'),
 	(90002, 109897, 1, 1420, 'Fire Marshal', 'Passed fire safety', '2023-01-01T00:00:00', '2023-01-01T00:00:00');
@@ -466,7 +466,7 @@ INSERT INTO Campus_Badges_Earned (MultiUserId, BadgeId, Earned_Date) VALUES
 INSERT INTO Profile_Audit_Trail (MultiUserId, ColumnName, OldValue, NewValue, OldDescription, NewDescription, ChangeDate) VALUES
 	(200001, 'SiteId', '3', '2', 'Hilltop', 'Riverside', '2023-03-01T09:00:00');
 
--- Issue 13 (Miles). Organisation config (table 1): key 879 = Miles a manager may give a month, key 250 = reward types;
+-- Miles. Organisation config (table 1): key 879 = Miles a manager may give a month, key 250 = reward types;
 -- under each reward (table 17): key 251 = its description, key 252 = its Miles ("3x10": 10 Miles, at most 3 a week).
 -- Positions linked to rewards (table 43, key 1096) give only those, from their own Miles; other positions give any
 -- other reward from their monthly allowance.
@@ -500,7 +500,7 @@ INSERT INTO Generic_League_Point_Earner (Point_Id, Parent_Id, Generic_Configurat
 	(13203, 200001, 2, 200003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days')),
 	(13203, 2, 50, 200003, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'));
 
--- Issue 13: prizes (organisation config key 858, "Miles;prize") with their pictures, and the PIN managers enter to hand one over (key 874).
+-- Prizes (organisation config key 858, "Miles;prize") with their pictures, and the PIN managers enter to hand one over (key 874).
 INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Date, Amend_Date) VALUES
 	(13011, 109897, 1, 858, '50;Free coffee', 'Prize', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
 	(13012, 109897, 1, 858, '500;Extra day off', 'Prize', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
@@ -510,7 +510,6 @@ INSERT INTO Documents (DocumentId, MultiUserId, ItemId, Active, UploadDate, Docu
 	(13301, -1, 13011, 1, '2024-01-01T00:00:00', 'Prizes', 'coffee.png'),
 	(13302, -1, 13012, 1, '2024-01-01T00:00:00', 'Prizes', 'dayoff.png');
 
--- issue 7 (session 2)
 -- A team member with a live, unsubmitted pop-up survey (Display_Type 27, the home screen's splash survey) of one single-choice question.
 -- She works at a site of her own outside the manager's sites, so she is nobody's staff.
 INSERT INTO Sites (SiteId, MultiId, Parent_SiteId, Description, Manager_MultiUserId) VALUES
@@ -548,12 +547,12 @@ INSERT INTO Meeting_Users (Meeting_Id, Object_Id, Type_Id) VALUES
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Create_Id, Create_Date) VALUES
 	(7070, 17, 200005, 2, 1475, 200006, '2024-01-01T00:00:00');
 
--- issue 9 (session 2): Health and Safety gives no online certificate.
+-- Health and Safety gives no online certificate.
 UPDATE Products SET Online_Certificate = 0 WHERE ProductId = 3002;
 -- The learner and the manager may keep training records (StatsTimeline's "Add Training Record").
 UPDATE MultiUsers SET TrainingRecordAdmin = 1 WHERE UserName IN ('learner', 'manager');
 
--- issue 11 (session 2, issue-11b): social learning. Categories of the demo organisation (no icon documents); two live posts
+-- Social learning. Categories of the demo organisation (no icon documents); two live posts
 -- (a photo by Sam, a text post by the manager) and one pending post by Sophie. Ada the admin reviews posts (feature 4 above).
 INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Id, Create_Date, Amend_Date) VALUES
 	(11601, 0, 74, 662, 'Food Safety', 'Social learning category', 109897, '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
@@ -577,7 +576,7 @@ INSERT INTO User_Upload_Likes (UserUploadId, MultiUserId, "Like", Dislike, Guid)
 INSERT INTO User_Upload_Comments (UserUploadId, Comment, Active, Create_Id, Create_Date, Amend_Id, Amend_Date) VALUES
 	(11701, 'Great tip, thanks Sam', 1, 200002, strftime('%Y-%m-%dT13:00:00', 'now', '-3 days'), 200002, strftime('%Y-%m-%dT13:00:00', 'now', '-3 days'));
 
--- issue 8 (session 2): the career pathways' groups, folders, items and messages.
+-- The career pathways' groups, folders, items and messages.
 -- Kitchen Team Pathway (41): two groups, the learner belongs to Kitchen Team; its folder Kitchen Team holds Food Safety
 -- and Knife Skills, which opens once Food Safety is done. Front of House Pathway (42): one group whose one folder
 -- (the group's own) sorts its items into categories.
@@ -623,7 +622,7 @@ INSERT INTO Pathway_Progression (Id, Object_Id, Generic_Configuration_Table_Id, 
 	(2, 41, 108, 50, 'Halfway there', 'You have finished half of the Kitchen Team areas. Keep going!', 4103, 1),
 	(3, 41, 108, 25, 'Old notice', 'No longer shown.', NULL, 0);
 
--- issue 11 (session 2): coffee-chat topics of the demo organisation (Id 13764 "Other", the app's own id for it, lets the user name one), and a chat
+-- Coffee-chat topics of the demo organisation (Id 13764 "Other", the app's own id for it, lets the user name one), and a chat
 -- the manager asked the learner for (waiting for the learner to accept).
 INSERT INTO Coffee_Chat_Topics (Id, MultiId, Label, Colour) VALUES
 	(1, 109897, 'Career development', '#2E86C1'),
@@ -634,7 +633,7 @@ INSERT INTO Coffee_Chats (Id, MultiId, RequesterId, TopicId, Location, StartTime
 		'Your next steps', strftime('%Y-%m-%dT%H:%M:%S', 'now', '-1 days'));
 INSERT INTO Coffee_Chat_Recipients (CoffeeChatId, MultiUserId, Accepted) VALUES (501, 200001, 0);
 
--- issue 12 (session 2): the annual review (two sections: questions for employee and manager, objectives), assigned to
+-- The annual review (two sections: questions for employee and manager, objectives), assigned to
 -- the learner and to staff1 and staff2 with their manager; staff1 has answered and submitted to the manager.
 INSERT INTO Appraisals (AppraisalId, MultiId, Title, Introduction, AppraisalTerm, EndDate) VALUES
 	(501, 109897, 'Annual Review 2024', '<p>Look back on your year and agree your objectives with your manager.</p>', 'Annual', '2099-12-31T00:00:00');
@@ -660,7 +659,7 @@ INSERT INTO Appraisal_Answers (AppraisalAssignId, AppraisalQuestionId, MultiUser
 INSERT INTO Appraisal_Objectives (MultiUserId, CreatedOnAppraisalAssignId, ObjectiveTitle, ObjectiveDescription, ObjectiveType, Active) VALUES
 	(200003, 802, 'Train two new starters', '', 'Annual Objective', 1);
 
--- issue 13 (session 2): the quiz. An individual quiz (Display_Type 22) and a team quiz (21), each with a round open
+-- The quiz. An individual quiz (Display_Type 22) and a team quiz (21), each with a round open
 -- this week; a question's choices are ';' apart, the right one starts with '*'. Teams are organisation config rows
 -- (table 1, key 1026, Parent_Id the organisation) under the quiz's team group (Parent_Id -1); members are linked to a
 -- team (table 17) as users (table 2). The quiz intro video is config key 1132.
@@ -686,13 +685,13 @@ INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id
 	(13431, -1, 1, 1026, 'Quiz teams', 'Group Type', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
 	(13432, 109897, 1, 1132, '91899', 'Quiz intro video', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
 
--- issue 13 (session 2): achievements of the demo organisation.
+-- Achievements of the demo organisation.
 INSERT INTO Generic_Achievement (Id, MultiId, Name, Description, Value, CDN_Icon_Address, Measure, Target) VALUES
 	(13501, 109897, 'First Gift', 'Give a colleague your first gift', 10, 'first-gift.png', 'gifts_given', 1),
 	(13502, 109897, 'Quiz Rookie', 'Play your first quiz round', 10, 'quiz-rookie.png', 'quiz_rounds', 1),
 	(13503, 109897, 'Century', 'Earn 100 Miles', 20, 'century.png', 'miles_earned', 100);
 
--- issue 13 (session 2): the manager leads a quiz team (a team's leader is the user who created it); Sam plays in it.
+-- The manager leads a quiz team (a team's leader is the user who created it); Sam plays in it.
 INSERT INTO Generic_Configuration (Id, Parent_Id, Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Value, Description, Create_Id, Create_Date, Amend_Id, Amend_Date) VALUES
 	(13433, 109897, 1, 1026, 'Riverside Rockets', 'Quiz team', 200002, '2024-01-01T00:00:00', 200002, '2024-01-01T00:00:00');
 
@@ -700,7 +699,7 @@ INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link
 	(13433, 17, 200002, 2, 1026, 200002, '2024-01-01T00:00:00', 200002),
 	(13433, 17, 200003, 2, 1026, 200002, '2024-01-01T00:00:00', 200002);
 
--- issue 20: the files of the learner's seeded documents (the First Aid evidence and the food-hygiene certificate).
+-- The files of the learner's seeded documents (the First Aid evidence and the food-hygiene certificate).
 INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
 	('documents', '8801_first-aid-certificate.pdf', 'application/pdf', CAST('%PDF-1.4
 1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj
@@ -725,7 +724,7 @@ trailer << /Root 1 0 R >>
 %%EOF
 ' AS BLOB));
 
--- issue 20: the terms ask to read the staff handbook first ("Read Me").
+-- The terms ask to read the staff handbook first ("Read Me").
 INSERT INTO Resources (ResourceId, MultiId, BrandingId, ResourceType, FileName, Description, Active, ResourceCategoryId, Hosting_Type, CreateDate) VALUES
 	(9005, 109897, NULL, 'PDF', 'Staff Handbook.pdf', 'Staff Handbook', 1, NULL, 'Azure Storage', '2022-01-01T00:00:00');
 INSERT INTO Blobs (Container, File_Name, Content_Type, Content) VALUES
@@ -742,11 +741,11 @@ trailer << /Root 1 0 R >>
 ' AS BLOB));
 UPDATE Terms SET ResourceId = 9005 WHERE Id = 1;
 
--- issue 20: a single user's course (Health and Safety, not started yet).
+-- A single user's course (Health and Safety, not started yet).
 INSERT INTO Single_Products (SingleId, ProductId, Status, Percentage_Complete) VALUES
 	(300001, 3002, NULL, 0);
 
--- issue 20: events. Team members (position 11) are expected at the Food Safety Workshop; their requests for a place go to a
+-- Events. Team members (position 11) are expected at the Food Safety Workshop; their requests for a place go to a
 -- site manager (key 797 links positions), looked for up to two levels above them (organisation key 1400); site managers hold
 -- the role (260) the event pages take line managers from. Sam's request came with a note (table 117); Sam also was on the
 -- past workshop; the reasons the register offers when someone did not attend (table 107, key 768). Managers book their staff
@@ -772,7 +771,7 @@ INSERT INTO Generic_Configuration (Parent_Id, Generic_Configuration_Table_Id, Ge
 	(0, 107, 768, 'No show', 'Not attended reason', '2024-01-01T00:00:00', '2024-01-01T00:00:00'),
 	(109897, 1, 317, 'Pending System Book Staff Button', 'Event bookings', '2024-01-01T00:00:00', '2024-01-01T00:00:00');
 
--- issue 20: the Kitchen Team also attends the Food Safety Workshop (area Workshops) and agrees the annual review (area Reviews).
+-- The Kitchen Team also attends the Food Safety Workshop (area Workshops) and agrees the annual review (area Reviews).
 INSERT INTO Pathway_Folders (Id, Pathway_Group_Id, Parent_Id, Icon_Id, Description, Order_Index) VALUES
 	(513, 411, 501, 4101, 'Workshops', 3),
 	(514, 411, 501, 4101, 'Reviews', 4);
@@ -780,17 +779,17 @@ INSERT INTO Pathway_Items (Id, Pathway_Group_Id, Parent_Id, Category_Id, Order_I
 	(604, 411, 513, NULL, 1, 1, 4102, 'Attend the Food Safety Workshop', 'Event', '11', NULL),
 	(605, 411, 514, NULL, 1, 1, 4102, 'Agree your annual review', 'Appraisals', '501', NULL);
 
--- issue 20: news. Site managers (position 12, key 658) post articles, besides the admins.
+-- News. Site managers (position 12, key 658) post articles, besides the admins.
 INSERT INTO Generic_Link (Object_Id, Object_Generic_Configuration_Table_Id, Link_Id, Link_Generic_Configuration_Table_Id, Generic_Configuration_Key_Id, Link_Description, Create_Date) VALUES
 	(109897, 1, 12, 43, 658, 'Site managers post news', '2024-01-01T00:00:00');
 
--- issue 20: a coffee chat the manager had with the learner last week (accepted and completed).
+-- A coffee chat the manager had with the learner last week (accepted and completed).
 INSERT INTO Coffee_Chats (Id, MultiId, RequesterId, TopicId, Location, StartTime, EndTime, Note, Completed, CreateDate) VALUES
 	(502, 109897, 200002, 2, 'Head Office', strftime('%Y-%m-%dT14:00:00', 'now', '-7 days'), strftime('%Y-%m-%dT14:30:00', 'now', '-7 days'),
 		'How the allergen course went', 1, strftime('%Y-%m-%dT%H:%M:%S', 'now', '-10 days'));
 INSERT INTO Coffee_Chat_Recipients (CoffeeChatId, MultiUserId, Accepted) VALUES (502, 200001, 1);
 
--- issue 20: a probation review the learner sends to a manager she picks (sign-off process, key 616: employee, then manager, then line manager).
+-- A probation review the learner sends to a manager she picks (sign-off process, key 616: employee, then manager, then line manager).
 INSERT INTO Appraisals (AppraisalId, MultiId, Title, Introduction, AppraisalTerm, EndDate) VALUES
 	(502, 109897, 'Probation Review', '<p>How your first months went.</p>', 'Probation', '2099-12-31T00:00:00');
 INSERT INTO Appraisal_Sections (AppraisalSectionId, AppraisalId, Name, Title, Introduction, SectionOrder) VALUES
