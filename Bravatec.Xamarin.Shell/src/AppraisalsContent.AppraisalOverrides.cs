@@ -24,12 +24,12 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="i_ReAssess">If set to <c>true</c> i_ re assess.</param>
         public override async Task ShowAppraisal(int i_Section, int i_SectionId, int i_SubSectionId, bool i_ReAssess)
         {
-            if (this.cjt.cfh.cdy.aav_Assign.LineManagerMultiUserId == this.cjt.cfh.cfx)
+            if (this.question.section.page.aav_Assign.LineManagerMultiUserId == this.question.section.cfx)
             {
                 AppraisalQuestion aq;
                 int i_AnswerIndex;
 
-                this.cjt.cfh.cdy.GetAppraisalQuestion(this.cjt.cfh.cdy.aav_Assign.LineManagerMultiUserId.Value, this.cjt.cfh.cdy.aav_Assign.MultiUserId, i_SectionId, i_SubSectionId, out aq, out i_AnswerIndex);
+                this.question.section.page.GetAppraisalQuestion(this.question.section.page.aav_Assign.LineManagerMultiUserId.Value, this.question.section.page.aav_Assign.MultiUserId, i_SectionId, i_SubSectionId, out aq, out i_AnswerIndex);
 
                 await base.ShowAppraisal(i_Section, i_SectionId, i_SubSectionId, i_ReAssess);
             }
@@ -69,9 +69,9 @@ namespace Bravatec.Xamarin.Shell
                     this.aa_LineManager = new AppraisalAnswers
                     {
                         AppraisalAnswerId = 0,
-                        AppraisalAssignId = this.cjt.cfh.cdy.aav_Assign.AppraisalAssignId,
-                        AppraisalQuestionId = this.cjt.aq.AppraisalQuestionId,
-                        MultiUserId = this.cjt.cfh.cdy.aav_Assign.LineManagerMultiUserId.Value,
+                        AppraisalAssignId = this.question.section.page.aav_Assign.AppraisalAssignId,
+                        AppraisalQuestionId = this.question.aq.AppraisalQuestionId,
+                        MultiUserId = this.question.section.page.aav_Assign.LineManagerMultiUserId.Value,
                         Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~",
                         AnswerValue = "",
                         AnswerOveridden = 0
@@ -82,7 +82,7 @@ namespace Bravatec.Xamarin.Shell
                     this.aa_LineManager.Comments = s_ExistingComments + DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
                 }
 
-                this.cjt.cfh.cdy.AddToUpdateAppraisalAnswersList(this.aa_LineManager);
+                this.question.section.page.AddToUpdateAppraisalAnswersList(this.aa_LineManager);
             };
         }
     }

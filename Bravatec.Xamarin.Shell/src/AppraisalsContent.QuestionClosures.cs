@@ -5,10 +5,10 @@ namespace Bravatec.Xamarin.Shell
 {
     public partial class AppraisalsContent : Bravatec.Xamarin.Forms.Menu.MenuContainerPage
     {
-        private sealed class cy
+        private sealed class QuestionScope
         {
             public Bravatec.Xamarin.Forms.AppraisalQuestions aq;
-            public Bravatec.Xamarin.Shell.AppraisalsContent.cv cfh;
+            public Bravatec.Xamarin.Shell.AppraisalsContent.SectionScope section;
             public System.Func<Bravatec.Xamarin.Forms.AppraisalAnswers, bool> cfi;
             public System.Func<Bravatec.Xamarin.Forms.AppraisalAnswers, bool> cfj;
             public System.Func<Bravatec.Xamarin.Forms.AppraisalAnswers, bool> cfk;
@@ -52,71 +52,71 @@ namespace Bravatec.Xamarin.Shell
             public System.Func<Bravatec.Xamarin.Forms.AppraisalAnswers, bool> cgw;
             public System.Func<Bravatec.Xamarin.Forms.AppraisalAnswers, bool> cgx;
 
-            public cy() {
+            public QuestionScope() {
             }
 
             internal void cgy(object item) {
-                cfh.cdy.Navigation.PushAsync(new GenericPopUp(cfh.cdy.DataManager, null, "Description", aq.Description, 1, false));
+                section.page.Navigation.PushAsync(new GenericPopUp(section.page.DataManager, null, "Description", aq.Description, 1, false));
             }
 
             internal bool cgz(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId == aq.AppraisalQuestionId;
+                return answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId == aq.AppraisalQuestionId;
             }
 
             internal bool cha(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid && answer.AppraisalQuestionId == aq.AppraisalQuestionId;
+                return answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid && answer.AppraisalQuestionId == aq.AppraisalQuestionId;
             }
 
             internal bool chb(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.MultiUserId == cfh.cdy.aav_Assign.LineManagerMultiUserId && answer.AppraisalQuestionId == aq.AppraisalQuestionId;
+                return answer.MultiUserId == section.page.aav_Assign.LineManagerMultiUserId && answer.AppraisalQuestionId == aq.AppraisalQuestionId;
             }
 
             internal bool chc(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
+                return answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
             }
 
             internal bool chd(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
+                return answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
             }
 
             internal bool che(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
+                return answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
             }
 
             internal bool chf(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.MultiUserId != cfh.cdy.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
+                return answer.MultiUserId != section.page.aav_Assign.EmployeeMultiUserId && answer.AppraisalQuestionId.ToString() == aq.QuestionParameters.Substring(7);
             }
 
             internal bool chg(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.LinkedQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.LinkedQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool chh(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.LinkedQuestionId && !(answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                return answer.AppraisalQuestionId == aq.LinkedQuestionId && !(answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId);
             }
 
             internal bool chi(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool chj(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool chk(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool chl(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool chm(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool chn(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cho(Bravatec.Xamarin.Forms.AppraisalQuestions question) {
@@ -136,19 +136,19 @@ namespace Bravatec.Xamarin.Shell
             }
 
             internal bool chs(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cht(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool chu(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool chv(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool chw(Bravatec.Xamarin.Forms.AppraisalQuestions question) {
@@ -156,11 +156,11 @@ namespace Bravatec.Xamarin.Shell
             }
 
             internal bool chx(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool chy(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool chz(Bravatec.Xamarin.Forms.AppraisalQuestions question) {
@@ -168,99 +168,99 @@ namespace Bravatec.Xamarin.Shell
             }
 
             internal bool cia(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cib(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cic(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId);
             }
 
             internal bool cid(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId);
             }
 
             internal bool cie(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cif(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cig(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cih(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cii(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId && !string.IsNullOrWhiteSpace(answer.AnswerValue);
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId && !string.IsNullOrWhiteSpace(answer.AnswerValue);
             }
 
             internal bool cij(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cik(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cil(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid && !string.IsNullOrWhiteSpace(answer.AnswerValue);
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid && !string.IsNullOrWhiteSpace(answer.AnswerValue);
             }
 
             internal bool cim(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cin(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cio(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cip(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool ciq(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerMultiUserId;
             }
 
             internal bool cir(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerMultiUserId;
             }
 
             internal bool cis(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cit(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool ciu(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool civ(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool ciw(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cix(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool ciy(Bravatec.Xamarin.Forms.AppraisalObjectives objective) {
@@ -268,55 +268,55 @@ namespace Bravatec.Xamarin.Shell
             }
 
             internal void ciz(object sender, System.EventArgs e) {
-                cfh.cdy.Navigation.PushAsync(new Bravatec.Xamarin.Shell.AppraisalObjectiveNew(cfh.cdy.DataManager, cfh.cdy.aav_Assign, aq, cfh.cdy));
+                section.page.Navigation.PushAsync(new Bravatec.Xamarin.Shell.AppraisalObjectiveNew(section.page.DataManager, section.page.aav_Assign, aq, section.page));
             }
 
             internal bool cja(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjb(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjc(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cjd(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cje(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjf(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjg(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId);
             }
 
             internal bool cjh(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && !(answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId);
             }
 
             internal bool cji(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjj(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjk(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cjl(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cjm(Bravatec.Xamarin.Forms.AppraisalQuestions question) {
@@ -324,41 +324,41 @@ namespace Bravatec.Xamarin.Shell
             }
 
             internal bool cjn(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.LinkedQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.LinkedQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjo(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjp(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId;
             }
 
             internal bool cjq(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.LinkedQuestionId && !(answer.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                return answer.AppraisalQuestionId == aq.LinkedQuestionId && !(answer.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId);
             }
 
             internal bool cjr(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
             internal bool cjs(Bravatec.Xamarin.Forms.AppraisalAnswers answer) {
-                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                return answer.AppraisalQuestionId == aq.AppraisalQuestionId && answer.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid;
             }
 
         }
 
-        private sealed class cz
+        private sealed class AnswersScope
         {
             public Bravatec.Xamarin.Forms.AppraisalAnswers aa_Employee;
             public Bravatec.Xamarin.Forms.AppraisalAnswers aa_Manager;
             public Bravatec.Xamarin.Forms.AppraisalAnswers aa_LineManager;
-            public Bravatec.Xamarin.Shell.AppraisalsContent.cy cjt;
-            public cz() {
+            public Bravatec.Xamarin.Shell.AppraisalsContent.QuestionScope question;
+            public AnswersScope() {
             }
         }
-        private sealed partial class da
+        private sealed partial class ControlsScope
         {
             public Bravatec.Xamarin.Forms.EditorAutoHeight ed_EmpTextAnswer;
             public Bravatec.Xamarin.Forms.EditorAutoHeight ed_ManTextAnswer;
@@ -369,64 +369,64 @@ namespace Bravatec.Xamarin.Shell
             public Bravatec.Xamarin.Forms.AppraisalSections as_Star;
             public global::Xamarin.Forms.Grid g_TalentGrid;
             public Bravatec.Xamarin.Forms.CustomWebView wb_Results;
-            public Bravatec.Xamarin.Shell.AppraisalsContent.cz cju;
-            public da() {
+            public Bravatec.Xamarin.Shell.AppraisalsContent.AnswersScope answers;
+            public ControlsScope() {
             }
 
             internal void cjv(object sender, global::Xamarin.Forms.TextChangedEventArgs e) {
-                if (cju.aa_Employee == null) {
-                    Bravatec.Xamarin.Shell.AppraisalsContent.cy question = cju.cjt;
+                if (answers.aa_Employee == null) {
+                    Bravatec.Xamarin.Shell.AppraisalsContent.QuestionScope question = answers.question;
                     if (question.cfi == null) {
-                        question.cfi = answer => answer.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && answer.MultiUserId == cju.cjt.cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                        question.cfi = answer => answer.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && answer.MultiUserId == answers.question.section.page.aav_Assign.EmployeeMultiUserId;
                     }
-                    cju.aa_Employee = question.cfh.cdy.l_UpdatedAppraisalAnswers.FirstOrDefault(question.cfi);
-                    if (cju.aa_Employee == null) {
+                    answers.aa_Employee = question.section.page.l_UpdatedAppraisalAnswers.FirstOrDefault(question.cfi);
+                    if (answers.aa_Employee == null) {
                         if (question.cfj == null) {
-                            question.cfj = answer => answer.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && answer.MultiUserId == cju.cjt.cfh.cdy.aav_Assign.EmployeeMultiUserId;
+                            question.cfj = answer => answer.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && answer.MultiUserId == answers.question.section.page.aav_Assign.EmployeeMultiUserId;
                         }
-                        cju.aa_Employee = question.cfh.cdy.l_AppraisalAnswers.FirstOrDefault(question.cfj);
+                        answers.aa_Employee = question.section.page.l_AppraisalAnswers.FirstOrDefault(question.cfj);
                     }
-                    if (cju.aa_Employee == null) {
-                        cju.aa_Employee = new Bravatec.Xamarin.Forms.AppraisalAnswers {
+                    if (answers.aa_Employee == null) {
+                        answers.aa_Employee = new Bravatec.Xamarin.Forms.AppraisalAnswers {
                             AppraisalAnswerId = 0,
-                            AppraisalAssignId = question.cfh.cdy.aav_Assign.AppraisalAssignId,
+                            AppraisalAssignId = question.section.page.aav_Assign.AppraisalAssignId,
                             AppraisalQuestionId = question.aq.AppraisalQuestionId,
-                            MultiUserId = question.cfh.cdy.aav_Assign.EmployeeMultiUserId,
+                            MultiUserId = question.section.page.aav_Assign.EmployeeMultiUserId,
                             Comments = "",
                             AnswerOveridden = 0
                         };
                     }
                 }
-                cju.aa_Employee.AnswerValue = ed_EmpTextAnswer.Text;
-                cju.cjt.cfh.cdy.AddToUpdateAppraisalAnswersList(cju.aa_Employee);
+                answers.aa_Employee.AnswerValue = ed_EmpTextAnswer.Text;
+                answers.question.section.page.AddToUpdateAppraisalAnswersList(answers.aa_Employee);
             }
 
             internal void cjw(object sender, global::Xamarin.Forms.TextChangedEventArgs e) {
-                if (cju.aa_Manager == null) {
-                    Bravatec.Xamarin.Shell.AppraisalsContent.cy question = cju.cjt;
+                if (answers.aa_Manager == null) {
+                    Bravatec.Xamarin.Shell.AppraisalsContent.QuestionScope question = answers.question;
                     if (question.cfk == null) {
-                        question.cfk = answer => answer.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && answer.MultiUserId == cju.cjt.cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                        question.cfk = answer => answer.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && answer.MultiUserId == answers.question.section.page.aav_Assign.ManagerAnswerMuid;
                     }
-                    cju.aa_Manager = question.cfh.cdy.l_UpdatedAppraisalAnswers.FirstOrDefault(question.cfk);
-                    if (cju.aa_Manager == null) {
+                    answers.aa_Manager = question.section.page.l_UpdatedAppraisalAnswers.FirstOrDefault(question.cfk);
+                    if (answers.aa_Manager == null) {
                         if (question.cfl == null) {
-                            question.cfl = answer => answer.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && answer.MultiUserId == cju.cjt.cfh.cdy.aav_Assign.ManagerAnswerMuid;
+                            question.cfl = answer => answer.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && answer.MultiUserId == answers.question.section.page.aav_Assign.ManagerAnswerMuid;
                         }
-                        cju.aa_Manager = question.cfh.cdy.l_AppraisalAnswers.FirstOrDefault(question.cfl);
+                        answers.aa_Manager = question.section.page.l_AppraisalAnswers.FirstOrDefault(question.cfl);
                     }
-                    if (cju.aa_Manager == null) {
-                        cju.aa_Manager = new Bravatec.Xamarin.Forms.AppraisalAnswers {
+                    if (answers.aa_Manager == null) {
+                        answers.aa_Manager = new Bravatec.Xamarin.Forms.AppraisalAnswers {
                             AppraisalAnswerId = 0,
-                            AppraisalAssignId = question.cfh.cdy.aav_Assign.AppraisalAssignId,
+                            AppraisalAssignId = question.section.page.aav_Assign.AppraisalAssignId,
                             AppraisalQuestionId = question.aq.AppraisalQuestionId,
-                            MultiUserId = question.cfh.cdy.aav_Assign.ManagerAnswerMuid,
+                            MultiUserId = question.section.page.aav_Assign.ManagerAnswerMuid,
                             Comments = "",
                             AnswerOveridden = 0
                         };
                     }
                 }
-                cju.aa_Manager.AnswerValue = ed_ManTextAnswer.Text;
-                cju.cjt.cfh.cdy.AddToUpdateAppraisalAnswersList(cju.aa_Manager);
+                answers.aa_Manager.AnswerValue = ed_ManTextAnswer.Text;
+                answers.question.section.page.AddToUpdateAppraisalAnswersList(answers.aa_Manager);
             }
         }
 

@@ -13,7 +13,7 @@ namespace Bravatec.Xamarin.Shell
     {
         private void Img_Man_Clicked(Image img_Man, string starPic2, string starPic1)
         {
-            if (cfh.cdy.b_ManagerEdit == true)
+            if (section.page.b_ManagerEdit == true)
             {
                 StackLayout m = (StackLayout)img_Man.Parent;
                 int a = Convert.ToInt32(img_Man.ClassId.Substring(img_Man.ClassId.IndexOf("_", StringComparison.Ordinal) + 1));
@@ -32,70 +32,70 @@ namespace Bravatec.Xamarin.Shell
                 }
 
                 // stamp man answer
-                if (aa_Manager == null) { aa_Manager = cfh.cdy.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid); }
-                if (aa_Manager == null) { aa_Manager = cfh.cdy.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid); }
-                if (aa_Manager == null) { aa_Manager = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = cfh.cdy.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = cfh.cdy.aav_Assign.ManagerAnswerMuid, Comments = "", AnswerOveridden = 0 }; }
+                if (aa_Manager == null) { aa_Manager = section.page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid); }
+                if (aa_Manager == null) { aa_Manager = section.page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid); }
+                if (aa_Manager == null) { aa_Manager = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = section.page.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = section.page.aav_Assign.ManagerAnswerMuid, Comments = "", AnswerOveridden = 0 }; }
                 aa_Manager.AnswerValue = a.ToString();
-                cfh.cdy.AddToUpdateAppraisalAnswersList(aa_Manager);
+                section.page.AddToUpdateAppraisalAnswersList(aa_Manager);
 
                 // check if there is a talent matrix question, and recalc it
-                if (cfh.cdy.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("Talent")) > 0)
+                if (section.page.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("Talent")) > 0)
                 {
-                    cfh.cdy.UpdateSpiritTalentRating(as_Star);
+                    section.page.UpdateSpiritTalentRating(as_Star);
                 }
 
                 // check if there is a star average to update
-                if (cfh.cdy.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAveragePercentage") && c.AppraisalSectionId == cfh.i_Section) > 0)
+                if (section.page.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAveragePercentage") && c.AppraisalSectionId == section.i_Section) > 0)
                 {
-                    cfh.cdy.UpdateStarRatingAveragePercentage(cfh.cdy.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == cfh.i_Section), aa_Employee, aa_Manager);
+                    section.page.UpdateStarRatingAveragePercentage(section.page.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == section.i_Section), aa_Employee, aa_Manager);
                 }
-                else if (cfh.cdy.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAverage") && c.AppraisalSectionId == cfh.i_Section) > 0)
+                else if (section.page.l_AppraisalQuestions.Count(c => c.QuestionType.Contains("StarRatingAverage") && c.AppraisalSectionId == section.i_Section) > 0)
                 {
-                    cfh.cdy.UpdateStarRatingAverage(cfh.cdy.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAverage") && f.AppraisalSectionId == cfh.i_Section), aa_Employee, aa_Manager);
+                    section.page.UpdateStarRatingAverage(section.page.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAverage") && f.AppraisalSectionId == section.i_Section), aa_Employee, aa_Manager);
                 }
 
-                cfh.cdy.CheckTalentRatingParamsAndUpdate();
+                section.page.CheckTalentRatingParamsAndUpdate();
             }
         }
 
         private void p_EmpDropDown_SelectedIndexChanged(PickerExtended p_EmpDropDown, EventArgs e)
         {
-            if (aa_Employee == null) { aa_Employee = cfh.cdy.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId); }
-            if (aa_Employee == null) { aa_Employee = cfh.cdy.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId); }
-            if (aa_Employee == null) { aa_Employee = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = cfh.cdy.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = cfh.cdy.aav_Assign.EmployeeMultiUserId, Comments = "", AnswerOveridden = 0 }; }
+            if (aa_Employee == null) { aa_Employee = section.page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId); }
+            if (aa_Employee == null) { aa_Employee = section.page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId); }
+            if (aa_Employee == null) { aa_Employee = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = section.page.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = section.page.aav_Assign.EmployeeMultiUserId, Comments = "", AnswerOveridden = 0 }; }
             aa_Employee.AnswerValue = p_EmpDropDown.Items[p_EmpDropDown.SelectedIndex].ToString();
-            cfh.cdy.AddToUpdateAppraisalAnswersList(aa_Employee);
+            section.page.AddToUpdateAppraisalAnswersList(aa_Employee);
         }
 
         private void p_ManDropDown_SelectedIndexChanged(PickerExtended p_ManDropDown, EventArgs e)
         {
-            if (aa_Manager == null) { aa_Manager = cfh.cdy.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid); }
-            if (aa_Manager == null) { aa_Manager = cfh.cdy.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid); }
-            if (aa_Manager == null) { aa_Manager = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = cfh.cdy.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = cfh.cdy.aav_Assign.ManagerAnswerMuid, Comments = "", AnswerOveridden = 0 }; }
+            if (aa_Manager == null) { aa_Manager = section.page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid); }
+            if (aa_Manager == null) { aa_Manager = section.page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid); }
+            if (aa_Manager == null) { aa_Manager = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = section.page.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = section.page.aav_Assign.ManagerAnswerMuid, Comments = "", AnswerOveridden = 0 }; }
             aa_Manager.AnswerValue = p_ManDropDown.Items[p_ManDropDown.SelectedIndex].ToString();
-            cfh.cdy.AddToUpdateAppraisalAnswersList(aa_Manager);
+            section.page.AddToUpdateAppraisalAnswersList(aa_Manager);
         }
 
         private void Bv_Man_Clicked(Label b, Grid g_TalentGrid)
         {
             int i_LinkedRatingQuestionId = 0;
             int.TryParse(aq.QuestionParameters, out i_LinkedRatingQuestionId);
-            if (cfh.cdy.l_UpdatedAppraisalAnswers.Count(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)cfh.cdy.DataManager.MultiUser).MultiUserId) == 1)
+            if (section.page.l_UpdatedAppraisalAnswers.Count(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)section.page.DataManager.MultiUser).MultiUserId) == 1)
             {
                 AppraisalAnswers tempAA;
-                tempAA = cfh.cdy.l_UpdatedAppraisalAnswers.Single(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)cfh.cdy.DataManager.MultiUser).MultiUserId);
-                cfh.cdy.s_ManagerOverallStarsRating = tempAA.AnswerValue;
+                tempAA = section.page.l_UpdatedAppraisalAnswers.Single(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)section.page.DataManager.MultiUser).MultiUserId);
+                section.page.s_ManagerOverallStarsRating = tempAA.AnswerValue;
             }
-            else if (cfh.cdy.l_AppraisalAnswers.Count(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)cfh.cdy.DataManager.MultiUser).MultiUserId) == 1)
+            else if (section.page.l_AppraisalAnswers.Count(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)section.page.DataManager.MultiUser).MultiUserId) == 1)
             {
                 AppraisalAnswers tempAA;
-                tempAA = cfh.cdy.l_AppraisalAnswers.Single(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)cfh.cdy.DataManager.MultiUser).MultiUserId);
-                cfh.cdy.s_ManagerOverallStarsRating = tempAA.AnswerValue;
+                tempAA = section.page.l_AppraisalAnswers.Single(c => c.AppraisalQuestionId == i_LinkedRatingQuestionId && c.MultiUserId == ((MultiUser)section.page.DataManager.MultiUser).MultiUserId);
+                section.page.s_ManagerOverallStarsRating = tempAA.AnswerValue;
             }
 
-            if (((b.ClassId == "bv_0_0" || b.ClassId == "bv_0_1" || b.ClassId == "bv_0_2") && (new[] { "1", "2" }.Contains(cfh.cdy.s_ManagerOverallStarsRating)))
-                || ((b.ClassId == "bv_1_0" || b.ClassId == "bv_1_1" || b.ClassId == "bv_1_2") && (new[] { "3" }.Contains(cfh.cdy.s_ManagerOverallStarsRating)))
-                || ((b.ClassId == "bv_2_0" || b.ClassId == "bv_2_1" || b.ClassId == "bv_2_2") && (new[] { "4", "5" }.Contains(cfh.cdy.s_ManagerOverallStarsRating))))
+            if (((b.ClassId == "bv_0_0" || b.ClassId == "bv_0_1" || b.ClassId == "bv_0_2") && (new[] { "1", "2" }.Contains(section.page.s_ManagerOverallStarsRating)))
+                || ((b.ClassId == "bv_1_0" || b.ClassId == "bv_1_1" || b.ClassId == "bv_1_2") && (new[] { "3" }.Contains(section.page.s_ManagerOverallStarsRating)))
+                || ((b.ClassId == "bv_2_0" || b.ClassId == "bv_2_1" || b.ClassId == "bv_2_2") && (new[] { "4", "5" }.Contains(section.page.s_ManagerOverallStarsRating))))
             {
                 // disable others
                 foreach (BoxView bi in g_TalentGrid.Children.Where(w => w is BoxView))
@@ -113,7 +113,7 @@ namespace Bravatec.Xamarin.Shell
                 // save answer
                 string stTalent = "";
                 stTalent = b.ClassId;
-                cfh.cdy.s_ManagerAnswer = stTalent;
+                section.page.s_ManagerAnswer = stTalent;
             }
         }
 
@@ -122,26 +122,26 @@ namespace Bravatec.Xamarin.Shell
             // save employee comments
             if (aa_Employee == null)
             { // may have already have amended something
-                if (cfh.cdy.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId).Count() == 1)
+                if (section.page.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId).Count() == 1)
                 {
-                    aa_Employee = cfh.cdy.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId).First();
+                    aa_Employee = section.page.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId).First();
                     aa_Employee.Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
                 }
-                else if (cfh.cdy.l_AppraisalAnswers.Any(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId))
+                else if (section.page.l_AppraisalAnswers.Any(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId))
                 {
-                    aa_Employee = cfh.cdy.l_AppraisalAnswers.First(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.EmployeeMultiUserId);
+                    aa_Employee = section.page.l_AppraisalAnswers.First(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.EmployeeMultiUserId);
                     aa_Employee.Comments = s_ExistingComments + DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
                 }
                 else
                 {
-                    aa_Employee = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = cfh.cdy.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = cfh.cdy.aav_Assign.EmployeeMultiUserId, Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~", AnswerValue = "", AnswerOveridden = 0 };
+                    aa_Employee = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = section.page.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = section.page.aav_Assign.EmployeeMultiUserId, Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~", AnswerValue = "", AnswerOveridden = 0 };
                 }
             }
             else
             {
                 aa_Employee.Comments = s_ExistingComments + DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
             }
-            cfh.cdy.AddToUpdateAppraisalAnswersList(aa_Employee);
+            section.page.AddToUpdateAppraisalAnswersList(aa_Employee);
         }
 
         private void tb_ManComment_TextChanged(EditorAutoHeight ed, TextChangedEventArgs e, string s_ExistingManComments)
@@ -149,26 +149,26 @@ namespace Bravatec.Xamarin.Shell
             // save manager comments
             if (aa_Manager == null)
             {
-                if (cfh.cdy.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid).Count() == 1)
+                if (section.page.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid).Count() == 1)
                 {
-                    aa_Manager = cfh.cdy.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid).First();
+                    aa_Manager = section.page.l_UpdatedAppraisalAnswers.Where(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid).First();
                     aa_Manager.Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
                 }
-                else if (cfh.cdy.l_AppraisalAnswers.Any(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid))
+                else if (section.page.l_AppraisalAnswers.Any(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid))
                 {
-                    aa_Manager = cfh.cdy.l_AppraisalAnswers.First(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == cfh.cdy.aav_Assign.ManagerAnswerMuid);
+                    aa_Manager = section.page.l_AppraisalAnswers.First(w => w.AppraisalQuestionId == aq.AppraisalQuestionId && w.MultiUserId == section.page.aav_Assign.ManagerAnswerMuid);
                     aa_Manager.Comments = s_ExistingManComments + DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
                 }
                 else
                 {
-                    aa_Manager = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = cfh.cdy.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = cfh.cdy.aav_Assign.ManagerAnswerMuid, Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~", AnswerValue = "", AnswerOveridden = 0 };
+                    aa_Manager = new AppraisalAnswers { AppraisalAnswerId = 0, AppraisalAssignId = section.page.aav_Assign.AppraisalAssignId, AppraisalQuestionId = aq.AppraisalQuestionId, MultiUserId = section.page.aav_Assign.ManagerAnswerMuid, Comments = DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~", AnswerValue = "", AnswerOveridden = 0 };
                 }
             }
             else
             {
                 aa_Manager.Comments = s_ExistingManComments + DateTime.Now.ToString("dd/MM/yyyy") + " - " + ed.Text + "~";
             }
-            cfh.cdy.AddToUpdateAppraisalAnswersList(aa_Manager);
+            section.page.AddToUpdateAppraisalAnswersList(aa_Manager);
         }
     }
 }

@@ -8,12 +8,12 @@ namespace Bravatec.Xamarin.Shell
 {
     public partial class AppraisalsContent : MenuContainerPage
     {
-        private sealed partial class da
+        private sealed partial class ControlsScope
         {
             internal void EmployeeAverageSlider_ValueChanged(object sender, ValueChangedEventArgs e)
             {
                 double d_Value = Math.Round(e.NewValue);
-                var page = cju.cjt.cfh.cdy;
+                var page = answers.question.section.page;
 
                 if (page.d_ValSlider.ToString() != d_Value.ToString())
                 {
@@ -24,40 +24,40 @@ namespace Bravatec.Xamarin.Shell
                     lbl_EmpSliderValueAvg.Text = d_Value.ToString() + " / " + Convert.ToInt32(d_Max);
                 }
 
-                if (cju.aa_Employee == null)
+                if (answers.aa_Employee == null)
                 {
-                    cju.aa_Employee = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
-                        ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
+                    answers.aa_Employee = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
+                        ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
                         ?? new AppraisalAnswers
                         {
                             AppraisalAnswerId = 0,
                             AppraisalAssignId = page.aav_Assign.AppraisalAssignId,
-                            AppraisalQuestionId = cju.cjt.aq.AppraisalQuestionId,
+                            AppraisalQuestionId = answers.question.aq.AppraisalQuestionId,
                             MultiUserId = page.aav_Assign.EmployeeMultiUserId,
                             Comments = "",
                             AnswerOveridden = 0
                         };
                 }
 
-                cju.aa_Employee.AnswerValue = d_Value.ToString();
+                answers.aa_Employee.AnswerValue = d_Value.ToString();
                 if (page.d_ValSlider.ToString() != d_Value.ToString())
                 {
-                    cju.aa_Employee.AnswerOveridden = 1;
+                    answers.aa_Employee.AnswerOveridden = 1;
                 }
                 else
                 {
-                    cju.aa_Employee.AnswerOveridden = 0;
+                    answers.aa_Employee.AnswerOveridden = 0;
                 }
                 if (page.b_EmployeeEdit)
                 {
-                    page.AddToUpdateAppraisalAnswersList(cju.aa_Employee);
+                    page.AddToUpdateAppraisalAnswersList(answers.aa_Employee);
                 }
             }
 
             internal void ManagerAverageSlider_ValueChanged(object sender, ValueChangedEventArgs e)
             {
                 double d_Value = Math.Round(e.NewValue);
-                var page = cju.cjt.cfh.cdy;
+                var page = answers.question.section.page;
 
                 if (page.d_ManValSlider.ToString() != d_Value.ToString())
                 {
@@ -68,54 +68,54 @@ namespace Bravatec.Xamarin.Shell
                     lbl_ManSliderValueAvg.Text = d_Value.ToString() + " / " + Convert.ToInt32(d_Max);
                 }
 
-                if (cju.aa_Manager == null)
+                if (answers.aa_Manager == null)
                 {
-                    cju.aa_Manager = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerAnswerMuid)
-                        ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerAnswerMuid)
+                    answers.aa_Manager = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerAnswerMuid)
+                        ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerAnswerMuid)
                         ?? new AppraisalAnswers
                         {
                             AppraisalAnswerId = 0,
                             AppraisalAssignId = page.aav_Assign.AppraisalAssignId,
-                            AppraisalQuestionId = cju.cjt.aq.AppraisalQuestionId,
+                            AppraisalQuestionId = answers.question.aq.AppraisalQuestionId,
                             MultiUserId = page.aav_Assign.ManagerAnswerMuid,
                             Comments = "",
                             AnswerOveridden = 0
                         };
                 }
 
-                cju.aa_Manager.AnswerValue = d_Value.ToString();
+                answers.aa_Manager.AnswerValue = d_Value.ToString();
                 if (page.d_ManValSlider.ToString() != d_Value.ToString())
                 {
-                    cju.aa_Manager.AnswerOveridden = 1;
+                    answers.aa_Manager.AnswerOveridden = 1;
                 }
                 else
                 {
-                    cju.aa_Manager.AnswerOveridden = 0;
+                    answers.aa_Manager.AnswerOveridden = 0;
                 }
                 if (page.b_ManagerEdit)
                 {
-                    page.AddToUpdateAppraisalAnswersList(cju.aa_Manager);
+                    page.AddToUpdateAppraisalAnswersList(answers.aa_Manager);
                 }
             }
 
             internal void EmployeeSwitch_Toggled(object sender, ToggledEventArgs e)
             {
-                dj toggle = new dj();
-                toggle.cld = this;
+                EmployeeToggleScope toggle = new EmployeeToggleScope();
+                toggle.controls = this;
                 toggle.sw = (Switch)sender;
-                var page = cju.cjt.cfh.cdy;
+                var page = answers.question.section.page;
 
-                if (cju.cjt.aq.QuestionType == "AutomateSubmission")
+                if (answers.question.aq.QuestionType == "AutomateSubmission")
                 {
-                    if (cju.aa_Employee == null)
+                    if (answers.aa_Employee == null)
                     {
-                        cju.aa_Employee = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
-                            ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
+                        answers.aa_Employee = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
+                            ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
                             ?? new AppraisalAnswers
                             {
                                 AppraisalAnswerId = 0,
                                 AppraisalAssignId = page.aav_Assign.AppraisalAssignId,
-                                AppraisalQuestionId = cju.cjt.aq.AppraisalQuestionId,
+                                AppraisalQuestionId = answers.question.aq.AppraisalQuestionId,
                                 MultiUserId = page.aav_Assign.EmployeeMultiUserId,
                                 Comments = "",
                                 AnswerOveridden = 0
@@ -132,30 +132,30 @@ namespace Bravatec.Xamarin.Shell
                     }
                     else
                     {
-                        cju.aa_Employee.AnswerValue = "No";
-                        page.AddToUpdateAppraisalAnswersList(cju.aa_Employee);
+                        answers.aa_Employee.AnswerValue = "No";
+                        page.AddToUpdateAppraisalAnswersList(answers.aa_Employee);
                     }
                 }
             }
 
             internal void ManagerSwitch_Toggled(object sender, ToggledEventArgs e)
             {
-                dl toggle = new dl();
-                toggle.clj = this;
+                ManagerToggleScope toggle = new ManagerToggleScope();
+                toggle.controls = this;
                 toggle.sw = (Switch)sender;
-                var page = cju.cjt.cfh.cdy;
+                var page = answers.question.section.page;
 
-                if (cju.cjt.aq.QuestionType == "AutomateSubmission")
+                if (answers.question.aq.QuestionType == "AutomateSubmission")
                 {
-                    if (cju.aa_Manager == null)
+                    if (answers.aa_Manager == null)
                     {
-                        cju.aa_Manager = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerMultiUserId)
-                            ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == cju.cjt.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerMultiUserId)
+                        answers.aa_Manager = page.l_UpdatedAppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerMultiUserId)
+                            ?? page.l_AppraisalAnswers.FirstOrDefault(c => c.AppraisalQuestionId == answers.question.aq.AppraisalQuestionId && c.MultiUserId == page.aav_Assign.ManagerMultiUserId)
                             ?? new AppraisalAnswers
                             {
                                 AppraisalAnswerId = 0,
                                 AppraisalAssignId = page.aav_Assign.AppraisalAssignId,
-                                AppraisalQuestionId = cju.cjt.aq.AppraisalQuestionId,
+                                AppraisalQuestionId = answers.question.aq.AppraisalQuestionId,
                                 MultiUserId = page.aav_Assign.ManagerMultiUserId,
                                 Comments = "",
                                 AnswerOveridden = 0
@@ -172,8 +172,8 @@ namespace Bravatec.Xamarin.Shell
                     }
                     else
                     {
-                        cju.aa_Manager.AnswerValue = "No";
-                        page.AddToUpdateAppraisalAnswersList(cju.aa_Manager);
+                        answers.aa_Manager.AnswerValue = "No";
+                        page.AddToUpdateAppraisalAnswersList(answers.aa_Manager);
                     }
                 }
             }
@@ -182,17 +182,17 @@ namespace Bravatec.Xamarin.Shell
             {
                 try
                 {
-                    string s_SsoGuid = cju.cjt.cfh.cdy.DataManager.DataAccess.GetObject<StringResult>(result).Value;
+                    string s_SsoGuid = answers.question.section.page.DataManager.DataAccess.GetObject<StringResult>(result).Value;
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         wb_Results.Source = "https://dashboard.example/webview/client/AppraisalAll.aspx?multiuserid="
-                            + ((MultiUser)cju.cjt.cfh.cdy.DataManager.MultiUser).MultiUserId
+                            + ((MultiUser)answers.question.section.page.DataManager.MultiUser).MultiUserId
                             + "&SSO=" + s_SsoGuid;
                     });
                 }
                 catch (Exception ex)
                 {
-                    cju.cjt.cfh.cdy.DataManager.GenericFaultHandling(ex);
+                    answers.question.section.page.DataManager.GenericFaultHandling(ex);
                 }
             }
         }
@@ -200,19 +200,19 @@ namespace Bravatec.Xamarin.Shell
         private sealed class EmployeeSliderScope
         {
             public Label lbl_EmpSliderValue;
-            public da QuestionScope;
+            public ControlsScope controls;
 
             internal void EmployeeSlider_ValueChanged(object sender, ValueChangedEventArgs e)
             {
                 double d_Value = Math.Round(e.NewValue);
-                var page = QuestionScope.cju.cjt.cfh.cdy;
-                var question = QuestionScope.cju.cjt.aq;
+                var page = controls.answers.question.section.page;
+                var question = controls.answers.question.aq;
 
                 lbl_EmpSliderValue.Text = d_Value.ToString() + " / " + question.QuestionParameters.Substring(question.QuestionParameters.IndexOf("-", StringComparison.Ordinal) + 1);
 
-                if (QuestionScope.cju.aa_Employee == null)
+                if (controls.answers.aa_Employee == null)
                 {
-                    QuestionScope.cju.aa_Employee = page.l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == question.AppraisalQuestionId && f.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
+                    controls.answers.aa_Employee = page.l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == question.AppraisalQuestionId && f.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
                         ?? page.l_AppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == question.AppraisalQuestionId && f.MultiUserId == page.aav_Assign.EmployeeMultiUserId)
                         ?? new AppraisalAnswers
                         {
@@ -225,8 +225,8 @@ namespace Bravatec.Xamarin.Shell
                         };
                 }
 
-                QuestionScope.cju.aa_Employee.AnswerValue = d_Value.ToString();
-                page.AddToUpdateAppraisalAnswersList(QuestionScope.cju.aa_Employee);
+                controls.answers.aa_Employee.AnswerValue = d_Value.ToString();
+                page.AddToUpdateAppraisalAnswersList(controls.answers.aa_Employee);
 
                 Func<AppraisalQuestions, bool> isAverage = c => c.QuestionType == "SliderRatingAverage"
                     && c.QuestionParameters.Contains(question.AppraisalQuestionId.ToString())
@@ -243,13 +243,13 @@ namespace Bravatec.Xamarin.Shell
         {
             public Label lbl_ManSliderValue;
             public AppraisalSections as_Sec;
-            public da QuestionScope;
+            public ControlsScope controls;
 
             internal void ManagerSlider_ValueChanged(object sender, ValueChangedEventArgs e)
             {
                 double d_Value = Math.Round(e.NewValue);
-                var page = QuestionScope.cju.cjt.cfh.cdy;
-                var question = QuestionScope.cju.cjt.aq;
+                var page = controls.answers.question.section.page;
+                var question = controls.answers.question.aq;
 
                 lbl_ManSliderValue.Text = d_Value.ToString() + " / " + question.QuestionParameters.Substring(question.QuestionParameters.IndexOf("-", StringComparison.Ordinal) + 1);
 
@@ -278,9 +278,9 @@ namespace Bravatec.Xamarin.Shell
                     }
                 }
 
-                if (QuestionScope.cju.aa_Manager == null)
+                if (controls.answers.aa_Manager == null)
                 {
-                    QuestionScope.cju.aa_Manager = page.l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == question.AppraisalQuestionId && f.MultiUserId == page.aav_Assign.ManagerAnswerMuid)
+                    controls.answers.aa_Manager = page.l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == question.AppraisalQuestionId && f.MultiUserId == page.aav_Assign.ManagerAnswerMuid)
                         ?? page.l_AppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == question.AppraisalQuestionId && f.MultiUserId == page.aav_Assign.ManagerAnswerMuid)
                         ?? new AppraisalAnswers
                         {
@@ -293,18 +293,18 @@ namespace Bravatec.Xamarin.Shell
                         };
                 }
 
-                QuestionScope.cju.aa_Manager.AnswerValue = d_Value.ToString();
-                page.AddToUpdateAppraisalAnswersList(QuestionScope.cju.aa_Manager);
+                controls.answers.aa_Manager.AnswerValue = d_Value.ToString();
+                page.AddToUpdateAppraisalAnswersList(controls.answers.aa_Manager);
             }
         }
 
-        private sealed partial class dd
+        private sealed partial class NumberButtonScope
         {
             public Button btn_EmpNum;
             public string NumberBg;
             public string NumberDescription;
             public Button btn_ManNum;
-            public da QuestionScope;
+            public ControlsScope controls;
         }
     }
 }
