@@ -31,7 +31,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J53_EmployeeAnswersAddsAnObjectiveAndADocumentAndSubmits()
+		public void EmployeeAnswersAddsAnObjectiveAndADocumentAndSubmits()
 		{
 			var file = Path.Combine(Path.GetTempPath(), "appraisal-" + Guid.NewGuid().ToString("N") + ".pdf");
 			File.WriteAllText(file, "%PDF-1.4 evidence");
@@ -84,7 +84,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J54_ManagerAgreesTheMeetingThenCompletes()
+		public void ManagerAgreesTheMeetingThenCompletes()
 		{
 			using (var app = OpenAppraisal("manager", "manager1", "Agree & Meet", "Sam Staff"))
 			{
@@ -111,7 +111,7 @@ namespace LanlaLia.Tests
 		/// An appraisal whose employee picks the manager: the nearest one above is offered, and it goes to them
 		/// </summary>
 		[Fact]
-		public void J53_WithoutAManager_GoesToTheManagerPicked()
+		public void WithoutAManager_GoesToTheManagerPicked()
 		{
 			using (var app = new AppHarness())
 			{
@@ -140,7 +140,7 @@ namespace LanlaLia.Tests
 		/// A mandatory question left empty stops the submission, and nothing is sent
 		/// </summary>
 		[Fact]
-		public void J53_MandatoryQuestionUnansweredIsNotSubmitted()
+		public void MandatoryQuestionUnansweredIsNotSubmitted()
 		{
 			using (var app = OpenAppraisal("learner", "learner1", "Submit to Manager"))
 			{

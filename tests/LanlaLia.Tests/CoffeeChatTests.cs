@@ -12,7 +12,7 @@ namespace LanlaLia.Tests
 	public class CoffeeChatTests
 	{
 		[Fact]
-		public void J47_OpenACoffeeChat_AndAttachAFile()
+		public void OpenACoffeeChat_AndAttachAFile()
 		{
 			using (var app = new AppHarness())
 			{
@@ -78,7 +78,7 @@ namespace LanlaLia.Tests
 			}
 		}
 			[Fact]
-		public void J47_RequestACoffeeChat_AtABookedTime_IsSentOnlyWhenConfirmed()
+		public void RequestACoffeeChat_AtABookedTime_IsSentOnlyWhenConfirmed()
 		{
 			using (var app = new AppHarness())
 			{

@@ -57,7 +57,7 @@ namespace LanlaLia.Tests
 	public class MessagesTests
 	{
 		[Fact]
-		public void J39_ReadAMessage_ThenDeleteIt_LeavesTheInbox()
+		public void ReadAMessage_ThenDeleteIt_LeavesTheInbox()
 		{
 			using (var app = new AppHarness())
 			{
@@ -89,7 +89,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J40_SendANewMessage_TheRecipientFindsItInTheirInbox()
+		public void SendANewMessage_TheRecipientFindsItInTheirInbox()
 		{
 			using (var app = new AppHarness())
 			{
@@ -145,7 +145,7 @@ namespace LanlaLia.Tests
 			}
 		}
 			[Fact]
-		public void J40_AMessageWithAnAttachment_TheRecipientOpensTheFile()
+		public void AMessageWithAnAttachment_TheRecipientOpensTheFile()
 		{
 			using (var app = new AppHarness())
 			{

@@ -16,7 +16,7 @@ namespace LanlaLia.Tests
 				.OfType<T>().First(e => e.ClassId == classId);
 
 		[Fact]
-		public void J41_TheNewsPage_ShowsTheLiveCompanyNews()
+		public void TheNewsPage_ShowsTheLiveCompanyNews()
 		{
 			using (var app = new AppHarness())
 			{
@@ -40,7 +40,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J42_LikeAndCommentOnNews_AreKept()
+		public void LikeAndCommentOnNews_AreKept()
 		{
 			using (var app = new AppHarness())
 			{
@@ -71,7 +71,7 @@ namespace LanlaLia.Tests
 			}
 		}
 			[Fact]
-		public void J43_AnAdminPublishesAnArticle_ThenRemovesIt()
+		public void AnAdminPublishesAnArticle_ThenRemovesIt()
 		{
 			using (var app = new AppHarness())
 			{
@@ -130,7 +130,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J43_UpdateNews_IsTakenOnlyFromThoseOfferedToStartAnArticle()
+		public void UpdateNews_IsTakenOnlyFromThoseOfferedToStartAnArticle()
 		{
 			using (var app = new AppHarness())
 			{

@@ -4,12 +4,12 @@ using Xunit;
 namespace LanlaLia.Tests
 {
 	/// <summary>
-	/// The pages of jobs.md J69-J75 that a path from the start does open
+	/// Of the Shell's pages taken for unreached (README: Pages of the Shell that LanlaLia does not open), those a path from the start does open
 	/// </summary>
 	public class OrphanPagesTests
 	{
 		[Fact]
-		public void J75_CustomSelectionPicker_ChoosesTheRecipientsOfANewArticle()
+		public void CustomSelectionPicker_ChoosesTheRecipientsOfANewArticle()
 		{
 			using (var app = new AppHarness())
 			{

@@ -9,7 +9,7 @@ namespace LanlaLia.Tests
 	public class ProfileTests
 	{
 		[Fact]
-		public void J49_MyProfile_ShowsMyBadge_AndKeepsTheBioIWrite()
+		public void MyProfile_ShowsMyBadge_AndKeepsTheBioIWrite()
 		{
 			using (var app = new AppHarness())
 			{
@@ -30,7 +30,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J48_AColleaguesProfile_FromTheNewsLikes()
+		public void AColleaguesProfile_FromTheNewsLikes()
 		{
 			using (var app = new AppHarness())
 			{
@@ -46,7 +46,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J50_MyRota_ShowsMyShiftsOfTheWeek()
+		public void MyRota_ShowsMyShiftsOfTheWeek()
 		{
 			using (var app = new AppHarness())
 			{
@@ -61,7 +61,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J49_MyProfilePhoto_IsUploaded_AndServedBack()
+		public void MyProfilePhoto_IsUploaded_AndServedBack()
 		{
 			using (var app = new AppHarness())
 			{
@@ -86,7 +86,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J50_MyTeamsRota_ShowsWhoElseWorksThatDay_AndOpensTheirProfile()
+		public void MyTeamsRota_ShowsWhoElseWorksThatDay_AndOpensTheirProfile()
 		{
 			using (var app = new AppHarness())
 			{

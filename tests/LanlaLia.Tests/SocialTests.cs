@@ -42,7 +42,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J44_ReadAPost_LikeIt_AndComment()
+		public void ReadAPost_LikeIt_AndComment()
 		{
 			using (var app = new AppHarness())
 			{
@@ -86,7 +86,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J45_ShareAPhotoPost_ItIsStoredAndWaitsForReview()
+		public void ShareAPhotoPost_ItIsStoredAndWaitsForReview()
 		{
 			using (var app = new AppHarness())
 			{
@@ -111,7 +111,7 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
-		public void J46_AReviewerApprovesAPendingPost_ItGoesLive()
+		public void AReviewerApprovesAPendingPost_ItGoesLive()
 		{
 			using (var app = new AppHarness())
 			{
