@@ -318,13 +318,13 @@ namespace Bravatec.Xamarin.Shell
 							{
 								dm.DataAccess.CallProcedure(dm.SessionId, "sp_MultiUsers_Resources", new List<Param>()
 								{
-									new Param("MultiUserId",(dm.MultiUser as MultiUser).MultiUserId),
+									new Param("MultiUserId",(dm.MultiUser as MultiUser)?.MultiUserId),
 									new Param("ResourceId", null),
 									new Param("Active",1)
 								}, ar =>
 								{
-									dm.DataAccess.GetList<Resources>(ar);
-									var rr = dm.l_Resources.Where(t => t.ResourceId == l_Action.Id).FirstOrDefault();
+									var l_Found = dm.DataAccess.GetList<Resources>(ar);
+									var rr = l_Found.Where(t => t.ResourceId == l_Action.Id).FirstOrDefault();
 									if (rr != null)
 									{
 										Device.BeginInvokeOnMainThread(() => 
@@ -362,7 +362,7 @@ namespace Bravatec.Xamarin.Shell
 						case 31:
 							dm.DataAccess.CallProcedure(dm.SessionId, "GetAppraisalAssignViewByAppraisalId", new List<Param>()
 							{
-								new Param("MultiUserId",(dm.MultiUser as MultiUser).MultiUserId),
+								new Param("MultiUserId",(dm.MultiUser as MultiUser)?.MultiUserId),
 								new Param("AppraisalId",389),
 								new Param("Exclude",1),
 								new Param("HtmlIntro",true),
@@ -399,7 +399,7 @@ namespace Bravatec.Xamarin.Shell
 							dm.DataAccess.CallProcedure(dm.SessionId, "Get_Generic_SurveyStatus", new List<Param>()
 							{
 								new Param("Exclude_DisplayType","IdList",new int[]{21,22,27},"Input"),
-								new Param("MultiUserId",(dm.MultiUser as MultiUser).MultiUserId)
+								new Param("MultiUserId",(dm.MultiUser as MultiUser)?.MultiUserId)
 							}, surveystatus =>
 							{
 								var thesurvey = dm.DataAccess.GetList<SurveyList>(surveystatus).LastOrDefault(l => l.SurveyAssignId == l_Action.Id);

@@ -101,9 +101,9 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                l_AppraisalSections = DataManager.DataAccess.GetList<AppraisalSections>(result);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_AppraisalSections = DataManager.DataAccess.GetList<AppraisalSections>(result);
 
                     if (aav_Assign.AppraisalId == 467)
                         l_AppraisalSections = l_AppraisalSections.Where(w => w.Title != "Allocation").ToList();
@@ -143,9 +143,9 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                l_AppraisalQuestions = DataManager.DataAccess.GetList<AppraisalQuestions>(result);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_AppraisalQuestions = DataManager.DataAccess.GetList<AppraisalQuestions>(result);
 
                     DataManager.DataAccess.CallProcedure(DataManager.SessionId,
                           "GetAppraisalAnswers",
@@ -170,9 +170,9 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                l_AllAnswers = DataManager.DataAccess.GetList<AppraisalAnswers>(result);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_AllAnswers = DataManager.DataAccess.GetList<AppraisalAnswers>(result);
 
                     l_AppraisalAnswers = l_AllAnswers.Where(w => w.AppraisalAssignId == aav_Assign.AppraisalAssignId).ToList();
 

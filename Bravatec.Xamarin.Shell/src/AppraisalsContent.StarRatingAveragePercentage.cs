@@ -260,7 +260,7 @@ namespace Bravatec.Xamarin.Shell
             int i_AveragePercentageM = Convert.ToInt32(d_AveragePercentageM);
 
             SetStarRatingSources(aq, sp_EmpStarsAvg, sp_ManStarsAvg,
-                d_AveragePercentage.ToString(), d_AveragePercentageM.ToString(),
+                i_AveragePercentage.ToString(), i_AveragePercentageM.ToString(),
                 "",
                 i_EmpO, i_ManO);
 
@@ -322,11 +322,11 @@ namespace Bravatec.Xamarin.Shell
                         {
                             if (i_EmpStarCount <= i_ES)
                             {
-                                ((Image)sp_ES.Children[i_ES]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png");
+                                ((Image)sp_ES.Children[i_ES]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png");
                             }
                             else
                             {
-                                ((Image)sp_ES.Children[i_ES]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png");
+                                ((Image)sp_ES.Children[i_ES]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png");
                             }
                         }
                         else
@@ -385,11 +385,11 @@ namespace Bravatec.Xamarin.Shell
                         {
                             if (i_MngStarCount <= i_MS)
                             {
-                                ((Image)sp_MS.Children[i_MS]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png");
+                                ((Image)sp_MS.Children[i_MS]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png");
                             }
                             else
                             {
-                                ((Image)sp_MS.Children[i_MS]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png");
+                                ((Image)sp_MS.Children[i_MS]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png");
                             }
                         }
                         else

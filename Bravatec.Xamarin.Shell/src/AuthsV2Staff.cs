@@ -633,7 +633,7 @@ namespace Bravatec.Xamarin.Shell
             AuthorisationsAssign_View aa_Toggled = DataManager.l_DescendantAssigns.Single(s => s.AuthorisationAssignId.ToString() == sw.ClassId);
             if (aa_Toggled.AllowComments != null && new int[] { 1, 3 }.Contains(aa_Toggled.AllowComments.Value))
             {
-                string s_Comment = ((EditorAutoHeight)((StackLayoutExtended)g_App.Children.FirstOrDefault(f => (f is StackLayoutExtended))).Children.FirstOrDefault(f => (f is EditorAutoHeight) && f.ClassId == sw.ClassId)).Text;
+                string s_Comment = ((EditorAutoHeight)((StackLayoutExtended)g_App.Children.FirstOrDefault(f => (f is StackLayoutExtended))).Children.FirstOrDefault(f => (f is EditorAutoHeight) && f.ClassId == sw.ClassId))?.Text;
             }
 
             if (sw.IsChecked)

@@ -984,7 +984,7 @@ namespace Bravatec.Xamarin.Shell
 
 			if (aa_Toggled.AllowComments.HasValue && new int[] { 1, 3 }.Contains(aa_Toggled.AllowComments.Value))
 			{
-				s_Text = ((EditorAutoHeight)((StackLayoutExtended)g_App.Children.FirstOrDefault(f => f is StackLayoutExtended)).Children.FirstOrDefault(f => f is EditorAutoHeight && f.ClassId == sw.ClassId)).Text;
+				s_Text = ((EditorAutoHeight)((StackLayoutExtended)g_App.Children.FirstOrDefault(f => f is StackLayoutExtended)).Children.FirstOrDefault(f => f is EditorAutoHeight && f.ClassId == sw.ClassId))?.Text;
 			}
 
 			if (sw.IsChecked)

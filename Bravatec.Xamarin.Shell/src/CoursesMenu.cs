@@ -102,7 +102,7 @@ namespace Bravatec.Xamarin.Shell
             Content = mainGrid;
 
             if (DataManager.l_GenericConfig.Count == 0)
-                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig", new List<Param>() { new Param("Parent_Id", DataManager.MultiUser.MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) }, UpdateGenericConfigurationCompleted);
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig", new List<Param>() { new Param("Parent_Id", DataManager.MultiUser?.MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) }, UpdateGenericConfigurationCompleted);
             else
                 drawCatogories();
 

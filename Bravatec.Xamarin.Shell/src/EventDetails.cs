@@ -1142,6 +1142,7 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                DataManager.DataAccess.GetObject<StringResult>(result);
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     await DisplayAlert(DataManager.Options.EventLabelText + "s", "Thank you, you've now confirmed a booking for " + DataManager.Options.EventLabelText + " '" + ev.CourseName + "'!", "Return to menu");

@@ -413,6 +413,10 @@ namespace Bravatec.Xamarin.Shell
                         }
                     });
             }
+            else
+            {
+                this.dm.DataAccess.CallProcedure(dm.SessionId, "Submit_Generic_SurveyAssign", new List<Param> { new Param("SurveyAssignId", this.surveyList.SurveyAssignId), new Param("Submit_Id", i_GuestUser) }, this.SubmitAssignComplete);
+            }
         }
         void SubmitAssignComplete(IAsyncResult result)
         {

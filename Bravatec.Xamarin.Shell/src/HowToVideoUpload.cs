@@ -115,8 +115,11 @@ namespace Bravatec.Xamarin.Shell
 				}
 				else
 				{
-					Navigation.PopAsync();
-					DisplayAlert("Error", "Error starting upload", "OK");
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						Navigation.PopAsync();
+						DisplayAlert("Error", "Error starting upload", "OK");
+					});
 				}
 			}
 			catch (Exception ex)
@@ -221,6 +224,15 @@ namespace Bravatec.Xamarin.Shell
 
 						DependencyService.Get<Xamarin.Forms.ISettingsManager>().SetSleepMode(false);
 						DisplayAlert("Upload Complete", "Your video has been submitted for approval", "OK");
+					});
+				}
+				else
+				{
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						Navigation.PopAsync();
+						DependencyService.Get<Xamarin.Forms.ISettingsManager>().SetSleepMode(false);
+						DisplayAlert("Upload Failed", "", "OK");
 					});
 				}
 			}

@@ -419,7 +419,7 @@ namespace Bravatec.Xamarin.Shell
 								  break;
 							  case "resource category":
 								  //Get folder name
-								  DataManager.DataAccess.CallProcedure(DataManager.SessionId, "sp_MultiUsers_ResourceCategory", new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId), new Param("ExcludeEmptyCategories", 1) }, (IAsyncResult ar) =>
+								  DataManager.DataAccess.CallProcedure(DataManager.SessionId, "sp_MultiUsers_ResourceCategory", new List<Param> { new Param("MultiUserId", DataManager.MultiUser?.MultiUserId), new Param("ExcludeEmptyCategories", 1) }, (IAsyncResult ar) =>
 								  {
 									  Int32.TryParse(s_Data, out i_ActionData);
 									  DataManager.l_ResourceCategories = DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.ResourceCategories>(ar, true);

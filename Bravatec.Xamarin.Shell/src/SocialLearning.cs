@@ -199,6 +199,8 @@ namespace Bravatec.Xamarin.Shell
 				e_Search.TextChanged += (object sender, TextChangedEventArgs e) =>
 				{
 					DataManager.RecordActivity((int)AuditTypes.Navigation_RelevantPage, "Social Learning - Search Text Changed - " + e_Search.Text);
+					l_LiveItemsToDraw.Clear();
+					l_PendingItemsToDraw.Clear();
 					DrawLiveList();
 					DrawPendingList();
 				};
@@ -321,6 +323,8 @@ namespace Bravatec.Xamarin.Shell
 							}, (AsyncCallback)(GetUserUploadsCompleted));
 						  }));
 					  }
+					  else
+						  RefreshData();
 				  }));
 
 				Content = mainGrid;

@@ -894,7 +894,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 //Has an Employee comment box to go with
                 string s_Comments = ((EditorAutoHeight)((StackLayoutExtended)g_Main.Children.FirstOrDefault(f => f is StackLayoutExtended))
-                    .Children.FirstOrDefault(f => f is EditorAutoHeight && f.ClassId == sw.ClassId)).Text;
+                    .Children.FirstOrDefault(f => f is EditorAutoHeight && f.ClassId == sw.ClassId))?.Text;
             }
 
 

@@ -267,9 +267,9 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                l_CurrentSurveys = DataManager.DataAccess.GetList<SurveyList>(result, true);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_CurrentSurveys = DataManager.DataAccess.GetList<SurveyList>(result, true);
                     List<int> l_Eradicate = new List<int>() { 951, 3263, 3416, 3417 };
                     l_CurrentSurveys = l_CurrentSurveys.Where(w => !l_Eradicate.Contains(w.SurveyId)).ToList();
                     l_CurrentSurveys = l_CurrentSurveys.Where(w => w.Display_Type != 21 && w.Display_Type != 22).ToList();

@@ -187,6 +187,7 @@ namespace Bravatec.Xamarin.Shell
     {
       try
       {
+        DataManager.DataAccess.GetList<NewIdObj>(result, true, null);
         Device.BeginInvokeOnMainThread(async () =>
         {
           ((UserProfile)_parentPage).lbl_Bio.Text = ed_Bio.Text.ConvertUnicode();

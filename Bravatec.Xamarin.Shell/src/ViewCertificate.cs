@@ -63,15 +63,15 @@ namespace Bravatec.Xamarin.Shell
             //Main
             if (Device.RuntimePlatform == "iOS")
             {
-                wbv_WebView.Source = "http://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid;
+                wbv_WebView.Source = "https://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid;
             }
             else if (Device.RuntimePlatform == "Android")
             {
-                wbv_WebView.Source = "https://docs.google.com/gview?embedded=true&url=http://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid;
+                wbv_WebView.Source = "https://docs.google.com/gview?embedded=true&url=https://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid;
             }
             else
             {
-                wbv_WebView.Source = "http://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid + "&Share=true";
+                wbv_WebView.Source = "https://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid + "&Share=true";
             }
 
             wbv_WebView.Navigated += async (object sender, WebNavigatedEventArgs e) =>
@@ -80,7 +80,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     if (await DisplayAlert("View Certificate", "Unable to view certificate in app", "Open in browser", "Cancel"))
                     {
-                        Device.OpenUri(new Uri("https://docs.google.com/gview?embedded=true&url=http://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid));
+                        Device.OpenUri(new Uri("https://docs.google.com/gview?embedded=true&url=https://www.learning-portal.example/xconsole/Certificate.ashx?SessionId=" + s_SsoGuid));
                         shareBtn.Text = "Share not available";
                     }
                 }

@@ -107,6 +107,20 @@ namespace LanlaLia.Tests
 			}
 		}
 
+		[Fact]
+		public void Opening_TheServerFailsItsSections_IsTold()
+		{
+			using (var app = new AppHarness())
+			{
+				SignOffsTests.SignInToMenu(app, "learner", "learner1");
+				app.Tap("Tap: Appraisals");
+				Assert.True(app.WaitForText("Item Annual Review 2024"), app.Screen);
+				app.Scalar("ALTER TABLE Appraisal_Sections RENAME TO Appraisal_Sections_Gone");
+				app.Tap("Item Annual Review 2024");
+				Assert.True(app.WaitFor(() => app.Alerts.Exists(a => a.Contains("error whilst getting your data"))), app.Screen);
+			}
+		}
+
 		/// <summary>
 		/// An appraisal whose employee picks the manager: the nearest one above is offered, and it goes to them
 		/// </summary>

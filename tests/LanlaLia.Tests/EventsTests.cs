@@ -124,6 +124,20 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void ConfirmAttendance_TheServerRefuses_IsNotToldAsConfirmed()
+		{
+			using (var app = SignInAndOpen("learner", "learner1", "Events"))
+			{
+				OpenEvent(app, "First Aid Refresher");
+				app.ExpireSessions();
+				app.Tap("Button Confirm Attendance");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains(app.Alerts, a => a.Contains("session expired"));
+				Assert.DoesNotContain(app.Alerts, a => a.Contains("confirmed a booking"));
+			}
+		}
+
+		[Fact]
 		public void CancelAttendance_WithAReason_FreesThePlace()
 		{
 			using (var app = SignInAndOpen("learner", "learner1", "Events"))

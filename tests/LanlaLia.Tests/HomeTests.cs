@@ -59,6 +59,23 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void ActivityFeed_ARowLinkingAResource_OpensIt()
+		{
+			using (var app = SignedIn("learner", "learner1"))
+			{
+				app.Scalar("INSERT INTO ActivityCentre_Feed (User_Id, User_Type_Id, UTC_Create_Date, Path, Text, Detail, Action, Seen, Acknowledged, Area) " +
+					"VALUES (200001, 2, '2024-05-06T08:30:00', 'https://icons.example/activity/news.svg', 'Resource added', 'Allergen Guide', '{\"Id\":9001,\"Type_Id\":15}', 0, 0, 'Library')");
+				Assert.True(app.WaitForText("Tap: Profile"), app.Screen);
+				int opened = Xamarin.Essentials.Launcher.Opened.Count;
+				app.Tap("Tap: Activity");
+				Assert.True(app.WaitForText("Item Resource added"), app.Screen);
+				app.Tap("Item Resource added");
+				Assert.True(app.WaitFor(() => Xamarin.Essentials.Launcher.Opened.Count > opened), app.Screen);
+				Assert.Contains("/blob/resources/9001_Allergen%20Guide.pdf?", Xamarin.Essentials.Launcher.Opened.Last().AbsoluteUri);
+			}
+		}
+
+		[Fact]
 		public void ActivityFeed_ARowWithoutALink_ShowsItsDetailAndBack()
 		{
 			using (var app = SignedIn("learner", "learner1"))

@@ -141,6 +141,19 @@ namespace LanlaLia.Tests
 					var file = (string)app.Scalar("SELECT File_Name FROM HowTo_Uploads WHERE Title = 'Plating Up' AND Ended IS NOT NULL");
 					Assert.Matches("^\\d+\\.mp4$", file);
 					Assert.Equal(bytes, new System.Net.Http.HttpClient().GetByteArrayAsync(app.ServerUrl + "/blob/howto/" + file).Result);
+
+					// an empty video has no part for the server to store: the upload is told as failed
+					System.IO.File.WriteAllBytes(video, new byte[0]);
+					Assert.True(app.WaitFor(() => app.Current is Videos), app.Screen);
+					app.Tap("Upload Video");
+					Assert.True(app.WaitFor(() => app.Current is HowToVideoUpload), app.Screen);
+					app.Tap("Entry Title", "Empty");
+					typeof(LanlaLia.Host.Program).GetField("input", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+						.SetValue(null, new System.IO.StringReader(video + "\n"));
+					app.Tap("Select Video");
+					Assert.True(app.WaitForText("Button Upload"), app.Screen);
+					app.Tap("Button Upload");
+					Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Upload Failed")) && app.Current is Videos), app.Screen + string.Join("\n", app.Alerts));
 				}
 			}
 			finally

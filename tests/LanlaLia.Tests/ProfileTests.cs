@@ -26,6 +26,16 @@ namespace LanlaLia.Tests
 				Assert.True(app.WaitForMenu());
 				app.Tap("Tap: User Profile");
 				Assert.True(app.WaitFor(() => app.Current is UserProfile && app.Screen.Contains("I love baking bread")), app.Screen);
+
+				// a change the server refuses (the session expired) is not told as saved
+				app.Tap("Tap: SvgCachedImage");
+				Assert.True(app.WaitFor(() => app.Current is UserProfileEditBio), app.Screen);
+				app.Tap("Editor", "I love baking cakes");
+				app.ExpireSessions();
+				app.Tap("Button Save");
+				Assert.True(app.WaitFor(() => app.Current is Landing), app.Screen + string.Join("\n", app.Alerts));
+				Assert.Contains(app.Alerts, a => a.Contains("session expired"));
+				Assert.Single(app.Alerts, a => a.Contains("Saved bio successfully"));
 			}
 		}
 

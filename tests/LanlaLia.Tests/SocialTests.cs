@@ -86,6 +86,17 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void LiveList_OfAnOrganisationWithoutCategories_ShowsThePosts()
+		{
+			using (var app = new AppHarness())
+			{
+				app.Scalar("DELETE FROM Generic_Configuration WHERE Generic_Configuration_Key_Id = 662");
+				Screens.OpenTile(app, "learner", "learner1", "Social Learning");
+				Assert.True(app.WaitFor(() => app.Screen.Contains("Item Greeting guests") && app.Screen.Contains("Item Labelling the fridge")), app.Screen);
+			}
+		}
+
+		[Fact]
 		public void ShareAPhotoPost_ItIsStoredAndWaitsForReview()
 		{
 			using (var app = new AppHarness())

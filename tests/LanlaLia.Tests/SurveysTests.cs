@@ -46,6 +46,18 @@ namespace LanlaLia.Tests
 		}
 
 		[Fact]
+		public void SurveysList_TheServerFailsTheirStatus_IsTold()
+		{
+			using (var app = new AppHarness())
+			{
+				SignOffsTests.SignInToMenu(app, "learner", "learner1");
+				app.Scalar("ALTER TABLE Generic_SurveyAssign RENAME TO Generic_SurveyAssign_Gone");
+				app.Tap("Tap: Surveys");
+				Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.Contains("error whilst getting your data"))), app.Screen);
+			}
+		}
+
+		[Fact]
 		public void RequiredAnswer_LeftEmpty_IsRefused()
 		{
 			using (var app = SignOffsTests.Start(out var db))
