@@ -126,16 +126,20 @@ namespace LanlaLia.Tests
 					((Bravatec.Xamarin.Shell.Options)Bravatec.Xamarin.Forms.Menu.Menu.DataManager.Options).VideoAdminUploader = true;
 					OpenTile(app, "Videos");
 					Assert.True(app.WaitFor(() => app.Current is Videos && app.Screen.Contains("Upload Video")), app.Screen + string.Join("\n", app.Alerts));
-					app.Tap("Upload Video");
-					Assert.True(app.WaitFor(() => app.Current is HowToVideoUpload), app.Screen);
-					app.Tap("Entry Title", "Plating Up");
+					void Upload(string title)
+					{
+						app.Tap("Upload Video");
+						Assert.True(app.WaitFor(() => app.Current is HowToVideoUpload), app.Screen);
+						app.Tap("Entry Title", title);
 
-					// The phone's video picker asks which file to hand back
-					typeof(LanlaLia.Host.Program).GetField("input", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-						.SetValue(null, new System.IO.StringReader(video + "\n"));
-					app.Tap("Select Video");
-					Assert.True(app.WaitForText("Button Upload"), app.Screen);
-					app.Tap("Button Upload");
+						// The phone's video picker asks which file to hand back
+						typeof(LanlaLia.Host.Program).GetField("input", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+							.SetValue(null, new System.IO.StringReader(video + "\n"));
+						app.Tap("Select Video");
+						Assert.True(app.WaitForText("Button Upload"), app.Screen);
+						app.Tap("Button Upload");
+					}
+					Upload("Plating Up");
 					Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Upload Complete"))), app.Screen + string.Join("\n", app.Alerts));
 
 					var file = (string)app.Scalar("SELECT File_Name FROM HowTo_Uploads WHERE Title = 'Plating Up' AND Ended IS NOT NULL");
@@ -145,14 +149,7 @@ namespace LanlaLia.Tests
 					// an empty video has no part for the server to store: the upload is told as failed
 					System.IO.File.WriteAllBytes(video, new byte[0]);
 					Assert.True(app.WaitFor(() => app.Current is Videos), app.Screen);
-					app.Tap("Upload Video");
-					Assert.True(app.WaitFor(() => app.Current is HowToVideoUpload), app.Screen);
-					app.Tap("Entry Title", "Empty");
-					typeof(LanlaLia.Host.Program).GetField("input", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-						.SetValue(null, new System.IO.StringReader(video + "\n"));
-					app.Tap("Select Video");
-					Assert.True(app.WaitForText("Button Upload"), app.Screen);
-					app.Tap("Button Upload");
+					Upload("Empty");
 					Assert.True(app.WaitFor(() => app.Alerts.Any(a => a.StartsWith("Upload Failed")) && app.Current is Videos), app.Screen + string.Join("\n", app.Alerts));
 				}
 			}
