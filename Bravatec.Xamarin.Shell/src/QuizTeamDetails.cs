@@ -260,6 +260,11 @@ namespace Bravatec.Xamarin.Shell
 
             tgrAddTeam.Tapped += (sender, e) =>
                 {
+                    if (gc_YourTeam == null)
+                    {
+                        DisplayAlert("Oops!", "Please add a Team Name", "OK");
+                        return;
+                    }
                     Navigation.PushAsync(new QuizTeam(dm, gc_YourTeam, this));
                 };
 
@@ -306,6 +311,31 @@ namespace Bravatec.Xamarin.Shell
             img_EditSaveIcon.IsVisible = true;
             btn_SaveName.IsVisible = false;
             bv_Underline.IsVisible = true;
+
+            if (gc_YourTeam == null)
+            {
+                // No team yet (CREATE TEAM): its name creates it, an organisation team led by the user who created it
+                dm.DataAccess.CallProcedure(dm.SessionId, "Create_Generic_Configuration", new List<Param>
+                {
+                    new Param("Parent_Id", dm.MultiUser.MultiId),
+                    new Param("Generic_Configuration_Table_Id", 1),
+                    new Param("Generic_Configuration_Key_Id", 1026),
+                    new Param("Value", teamName.Text.ConvertUnicode()),
+                    new Param("Create_Id", dm.MultiUser.MultiUserId)
+                }, res =>
+                {
+                    try
+                    {
+                        gc_YourTeam = new Generic_Configuration { Id = dm.DataAccess.GetList<NewIdObj>(res, true, null)[0].NewId, Parent_Id = dm.MultiUser.MultiId, Generic_Configuration_Table_Id = 1, Generic_Configuration_Key_Id = 1026, Create_Id = dm.MultiUser.MultiUserId };
+                        UpdateTeamNameCompleted(res);
+                    }
+                    catch (Exception ee)
+                    {
+                        dm.GenericFaultHandling(ee);
+                    }
+                });
+                return;
+            }
 
             dm.DataAccess.CallProcedure(dm.SessionId, "Update_Generic_Configuration", new List<Param>
             {
@@ -495,6 +525,11 @@ namespace Bravatec.Xamarin.Shell
         {
             if (isUploading)
                 return;
+            if (gc_YourTeam == null)
+            {
+                await DisplayAlert("Oops!", "Please add a Team Name", "OK");
+                return;
+            }
 
             var action = await DisplayActionSheet("Upload Image", "Cancel", null, "Camera", "Gallery");
             switch (action)

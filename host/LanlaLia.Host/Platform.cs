@@ -71,9 +71,22 @@ namespace LanlaLia.Host
 				return values.TryGetValue(filename, out var text) ? text : "";
 		}
 
-		public bool SavePassword(string Username, string Password) => Save("password:" + Username, Password);
+		public bool SavePassword(string Username, string Password) => Save("password:" + Username, EncryptToken(Password, DeviceKey()));
 
-		public string LoadPassword(string Username) => Load("password:" + Username);
+		public string LoadPassword(string Username) => DecryptToken(Load("password:" + Username), DeviceKey());
+
+		// Passwords are kept encrypted with this device's own key, in a file beside the settings that only its user may read
+		string DeviceKey()
+		{
+			var keyFile = Path.ChangeExtension(file, ".key");
+			if (!File.Exists(keyFile))
+			{
+				File.WriteAllText(keyFile, Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)));
+				if (!OperatingSystem.IsWindows())
+					File.SetUnixFileMode(keyFile, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+			}
+			return File.ReadAllText(keyFile);
+		}
 
 		/// <summary>
 		/// The device's connection as the Android head reported it: "no connection", "wifi" or "cellular"
